@@ -71,7 +71,8 @@ public class Floatable:ExplicitInitBehaviour
         Thruster = 1,
         Propeller = 2,
 
-        BowFlap = 10
+        BowFlap = 10,
+        DualUse = 11
     }
 
     public bool InWater { get; protected set; }

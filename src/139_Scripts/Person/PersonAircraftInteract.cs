@@ -223,7 +223,7 @@ public class PersonAircraftInteract : PersonInteraction {
 
 	private void OnSeatResumePiloting() {
 		if (ValidateSelectedItem(CategoryItem.Seat, 0)) {
-			CamPivot.Flavour flavour = selectedItem.Values[0] == 1 ? CamPivot.Flavour.PilotCopilot : CamPivot.Flavour.PilotAlone;
+			CamPivot.Flavour flavour = selectedItem.Values[0] == 1 ? CamPivot.Flavour.Cockpit_Copilot : CamPivot.Flavour.Cockpit_Captain;
 			StartCoroutine(gamePanel.ChangeModeByPhysSystem(aircraft, flavour));
 			Useful.PlayClickButtonSound();
 		}

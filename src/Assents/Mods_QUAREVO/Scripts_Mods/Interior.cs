@@ -275,7 +275,7 @@ public class Interior : ExplicitInitBehaviour
                 proxyView.FindProxyLink(Door, true);
             var dmgable = interior.GetComponent<Damageable>();
             if (dmgable != null)
-                dmgable.ApplyDamage(Damageable.DamageType.LostDoor1 + IdxOperation, Damageable.DamageMsgParam.______);
+                dmgable.ApplyDamage(Damageable.DamageType.Door1 + IdxOperation, Damageable.DamageMsgParam.______);
             else
                 Door.gameObject.SetActive(false);
             return true;

@@ -121,6 +121,19 @@ public class Airport : MonoBehaviour
     useIdxLocAircraftStands = 0;
   }
 
+    public void GetSpecialLocation(SpecialLoc loc, out Vector3 pos, out Vector3 eulers)
+    {
+        Vector3 xzRotY = LocVehiclesStandsXZRotY;
+        if (loc < SpecialLoc.VehiclesStands)
+        {
+            xzRotY = LocAircraftStandsXZRotY[useIdxLocAircraftStands];
+            useIdxLocAircraftStands = (useIdxLocAircraftStands + 1) % LocAircraftStandsXZRotY.Length;
+        }
+        pos = transform.TransformPoint(new Vector3(xzRotY.x, 0f, xzRotY.y));
+        pos.y = TarmacHeight;
+        eulers = new Vector3(0f, transform.eulerAngles.y + xzRotY.z, 0f);
+    }
+
     public int IsOwnRunway(Path runwayPath)
     {
         for (int ind = 0; ind < Runways.Length; ind++)

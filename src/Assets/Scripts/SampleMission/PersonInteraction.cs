@@ -15,7 +15,8 @@ public abstract class PersonInteraction: ExplicitInitBehaviour
     Border= 2,
     Inside= 4,
     Cockpit=     8,
-    CargoBay=   16
+    CargoBay=   16,
+    InCockpit= Cockpit, OutOfCockpit= Border
   }
   public enum TypeItem
   {

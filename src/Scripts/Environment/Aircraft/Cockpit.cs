@@ -129,7 +129,8 @@ public class Cockpit : ExplicitInitBehaviour
         Captain,
         Copilot,
         OtherInterior,
-        Outside
+        Outside,
+        Both
     };
 
 

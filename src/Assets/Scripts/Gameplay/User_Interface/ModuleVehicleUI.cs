@@ -174,7 +174,7 @@ public class ModuleVehicleUI : ModuleGameUI {
         {
             cargo = coupling.Trailer.GetComponent<CargoBay>();
         }
-        bool displayCargoButton = cargo != null && (cargo.HandleTransfer < CargoTransfer.Performed || activateForCargoDirector);
+        bool displayCargoButton = cargo != null && (cargo.HandleTransfer < CargoBay.TransferMode.CargoDirector || activateForCargoDirector);
         CargoTransferButton.gameObject.SetActive(displayCargoButton);
         CargoTransferButton.target = cargo != null ? cargo.gameObject : null;
         if (displayCargoButton)

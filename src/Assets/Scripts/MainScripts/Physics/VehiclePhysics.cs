@@ -157,7 +157,7 @@ public class VehiclePhysics : PhysSystem {
     public bool CanExitCargoBay {
         get {
             var cargoBay = InsideCargoBay;
-            return cargoBay == null  ||  cargoBay.IsRampOrFlatDoorOpen();
+            return cargoBay == null  ||  cargoBay.IsRampOrFlatDoorOpen(false);
         }
     }
 
@@ -237,7 +237,7 @@ public class VehiclePhysics : PhysSystem {
     }
 
     void Start() {
-        evReceiverCamPos = Useful.UseFollowCams.AddEventReceiver(Useful.FollowCams.EventType.MainCamMoved, gameObject,
+        evReceiverCamPos = Useful.UseFollowCams.AddEventReceiver(FollowCams.Event.MainCamMoved, gameObject,
                                                                  "MaintainPosOnMainCamMoved");
         engineSoundSource = Useful.AddSoundEffect(gameObject, EngineClip, true, 0, 1, false,
                                                   -99f, 0, 10f, 100f);
@@ -249,7 +249,7 @@ public class VehiclePhysics : PhysSystem {
     }
 
     void  OnDestroy() {
-        Useful.UseFollowCams.RemoveEventReceiver(Useful.FollowCams.EventType.MainCamMoved, evReceiverCamPos);
+        Useful.UseFollowCams.RemoveEventReceiver(FollowCams.Event.MainCamMoved, evReceiverCamPos);
         Useful.RemoveSoundSource(engineSoundSource);
     }
 

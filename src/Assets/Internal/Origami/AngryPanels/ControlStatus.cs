@@ -1,0 +1,7 @@
+public enum ControlStatus
+{
+    NoUserInput,
+    Active,
+    ExternalInput,
+    Paused
+}

@@ -1,0 +1,22 @@
+using UnityEngine;
+using System;
+
+/// <summary>
+/// The person's controls and the buttons of the item it interacts with.
+/// </summary>
+public class ModulePersonUI : ModuleGameUI
+{
+    public float CrtInteractItemDist { get { throw new NotImplementedException(); } }
+    public int CrtInteractItemUniqueId { get { throw new NotImplementedException(); } }
+
+    public override void LinkTo(MonoBehaviour mechanism, bool missionOver = false)
+    {
+        throw new NotImplementedException();
+    }
+
+    // labelsAndFunctions: pairs "LABEL", "FuncName"; sliderVal -1 = no slider
+    public void SetInteraction(PersonInteraction interaction, float sliderVal, string[] labelsAndFunctions)
+    {
+        throw new NotImplementedException();
+    }
+}

@@ -1,0 +1,47 @@
+using UnityEngine;
+using System;
+
+/// <summary>
+/// Root of the world (floating origin): container position = world position - Origin.
+/// </summary>
+public class WorldContainer : MonoBehaviour
+{
+    public Airport[] Airports;
+
+
+    public Vector3 Origin
+    {
+        get { return transform.position; }
+    }
+
+
+    void Awake()
+    {
+        Useful.UseWorldContainer = this;
+    }
+
+    public Vector3 ConvertToWorldCont(Vector3 worldPos)
+    {
+        return worldPos - Origin;
+    }
+
+    public Vector3 ConvertToWorldSpace(Vector3 containerPos)
+    {
+        return containerPos + Origin;
+    }
+
+    public float GetWaterY(Vector3 worldPos)
+    {
+        throw new NotImplementedException();
+    }
+
+    public void AddSignalLight(Vector3 containerPos, float size, Color color, Color backColor)
+    {
+        throw new NotImplementedException();
+    }
+
+    public void InitItemsOnMissionStart(TimeWeatherManager.Season season)
+    {
+        throw new NotImplementedException();
+    }
+}

@@ -1,0 +1,104 @@
+using UnityEngine;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+/*\
+ * FollowCams - camera system on the main camera: places it at the current CamPivot
+\*/
+
+public class FollowCams : MonoBehaviour {
+
+    public enum Event { MainCamMoved }
+
+    public GameObject[] HUDItemsUI;     // HUD roots, shown as CamPivot.CanShowHUD allows
+
+    // Internal
+    readonly List<Useful.EventReceivers>[] eventReceivers = { new List<Useful.EventReceivers>() };  // per Event
+    readonly List<Action> fixedUpdateCallbacks = new List<Action>();
+
+    // Accessor
+    public CamPivot CrtCamPivot { get; private set; }
+    public CamPivot.Category CrtCamGategory { get { throw new NotImplementedException(); } }
+    public string CrtCamString { get { throw new NotImplementedException(); } }
+    public bool IsCrtPivotPerson { get { throw new NotImplementedException(); } }
+    public bool IsCrtPivotSpecial { get { throw new NotImplementedException(); } }
+    public bool AutoRotateAroundTarget { get; set; }
+    public float ReducedDistFactor { get; set; }
+    public float ReducedHeightFactor { get; set; }
+
+    // Setup
+    void Awake()
+    {
+        Useful.UseFollowCams = this;
+    }
+
+    void FixedUpdate()
+    {
+        for (int crtIdx = 0; crtIdx < fixedUpdateCallbacks.Count; crtIdx++)
+            fixedUpdateCallbacks[crtIdx]();
+    }
+
+    // Support
+    public Useful.EventReceivers AddEventReceiver (Event evt, GameObject receiver, string funcName)
+    {
+        var evReceiver = new Useful.EventReceivers();
+        evReceiver.SetObjectAndFunc(receiver, funcName);
+        eventReceivers[(int)evt].Add(evReceiver);
+        return evReceiver;
+    }
+    public void RemoveEventReceiver (Event evt, Useful.EventReceivers evReceiver)
+    {
+        eventReceivers[(int)evt].Remove(evReceiver);
+    }
+    public void AddFixedUpdateCallback (Action callback)
+    {
+        fixedUpdateCallbacks.Add(callback);
+    }
+
+    public void AddReposObject (Transform obj)
+    {
+        throw new NotImplementedException();
+    }
+    public void ClearAndDestroyReposObjects ()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void ResetCamViews (CamViews views, CamPivot.Flavour flavour = CamPivot.Flavour.Invalid, CamPivot.Category categ = CamPivot.Category.Undefined)
+    {
+        throw new NotImplementedException();
+    }
+    public void SelectCamPivot (CamPivot.Flavour flavour, bool inMainMenu = false, CamPivot.Category categ = CamPivot.Category.Undefined)
+    {
+        throw new NotImplementedException();
+    }
+    public CamPivot.Flavour SelectNextCamPivot (bool previous)
+    {
+        throw new NotImplementedException();
+    }
+    public void SetTrackOther (Transform target, float rate = 0.0f, bool lookOnly = false)
+    {
+        throw new NotImplementedException();
+    }
+    public IEnumerator SetReducedDistHeightFactor (float distFactor, float heightFactor, float duration)
+    {
+        throw new NotImplementedException();
+    }
+    public void ResetOutsideFOVParam ()
+    {
+        throw new NotImplementedException();
+    }
+    public void SetCamerasFOV (float fov)
+    {
+        throw new NotImplementedException();
+    }
+    public void SetClipPlanes (int mode)
+    {
+        throw new NotImplementedException();
+    }
+    public void EnableDisableNearCamera (bool enable)
+    {
+        throw new NotImplementedException();
+    }
+}

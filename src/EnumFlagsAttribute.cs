@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// inspector drawer for [Flags] enums
+public class EnumFlagsAttribute : PropertyAttribute
+{
+}

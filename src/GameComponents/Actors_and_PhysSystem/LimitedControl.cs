@@ -1,0 +1,6 @@
+[System.Flags]
+public enum LimitedControl
+{
+    Unlimited = 0,
+    ForceStop = 1
+}

@@ -1,0 +1,7 @@
+public enum PhysTypeSystem
+{
+    Aircraft,
+    Vehicle,
+    Trailer,
+    Person
+}

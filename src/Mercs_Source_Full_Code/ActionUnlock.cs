@@ -1,0 +1,7 @@
+// numbered as MissionsManager.UnlockState: compared as int with it
+public enum ActionUnlock
+{
+    Locked,
+    WaitingUnlock,
+    Unlocked
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Base of the main menus.
+/// </summary>
+public abstract class MenuBaseMain : MenuBase
+{
+}

@@ -1,0 +1,4 @@
+// Emergency landing mission (Mission.TypeGameplay.EmergencyLanding).
+public class ModEmergencyLanding : ModMission
+{
+}

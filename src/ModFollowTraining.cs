@@ -1,0 +1,4 @@
+// Follow training mission (Mission.TypeGameplay.Follow).
+public class ModFollowTraining : ModMission
+{
+}
