@@ -1,8 +1,24 @@
-// The player: plays Unity's part for the game's scripts.
+// The player: plays Unity's part for the game's scripts. Builds the scene, then runs the host actions read from
+// standard input or from the file given as argument; `--prefs FILE` keeps PlayerPrefs in FILE.
+using System;
+using System.IO;
+using UnityEngine;
+
 public static class Program
 {
     public static int Main(string[] args)
     {
+        string actionsFile = null;
+        for (int i = 0; i < args.Length; i++)
+        {
+            if (args[i] == "--prefs")
+                PlayerPrefs.UseFile(args[++i]);
+            else
+                actionsFile = args[i];
+        }
+        Scene.Build();
+        using (TextReader input = actionsFile != null ? new StreamReader(actionsFile) : Console.In)
+            Host.Run(input, Console.Out);
         return 0;
     }
 }
