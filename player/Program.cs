@@ -12,7 +12,7 @@ public static class Program
         for (int i = 0; i < args.Length; i++)
         {
             if (args[i] == "--prefs")
-                PlayerPrefs.UseFile(args[++i]);
+                Scene.PrefsFile = args[++i];
             else
                 actionsFile = args[i];
         }

@@ -7,10 +7,13 @@ using UnityEngine;
 public static partial class Scene
 {
     public static readonly List<GameObject> Roots = new List<GameObject>();
+    public static string PrefsFile;     // PlayerPrefs kept in this file, when set
 
     public static void Build()
     {
         EngineLoop.Reset();
+        if (PrefsFile != null)
+            PlayerPrefs.UseFile(PrefsFile);
         Roots.Clear();
         BuildParts();
         foreach (GameObject root in Roots.ToArray())
@@ -63,5 +66,10 @@ public static partial class Scene
 
     static void BuildParts()
     {
+        Camera mainCamera = BuildCameraAndManagers();
+        BuildWorld(mainCamera);
+        MissionsManager missionsMng = BuildMissions(new Vector3(-300f, 14.6f, 300f));     // the menu aircraft at North's first stand
+        BuildMenus(missionsMng);
+        BuildPrefabs();
     }
 }

@@ -61,6 +61,10 @@ public class MissionsManager : MonoBehaviour
 
 
     [Space(8f)]
+    public Mission[] Missions;
+    public UnlockAcquisition[] Unlocks;
+
+    [Space(8f)]
     public PrefabData[] Prefabs;
     public VehiclePrepPrms[] VehiclesPrep;
 
@@ -80,9 +84,22 @@ public class MissionsManager : MonoBehaviour
     public float Param02Mission { get; set; }           // Follow: ratio of time spent following
 
 
+    public const int CostKey = 0x5A3C;                     // UnlockAcquisition.Cost = wings ^ CostKey
+    public static readonly string PrefWings = "Wings";
+    public static readonly string PrefUnlock = "Unlock_";  // + unlock id: the saved UnlockState
+
+
     void Awake()
     {
         Useful.UseMissionsMng = this;
+    }
+
+    // the saved unlocks are known to the missions from the start
+    public void OneTimeInit()
+    {
+        foreach (UnlockAcquisition unlock in Unlocks)
+            if (CheckSavedUnlockStatus(unlock.UnlockId) == ActionUnlock.Unlocked)
+                unlock.LockStatus = LockState.Unlocked;
     }
 
 
@@ -91,36 +108,58 @@ public class MissionsManager : MonoBehaviour
         return Array.FindIndex(Prefabs, p => p.Name == prefabName);
     }
 
+    // by the prefab's name or its asset path (PrefabData.AssetName)
     public VehiclePrepPrms FindVehiclePrep(string prefabName)
     {
-        return Array.Find(VehiclesPrep, v => v.PrefabName == prefabName);
+        string name = prefabName.Substring(prefabName.LastIndexOf('/') + 1);
+        return Array.Find(VehiclesPrep, v => v.PrefabName == name);
     }
 
+    // anyState: locked ones too
     public Mission FindMission(string missionCode, bool anyState)
     {
-        throw new NotImplementedException();
+        return Array.Find(Missions, m => m.MissionCode == missionCode && (anyState || m.LockStatus != LockState.Locked));
     }
 
 
     // ------------------------------------------- UNLOCKS -------------------------------------------
     public UnlockAcquisition FindUnlock(string unlockId)
     {
-        throw new NotImplementedException();
+        return Array.Find(Unlocks, u => u.UnlockId == unlockId);
     }
 
+    // numUnlockPnts: its cost in wings
     public UnlockAcquisition FindUnlock(string unlockId, out int numUnlockPnts)
     {
-        throw new NotImplementedException();
+        UnlockAcquisition unlock = FindUnlock(unlockId);
+        numUnlockPnts = (unlock != null) ? DecodeExternalW(unlock.Cost) : 0;
+        return unlock;
     }
 
+    // The saved state; buy: a locked one is bought when the saved wings cover its cost, which they pay.
     public ActionUnlock CheckSavedUnlockStatus(string unlockId, bool buy = false)
     {
-        throw new NotImplementedException();
+        ActionUnlock state = (ActionUnlock)PlayerPrefs.GetInt(PrefUnlock + unlockId, (int)ActionUnlock.Locked);
+        int cost;
+        UnlockAcquisition unlock = FindUnlock(unlockId, out cost);
+        if (buy && state == ActionUnlock.Locked && unlock != null)
+        {
+            int wings = PlayerPrefs.GetInt(PrefWings, 0);
+            if (wings >= cost)
+            {
+                PlayerPrefs.SetInt(PrefWings, wings - cost);
+                PlayerPrefs.SetInt(PrefUnlock + unlockId, (int)ActionUnlock.Unlocked);
+                PlayerPrefs.Save();
+                unlock.LockStatus = LockState.Unlocked;
+                state = ActionUnlock.Unlocked;
+            }
+        }
+        return state;
     }
 
     public int DecodeExternalW(int encodedCost)
     {
-        throw new NotImplementedException();
+        return encodedCost ^ CostKey;
     }
 
     public int GetSkipMissionFeeW()
@@ -140,8 +179,11 @@ public class MissionsManager : MonoBehaviour
         throw new NotImplementedException();
     }
 
+    // each frame, from the active mission
     public void UpdateMissionStatus()
     {
+        if (Useful.UseCrtMission == null)
+            return;     // in the menu: no mission in progress
         throw new NotImplementedException();
     }
 }

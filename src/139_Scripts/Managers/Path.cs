@@ -16,9 +16,19 @@ public class Path : MonoBehaviour
     public PathsManager Manager { get; set; }
 
 
+    // A point at pos heading dir, linked from prev when there is one; the first one added is FirstPoint.
     public PathPoint AddPoint(Vector3 pos, Vector3 dir, PathPoint prev, bool curved)
     {
-        throw new NotImplementedException();
+        GameObject go = new GameObject("Point_" + transform.childCount);
+        go.transform.parent = transform;
+        go.transform.position = pos;
+        go.transform.rotation = Quaternion.LookRotation(dir);
+        PathPoint point = go.AddComponent<PathPoint>();
+        if (FirstPoint == null)
+            FirstPoint = point;
+        if (prev != null)
+            prev.LinkToPoint(point, curved, Manager);
+        return point;
     }
 
     // Links from prev, splitting segments longer than segLenMax.

@@ -12,10 +12,14 @@ public class FollowCams : MonoBehaviour {
     public enum Event { MainCamMoved }
 
     public GameObject[] HUDItemsUI;     // HUD roots, shown as CamPivot.CanShowHUD allows
+    public Camera NearCamera;           // renders the near layer (cockpit, interior)
 
     // Internal
     readonly List<Useful.EventReceivers>[] eventReceivers = { new List<Useful.EventReceivers>() };  // per Event
     readonly List<Action> fixedUpdateCallbacks = new List<Action>();
+    readonly List<Transform> reposObjects = new List<Transform>();
+    CamViews crtViews;
+    Camera mainCamera;
 
     // Accessor
     public CamPivot CrtCamPivot { get; private set; }
@@ -31,6 +35,17 @@ public class FollowCams : MonoBehaviour {
     void Awake()
     {
         Useful.UseFollowCams = this;
+        mainCamera = GetComponent<Camera>();
+    }
+
+    // the main camera at the current pivot
+    void LateUpdate()
+    {
+        if (CrtCamPivot == null)
+            return;
+        transform.position = CrtCamPivot.GetPositionWithDistHeight();
+        transform.rotation = CrtCamPivot.Rotation;
+        mainCamera.fieldOfView = CrtCamPivot.FieldOfView;
     }
 
     void FixedUpdate()
@@ -58,16 +73,29 @@ public class FollowCams : MonoBehaviour {
 
     public void AddReposObject (Transform obj)
     {
-        throw new NotImplementedException();
+        reposObjects.Add(obj);
     }
     public void ClearAndDestroyReposObjects ()
     {
         throw new NotImplementedException();
     }
 
+    // the pivots of views (null: none), from the pivot of that flavour, else the first of that category, else the first
     public void ResetCamViews (CamViews views, CamPivot.Flavour flavour = CamPivot.Flavour.Invalid, CamPivot.Category categ = CamPivot.Category.Undefined)
     {
-        throw new NotImplementedException();
+        if (crtViews != null)
+            crtViews.UnloadCamViews(this);
+        crtViews = views;
+        CrtCamPivot = null;
+        if (views == null)
+            return;
+        CamPivot pivot = views.FindCamPivotByFlavour(flavour);
+        if (pivot == null && categ != CamPivot.Category.Undefined)
+            pivot = Array.Find(views.Pivots, p => p.Categ == categ);
+        if (pivot == null)
+            pivot = views.Pivots[0];
+        views.PrepareSwitchToNewCamPivot(pivot, null, this);
+        CrtCamPivot = pivot;
     }
     public void SelectCamPivot (CamPivot.Flavour flavour, bool inMainMenu = false, CamPivot.Category categ = CamPivot.Category.Undefined)
     {
@@ -99,6 +127,6 @@ public class FollowCams : MonoBehaviour {
     }
     public void EnableDisableNearCamera (bool enable)
     {
-        throw new NotImplementedException();
+        NearCamera.enabled = enable;
     }
 }

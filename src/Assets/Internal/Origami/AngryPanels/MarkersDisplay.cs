@@ -13,7 +13,7 @@ public class MarkersDisplay : MonoBehaviour
 
     public void OneTimeInit()
     {
-        throw new NotImplementedException();
+        gameObject.SetActive(false);    // shown when it has a marker to show
     }
 
     public int AddMarker(AimPoint point)

@@ -8,7 +8,7 @@ public class MessageDisplay : MonoBehaviour
 {
     public void OneTimeInit()
     {
-        throw new NotImplementedException();
+        gameObject.SetActive(false);    // shown when it has a message to show
     }
 
     public void Clear()

@@ -32,7 +32,7 @@ public class WarningsDisplay : MonoBehaviour
 
     public void OneTimeInit()
     {
-        throw new NotImplementedException();
+        gameObject.SetActive(false);    // shown when it has a warning to show
     }
 
     public void LinkToWarningsSource(Useful.EventReceivers[] receivers, bool clear)
