@@ -1,64 +1,170 @@
-// The prefabs registered for Resources.Load (MissionsManager.Prefabs' AssetName): for the start, plain shells with
-// body, collider, controllable and camera pivots; one function per kind. Flight and driving parts come later.
+// The prefabs registered for Resources.Load (MissionsManager.Prefabs' AssetName), with what the missions' parameters
+// reach: aircraft (doors with their clips, cargo bay, liveries), vehicles, the platform trailer, the person, the package.
+// One function per kind. Flight parts: EquipAircraft (PrefabAircraft.cs); driving parts come later.
 using UnityEngine;
 
 public static partial class Scene
 {
-    static void BuildPrefabs()
+    // a door: its label and its animation clip
+    struct Door
     {
-        AircraftShell<AircraftPhysics>(Prefab("Prefabs/Aircraft/Turboprop"), new Vector3(40f, 11f, 30f), 50000f, 600f);
-        AircraftShell<VTOLPhysics>(Prefab("Prefabs/Aircraft/VTOL"), new Vector3(10f, 4f, 15f), 9000f, 1100f);
-        AircraftShell<TiltWingPhysics>(Prefab("Prefabs/Aircraft/TiltWing"), new Vector3(16f, 6f, 18f), 15000f, 500f);
-        AircraftShell<AircraftPhysics>(Prefab("Prefabs/Aircraft/Gunship"), new Vector3(40f, 11f, 30f), 60000f, 550f);
-        VehicleShell(Prefab("Prefabs/Vehicles/Truck4x4"), new Vector3(2f, 2f, 4.5f), 2500f, 130f);
-        VehicleShell(Prefab("Prefabs/Vehicles/Flatbed"), new Vector3(2.5f, 3f, 7f), 8000f, 100f);
-        VehicleShell(Prefab("Prefabs/Vehicles/APC"), new Vector3(2.8f, 2.6f, 6.5f), 14000f, 90f);
-        VehicleShell(Prefab("Prefabs/Vehicles/Truck8x8"), new Vector3(2.9f, 3.4f, 10f), 20000f, 90f);
-        PersonShell(Prefab("Prefabs/Person"));
-        CargoShell(Prefab("Prefabs/Cargo/Package"), new Vector3(1f, 1f, 0.75f), 300f);
+        public string Label, Clip;
+        public Door(string label, string clip) { Label = label; Clip = clip; }
     }
 
-    // An aircraft: body, its physics of type T, the pilot's input, camera pivots (the first one for the menu's view).
-    static GameObject AircraftShell<T>(GameObject go, Vector3 size, float mass, float maxSpeedKmph) where T : AircraftPhysics
+    static readonly Door Pilot = new Door("PILOT DOOR", "PilotDoor"), Side = new Door("SIDE DOOR", "SideDoor"), Ramp = new Door("CARGO RAMP", "CargoRamp");
+
+    static void BuildPrefabs()
+    {
+        TurbopropShell(Prefab("Prefabs/Aircraft/Turboprop"));
+        AircraftShell<VTOLPhysics>(Prefab("Prefabs/Aircraft/VTOL"), new Vector3(10f, 4f, 15f), 9000f, 1100f, 0f,
+                                   new[] { new Door("CANOPY", "Canopy") }, new Material { name = "VTOL" });
+        AircraftShell<TiltWingPhysics>(Prefab("Prefabs/Aircraft/TiltWing"), new Vector3(16f, 6f, 18f), 15000f, 500f, 6f,
+                                       new[] { Pilot, Ramp }, new Material { name = "TiltWing" });
+        AircraftShell<AircraftPhysics>(Prefab("Prefabs/Aircraft/Gunship"), new Vector3(40f, 11f, 30f), 60000f, 550f, 0f,
+                                       new[] { Pilot, Side }, new Material { name = "Gunship" });
+        VehicleShell(Prefab("Prefabs/Vehicles/Truck4x4"), new Vector3(2f, 2f, 4.5f), 2500f, 130f);
+        GameObject flatbed = VehicleShell(Prefab("Prefabs/Vehicles/Flatbed"), new Vector3(2.5f, 3f, 7f), 8000f, 100f);
+        CargoBayOf(flatbed, flatbed.GetComponent<VehiclePhysics>(), null, FlatbedFloorLocal, 5f, 2.4f);
+        VehicleShell(Prefab("Prefabs/Vehicles/APC"), new Vector3(2.8f, 2.6f, 6.5f), 14000f, 90f);
+        VehicleShell(Prefab("Prefabs/Vehicles/Truck8x8"), new Vector3(2.9f, 3.4f, 10f), 20000f, 90f);
+        TrailerShell(Prefab("Prefabs/Vehicles/PlatformTrailer"), new Vector3(2.9f, 1.6f, 12f), 6000f);
+        PersonShell(Prefab("Prefabs/Person"));
+        CargoShell(Prefab("Prefabs/Cargo/Package"), new Vector3(1f, 1f, 0.75f));
+    }
+
+    // liveries: grey (default), desert
+    static GameObject TurbopropShell(GameObject go)
+    {
+        return AircraftShell<AircraftPhysics>(go, new Vector3(40f, 11f, 30f), 50000f, 600f, 12f, new[] { Pilot, Side, Ramp, new Door("CARGO FLAT", "CargoFlat") },
+                                              new Material { name = "Grey" }, new Material { name = "Desert", color = new Color(0.8f, 0.7f, 0.5f, 1f) });
+    }
+
+    // An aircraft: body, its physics of type T, the pilot's input and the autopilot, camera pivots (the first one for
+    // the menu's view), its doors (an Interior opening its inner objects), a cargo bay when bayLength > 0 (its floor
+    // at PivotCargoLocal, its items in the dark), its materials (the first one the default livery).
+    static GameObject AircraftShell<T>(GameObject go, Vector3 size, float mass, float maxSpeedKmph, float bayLength,
+                                       Door[] doors, params Material[] liveries) where T : AircraftPhysics
     {
         go.layer = Useful.AircraftLayer;
         go.Add<Rigidbody>(r => r.mass = mass);
         T physics = go.Add<T>(p => { p.SizeAircraft = size; p.MaxSpeedKmph = maxSpeedKmph; });
         go.Add<AircraftUserInput>();
+        go.Add<AircraftAIInput>();
         go.Add<BoxCollider>(c => c.size = size);
+        MatIllum(go, bayLength > 0f ? 1 : 0, liveries);
+
+        Animation anim = go.Add<Animation>();
+        Interior.DoorOperation[] doorOps = new Interior.DoorOperation[doors.Length];
+        for (int i = 0; i < doors.Length; i++)
+        {
+            anim.AddClip(new AnimationClip { name = doors[i].Clip, length = 2f }, doors[i].Clip);
+            doorOps[i] = new Interior.DoorOperation { TextLabel = doors[i].Label, AnimClipName = doors[i].Clip, Door = Obj(doors[i].Clip, go).transform,
+                                                      IdxTwinOperation = -1, IdxReparenting = -1, SpeedLimit = 250f, AddedDrag = 0.02f };
+        }
+        GameObject inside = Obj("Inside", go);
+        inside.SetActive(false);
+        Interior interior = go.Add<Interior>(n =>
+        {
+            n.InnerObjects = new[] { inside };
+            n.InteriorLights = new[] { Obj("Light", inside).Add<Light>() };
+            n.DoorsOperations = doorOps;
+        });
+        if (bayLength > 0f)
+            CargoBayOf(go, physics, interior, CargoFloorLocal, bayLength, 3f);
+
         CamPivots(go, physics,
             Pivot(go, "CamForward", CamPivot.Flavour.Forward_Floating, CamPivot.Category.Floating, new Vector3(-0.45f, 0.15f, 0.75f) * size.x, new Vector3(10f, 149f, 0f), 50f),
             Pivot(go, "CamRearward", CamPivot.Flavour.Rearward_Floating, CamPivot.Category.Floating, new Vector3(0f, 0.2f, -1f) * size.x, new Vector3(10f, 0f, 0f), 60f));
+        go.GetComponent<CamViews>().Interior = interior;
         return go;
     }
 
+    // the cargo floors from the pivots: VehiclePrepPrms.PivotCargoLocal
+    static readonly Vector3 CargoFloorLocal = new Vector3(0f, -1f, 0f), FlatbedFloorLocal = new Vector3(0f, 1.2f, -1f);
+
+    // a cargo bay whose floor (its pivot) is at floorLocal, centred on it, opening at the back
+    static CargoBay CargoBayOf(GameObject go, PhysSystem physics, Interior interior, Vector3 floorLocal, float length, float width)
+    {
+        Transform pivot = Obj("CargoPivot", go, floorLocal).transform;
+        return go.Add<CargoBay>(b =>
+        {
+            b.Pivot = pivot;
+            b.DistFront = b.DistBack = length * 0.5f;
+            b.Width = width;
+            b.LengthRamp = 3f;
+            b.LengthFlat = 2f;
+            b.Entry = CargoBay.Entrance.Back;
+            b.PhysSystem = physics;
+            b.Interior = interior;
+        });
+    }
+
+    // the body's renderer, its material occluded at a level, given to what it transports too
+    static MatIllumOcc MatIllum(GameObject go, int levelOnChildren, params Material[] liveries)
+    {
+        MeshRenderer hull = Obj("Hull", go).Add<MeshRenderer>(r => r.sharedMaterial = liveries[0]);
+        return go.Add<MatIllumOcc>(m => { m.Renderers = new Renderer[] { hull }; m.Liveries = liveries; m.LevelOcclusionOnChildren = levelOnChildren; });
+    }
+
+    // A vehicle, its pivot on the ground: body, physics, the driver's input, camera rabbit, cargo item (carried in a bay).
     static GameObject VehicleShell(GameObject go, Vector3 size, float mass, float maxSpeed)
     {
         go.layer = Useful.VehiclesLayer;
         go.Add<Rigidbody>(r => r.mass = mass);
-        VehiclePhysics physics = go.Add<VehiclePhysics>(p => { p.SizeVehicle = size; p.MaxSpeed = maxSpeed; });
-        go.Add<VehicleUserInput>();
-        go.Add<BoxCollider>(c => c.size = size);
+        Transform centerOfMass = Obj("CenterOfMass", go, new Vector3(0f, size.y * 0.4f, 0f)).transform;
+        VehiclePhysics physics = go.Add<VehiclePhysics>(p =>
+        {
+            p.SizeVehicle = size;
+            p.MaxSpeed = maxSpeed;
+            p.CenterOfMass = centerOfMass;
+            p.InertiaTensor = new Vector3(size.y * size.y + size.z * size.z, size.x * size.x + size.z * size.z, size.x * size.x + size.y * size.y) / 12f;
+        });
+        go.Add<VehicleUserInput>(u => u.CamRabbit = Obj("CamRabbit", go, new Vector3(0f, 2f, -6f)).transform);
+        go.Add<CargoItemVehicle>(c => { c.Vehicle = physics; c.HalfLength = size.z * 0.5f; c.HalfWidth = size.x * 0.5f; });
+        go.Add<BoxCollider>(c => { c.size = size; c.center = new Vector3(0f, size.y * 0.5f, 0f); });
+        MatIllum(go, 0, new Material { name = go.name });
         CamPivots(go, physics, Pivot(go, "CamRearward", CamPivot.Flavour.Rearward_Floating, CamPivot.Category.Floating, new Vector3(0f, 2f, -3f) * size.y, new Vector3(15f, 0f, 0f), 60f));
         return go;
     }
 
+    // The platform trailer, its pivot on the ground: body, physics, the coupling pivot at its front, legs, bulbs.
+    static GameObject TrailerShell(GameObject go, Vector3 size, float mass)
+    {
+        go.layer = Useful.VehiclesLayer;
+        go.Add<Rigidbody>(r => r.mass = mass);
+        BoxCollider box = go.Add<BoxCollider>(c => { c.size = size; c.center = new Vector3(0f, size.y * 0.5f, 0f); });
+        go.Add<TrailerPhysics>(t =>
+        {
+            t.SizeTrailer = size;
+            t.PivotCoupling = Obj("PivotCoupling", go, new Vector3(0f, size.y, size.z * 0.5f)).transform;
+            t.SupportColliders = new Collider[] { box };
+            t.CenterOfMass = Obj("CenterOfMass", go, new Vector3(0f, size.y * 0.5f, 0f)).transform;
+            t.InertiaTensor = new Vector3(size.y * size.y + size.z * size.z, size.x * size.x + size.z * size.z, size.x * size.x + size.y * size.y) / 12f;
+            t.Legs = Obj("Legs", go, new Vector3(0f, 0f, size.z * 0.4f)).transform;
+            t.BulbsParticles = Obj("Bulbs", go).Add<ParticleSystem>();
+        });
+        return go;
+    }
+
+    // The person, its pivot at its feet.
     static GameObject PersonShell(GameObject go)
     {
         go.layer = Useful.PersonsLayer;
         go.Add<Rigidbody>(r => r.mass = 80f);
         PersonPhysics physics = go.Add<PersonPhysics>();
         go.Add<PersonUserInput>();
-        go.Add<CapsuleCollider>(c => { c.radius = PersonPhysics.HumanRadius; c.height = PersonPhysics.HumanDimens.y; });
+        go.Add<CapsuleCollider>(c => { c.radius = PersonPhysics.HumanRadius; c.height = PersonPhysics.HumanDimens.y; c.center = new Vector3(0f, PersonPhysics.HumanDimens.y * 0.5f - PersonPhysics.HumanRadius, 0f); });
         CamPivots(go, physics, Pivot(go, "CamPerson", CamPivot.Flavour.Person_Attached, CamPivot.Category.Attached, new Vector3(0f, 1.7f, -3f), new Vector3(10f, 0f, 0f), 60f));
         return go;
     }
 
-    static GameObject CargoShell(GameObject go, Vector3 size, float mass)
+    // A package: carried in a cargo bay as its child, a body of its own only when it leaves (CargoItem).
+    static GameObject CargoShell(GameObject go, Vector3 size)
     {
-        go.Add<Rigidbody>(r => r.mass = mass);
         go.Add<CargoItem>(c => { c.HalfLength = size.z * 0.5f; c.HalfWidth = size.x * 0.5f; });
-        go.Add<BoxCollider>(c => c.size = size);
+        go.Add<BoxCollider>(c => { c.size = size; c.center = new Vector3(0f, size.y * 0.5f, 0f); });
+        MatIllum(go, 0, new Material { name = "Package" });
         return go;
     }
 

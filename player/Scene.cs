@@ -53,12 +53,14 @@ public static partial class Scene
         return c;
     }
 
-    // The object at the path a/b/c, from a root.
+    // The object at the path a/b/c, from a root of the scene, else from an active root the game made (e.g. a mission's).
     public static GameObject Find(string path)
     {
         string[] names = path.Split(new[] { '/' }, 2);
         GameObject root = Roots.Find(r => r != null && r.name == names[0]);
-        if (root == null || names.Length == 1)
+        if (root == null)
+            return GameObject.Find(path);
+        if (names.Length == 1)
             return root;
         Transform t = root.transform.Find(names[1]);
         return t != null ? t.gameObject : null;
@@ -68,7 +70,7 @@ public static partial class Scene
     {
         Camera mainCamera = BuildCameraAndManagers();
         BuildWorld(mainCamera);
-        MissionsManager missionsMng = BuildMissions(new Vector3(-300f, 14.6f, 300f));     // the menu aircraft at North's first stand
+        MissionsManager missionsMng = BuildMissions(new Vector3(-300f, 14.6f, 420f));     // the menu aircraft behind North's stands
         BuildMenus(missionsMng);
         BuildPrefabs();
     }

@@ -1,5 +1,5 @@
-// The UI: UIManager, the main menu (PanelMenus) with its free-flight menu and all its widgets, the message box,
-// the fade, and the game panel as far as the start needs it.
+// The UI: UIManager, the main menu (PanelMenus) with its free-flight menu and all its widgets (FLY), the message box,
+// the fade; the game panel and the in-game menu (SceneGame.cs).
 using UnityEngine;
 using T = FFParamType;
 using FF = MenuFreeFlight;
@@ -14,6 +14,7 @@ public static partial class Scene
         GameObject tabs = Obj("Tabs", menus);
         UICheckbox tab = Obj("FreeFlight", tabs).Add<UICheckbox>(c => { c.startsChecked = false; c.eventReceiver = ui; c.functionName = "OnMenuCheckbox"; });
         MenuFreeFlight freeFlight = FreeFlightMenu(Obj("FreeFlight", menus), tab);
+        Button(freeFlight.gameObject, "Fly", "FLY", ui, "OnFly");
         PanelMenus mainMenu = menus.Add<PanelMenus>(p => { p.Root = root; p.ItemsLeftAnchor = new[] { tabs.transform }; });
         menus.SetActive(false);
 
@@ -23,15 +24,10 @@ public static partial class Scene
         Button(msg, "Close", "CLOSE", ui, "OnCloseMessage");
         UISprite fade = Obj("Fade", ui).Add<UISprite>(s => s.color = new Color(0f, 0f, 0f, 0f));
 
-        GameObject game = Obj("Game", ui);
-        PanelMainGame gamePanel = game.Add<PanelMainGame>(p =>
-        {
-            p.OwnUIPanel = game.Add<UIPanel>();
-            p.WarnDisplay = Obj("Warnings", game).Add<WarningsDisplay>();
-            p.MarkDisplay = Obj("Markers", game).Add<MarkersDisplay>();
-            p.MsgDisplay = Obj("Messages", game).Add<MessageDisplay>();
-        });
-        game.SetActive(false);
+        PanelMainGame gamePanel = GamePanel(ui);
+        GameObject inGameMenu = Obj("InGameMenu", ui);
+        Button(inGameMenu, "Resume", "RESUME", ui, "OnResume");
+        Button(inGameMenu, "Leave", "LEAVE", ui, "OnLeave");
 
         ui.Add<UIManager>(m =>
         {
@@ -39,6 +35,7 @@ public static partial class Scene
             m.MainMenu = mainMenu;
             m.FreeFlightMenu = freeFlight;
             m.GamePanel = gamePanel;
+            m.InGameMenu = inGameMenu;
             m.MessageBox = msg;
             m.MessageLabel = msgLabel;
             m.MessageConfirm = confirm;

@@ -27,7 +27,7 @@ public static partial class Scene
         });
 
         // the menu mission's aircraft: the only controllable in the scene, for display
-        GameObject menuAircraft = AircraftShell<AircraftPhysics>(Obj("MenuAircraft", null, menuAircraftPos), new Vector3(40f, 11f, 30f), 50000f, 600f);
+        GameObject menuAircraft = TurbopropShell(Obj("MenuAircraft", null, menuAircraftPos));
         menuAircraft.GetComponent<Rigidbody>().isKinematic = true;
 
         return Obj("MissionsManager").Add<MissionsManager>(mm =>
@@ -43,16 +43,17 @@ public static partial class Scene
                 PrefabData("APC", "Prefabs/Vehicles/", MissionsManager.PrefabType.Vehicle),
                 PrefabData("Truck8x8", "Prefabs/Vehicles/", MissionsManager.PrefabType.Vehicle),
                 PrefabData("Person", "Prefabs/", MissionsManager.PrefabType.Person),
-                PrefabData("Package", "Prefabs/Cargo/", MissionsManager.PrefabType.CargoItem) };
+                PrefabData("Package", "Prefabs/Cargo/", MissionsManager.PrefabType.CargoItem),
+                PrefabData("PlatformTrailer", "Prefabs/Vehicles/", MissionsManager.PrefabType.Trailer) };
             mm.VehiclesPrep = new[] {
-                Prep("Turboprop", 30f, 12f, -6f, 6f, "250; 0.8", 2.6f, 2, "Grey", "Desert"),
-                Prep("VTOL", 18f, 0f, 0f, 0f, "200; 0.7", 2.2f, 0),
-                Prep("TiltWing", 20f, 6f, -3f, 3f, "220; 0.8", 2.4f, 1),
-                Prep("Gunship", 30f, 0f, 0f, 0f, "280; 0.8", 2.6f, 0),
-                Prep("Truck4x4", 4.5f, 0f, 0f, 0f, "", 0.9f, 0),
-                Prep("Flatbed", 7f, 5f, -2.5f, 2.5f, "", 1.1f, 0),
-                Prep("APC", 6.5f, 0f, 0f, 0f, "", 1.2f, 0),
-                Prep("Truck8x8", 10f, 0f, 0f, 0f, "", 1.4f, 0) };
+                Prep("Turboprop", 30f, 12f, -6f, 6f, "250; 0.8", 2.6f, 2, CargoFloorLocal, "Grey", "Desert"),
+                Prep("VTOL", 18f, 0f, 0f, 0f, "200; 0.7", 2.2f, 0, Vector3.zero),
+                Prep("TiltWing", 20f, 6f, -3f, 3f, "220; 0.8", 2.4f, 1, CargoFloorLocal),
+                Prep("Gunship", 30f, 0f, 0f, 0f, "280; 0.8", 2.6f, 0, Vector3.zero),
+                Prep("Truck4x4", 4.5f, 0f, 0f, 0f, "", 0f, 0, Vector3.zero),
+                Prep("Flatbed", 7f, 5f, -2.5f, 2.5f, "", 0f, 0, FlatbedFloorLocal),
+                Prep("APC", 6.5f, 0f, 0f, 0f, "", 0f, 0, Vector3.zero),
+                Prep("Truck8x8", 10f, 0f, 0f, 0f, "", 0f, 0, Vector3.zero) };
             mm.Unlocks = new[] {
                 Unlock("Gunship", 40), Unlock("APC", 25), Unlock("AirportSouth", 30), Unlock("NightStorm", 15), Unlock("InPerson", 10) };
             mm.InPersonUnlockId = "InPerson";
@@ -73,11 +74,11 @@ public static partial class Scene
     }
 
     static MissionsManager.VehiclePrepPrms Prep(string name, float length, float cargoSpace, float cargoMin, float cargoMax,
-                                                string setInMotion, float pivotAboveGnd, int otherDoor, params string[] liveries)
+                                                string setInMotion, float pivotAboveGnd, int otherDoor, Vector3 cargoLocal, params string[] liveries)
     {
         return new MissionsManager.VehiclePrepPrms {
             PrefabName = name, Length = length, CargoSpace = cargoSpace, CargoMinLongitude = cargoMin, CargoMaxLongitude = cargoMax,
-            Liveries = liveries, PivotPersonLocal = new Vector3(-3f, -pivotAboveGnd, length * 0.25f), PivotCargoLocal = Vector3.zero,
+            Liveries = liveries, PivotPersonLocal = new Vector3(-3f, PersonPhysics.HumanRadius - pivotAboveGnd, length * 0.25f), PivotCargoLocal = cargoLocal,
             SetInMotionParams = setInMotion, PivotAboveGnd = pivotAboveGnd, OtherDoorOpenInitially = otherDoor,
             CockpitScreensPresets = new Cockpit.ScreensPreset[0] };
     }

@@ -1,5 +1,6 @@
-// The scene's world and managers: the main camera, the managers with their data (weather presets, sounds),
-// the world root with the islands and their two airports (runways with main and back paths, approaches, stands).
+// The scene's world and managers: the main camera, the managers with their data (times of day and the sun, weather
+// presets, sounds), the world root with the sea and the islands and their two airports (runways with main and back
+// paths, approaches, stands).
 using UnityEngine;
 
 public static partial class Scene
@@ -12,11 +13,20 @@ public static partial class Scene
         camObj.Add<FollowCams>(f => f.NearCamera = near);
 
         GameObject managers = Obj("Managers");
-        managers.Add<TimeWeatherManager>(t => t.WeatherPresets = new[] {
-            Weather(1, 0.0004f, 0f, new Vector3(0f, 0f, 2f)),       // calm, from the north
-            Weather(2, 0.0008f, 0f, new Vector3(6f, 0f, 6f)),       // windy, from the north-east
-            Weather(3, 0.002f, 0.5f, new Vector3(-7f, 0f, -4f)),    // storm
-            Weather(100, 0f, 0f, Vector3.forward) });               // MissionsManager.FreeFlightWeatherPresetId
+        Light sun = Obj("Sun", managers).Add<Light>();
+        managers.Add<TimeWeatherManager>(t =>
+        {
+            t.Sun = sun;
+            t.TimeOfDayPresets = new[] {
+                TimeOfDay(1, 0.8f, new Vector3(20f, 100f, 0f)),     // morning
+                TimeOfDay(2, 1f, new Vector3(45f, 230f, 0f)),       // afternoon
+                TimeOfDay(3, 0.1f, new Vector3(-30f, 0f, 0f)) };    // night
+            t.WeatherPresets = new[] {
+                Weather(1, 0.0004f, 0f, new Vector3(0f, 0f, 2f)),       // calm, from the north
+                Weather(2, 0.0008f, 0f, new Vector3(6f, 0f, 6f)),       // windy, from the north-east
+                Weather(3, 0.002f, 0.5f, new Vector3(-7f, 0f, -4f)),    // storm
+                Weather(100, 0f, 0f, Vector3.forward) };                // MissionsManager.FreeFlightWeatherPresetId
+        });
         managers.Add<CommonSFXManager>(s =>
         {
             s.SoundEffects = new[] { new CommonSFXManager.SFX { Clip = AudioClip.Create(Useful.ClickButtonSFX, 4410, 1, 44100, false), Volume = 0.6f } };
@@ -25,6 +35,11 @@ public static partial class Scene
         managers.Add<MatManager>();
         managers.Add<AmmoTargetsManager>();
         return cam;
+    }
+
+    static TimeWeatherManager.TimeOfDayPreset TimeOfDay(int id, float light, Vector3 sunEulers)
+    {
+        return new TimeWeatherManager.TimeOfDayPreset { UniqueId = id, LightIntensity = light, SunEulers = sunEulers };
     }
 
     static TimeWeatherManager.WeatherPreset Weather(int id, float fog, float lightning, Vector3 wind)
@@ -36,6 +51,9 @@ public static partial class Scene
     static void BuildWorld(Camera mainCamera)
     {
         GameObject world = Obj("World");
+        GameObject sea = Obj("Sea", world);
+        sea.layer = Useful.WaterLayer;
+        sea.Add<BoxCollider>(c => { c.isTrigger = true; c.size = new Vector3(100000f, 1f, 100000f); c.center = Vector3.down * 0.5f; });
         GameObject islands = Obj("Islands", world);
 
         GameObject north = Obj("North", islands, new Vector3(0f, 12f, 0f));
@@ -52,14 +70,14 @@ public static partial class Scene
         southAirport.LocVehiclesStandsXZRotY = new Vector3(160f, 120f, -90f);
 
         GameObject northGround = north.transform.Find("Ground").gameObject;
-        islands.Add<IslandGrid>(g =>
+        IslandGrid grid = islands.Add<IslandGrid>(g =>
         {
             g.MainCamera = mainCamera;
             g.NameBaseTerrainMaterial = "Terrain";
             g.TerrainObjects = new[] { northGround };
             g.GridObjects = new[] { GridObj("North; 12000", northGround), GridObj("South; 12000", south.transform.Find("Ground").gameObject) };
         });
-        world.Add<WorldContainer>(w => w.Airports = new[] { northAirport, southAirport });
+        world.Add<WorldContainer>(w => { w.Airports = new[] { northAirport, southAirport }; w.Islands = grid; w.Sea = sea.transform; });
     }
 
     static IslandGrid.GridObject GridObj(string prms, GameObject lod)

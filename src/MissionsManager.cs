@@ -12,7 +12,8 @@ public class MissionsManager : MonoBehaviour
         Path,
         Mod,
         Person,
-        Exisitng    // re-use an existing object (e.g. a checkpoint)
+        Exisitng,   // re-use an existing object (e.g. a checkpoint)
+        Trailer
     }
 
     public enum UnlockState     // numbered as ActionUnlock: compared as int with it
@@ -82,6 +83,10 @@ public class MissionsManager : MonoBehaviour
     public GameObject TempMissionObject { get; set; }   // parent of all spawned mission objects
     public float Param01Mission { get; set; }           // EmergencyLanding: distance of the landing
     public float Param02Mission { get; set; }           // Follow: ratio of time spent following
+    public float TimerMission { get; private set; }     // seconds played (not paused) of the mission in progress
+    public int NumCheckpointsReached { get; private set; }
+
+    private float timeStatusUpdated;
 
 
     public const int CostKey = 0x5A3C;                     // UnlockAcquisition.Cost = wings ^ CostKey
@@ -169,9 +174,28 @@ public class MissionsManager : MonoBehaviour
 
 
     // ------------------------------------------- MISSION FLOW -------------------------------------------
+    // the mission in progress (Useful.UseCrtMission), its objects spawned
+    public void StartMission(Mission mission)
+    {
+        Useful.UseCrtMission = mission;
+        TimerMission = 0f;
+        timeStatusUpdated = Time.time;
+        NumCheckpointsReached = 0;
+        mission.PrepareBeforeMission();
+    }
+
+    // the mission in progress ends: its objects go
+    public void StopMission()
+    {
+        Useful.UseCrtMission.CleanupAfterMission();
+        Useful.UseCrtMission = null;
+    }
+
+    // the route moved on (at the start, from none)
     public void OnCheckpoint(Checkpoint prevCheckpoint, ArrayR<Checkpoint> crtCheckpoints, bool nextInRoute, bool reached)
     {
-        throw new NotImplementedException();
+        if (prevCheckpoint != null && reached)
+            NumCheckpointsReached++;
     }
 
     public void OnMissionOver(bool success, string cause, bool skipped, bool quit)
@@ -179,11 +203,15 @@ public class MissionsManager : MonoBehaviour
         throw new NotImplementedException();
     }
 
-    // each frame, from the active mission
+    // each frame, from the active missions (the menu's too): the mission's time runs while it is played, not paused
     public void UpdateMissionStatus()
     {
-        if (Useful.UseCrtMission == null)
+        Mission mission = Useful.UseCrtMission;
+        if (mission == null)
             return;     // in the menu: no mission in progress
-        throw new NotImplementedException();
+        float dt = Time.time - timeStatusUpdated;
+        timeStatusUpdated = Time.time;
+        if (mission.CrtControllable != null && mission.CrtControllable.State != ControlStatus.Paused)
+            TimerMission += dt;
     }
 }

@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 
 /// <summary>
-/// The scene's start: missions, game panel and menus; messages and fades.
+/// The scene's start: missions, game panel and menus; a mission started (FLY), paused, resumed, left; messages and fades.
 /// </summary>
 public class UIManager : MonoBehaviour
 {
@@ -12,6 +12,7 @@ public class UIManager : MonoBehaviour
     public PanelMenus MainMenu;
     public MenuFreeFlight FreeFlightMenu;
     public PanelGame GamePanel;
+    public GameObject InGameMenu;           // while paused: resume, leave
 
     [Space(5)]
     public GameObject MessageBox;
@@ -39,6 +40,7 @@ public class UIManager : MonoBehaviour
         FreeFlightMenu.OneTimeInit(this);
 
         MessageBox.SetActive(false);
+        InGameMenu.SetActive(false);
         MainMenu.SetActive(true);
     }
 
@@ -67,6 +69,47 @@ public class UIManager : MonoBehaviour
         foreach (MenuBaseMain menu in MainMenu.GetComponentsInChildren<MenuBaseMain>(true))
             if (menu.GetMenuCheckbox() == UICheckbox.current)
                 menu.SetActive(isChecked);
+    }
+
+    // FLY: the free-flight mission as the menu has it; the game panel linked to it from the menu's state, then played
+    void OnFly()
+    {
+        Mission freeFlight = MissionsMng.FindMission(Mission.UniqueIdFreeFlight, true);
+        FreeFlightMenu.PrepareFreeFlightMission(freeFlight);
+        MissionsMng.StartMission(freeFlight);
+
+        MainMenu.SetActive(false);
+        GamePanel.SetActive(true);
+        GamePanel.LinkToMission(freeFlight);
+        GamePanel.EnableDisableGameplay(false, true);
+        GamePanel.EnableDisableGameplay(true);
+        Useful.PlayClickButtonSound();
+    }
+
+    void OnPause()
+    {
+        GamePanel.EnableDisableGameplay(false, true);
+        InGameMenu.SetActive(true);
+        Useful.PlayClickButtonSound();
+    }
+
+    void OnResume()
+    {
+        InGameMenu.SetActive(false);
+        GamePanel.EnableDisableGameplay(true);
+        Useful.PlayClickButtonSound();
+    }
+
+    // the mission ends; the main menu with the menu's aircraft in view
+    void OnLeave()
+    {
+        InGameMenu.SetActive(false);
+        MissionsMng.StopMission();
+        GamePanel.LinkToMission(null);
+        GamePanel.LinkToMission(MissionsMng.FindMission(Mission.UniqueIdMenuMission, true));
+        GamePanel.SetActive(false);
+        MainMenu.SetActive(true);
+        Useful.PlayClickButtonSound();
     }
 
     public void ShowMessageUnlock(string category, string itemName, int numUnlockPnts)

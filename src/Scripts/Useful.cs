@@ -145,19 +145,21 @@ public static class Useful
         get { return UseWorldContainer.Origin.y; }
     }
 
+    public const float FlickerRate = 2f;    // flashes a second
+
     public static bool FlickerOn
     {
-        get { throw new NotImplementedException(); }
+        get { return Mathf.Repeat(Time.time * FlickerRate, 1f) < 0.5f; }
     }
 
-    public static float FlickerAnim
+    public static float FlickerAnim     // 0..1..0, twice as fast
     {
-        get { throw new NotImplementedException(); }
+        get { return Mathf.Abs(Mathf.Repeat(Time.time * FlickerRate * 2f, 2f) - 1f); }
     }
 
-    public static float RealDT
+    public static float RealDT          // the frame's time (no time scale is used)
     {
-        get { throw new NotImplementedException(); }
+        get { return Time.deltaTime; }
     }
 
 #endregion
@@ -324,9 +326,10 @@ public static class Useful
         UseGamePanel.WarnDisplay.OnDisplayWarning(type);
     }
 
+    // the free-flight menu's custom item in use (for that controllable: its instance is named as its prefab)
     public static bool UseCustomItem(FFParamType item, GameObject controllable = null)
     {
-        throw new NotImplementedException();
+        return UseUIManager.FreeFlightMenu.IsCustomItemInUse(item, controllable != null ? controllable.name : null);
     }
 
 #endregion

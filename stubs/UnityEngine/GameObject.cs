@@ -141,6 +141,20 @@ namespace UnityEngine
             SendMessage(methodName, null, options);
         }
 
+        // The active object at the path a/b/c from a root of the scene (the first one), or null.
+        public static GameObject Find(string name)
+        {
+            string[] names = name.Split(new[] { '/' }, 2);
+            foreach (Component c in live)
+                if (c is Transform && c.transform.parent == null && c.name == names[0] && c.gameObject.activeInHierarchy)
+                {
+                    Transform t = names.Length == 1 ? c.transform : c.transform.Find(names[1]);
+                    if (t != null && t.gameObject.activeInHierarchy)
+                        return t.gameObject;
+                }
+            return null;
+        }
+
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
             GameObject go = new GameObject(type.ToString());

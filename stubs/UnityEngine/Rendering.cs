@@ -1,4 +1,4 @@
-// Stand-in for Unity's rendering types (Camera, Light, Renderer, Material, textures, Mesh, ParticleSystem, Gizmos): they hold their values, nothing is drawn.
+// Stand-in for Unity's rendering types (Camera, Light, Renderer, Material, textures, Mesh, ParticleSystem, Gizmos, RenderSettings): they hold their values, nothing is drawn.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -47,6 +47,18 @@ namespace UnityEngine
     public class Material : Object
     {
         public Texture mainTexture;
+        public Color color = Color.white;
+
+        public Material()
+        {
+        }
+
+        public Material(Material source)
+        {
+            name = source.name;
+            mainTexture = source.mainTexture;
+            color = source.color;
+        }
     }
 
     public class Texture : Object
@@ -103,6 +115,12 @@ namespace UnityEngine
             particles = new List<Particle>(buffer);
             particles.RemoveRange(size, buffer.Length - size);
         }
+    }
+
+    public static class RenderSettings
+    {
+        public static bool fog;
+        public static float fogDensity;
     }
 
     public static class Gizmos

@@ -18,15 +18,17 @@ public class FollowCams : MonoBehaviour {
     readonly List<Useful.EventReceivers>[] eventReceivers = { new List<Useful.EventReceivers>() };  // per Event
     readonly List<Action> fixedUpdateCallbacks = new List<Action>();
     readonly List<Transform> reposObjects = new List<Transform>();
+    int numSceneReposObjects;           // the first ones, added outside a mission (the menu's aircraft): kept
     CamViews crtViews;
     Camera mainCamera;
+    float outsideFOV;                   // > 0: replaces the pivots' field of view
 
     // Accessor
     public CamPivot CrtCamPivot { get; private set; }
-    public CamPivot.Category CrtCamGategory { get { throw new NotImplementedException(); } }
-    public string CrtCamString { get { throw new NotImplementedException(); } }
+    public CamPivot.Category CrtCamGategory { get { return CrtCamPivot != null ? CrtCamPivot.Categ : CamPivot.Category.Undefined; } }
+    public string CrtCamString { get { return CrtCamPivot != null ? CrtCamPivot.Flavo.ToString().Replace('_', ' ').ToUpper() : string.Empty; } }
     public bool IsCrtPivotPerson { get { throw new NotImplementedException(); } }
-    public bool IsCrtPivotSpecial { get { throw new NotImplementedException(); } }
+    public bool IsCrtPivotSpecial { get { return CrtCamGategory >= CamPivot.Category.Special; } }
     public bool AutoRotateAroundTarget { get; set; }
     public float ReducedDistFactor { get; set; }
     public float ReducedHeightFactor { get; set; }
@@ -45,7 +47,7 @@ public class FollowCams : MonoBehaviour {
             return;
         transform.position = CrtCamPivot.GetPositionWithDistHeight();
         transform.rotation = CrtCamPivot.Rotation;
-        mainCamera.fieldOfView = CrtCamPivot.FieldOfView;
+        mainCamera.fieldOfView = outsideFOV > 0f ? outsideFOV : CrtCamPivot.FieldOfView;
     }
 
     void FixedUpdate()
@@ -74,10 +76,17 @@ public class FollowCams : MonoBehaviour {
     public void AddReposObject (Transform obj)
     {
         reposObjects.Add(obj);
+        if (Useful.UseCrtMission == null)
+            numSceneReposObjects = reposObjects.Count;
     }
+    // the mission's ones
     public void ClearAndDestroyReposObjects ()
     {
-        throw new NotImplementedException();
+        for (int crtIdx = reposObjects.Count - 1; crtIdx >= numSceneReposObjects; crtIdx--) {
+            if (reposObjects[crtIdx] != null)
+                DestroyImmediate(reposObjects[crtIdx].gameObject);
+        }
+        reposObjects.RemoveRange(numSceneReposObjects, reposObjects.Count - numSceneReposObjects);
     }
 
     // the pivots of views (null: none), from the pivot of that flavour, else the first of that category, else the first
@@ -87,19 +96,18 @@ public class FollowCams : MonoBehaviour {
             crtViews.UnloadCamViews(this);
         crtViews = views;
         CrtCamPivot = null;
-        if (views == null)
-            return;
-        CamPivot pivot = views.FindCamPivotByFlavour(flavour);
-        if (pivot == null && categ != CamPivot.Category.Undefined)
-            pivot = Array.Find(views.Pivots, p => p.Categ == categ);
-        if (pivot == null)
-            pivot = views.Pivots[0];
-        views.PrepareSwitchToNewCamPivot(pivot, null, this);
-        CrtCamPivot = pivot;
+        if (views != null)
+            SelectCamPivot(flavour, false, categ);
     }
     public void SelectCamPivot (CamPivot.Flavour flavour, bool inMainMenu = false, CamPivot.Category categ = CamPivot.Category.Undefined)
     {
-        throw new NotImplementedException();
+        CamPivot pivot = crtViews.FindCamPivotByFlavour(flavour);
+        if (pivot == null && categ != CamPivot.Category.Undefined)
+            pivot = Array.Find(crtViews.Pivots, p => p.Categ == categ);
+        if (pivot == null)
+            pivot = crtViews.Pivots[0];
+        crtViews.PrepareSwitchToNewCamPivot(pivot, CrtCamPivot, this);
+        CrtCamPivot = pivot;
     }
     public CamPivot.Flavour SelectNextCamPivot (bool previous)
     {
@@ -115,11 +123,11 @@ public class FollowCams : MonoBehaviour {
     }
     public void ResetOutsideFOVParam ()
     {
-        throw new NotImplementedException();
+        outsideFOV = 0f;
     }
     public void SetCamerasFOV (float fov)
     {
-        throw new NotImplementedException();
+        outsideFOV = fov;
     }
     public void SetClipPlanes (int mode)
     {

@@ -18,6 +18,9 @@ public abstract class PhysSystem : ExplicitInitBehaviour
 
     protected Rigidbody ownRigid;
 
+    private bool ownRigidParamsKept;
+    private Vector3 ownCenterOfMass, ownInertiaTensor;
+
 
     public abstract PhysTypeSystem TypeSystem { get; }
 
@@ -100,9 +103,19 @@ public abstract class PhysSystem : ExplicitInitBehaviour
     }
 
 
+    /// <summary>
+    /// The body's own centre of mass and inertia again, as they were first (colliders added or removed, e.g. cargo, change them).
+    /// </summary>
     public virtual void ResetRigidbodyParams()
     {
-        throw new NotImplementedException();
+        if (!ownRigidParamsKept)
+        {
+            ownCenterOfMass = ownRigid.centerOfMass;
+            ownInertiaTensor = ownRigid.inertiaTensor;
+            ownRigidParamsKept = true;
+        }
+        ownRigid.centerOfMass = ownCenterOfMass;
+        ownRigid.inertiaTensor = ownInertiaTensor;
     }
 
     public void SendWarningEventMessage(WarningsDisplay.WarnType warn)

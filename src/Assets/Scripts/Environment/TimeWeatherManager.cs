@@ -43,22 +43,40 @@ public class TimeWeatherManager : MonoBehaviour
         }
     }
 
-    public WeatherPreset[] WeatherPresets;
+    [Serializable]
+    public class TimeOfDayPreset
+    {
+        public int UniqueId;
+        public float LightIntensity;    // of the sun: 0 night .. 1 day
+        public Vector3 SunEulers;
+    }
 
+    public WeatherPreset[] WeatherPresets;
+    public TimeOfDayPreset[] TimeOfDayPresets;
+    public Light Sun;
+    public float LowLightingBelow = 0.35f;      // perceived light under which lights are needed
+    public float WeatherChangeTime = 20f;       // seconds for a weather not applied immediately
+
+    private Vector3 windForce;
+    private float weatherChangeLeft;
+
+
+    public TimeOfDayPreset CrtTimeOfDay { get; private set; }
+    public WeatherPreset CrtWeather { get; private set; }
 
     public bool LowLighting
     {
-        get { throw new NotImplementedException(); }
+        get { return PerceivedLightIntens < LowLightingBelow; }
     }
 
     public float PerceivedLightIntens   // 0 night .. 1 day
     {
-        get { throw new NotImplementedException(); }
+        get { return Sun.intensity; }
     }
 
     public Vector3 WindForceVector
     {
-        get { throw new NotImplementedException(); }
+        get { return windForce; }
     }
 
 
@@ -74,11 +92,32 @@ public class TimeWeatherManager : MonoBehaviour
 
     public void ApplyTimeOfDayPreset(int presetId)
     {
-        throw new NotImplementedException();
+        CrtTimeOfDay = Array.Find(TimeOfDayPresets, p => p.UniqueId == presetId);
+        Sun.intensity = CrtTimeOfDay.LightIntensity;
+        Sun.transform.rotation = Quaternion.Euler(CrtTimeOfDay.SunEulers);
     }
 
+    // its fog and wind, at once or over WeatherChangeTime
     public void ApplyWeatherPreset(int presetId, bool immediate)
     {
-        throw new NotImplementedException();
+        CrtWeather = GetWeatherPreset(presetId);
+        weatherChangeLeft = immediate ? 0f : WeatherChangeTime;
+        if (immediate)
+            ChangeWeather(1f);
+    }
+
+    void Update()
+    {
+        if (weatherChangeLeft <= 0f)
+            return;
+        ChangeWeather(Mathf.Min(1f, Time.deltaTime / weatherChangeLeft));
+        weatherChangeLeft -= Time.deltaTime;
+    }
+
+    void ChangeWeather(float share)
+    {
+        windForce = Vector3.Lerp(windForce, CrtWeather.WindForce, share);
+        RenderSettings.fogDensity = Mathf.Lerp(RenderSettings.fogDensity, CrtWeather.FogDensity, share);
+        RenderSettings.fog = RenderSettings.fogDensity > 0f;
     }
 }

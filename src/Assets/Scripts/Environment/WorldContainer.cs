@@ -7,6 +7,10 @@ using System;
 public class WorldContainer : MonoBehaviour
 {
     public Airport[] Airports;
+    public IslandGrid Islands;
+    public Transform Sea;           // its surface, a flat sea
+    public bool TerrainBump;        // the terrain materials' quality
+    public int TerrainNumSplats = 2;
 
 
     public Vector3 Origin
@@ -32,7 +36,7 @@ public class WorldContainer : MonoBehaviour
 
     public float GetWaterY(Vector3 worldPos)
     {
-        throw new NotImplementedException();
+        return Sea.position.y;
     }
 
     public void AddSignalLight(Vector3 containerPos, float size, Color color, Color backColor)
@@ -40,8 +44,9 @@ public class WorldContainer : MonoBehaviour
         throw new NotImplementedException();
     }
 
+    // the terrain of the mission's season
     public void InitItemsOnMissionStart(TimeWeatherManager.Season season)
     {
-        throw new NotImplementedException();
+        Islands.SetMaterialsQuality(TerrainBump, TerrainNumSplats, (int)season);
     }
 }

@@ -28,7 +28,7 @@ public class MarkersDisplay : MonoBehaviour
 
     public void RemoveAllMarkers()
     {
-        throw new NotImplementedException();
+        gameObject.SetActive(false);    // no marker to show
     }
 
     // true if the icon is shown

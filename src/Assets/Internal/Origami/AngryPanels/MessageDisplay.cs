@@ -13,6 +13,6 @@ public class MessageDisplay : MonoBehaviour
 
     public void Clear()
     {
-        throw new NotImplementedException();
+        gameObject.SetActive(false);    // no message to show
     }
 }

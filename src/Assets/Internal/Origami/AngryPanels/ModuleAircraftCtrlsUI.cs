@@ -6,9 +6,14 @@ using System;
 /// </summary>
 public class ModuleAircraftCtrlsUI : ModuleGameUI
 {
+    // an aircraft to pilot: its controls show, and its camera views
     public override void LinkTo(MonoBehaviour mechanism, bool missionOver = false)
     {
-        throw new NotImplementedException();
+        bool pilot = mechanism is AircraftPhysics;
+        foreach (GameObject go in UIContainers)
+            go.SetActive(pilot);
+        if (pilot)
+            SetCurrentUIMechanism(PanelGame.UIMechanism.AircraftPilot);
     }
 
     public void ResetThrottleThumbPos()

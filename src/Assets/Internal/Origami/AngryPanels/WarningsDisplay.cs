@@ -35,9 +35,14 @@ public class WarningsDisplay : MonoBehaviour
         gameObject.SetActive(false);    // shown when it has a warning to show
     }
 
+    // the source's warnings come here (receivers may be null: none); clear: the one shown goes
     public void LinkToWarningsSource(Useful.EventReceivers[] receivers, bool clear)
     {
-        throw new NotImplementedException();
+        if (clear)
+            gameObject.SetActive(false);
+        if (receivers != null)
+            foreach (Useful.EventReceivers receiver in receivers)
+                receiver.SetObjectAndFunc(gameObject, "OnDisplayWarning");
     }
 
     public void OnDisplayWarning(WarnType warn)
