@@ -32,7 +32,7 @@ public static class Host
             case "drag": Done(output, line, Widget(w[1], output) is GameObject d && NGUIHost.Drag(d, new Vector2(Num(w[2]), Num(w[3])))); break;
             case "slide": Done(output, line, Widget(w[1], output) is GameObject s && NGUIHost.Slide(s, Num(w[2]))); break;
             case "dump": Dump(w[1], w.Length > 2 ? w[2] : null, output); break;
-            case "tree": Tree(w.Length > 1 ? Scene.Find(w[1]).transform : null, 0, output); break;
+            case "tree": Tree(w.Length > 1 ? Widget(w[1], output) : null, w.Length > 1, output); break;
             default: output.WriteLine("unknown action: " + line); break;
         }
         for (int i = Math.Min(errors, EngineLoop.Errors.Count); i < EngineLoop.Errors.Count; i++)
@@ -55,14 +55,18 @@ public static class Host
             output.WriteLine("refused: " + line);
     }
 
-    static void Tree(Transform t, int depth, TextWriter output)
+    // the object's hierarchy (none when not found), else the scene's
+    static void Tree(GameObject go, bool path, TextWriter output)
     {
-        if (t == null)
-        {
+        if (go != null)
+            Tree(go.transform, 0, output);
+        else if (!path)
             foreach (GameObject root in Scene.Roots)
                 Tree(root.transform, 0, output);
-            return;
-        }
+    }
+
+    static void Tree(Transform t, int depth, TextWriter output)
+    {
         output.WriteLine(new string(' ', depth * 2) + t.name + (t.gameObject.activeSelf ? "" : " (inactive)"));
         foreach (Transform child in t)
             Tree(child, depth + 1, output);
@@ -85,7 +89,8 @@ public static class Host
             output.WriteLine("  " + type.Name);
             foreach (MemberInfo m in type.GetMembers(BindingFlags.Public | BindingFlags.Instance).OrderBy(m => m.Name))
             {
-                if (m.DeclaringType.Namespace == "UnityEngine" && m.DeclaringType != type)
+                Type d = m.DeclaringType;
+                if (d == typeof(UnityEngine.Object) || d == typeof(Component) || d == typeof(Behaviour) || d == typeof(MonoBehaviour))
                     continue;
                 object value;
                 try

@@ -57,10 +57,8 @@ public static partial class Scene
     public static GameObject Find(string path)
     {
         string[] names = path.Split(new[] { '/' }, 2);
-        GameObject root = Roots.Find(r => r != null && r.name == names[0]);
-        if (root == null)
-            return GameObject.Find(path);
-        if (names.Length == 1)
+        GameObject root = Roots.Find(r => r != null && r.name == names[0]) ?? GameObject.Find(names[0]);
+        if (root == null || names.Length == 1)
             return root;
         Transform t = root.transform.Find(names[1]);
         return t != null ? t.gameObject : null;

@@ -33,6 +33,7 @@ public static partial class Scene
             s.InsideAttenuationMixer = new UnityEngine.Audio.AudioMixer { name = "Inside" };
         });
         managers.Add<MatManager>();
+        managers.Add<DamagedPartsManager>();
         managers.Add<AmmoTargetsManager>();
         return cam;
     }

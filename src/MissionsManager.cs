@@ -97,6 +97,7 @@ public class MissionsManager : MonoBehaviour
     void Awake()
     {
         Useful.UseMissionsMng = this;
+        Useful.UseCrtMission = null;    // none in progress yet
     }
 
     // the saved unlocks are known to the missions from the start

@@ -141,17 +141,12 @@ namespace UnityEngine
             SendMessage(methodName, null, options);
         }
 
-        // The active object at the path a/b/c from a root of the scene (the first one), or null.
+        // An active root of the scene of that name (the first one), or null. (Unity's also takes paths.)
         public static GameObject Find(string name)
         {
-            string[] names = name.Split(new[] { '/' }, 2);
             foreach (Component c in live)
-                if (c is Transform && c.transform.parent == null && c.name == names[0] && c.gameObject.activeInHierarchy)
-                {
-                    Transform t = names.Length == 1 ? c.transform : c.transform.Find(names[1]);
-                    if (t != null && t.gameObject.activeInHierarchy)
-                        return t.gameObject;
-                }
+                if (c is Transform && c.transform.parent == null && c.name == name && c.gameObject.activeInHierarchy)
+                    return c.gameObject;
             return null;
         }
 
