@@ -85,6 +85,7 @@ public static class Useful
 
     public static readonly char[] SeparatorChars = { ';', '|', ' ', ':' };
     public static readonly char[] SeparatorSpace = { ' ' };
+    public const string ClickSoundName = "Click";
 
     public const int WaterLayer = 4;
     public const int AircraftLayer = 8;
@@ -349,20 +350,32 @@ public static class Useful
 
 #region Sounds
 
+    // A source on owner; pan -99 makes it a 3D sound, else it is panned in 2D. Played now if play.
     public static AudioSource AddSoundEffect(this GameObject owner, AudioClip clip, bool loop, float volume, float pitch,
                                              bool play, float pan, float option, float minDist = 1f, float maxDist = 500f)
     {
-        throw new NotImplementedException();
+        AudioSource source = owner.AddComponent<AudioSource>();
+        source.clip = clip;
+        source.loop = loop;
+        source.volume = volume;
+        source.pitch = pitch;
+        source.spatialBlend = pan == -99f ? 1f : 0f;
+        source.panStereo = pan == -99f ? 0f : pan;
+        source.minDistance = minDist;
+        source.maxDistance = maxDist;
+        if (play)
+            source.Play();
+        return source;
     }
 
     public static void RemoveSoundSource(AudioSource source, GameObject owner = null)
     {
-        throw new NotImplementedException();
+        UnityEngine.Object.Destroy(source);
     }
 
     public static void ChangeSoundSourceVolumeSelf(AudioSource source, float volume)
     {
-        throw new NotImplementedException();
+        source.volume = volume;
     }
 
     public static float GetSoundSourceVolumeSelf(AudioSource source)
@@ -376,9 +389,11 @@ public static class Useful
         throw new NotImplementedException();
     }
 
+    // The SFX manager's click (its sound effect named ClickSoundName), if any.
     public static void PlayClickButtonSound()
     {
-        throw new NotImplementedException();
+        if (UseSFXManager != null)
+            UseSFXManager.PlaySoundEffect(ClickSoundName);
     }
 
 #endregion

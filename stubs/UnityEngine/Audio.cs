@@ -25,7 +25,7 @@ namespace UnityEngine
 
         public AudioClip clip;
         public bool loop;
-        public float volume = 1f, pitch = 1f, panStereo, spatialBlend, minDistance = 1f, maxDistance = 500f;
+        public float volume = 1f, pitch = 1f, panStereo, spatialBlend, minDistance = 1f, maxDistance = 500f, dopplerLevel = 1f;
         public Audio.AudioMixerGroup outputAudioMixerGroup;
         [System.NonSerialized]
         float time;

@@ -1,13 +1,10 @@
-using UnityEngine;
-using System;
-
 /// <summary>
-/// VTOL whose wings tilt with the engines.
+/// VTOL whose wings tilt with the engines (its ThrustVectorParts): the tilted wing lifts less.
 /// </summary>
 public class TiltWingPhysics : VTOLPhysics
 {
-    public void ReceiveThrustAngleInput(Vector2 input)
+    protected override float WingLiftFactor
     {
-        throw new NotImplementedException();
+        get { return 1f - crtThrustAng; }
     }
 }
