@@ -30,20 +30,25 @@ public static partial class Scene
             CockpitScreenPrefabs();
         Func<float, float, float, float> pick = (turboprop, vtol, tiltWing) =>
             kind == AircraftKind.Turboprop ? turboprop : kind == AircraftKind.VTOL ? vtol : tiltWing;
-        float mass = pick(20000, 7000, 9000);
-        float span = pick(40, 9, 15);
         aircraft.layer = Useful.AircraftLayer;
 
-        Rigidbody rigid = Get<Rigidbody>(aircraft);
-        rigid.mass = mass;
+        // a shell's body, mass, size and max speed are kept; the wing and the engines are sized for the mass
+        Rigidbody rigid = aircraft.GetComponent<Rigidbody>() ?? aircraft.Add<Rigidbody>(r => r.mass = pick(20000, 7000, 9000));
+        float mass = rigid.mass;
         rigid.inertiaTensor = mass * new Vector3(pick(49, 9, 16), pick(64, 12, 20), pick(36, 5, 12));
-        rigid.angularDrag = 0.05f;
         AircraftPhysics phys = aircraft.GetComponent<AircraftPhysics>() ?? (AircraftPhysics)aircraft.AddComponent(
             kind == AircraftKind.Turboprop ? typeof(AircraftPhysics) : kind == AircraftKind.VTOL ? typeof(VTOLPhysics) : typeof(TiltWingPhysics));
+        if (phys.SizeAircraft == Vector3.zero)
+            phys.SizeAircraft = new Vector3(pick(40, 9, 15), pick(14, 4, 5), pick(43, 14, 16));
+        if (phys.MaxSpeedKmph == 0)
+            phys.MaxSpeedKmph = pick(480, 900, 500);
+        float span = phys.SizeAircraft.x;
         Animation anim = Get<Animation>(aircraft);
         if (anim[AircraftPhysics.GearClipName] == null)
             anim.AddClip(new AnimationClip { name = AircraftPhysics.GearClipName, length = 4f }, AircraftPhysics.GearClipName);
-        Obj("Body", aircraft).Add<BoxCollider>(c => { c.center = new Vector3(0, 1.8f, 0); c.size = new Vector3(pick(4, 2, 2.5f), 2.5f, pick(14, 10, 10)); });
+        BoxCollider body = Get<BoxCollider>(aircraft);      // the fuselage, above the wheels
+        body.center = new Vector3(0, 1.8f, 0);
+        body.size = new Vector3(pick(4, 2, 2.5f), 2.5f, pick(14, 10, 10));
 
         // engines: spread along the wing (the tilt-wing's turn with it), numbered from the left
         GameObject wing = Obj("Wing", aircraft);
@@ -78,7 +83,7 @@ public static partial class Scene
         phys.EngineMaxThrust = weight * pick(0.35f, 1.3f, 1.35f) / numEngines;
         phys.BladeAngleReverse = -15;
         phys.PropsInterlinked = kind == AircraftKind.TiltWing;
-        phys.WingArea = pick(90, 25, 30);
+        phys.WingArea = weight / pick(2180, 2750, 2940);      // wing loading, N/m2
         phys.WingSpan = span;
         phys.LiftCoef0 = pick(0.35f, 0.2f, 0.3f);
         phys.LiftSlope = pick(5, 4.5f, 5);
@@ -91,8 +96,6 @@ public static partial class Scene
         phys.FlapsDrag = 0.05f;
         phys.GearDrag = 0.02f;
         phys.Wheels = wheels;
-        phys.MaxSpeedKmph = pick(480, 900, 500);
-        phys.SizeAircraft = new Vector3(span, pick(14, 4, 5), pick(43, 14, 16));
         VTOLPhysics vtol = phys as VTOLPhysics;
         if (vtol != null)
             vtol.ThrustVectorParts = kind == AircraftKind.VTOL ? Array.ConvertAll(engines, e => e.Trans) : new[] { wing.transform };
@@ -125,9 +128,9 @@ public static partial class Scene
             new ObjectLights.BulbLight { Color = Color.white, Location = new Vector3(0, 2, -10), Size = 0.5f }
         };
 
-        // damage events: slots for the mission and the panel, then the cockpit's screens and the physics' malfunctions
+        // damage events: slots for the mission and the panel, then the physics' malfunctions shown by the cockpit's screens
         Damageable damageable = Get<Damageable>(aircraft);
-        foreach (string slot in new[] { "_Reserved_Mission_", "_Reserved_PanelGame_", "_Reserved_Cockpit_", "_Reserved_Physics_" })
+        foreach (string slot in new[] { "_Reserved_Mission_", "_Reserved_PanelGame_", "_Reserved_Physics_", "_Reserved_Cockpit_" })
         {
             if (Array.Exists(damageable.DamageEventReceivers, r => r.Name == slot))
                 continue;

@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using UnityEngine;
 
 public static class Useful
@@ -85,7 +86,6 @@ public static class Useful
 
     public static readonly char[] SeparatorChars = { ';', '|', ' ', ':' };
     public static readonly char[] SeparatorSpace = { ' ' };
-    public const string ClickSoundName = "Click";
 
     public const int WaterLayer = 4;
     public const int AircraftLayer = 8;
@@ -299,9 +299,11 @@ public static class Useful
         return string.Format("{0}:{1:00}", secs / 60, secs % 60);
     }
 
+    // "{S<km/h>}" and "{D<km>}" in stats shown with their units
     public static string ReplaceSpeedAndFarDist(string stats)
     {
-        throw new NotImplementedException();
+        stats = Regex.Replace(stats, @"\{S(\d+)\}", "$1 KM/H");
+        return Regex.Replace(stats, @"\{D(\d+)\}", "$1 KM");
     }
 
 #endregion
@@ -383,17 +385,35 @@ public static class Useful
         throw new NotImplementedException();
     }
 
+    public const string ClickButtonSFX = "ClickButton";     // CommonSFXManager's clip
+    const string OneShotName = "OneShotSFX";
+
+    // on a one-shot source under parent, a free one or a new one; pan -99: in 3D
     public static void PlayOneSoundEffect(AudioClip clip, GameObject parent, Vector3 localPos, float volume, float pitch,
                                           float pan, float option, float minDist, float maxDist, float delay)
     {
-        throw new NotImplementedException();
+        AudioSource src = Array.Find(parent.GetComponentsInChildren<AudioSource>(true),
+                                     s => !s.isPlaying && s.gameObject.name == OneShotName);
+        if (src == null)
+        {
+            GameObject go = new GameObject(OneShotName);
+            go.transform.parent = parent.transform;
+            src = go.AddComponent<AudioSource>();
+        }
+        src.transform.localPosition = localPos;
+        src.clip = clip;
+        src.volume = volume;
+        src.pitch = pitch;
+        src.spatialBlend = (pan == -99f) ? 1f : 0f;
+        src.panStereo = (pan == -99f) ? 0f : pan;
+        src.minDistance = minDist;
+        src.maxDistance = maxDist;
+        src.PlayDelayed(delay);
     }
 
-    // The SFX manager's click (its sound effect named ClickSoundName), if any.
     public static void PlayClickButtonSound()
     {
-        if (UseSFXManager != null)
-            UseSFXManager.PlaySoundEffect(ClickSoundName);
+        UseSFXManager.PlaySoundEffect(ClickButtonSFX);
     }
 
 #endregion
