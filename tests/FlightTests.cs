@@ -19,15 +19,18 @@ public class FlightTests
         GameObject runway = Scene.Obj("Runway", field, new Vector3(0, -0.5f, 0));
         runway.layer = Useful.TerrainsLayer;
         runway.Add<BoxCollider>(c => c.size = new Vector3(8000, 1, 8000));
-        field.Add<DamagedPartsManager>(c => c.enabled = false);     // the Damageable's lowest height; no cameras here
+        if (Useful.UseDamagedPartsMng == null)
+            field.Add<DamagedPartsManager>(c => c.enabled = false); // the Damageable's lowest height; no cameras here
         if (Useful.UseWorldContainer == null)
             field.Add<WorldContainer>();
         if (Useful.UseMissionsMng == null)
             field.Add<MissionsManager>();
         if (Useful.UseSFXManager == null)
             field.Add<CommonSFXManager>();
-        if (Useful.UseCrtMission == null)
-            Useful.UseCrtMission = field.Add<Mission>(c => c.enabled = false);   // its checkpoints for the HSI
+        GameObject menuMissions = Scene.Find("Missions");
+        if (menuMissions != null)
+            menuMissions.SetActive(false);                          // a mission in progress instead: the test's
+        Useful.UseCrtMission = field.Add<Mission>(c => c.enabled = false);
         field.SetActive(true);
 
         GameObject prefab = Scene.Prefab("Aircraft/" + kind);
