@@ -6,10 +6,10 @@ public static partial class Scene
 {
     static void BuildPrefabs()
     {
-        AircraftShell<AircraftPhysics>(Prefab("Prefabs/Aircraft/Turboprop"), new Vector3(40f, 11f, 30f), 50000f, 600f);
-        AircraftShell<VTOLPhysics>(Prefab("Prefabs/Aircraft/VTOL"), new Vector3(10f, 4f, 15f), 9000f, 1100f);
-        AircraftShell<TiltWingPhysics>(Prefab("Prefabs/Aircraft/TiltWing"), new Vector3(16f, 6f, 18f), 15000f, 500f);
-        AircraftShell<AircraftPhysics>(Prefab("Prefabs/Aircraft/Gunship"), new Vector3(40f, 11f, 30f), 60000f, 550f);
+        EquipAircraft(AircraftShell<AircraftPhysics>(Prefab("Prefabs/Aircraft/Turboprop"), new Vector3(40f, 11f, 30f), 50000f, 600f), AircraftKind.Turboprop, 4, "Turboprop");
+        EquipAircraft(AircraftShell<VTOLPhysics>(Prefab("Prefabs/Aircraft/VTOL"), new Vector3(10f, 4f, 15f), 9000f, 1100f), AircraftKind.VTOL, 2, "VTOL");
+        EquipAircraft(AircraftShell<TiltWingPhysics>(Prefab("Prefabs/Aircraft/TiltWing"), new Vector3(16f, 6f, 18f), 15000f, 500f), AircraftKind.TiltWing, 2, "TiltWing");
+        EquipAircraft(AircraftShell<AircraftPhysics>(Prefab("Prefabs/Aircraft/Gunship"), new Vector3(40f, 11f, 30f), 60000f, 550f), AircraftKind.Turboprop, 4, "Gunship");
         VehicleShell(Prefab("Prefabs/Vehicles/Truck4x4"), new Vector3(2f, 2f, 4.5f), 2500f, 130f);
         VehicleShell(Prefab("Prefabs/Vehicles/Flatbed"), new Vector3(2.5f, 3f, 7f), 8000f, 100f);
         VehicleShell(Prefab("Prefabs/Vehicles/APC"), new Vector3(2.8f, 2.6f, 6.5f), 14000f, 90f);

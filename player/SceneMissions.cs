@@ -29,6 +29,7 @@ public static partial class Scene
         // the menu mission's aircraft: the only controllable in the scene, for display
         GameObject menuAircraft = AircraftShell<AircraftPhysics>(Obj("MenuAircraft", null, menuAircraftPos), new Vector3(40f, 11f, 30f), 50000f, 600f);
         menuAircraft.GetComponent<Rigidbody>().isKinematic = true;
+        EquipAircraft(menuAircraft, AircraftKind.Turboprop, 4, "Turboprop");
 
         return Obj("MissionsManager").Add<MissionsManager>(mm =>
         {
@@ -79,7 +80,7 @@ public static partial class Scene
             PrefabName = name, Length = length, CargoSpace = cargoSpace, CargoMinLongitude = cargoMin, CargoMaxLongitude = cargoMax,
             Liveries = liveries, PivotPersonLocal = new Vector3(-3f, -pivotAboveGnd, length * 0.25f), PivotCargoLocal = Vector3.zero,
             SetInMotionParams = setInMotion, PivotAboveGnd = pivotAboveGnd, OtherDoorOpenInitially = otherDoor,
-            CockpitScreensPresets = new Cockpit.ScreensPreset[0] };
+            CockpitScreensPresets = CockpitScreensPresets() };
     }
 
     static UnlockAcquisition Unlock(string id, int wings)

@@ -24,6 +24,7 @@ public static partial class Scene
         });
         managers.Add<MatManager>();
         managers.Add<AmmoTargetsManager>();
+        managers.Add<DamagedPartsManager>();
         return cam;
     }
 

@@ -50,12 +50,24 @@ public class MissionsManager : MonoBehaviour
 
         public Cockpit.ScreensPreset GetCockpitScreenPreset(Cockpit.HUDPivot pivot, bool next)
         {
-            throw new NotImplementedException();
+            Cockpit.ScreensPreset[] presets = Array.FindAll(CockpitScreensPresets, p => p.PivotType == pivot);
+            if (presets.Length == 0)
+                return null;
+            int crt = Math.Max(Array.FindIndex(presets, p => p.InUse), 0);
+            if (next)
+            {
+                presets[crt].InUse = false;
+                crt = (crt + 1) % presets.Length;
+            }
+            presets[crt].InUse = true;
+            return presets[crt];
         }
 
         public void GetUsedCockpitScreenPreset(Cockpit.HUDPivot pivot, out int crt, out int total)
         {
-            throw new NotImplementedException();
+            Cockpit.ScreensPreset[] presets = Array.FindAll(CockpitScreensPresets, p => p.PivotType == pivot);
+            total = presets.Length;
+            crt = Array.FindIndex(presets, p => p.InUse) + 1;
         }
     }
 
