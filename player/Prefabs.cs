@@ -17,12 +17,9 @@ public static partial class Scene
     static void BuildPrefabs()
     {
         TurbopropShell(Prefab("Prefabs/Aircraft/Turboprop"));
-        AircraftShell<VTOLPhysics>(Prefab("Prefabs/Aircraft/VTOL"), new Vector3(10f, 4f, 15f), 9000f, 1100f, 0f,
-                                   new[] { new Door("CANOPY", "Canopy") }, new Material { name = "VTOL" });
-        AircraftShell<TiltWingPhysics>(Prefab("Prefabs/Aircraft/TiltWing"), new Vector3(16f, 6f, 18f), 15000f, 500f, 6f,
-                                       new[] { Pilot, Ramp }, new Material { name = "TiltWing" });
-        AircraftShell<AircraftPhysics>(Prefab("Prefabs/Aircraft/Gunship"), new Vector3(40f, 11f, 30f), 60000f, 550f, 0f,
-                                       new[] { Pilot, Side }, new Material { name = "Gunship" });
+        AircraftShell(Prefab("Prefabs/Aircraft/VTOL"), AircraftKind.VTOL, 2, "VTOL", 0f, new[] { new Door("CANOPY", "Canopy") }, new Material { name = "VTOL" });
+        AircraftShell(Prefab("Prefabs/Aircraft/TiltWing"), AircraftKind.TiltWing, 2, "TiltWing", 6f, new[] { Pilot, Ramp }, new Material { name = "TiltWing" });
+        AircraftShell(Prefab("Prefabs/Aircraft/Gunship"), AircraftKind.Turboprop, 4, "Gunship", 0f, new[] { Pilot, Side }, new Material { name = "Gunship" });
         VehicleShell(Prefab("Prefabs/Vehicles/Truck4x4"), new Vector3(2f, 2f, 4.5f), 2500f, 130f);
         GameObject flatbed = VehicleShell(Prefab("Prefabs/Vehicles/Flatbed"), new Vector3(2.5f, 3f, 7f), 8000f, 100f);
         CargoBayOf(flatbed, flatbed.GetComponent<VehiclePhysics>(), null, FlatbedFloorLocal, 5f, 2.4f);
@@ -36,25 +33,23 @@ public static partial class Scene
     // liveries: grey (default), desert
     static GameObject TurbopropShell(GameObject go)
     {
-        return AircraftShell<AircraftPhysics>(go, new Vector3(40f, 11f, 30f), 50000f, 600f, 12f, new[] { Pilot, Side, Ramp, new Door("CARGO FLAT", "CargoFlat") },
-                                              new Material { name = "Grey" }, new Material { name = "Desert", color = new Color(0.8f, 0.7f, 0.5f, 1f) });
+        return AircraftShell(go, AircraftKind.Turboprop, 4, "Turboprop", 12f, new[] { Pilot, Side, Ramp, new Door("CARGO FLAT", "CargoFlat") },
+                             new Material { name = "Grey" }, new Material { name = "Desert", color = new Color(0.8f, 0.7f, 0.5f, 1f) });
     }
 
-    // An aircraft: body, its physics of type T, the pilot's input and the autopilot, camera pivots (the first one for
-    // the menu's view), its doors (an Interior opening its inner objects), a cargo bay when bayLength > 0 (its floor
-    // at PivotCargoLocal, its items in the dark), its materials (the first one the default livery).
-    static GameObject AircraftShell<T>(GameObject go, Vector3 size, float mass, float maxSpeedKmph, float bayLength,
-                                       Door[] doors, params Material[] liveries) where T : AircraftPhysics
+    // An aircraft equipped to fly (EquipAircraft; prepName: its VehiclePrepPrms), with the autopilot, camera pivots (the
+    // first one for the menu's view), its doors (an Interior opening its inner objects), a cargo bay when bayLength > 0
+    // (its floor at PivotCargoLocal, its items in the dark), its materials (the first one the default livery).
+    static GameObject AircraftShell(GameObject go, AircraftKind kind, int numEngines, string prepName, float bayLength,
+                                    Door[] doors, params Material[] liveries)
     {
-        go.layer = Useful.AircraftLayer;
-        go.Add<Rigidbody>(r => r.mass = mass);
-        T physics = go.Add<T>(p => { p.SizeAircraft = size; p.MaxSpeedKmph = maxSpeedKmph; });
-        go.Add<AircraftUserInput>();
+        EquipAircraft(go, kind, numEngines, prepName);
+        AircraftPhysics physics = go.GetComponent<AircraftPhysics>();
+        Vector3 size = physics.SizeAircraft;
         go.Add<AircraftAIInput>();
-        go.Add<BoxCollider>(c => c.size = size);
         MatIllum(go, bayLength > 0f ? 1 : 0, liveries);
 
-        Animation anim = go.Add<Animation>();
+        Animation anim = go.GetComponent<Animation>();
         Interior.DoorOperation[] doorOps = new Interior.DoorOperation[doors.Length];
         for (int i = 0; i < doors.Length; i++)
         {
@@ -73,10 +68,11 @@ public static partial class Scene
         if (bayLength > 0f)
             CargoBayOf(go, physics, interior, CargoFloorLocal, bayLength, 3f);
 
-        CamPivots(go, physics,
+        CamViews views = go.GetComponent<CamViews>();
+        views.Pivots = new[] {
             Pivot(go, "CamForward", CamPivot.Flavour.Forward_Floating, CamPivot.Category.Floating, new Vector3(-0.45f, 0.15f, 0.75f) * size.x, new Vector3(10f, 149f, 0f), 50f),
-            Pivot(go, "CamRearward", CamPivot.Flavour.Rearward_Floating, CamPivot.Category.Floating, new Vector3(0f, 0.2f, -1f) * size.x, new Vector3(10f, 0f, 0f), 60f));
-        go.GetComponent<CamViews>().Interior = interior;
+            Pivot(go, "CamRearward", CamPivot.Flavour.Rearward_Floating, CamPivot.Category.Floating, new Vector3(0f, 0.2f, -1f) * size.x, new Vector3(10f, 0f, 0f), 60f) };
+        views.Interior = interior;
         return go;
     }
 

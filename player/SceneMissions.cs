@@ -80,7 +80,7 @@ public static partial class Scene
             PrefabName = name, Length = length, CargoSpace = cargoSpace, CargoMinLongitude = cargoMin, CargoMaxLongitude = cargoMax,
             Liveries = liveries, PivotPersonLocal = new Vector3(-3f, PersonPhysics.HumanRadius - pivotAboveGnd, length * 0.25f), PivotCargoLocal = cargoLocal,
             SetInMotionParams = setInMotion, PivotAboveGnd = pivotAboveGnd, OtherDoorOpenInitially = otherDoor,
-            CockpitScreensPresets = new Cockpit.ScreensPreset[0] };
+            CockpitScreensPresets = CockpitScreensPresets() };
     }
 
     static UnlockAcquisition Unlock(string id, int wings)

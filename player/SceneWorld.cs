@@ -33,8 +33,8 @@ public static partial class Scene
             s.InsideAttenuationMixer = new UnityEngine.Audio.AudioMixer { name = "Inside" };
         });
         managers.Add<MatManager>();
-        managers.Add<DamagedPartsManager>();
         managers.Add<AmmoTargetsManager>();
+        managers.Add<DamagedPartsManager>();
         return cam;
     }
 
