@@ -76,8 +76,8 @@ public static partial class Scene
         return go;
     }
 
-    // the cargo floors from the pivots: VehiclePrepPrms.PivotCargoLocal
-    static readonly Vector3 CargoFloorLocal = new Vector3(0f, -1f, 0f), FlatbedFloorLocal = new Vector3(0f, 1.2f, -1f);
+    // the cargo floors from the pivots (the aircraft's: the bottom of its body): VehiclePrepPrms.PivotCargoLocal
+    static readonly Vector3 CargoFloorLocal = new Vector3(0f, 0.55f, 0f), FlatbedFloorLocal = new Vector3(0f, 1.2f, -1f);
 
     // a cargo bay whose floor (its pivot) is at floorLocal, centred on it, opening at the back
     static CargoBay CargoBayOf(GameObject go, PhysSystem physics, Interior interior, Vector3 floorLocal, float length, float width)

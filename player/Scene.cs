@@ -68,7 +68,7 @@ public static partial class Scene
     {
         Camera mainCamera = BuildCameraAndManagers();
         BuildWorld(mainCamera);
-        MissionsManager missionsMng = BuildMissions(new Vector3(-300f, 14.6f, 420f));     // the menu aircraft behind North's stands
+        MissionsManager missionsMng = BuildMissions(new Vector3(-300f, 13.4f, 420f));     // the menu aircraft behind North's stands
         BuildMenus(missionsMng);
         BuildPrefabs();
     }

@@ -46,10 +46,10 @@ public static partial class Scene
                 PrefabData("Package", "Prefabs/Cargo/", MissionsManager.PrefabType.CargoItem),
                 PrefabData("PlatformTrailer", "Prefabs/Vehicles/", MissionsManager.PrefabType.Trailer) };
             mm.VehiclesPrep = new[] {
-                Prep("Turboprop", 30f, 12f, -6f, 6f, "250; 0.8", 2.6f, 2, CargoFloorLocal, "Grey", "Desert"),
-                Prep("VTOL", 18f, 0f, 0f, 0f, "200; 0.7", 2.2f, 0, Vector3.zero),
-                Prep("TiltWing", 20f, 6f, -3f, 3f, "220; 0.8", 2.4f, 1, CargoFloorLocal),
-                Prep("Gunship", 30f, 0f, 0f, 0f, "280; 0.8", 2.6f, 0, Vector3.zero),
+                Prep("Turboprop", 30f, 12f, -6f, 6f, "250; 0.8", 1.4f, 2, CargoFloorLocal, "Grey", "Desert"),
+                Prep("VTOL", 18f, 0f, 0f, 0f, "200; 0.7", 1.4f, 0, Vector3.zero),
+                Prep("TiltWing", 20f, 6f, -3f, 3f, "220; 0.8", 1.4f, 1, CargoFloorLocal),
+                Prep("Gunship", 30f, 0f, 0f, 0f, "280; 0.8", 1.4f, 0, Vector3.zero),
                 Prep("Truck4x4", 4.5f, 0f, 0f, 0f, "", 0f, 0, Vector3.zero),
                 Prep("Flatbed", 7f, 5f, -2.5f, 2.5f, "", 0f, 0, FlatbedFloorLocal),
                 Prep("APC", 6.5f, 0f, 0f, 0f, "", 0f, 0, Vector3.zero),
