@@ -10,19 +10,13 @@ public class MatIllumOcc : MonoBehaviour
     public float[] IllumLevels = { 1f, 0.5f, 0.25f };    // brightness at each level of occlusion (0: none)
     public int LevelOcclusionOnChildren;    // level given to the transported items
 
-    private Material baseMaterial;
+    private Material baseMaterial;          // the livery (at first, the renderers' material)
     private int toLevel = -1;
     private float toLevelTime;
 
 
     public int LevelOccluded { get; private set; }
 
-
-    void Awake()
-    {
-        if (baseMaterial == null)
-            baseMaterial = Renderers[0].sharedMaterial;
-    }
 
     void Update()
     {

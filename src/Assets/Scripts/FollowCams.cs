@@ -79,7 +79,7 @@ public class FollowCams : MonoBehaviour {
         if (Useful.UseCrtMission == null)
             numSceneReposObjects = reposObjects.Count;
     }
-    // the mission's ones
+    // the mission's ones (added while it was in progress) are destroyed; the scene's stay
     public void ClearAndDestroyReposObjects ()
     {
         for (int crtIdx = reposObjects.Count - 1; crtIdx >= numSceneReposObjects; crtIdx--) {
