@@ -68,6 +68,7 @@ public class MissionStartTests
         Assert.Equal("Desert", Obj("Turboprop/Hull").GetComponent<Renderer>().sharedMaterial.name);
 
         Assert.Equal(1f, Obj("Managers/Sun").GetComponent<Light>().intensity);   // the afternoon
+        Assert.Equal(0.5f, Obj("Turboprop/Inside/Light").GetComponent<Light>().intensity, 3);    // its day light (Interior)
         Assert.Equal(0.0008f, RenderSettings.fogDensity, 6);
         AssertNear(new Vector3(6f, 0f, 6f), aircraft.GetComponent<AircraftPhysics>().WindForce);
         EngineLoop.Frames(5);
