@@ -1,6 +1,7 @@
 // The prefabs registered for Resources.Load (MissionsManager.Prefabs' AssetName), with what the missions' parameters
 // reach: aircraft (doors with their clips, cargo bay, liveries), vehicles, the platform trailer, the person, the package.
-// One function per kind. Flight parts: EquipAircraft (PrefabAircraft.cs); driving parts come later.
+// One function per kind. Flight parts: EquipAircraft (PrefabAircraft.cs); driving parts (wheels, suspension, lights,
+// the inertia) come later.
 using UnityEngine;
 
 public static partial class Scene
@@ -114,7 +115,6 @@ public static partial class Scene
             p.SizeVehicle = size;
             p.MaxSpeed = maxSpeed;
             p.CenterOfMass = centerOfMass;
-            p.InertiaTensor = BoxInertia(size);
         });
         go.Add<VehicleUserInput>(u => u.CamRabbit = Obj("CamRabbit", go, new Vector3(0f, 2f, -6f)).transform);
         go.Add<CargoItemVehicle>(c => { c.Vehicle = physics; c.HalfLength = size.z * 0.5f; c.HalfWidth = size.x * 0.5f; });
@@ -124,31 +124,22 @@ public static partial class Scene
         return go;
     }
 
-    // The platform trailer, its pivot on the ground at its back (SizeOffsetZ 0): body, physics, the coupling pivot at
-    // its front, legs, bulbs.
+    // The platform trailer, its pivot on the ground under its middle: body, physics, the coupling pivot in front, legs, bulbs.
     static GameObject TrailerShell(GameObject go, Vector3 size, float mass)
     {
         go.layer = Useful.VehiclesLayer;
         go.Add<Rigidbody>(r => r.mass = mass);
-        Vector3 center = new Vector3(0f, size.y * 0.5f, size.z * 0.5f);
-        BoxCollider box = go.Add<BoxCollider>(c => { c.size = size; c.center = center; });
+        BoxCollider box = go.Add<BoxCollider>(c => { c.size = size; c.center = new Vector3(0f, size.y * 0.5f, 0f); });
         go.Add<TrailerPhysics>(t =>
         {
             t.SizeTrailer = size;
-            t.PivotCoupling = Obj("PivotCoupling", go, new Vector3(0f, size.y, size.z)).transform;
+            t.PivotCoupling = Obj("PivotCoupling", go, new Vector3(0f, size.y, size.z * 0.5f + 1.5f)).transform;
             t.SupportColliders = new Collider[] { box };
-            t.CenterOfMass = Obj("CenterOfMass", go, center).transform;
-            t.InertiaTensor = BoxInertia(size);
-            t.Legs = Obj("Legs", go, new Vector3(0f, 0f, size.z * 0.9f)).transform;
+            t.CenterOfMass = Obj("CenterOfMass", go, new Vector3(0f, size.y * 0.5f, 0f)).transform;
+            t.Legs = Obj("Legs", go, new Vector3(0f, 0f, size.z * 0.4f)).transform;
             t.BulbsParticles = Obj("Bulbs", go).Add<ParticleSystem>();
         });
         return go;
-    }
-
-    // per unit of mass, of a box of that size
-    static Vector3 BoxInertia(Vector3 size)
-    {
-        return new Vector3(size.y * size.y + size.z * size.z, size.x * size.x + size.z * size.z, size.x * size.x + size.y * size.y) / 12f;
     }
 
     // The person, its pivot at its feet.
