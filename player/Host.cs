@@ -30,6 +30,8 @@ public static class Host
             case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1])); EngineLoop.Frame(); break;
             case "click": Done(output, line, Widget(w[1], output) is GameObject c && NGUIHost.Click(c)); break;
             case "drag": Done(output, line, Widget(w[1], output) is GameObject d && NGUIHost.Drag(d, new Vector2(Num(w[2]), Num(w[3])))); break;
+            case "press": Done(output, line, Widget(w[1], output) is GameObject h && NGUIHost.Hold(h)); break;
+            case "release": Done(output, line, Widget(w[1], output) is GameObject r && NGUIHost.Release(r)); break;
             case "slide": Done(output, line, Widget(w[1], output) is GameObject s && NGUIHost.Slide(s, Num(w[2]))); break;
             case "dump": Dump(w[1], w.Length > 2 ? w[2] : null, output); break;
             case "tree": Tree(w.Length > 1 ? Widget(w[1], output) : null, w.Length > 1, output); break;
@@ -87,6 +89,8 @@ public static class Host
             if (type == typeof(Transform) || (component != null && type.Name != component))
                 continue;
             output.WriteLine("  " + type.Name);
+            if (c is Behaviour b)
+                output.WriteLine("    enabled = " + b.enabled);
             foreach (MemberInfo m in type.GetMembers(BindingFlags.Public | BindingFlags.Instance).OrderBy(m => m.Name))
             {
                 Type d = m.DeclaringType;

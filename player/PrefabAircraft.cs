@@ -112,7 +112,9 @@ public static partial class Scene
                 CommandReceiver = new Useful.EventReceivers { Target = aircraft, FunctionName = engine ? "ReceiveEngine" + (i + 1) + "Input" : AuxCommands[i - numEngines, 1] }
             };
         }
-        Get<AircraftUserInput>(aircraft).AuxiliaryCommands = aux;
+        AircraftUserInput userInput = Get<AircraftUserInput>(aircraft);
+        userInput.AuxiliaryCommands = aux;
+        userInput.WarningReceivers = new[] { new Useful.EventReceivers { Name = "_Reserved_PanelGame_" } };   // linked by the game panel
 
         AircraftSounds sounds = Get<AircraftSounds>(aircraft);
         sounds.EngineClip = AudioClip.Create(kind == AircraftKind.VTOL ? "Jet" : "Turboprop", 88200, 1, 44100, false);

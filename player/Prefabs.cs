@@ -17,10 +17,12 @@ public static partial class Scene
 
     static void BuildPrefabs()
     {
-        TurbopropShell(Prefab("Prefabs/Aircraft/Turboprop"));
+        SearchCamera(TurbopropShell(Prefab("Prefabs/Aircraft/Turboprop")));
         AircraftShell(Prefab("Prefabs/Aircraft/VTOL"), AircraftKind.VTOL, 2, "VTOL", 0f, new[] { new Door("CANOPY", "Canopy") }, new Material { name = "VTOL" });
         AircraftShell(Prefab("Prefabs/Aircraft/TiltWing"), AircraftKind.TiltWing, 2, "TiltWing", 6f, new[] { Pilot, Ramp }, new Material { name = "TiltWing" });
-        AircraftShell(Prefab("Prefabs/Aircraft/Gunship"), AircraftKind.Turboprop, 4, "Gunship", 0f, new[] { Pilot, Side }, new Material { name = "Gunship" });
+        GameObject gunship = AircraftShell(Prefab("Prefabs/Aircraft/Gunship"), AircraftKind.Turboprop, 4, "Gunship", 0f, new[] { Pilot, Side }, new Material { name = "Gunship" });
+        gunship.Add<GunshipFireCtrl>();
+        SearchCamera(gunship);
         VehicleShell(Prefab("Prefabs/Vehicles/Truck4x4"), new Vector3(2f, 2f, 4.5f), 2500f, 130f);
         GameObject flatbed = VehicleShell(Prefab("Prefabs/Vehicles/Flatbed"), new Vector3(2.5f, 3f, 7f), 8000f, 100f);
         CargoBayOf(flatbed, flatbed.GetComponent<VehiclePhysics>(), null, FlatbedFloorLocal, 5f, 2.4f);
@@ -39,7 +41,7 @@ public static partial class Scene
     }
 
     // An aircraft equipped to fly (EquipAircraft; prepName: its VehiclePrepPrms), with the autopilot, camera pivots (the
-    // first one for the menu's view), its doors (an Interior opening its inner objects), a cargo bay when bayLength > 0
+    // first one for the menu's view, two in the cockpit), its doors (an Interior opening its inner objects), a cargo bay when bayLength > 0
     // (its floor at PivotCargoLocal, its items in the dark), its materials (the first one the default livery).
     static GameObject AircraftShell(GameObject go, AircraftKind kind, int numEngines, string prepName, float bayLength,
                                     Door[] doors, params Material[] liveries)
@@ -72,9 +74,17 @@ public static partial class Scene
         CamViews views = go.GetComponent<CamViews>();
         views.Pivots = new[] {
             Pivot(go, "CamForward", CamPivot.Flavour.Forward_Floating, CamPivot.Category.Floating, new Vector3(-0.45f, 0.15f, 0.75f) * size.x, new Vector3(10f, 149f, 0f), 50f),
-            Pivot(go, "CamRearward", CamPivot.Flavour.Rearward_Floating, CamPivot.Category.Floating, new Vector3(0f, 0.2f, -1f) * size.x, new Vector3(10f, 0f, 0f), 60f) };
+            Pivot(go, "CamRearward", CamPivot.Flavour.Rearward_Floating, CamPivot.Category.Floating, new Vector3(0f, 0.2f, -1f) * size.x, new Vector3(10f, 0f, 0f), 60f),
+            Pivot(go, "CamCockpit", CamPivot.Flavour.Cockpit_Captain, CamPivot.Category.Interior, new Vector3(-0.6f, 2.1f, 6.8f), Vector3.zero, 60f),
+            Pivot(go, "CamCockpitCenter", CamPivot.Flavour.Cockpit_Center, CamPivot.Category.Interior, new Vector3(0f, 2.2f, 6.3f), new Vector3(10f, 0f, 0f), 70f) };
         views.Interior = interior;
         return go;
+    }
+
+    // the search camera (AimController) with its aim point
+    static void SearchCamera(GameObject go)
+    {
+        go.Add<AimController>(a => a.AimPoint = Obj("AimPoint", go).Add<AimPoint>());
     }
 
     // the cargo floors from the pivots (the aircraft's: the bottom of its body): VehiclePrepPrms.PivotCargoLocal

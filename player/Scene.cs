@@ -9,9 +9,12 @@ public static partial class Scene
     public static readonly List<GameObject> Roots = new List<GameObject>();
     public static string PrefsFile;     // PlayerPrefs kept in this file, when set
 
-    public static void Build()
+    // touch: on a touch screen (the panel's controls drive); panel: the game panel's class (PanelMainGame when null)
+    public static void Build(bool touch = false, Type panel = null)
     {
         EngineLoop.Reset();
+        Useful.UseTouchControls = touch;
+        gamePanelType = panel ?? typeof(PanelMainGame);
         if (PrefsFile != null)
             PlayerPrefs.UseFile(PrefsFile);
         Roots.Clear();

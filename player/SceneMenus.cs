@@ -24,10 +24,11 @@ public static partial class Scene
         Button(msg, "Close", "CLOSE", ui, "OnCloseMessage");
         UISprite fade = Obj("Fade", ui).Add<UISprite>(s => s.color = new Color(0f, 0f, 0f, 0f));
 
-        PanelMainGame gamePanel = GamePanel(ui);
+        PanelGame gamePanel = GamePanel(ui);
         GameObject inGameMenu = Obj("InGameMenu", ui);
         Button(inGameMenu, "Resume", "RESUME", ui, "OnResume");
         Button(inGameMenu, "Leave", "LEAVE", ui, "OnLeave");
+        Obj("Opacity", inGameMenu).Add<UISlider>(s => { s.eventReceiver = ui; s.functionName = "OnUIAlpha"; });
 
         ui.Add<UIManager>(m =>
         {

@@ -130,9 +130,9 @@ public class MissionStartTests
         Click(FF + "Fly");
         EngineLoop.Frame();
         Assert.False(Scene.Find("UI/Menus").activeSelf);
-        Assert.Equal("Turboprop", Obj("UI/Game/SubPanel/Modes/ModeOne/Label").GetComponent<UILabel>().text);
-        Assert.Equal("Person", Obj("UI/Game/SubPanel/Modes/ModeTwo/Label").GetComponent<UILabel>().text);
-        Assert.False(Scene.Find("UI/Game/SubPanel/Modes/ModeThree").activeSelf);
+        Assert.Equal("Turboprop", Obj("UI/Game/SubPanel/Modes/Buttons/ModeOne/Label").GetComponent<UILabel>().text);
+        Assert.Equal("Person", Obj("UI/Game/SubPanel/Modes/Buttons/ModeTwo/Label").GetComponent<UILabel>().text);
+        Assert.False(Scene.Find("UI/Game/SubPanel/Modes/Buttons/ModeThree").activeSelf);
         Assert.Equal("FORWARD FLOATING", Obj("UI/Game/SubPanel/Camera").GetComponent<UILabel>().text);
         Assert.Same(Obj("Turboprop/CamForward").GetComponent<CamPivot>(), Useful.UseFollowCams.CrtCamPivot);
         AssertNear(Obj("Turboprop/CamForward").position, Obj("MainCamera").position);
@@ -184,7 +184,7 @@ public class MissionStartTests
         EngineLoop.Frames(2);
         Assert.True(Obj("VTOL").position.y > 2000f);
         Assert.True(Obj("Turboprop").position.y < 20f);     // parked now
-        Assert.Equal("VTOL", Obj("UI/Game/SubPanel/Modes/ModeOne/Label").GetComponent<UILabel>().text);
+        Assert.Equal("VTOL", Obj("UI/Game/SubPanel/Modes/Buttons/ModeOne/Label").GetComponent<UILabel>().text);
         Assert.Equal(ControlStatus.Active, FreeFlight.CrtControllable.State);
         Assert.Empty(EngineLoop.Errors);
     }

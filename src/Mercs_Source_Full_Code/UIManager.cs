@@ -100,6 +100,12 @@ public class UIManager : MonoBehaviour
         Useful.PlayClickButtonSound();
     }
 
+    // the in-game menu's opacity slider: the game panel's, when resumed
+    void OnUIAlpha(float alpha)
+    {
+        GamePanel.UIAlpha = alpha;
+    }
+
     // the mission ends; the main menu with the menu's aircraft in view
     void OnLeave()
     {

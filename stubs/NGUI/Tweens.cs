@@ -31,6 +31,7 @@ public abstract class UITweener : MonoBehaviour
     public float tweenFactor
     {
         get { return factor; }
+        set { factor = Mathf.Clamp01(value); }
     }
 
     public AnimationOrTween.Direction direction
@@ -43,6 +44,18 @@ public abstract class UITweener : MonoBehaviour
     {
         sign = factor > 0f ? -sign : 1f;
         enabled = true;
+    }
+
+    public void Play(bool forward)
+    {
+        sign = forward ? 1f : -1f;
+        enabled = true;
+    }
+
+    // Applies the tween at factor (0..1) without changing its own.
+    public void Sample(float factor, bool isFinished)
+    {
+        OnUpdate(factor);
     }
 
     void Update()

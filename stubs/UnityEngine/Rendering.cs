@@ -23,6 +23,16 @@ namespace UnityEngine
         public void Render()
         {
         }
+
+        // Pixels from the screen's bottom left; z: the distance ahead of the camera (negative behind it).
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Vector3 p = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+            float tanHalf = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+            float x = (p.x / (p.z * tanHalf * aspect) + 1f) * 0.5f * Screen.width;
+            float y = (p.y / (p.z * tanHalf) + 1f) * 0.5f * Screen.height;
+            return new Vector3(x, y, p.z);
+        }
     }
 
     public class Light : Behaviour

@@ -109,9 +109,17 @@ public class FollowCams : MonoBehaviour {
         crtViews.PrepareSwitchToNewCamPivot(pivot, CrtCamPivot, this);
         CrtCamPivot = pivot;
     }
+    // the views' next pivot (previous: the one before) after the current one, out of the special categories
     public CamPivot.Flavour SelectNextCamPivot (bool previous)
     {
-        throw new NotImplementedException();
+        CamPivot[] pivots = crtViews.Pivots;
+        int crtIdx = Array.IndexOf(pivots, CrtCamPivot);
+        int step = previous ? pivots.Length - 1 : 1;
+        do {
+            crtIdx = (crtIdx + step) % pivots.Length;
+        } while (pivots[crtIdx].Categ >= CamPivot.Category.Special);
+        SelectCamPivot(pivots[crtIdx].Flavo);
+        return pivots[crtIdx].Flavo;
     }
     public void SetTrackOther (Transform target, float rate = 0.0f, bool lookOnly = false)
     {

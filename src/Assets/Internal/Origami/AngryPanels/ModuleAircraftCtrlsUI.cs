@@ -6,18 +6,39 @@ using System;
 /// </summary>
 public class ModuleAircraftCtrlsUI : ModuleGameUI
 {
+    public AxJoystick RollPitchJoystick;    // ReceiveSteerInput
+    public AxJoystick YawJoystick;          // ReceiveYawInput
+    public AxJoystick ThrottleJoystick;     // ReceiveThrottleInput, a lever: it stays where it is left
+
+    // brakes (pressed and released), auto-brakes, parking brakes, reverse, gear, flaps down and up: their functions on the aircraft
+    public UIButtonMessage[] Buttons;
+
+    private AircraftPhysics aircraft;
+
     // an aircraft to pilot: its controls show, and its camera views
     public override void LinkTo(MonoBehaviour mechanism, bool missionOver = false)
     {
-        bool pilot = mechanism is AircraftPhysics;
+        aircraft = mechanism as AircraftPhysics;
+        GameObject target = (aircraft != null) ? aircraft.gameObject : null;
+
         foreach (GameObject go in UIContainers)
-            go.SetActive(pilot);
-        if (pilot)
+            go.SetActive(aircraft != null);
+        RollPitchJoystick.eventReceiver = target;
+        YawJoystick.eventReceiver = target;
+        ThrottleJoystick.eventReceiver = target;
+        foreach (UIButtonMessage button in Buttons)
+            button.target = target;
+
+        if (aircraft != null)
+        {
+            ResetThrottleThumbPos();
             SetCurrentUIMechanism(PanelGame.UIMechanism.AircraftPilot);
+        }
     }
 
+    // the lever at the aircraft's throttle (idle without one)
     public void ResetThrottleThumbPos()
     {
-        throw new NotImplementedException();
+        ThrottleJoystick.CalculateAndSetThumbPos(0f, (aircraft != null) ? aircraft.Throttle : 0f, false);
     }
 }

@@ -9,9 +9,14 @@ public class ModulePersonUI : ModuleGameUI
     public float CrtInteractItemDist { get { throw new NotImplementedException(); } }
     public int CrtInteractItemUniqueId { get { throw new NotImplementedException(); } }
 
+    // the person to control: its controls show, and its camera views
     public override void LinkTo(MonoBehaviour mechanism, bool missionOver = false)
     {
-        throw new NotImplementedException();
+        bool person = mechanism is PersonPhysics;
+        foreach (GameObject go in UIContainers)
+            go.SetActive(person);
+        if (person)
+            SetCurrentUIMechanism(PanelGame.UIMechanism.PersonControl);
     }
 
     // labelsAndFunctions: pairs "LABEL", "FuncName"; sliderVal -1 = no slider

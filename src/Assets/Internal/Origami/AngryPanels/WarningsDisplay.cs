@@ -30,16 +30,25 @@ public class WarningsDisplay : MonoBehaviour
     }
 
 
+    public UILabel Label;               // shows the warning's text
+    public string[] Texts;              // by WarnType
+    public float DisplayTime = 3f;      // seconds a warning shows
+
+    public WarnType CrtWarning { get; private set; }
+
+    private float timeLeft;
+
+
     public void OneTimeInit()
     {
-        gameObject.SetActive(false);    // shown when it has a warning to show
+        Label.gameObject.SetActive(false);  // shown when it has a warning to show
     }
 
     // the source's warnings come here (receivers may be null: none); clear: the one shown goes
     public void LinkToWarningsSource(Useful.EventReceivers[] receivers, bool clear)
     {
         if (clear)
-            gameObject.SetActive(false);
+            timeLeft = 0f;
         if (receivers != null)
             foreach (Useful.EventReceivers receiver in receivers)
                 receiver.SetObjectAndFunc(gameObject, "OnDisplayWarning");
@@ -47,6 +56,19 @@ public class WarningsDisplay : MonoBehaviour
 
     public void OnDisplayWarning(WarnType warn)
     {
-        throw new NotImplementedException();
+        CrtWarning = warn;
+        Label.text = Texts[(int)warn];
+        Label.gameObject.SetActive(true);
+        timeLeft = DisplayTime;
+    }
+
+    void Update()
+    {
+        timeLeft -= Time.deltaTime;
+        if (timeLeft <= 0f && CrtWarning != WarnType.None)
+        {
+            CrtWarning = WarnType.None;
+            Label.gameObject.SetActive(false);
+        }
     }
 }
