@@ -68,6 +68,7 @@ public static partial class Scene
     {
         Camera mainCamera = BuildCameraAndManagers();
         BuildWorld(mainCamera);
+        BuildRoads();
         MissionsManager missionsMng = BuildMissions(new Vector3(-300f, 14.6f, 300f));     // the menu aircraft at North's first stand
         BuildMenus(missionsMng);
         BuildPrefabs();

@@ -333,39 +333,64 @@ public static class Useful
 
 #region Steering input
 
+    public const float MaxTiltSteer = 0.5f;         // sideways tilt (in g) steering fully
+    public static Vector3 TiltCalibration;          // the device's acceleration when held at rest
+
+    // steer -1..1 from a joystick's x (-1..1) or a sideways tilt; squared when steering smoothly
     public static float GetSteerOutput(float input, bool fromTilt = false)
     {
-        throw new NotImplementedException();
+        float steer = Mathf.Clamp(fromTilt ? input / MaxTiltSteer : input, -1f, 1f);
+        return SteerSmooth ? steer * Mathf.Abs(steer) : steer;
     }
 
+    // degrees the on-screen steering wheel (or a circular joystick) turns to steer fully
     public static float GetMaxSteeringWheelAngle()
     {
-        throw new NotImplementedException();
+        return 90f;
     }
 
-    public static Vector3 GetCalibratedTilt(ref bool flag)
+    // the device's tilt from its rest; with calibrate set, the current tilt becomes the rest (and calibrate is cleared)
+    public static Vector3 GetCalibratedTilt(ref bool calibrate)
     {
-        throw new NotImplementedException();
+        if (calibrate)
+        {
+            TiltCalibration = Input.acceleration;
+            IsTiltCalibrated = true;
+            calibrate = false;
+        }
+        return Input.acceleration - TiltCalibration;
     }
 
 #endregion
 
 #region Sounds
 
+    // A source on owner; pan -99 makes it a 3D sound, else it is panned in 2D. Played now if play.
     public static AudioSource AddSoundEffect(this GameObject owner, AudioClip clip, bool loop, float volume, float pitch,
                                              bool play, float pan, float option, float minDist = 1f, float maxDist = 500f)
     {
-        throw new NotImplementedException();
+        AudioSource source = owner.AddComponent<AudioSource>();
+        source.clip = clip;
+        source.loop = loop;
+        source.volume = volume;
+        source.pitch = pitch;
+        source.spatialBlend = pan == -99f ? 1f : 0f;
+        source.panStereo = pan == -99f ? 0f : pan;
+        source.minDistance = minDist;
+        source.maxDistance = maxDist;
+        if (play)
+            source.Play();
+        return source;
     }
 
     public static void RemoveSoundSource(AudioSource source, GameObject owner = null)
     {
-        throw new NotImplementedException();
+        UnityEngine.Object.Destroy(source);
     }
 
     public static void ChangeSoundSourceVolumeSelf(AudioSource source, float volume)
     {
-        throw new NotImplementedException();
+        source.volume = volume;
     }
 
     public static float GetSoundSourceVolumeSelf(AudioSource source)

@@ -20,6 +20,7 @@ namespace UnityEngine
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         static readonly HashSet<string> buttonsDown = new HashSet<string>();
         static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
+        public static Vector3 acceleration;     // the device's tilt, set by the host
 
         public static float GetAxis(string axisName)
         {
@@ -45,6 +46,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             axes.Clear();
+            acceleration = Vector3.zero;
             EndFrame();
         }
     }

@@ -31,9 +31,17 @@ public class Path : MonoBehaviour
         return point;
     }
 
-    // Links from prev, splitting segments longer than segLenMax.
+    // Links from prev along a curve, split in pieces no longer than segLenMax.
     public PathPoint AddPoint(Vector3 pos, Vector3 dir, PathPoint prev, float segLenMax)
     {
-        throw new NotImplementedException();
+        Vector3 p0 = prev.Position, dir0 = prev.Forward;
+        int pieces = Mathf.Max(1, Mathf.CeilToInt(Vector3.Distance(p0, pos) / segLenMax));
+        for (int i = 1; i < pieces; i++)
+        {
+            float t = (float)i / pieces, dt = 0.5f / pieces;
+            Vector3 tangent = PathSegment.Hermite(p0, dir0, pos, dir, t + dt) - PathSegment.Hermite(p0, dir0, pos, dir, t - dt);
+            prev = AddPoint(PathSegment.Hermite(p0, dir0, pos, dir, t), tangent, prev, true);
+        }
+        return AddPoint(pos, dir, prev, true);
     }
 }

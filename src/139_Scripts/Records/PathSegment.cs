@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 
@@ -15,7 +17,8 @@ public class PathSegment : MonoBehaviour
     public enum ParamKind
     {
         NoCollisionCheck,
-        Flight
+        Flight,     // value: speed limit (km/h) for aircraft
+        Road        // value: speed limit (km/h) for vehicles
     }
 
     public sealed class Param
@@ -33,6 +36,7 @@ public class PathSegment : MonoBehaviour
     public PathPoint PointStart;
     public PathPoint PointEnd;
     public bool Curved;     // from the start point's heading to the end point's, else straight
+    public List<Param> Params = new List<Param>();
 
     const int CurveSteps = 16;
 
@@ -55,20 +59,52 @@ public class PathSegment : MonoBehaviour
             return length;
         }
     }
-    public float TurnRadStart { get { throw new NotImplementedException(); } }
-    public float TurnRadEnd { get { throw new NotImplementedException(); } }
+    // mean turn radius over the first and the second half (infinite when straight)
+    public float TurnRadStart { get { return TurnRadius(0f, 0.5f); } }
+    public float TurnRadEnd { get { return TurnRadius(0.5f, 1f); } }
+
+    float TurnRadius(float from, float to)
+    {
+        float angle = Vector3.Angle(GetApproxNormalDirection(from), GetApproxNormalDirection(to)) * Useful.ConvDegToRad;
+        return angle < Useful.Epsilon ? float.PositiveInfinity : (to - from) * TotalLength / angle;
+    }
 
 
     // relative: 0..1 along the segment
     public Vector3 GetPosition(float relative)
     {
-        Vector3 p0 = PointStart.Position, p1 = PointEnd.Position;
         if (!Curved)
-            return Vector3.Lerp(p0, p1, relative);
-        // cubic Hermite curve, the points' headings scaled by the chord
-        float t = relative, t2 = t * t, t3 = t2 * t, chord = Vector3.Distance(p0, p1);
-        return p0 * (2f * t3 - 3f * t2 + 1f) + PointStart.Forward * (chord * (t3 - 2f * t2 + t)) +
-               p1 * (3f * t2 - 2f * t3) + PointEnd.Forward * (chord * (t3 - t2));
+            return Vector3.Lerp(PointStart.Position, PointEnd.Position, relative);
+        return Hermite(PointStart.Position, PointStart.Forward, PointEnd.Position, PointEnd.Forward, relative);
+    }
+
+    // cubic Hermite curve from p0 heading dir0 to p1 heading dir1, the headings scaled by the chord
+    public static Vector3 Hermite(Vector3 p0, Vector3 dir0, Vector3 p1, Vector3 dir1, float t)
+    {
+        float t2 = t * t, t3 = t2 * t, chord = Vector3.Distance(p0, p1);
+        return p0 * (2f * t3 - 3f * t2 + 1f) + dir0.normalized * (chord * (t3 - 2f * t2 + t)) +
+               p1 * (3f * t2 - 2f * t3) + dir1.normalized * (chord * (t3 - t2));
+    }
+
+    // relative location (0..1) of the point of the segment closest to pos
+    public float GetClosestRelative(Vector3 pos)
+    {
+        int steps = Curved ? CurveSteps : 1;
+        float best = float.MaxValue, relative = 0f;
+        Vector3 a = PointStart.Position;
+        for (int i = 0; i < steps; i++)
+        {
+            Vector3 b = GetPosition((i + 1f) / steps), ab = b - a;
+            float u = Mathf.Clamp01(Vector3.Dot(pos - a, ab) / Mathf.Max(ab.sqrMagnitude, Useful.Epsilon));
+            float dist = (a + ab * u - pos).sqrMagnitude;
+            if (dist < best)
+            {
+                best = dist;
+                relative = (i + u) / steps;
+            }
+            a = b;
+        }
+        return relative;
     }
 
     // the unit direction along the segment there
@@ -79,14 +115,31 @@ public class PathSegment : MonoBehaviour
         return (GetPosition(Mathf.Min(1f, relative + 0.01f)) - GetPosition(Mathf.Max(0f, relative - 0.01f))).normalized;
     }
 
+    // the segment's params become this one (copied: the caller re-uses it)
     public void SetParams(Param param)
     {
-        throw new NotImplementedException();
+        Params.Clear();
+        Params.Add(new Param(param.Kind, param.Value));
     }
 
+    // adds this param, or changes the value of the one of its kind
     public void AppendModifyParams(Param param)
     {
-        throw new NotImplementedException();
+        Param own = Params.Find(p => p.Kind == param.Kind);
+        if (own != null)
+            own.Value = param.Value;
+        else
+            Params.Add(new Param(param.Kind, param.Value));
+    }
+
+    // m/s, infinite when none
+    public float GetSpeedLimit(ParamKind kind)
+    {
+        Param param = Params.Find(p => p.Kind == kind);
+        float kmph;
+        if (param == null || !float.TryParse(param.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out kmph))
+            return float.PositiveInfinity;
+        return kmph * Useful.ConvKmHToMS;
     }
 
     public static void RefreshGizmosScale(float pointScale, float tubeScale)

@@ -20,12 +20,14 @@ public class FollowCams : MonoBehaviour {
     readonly List<Transform> reposObjects = new List<Transform>();
     CamViews crtViews;
     Camera mainCamera;
+    Transform trackOther;               // looked at instead of the pivot's direction
+    float trackRate;
 
     // Accessor
     public CamPivot CrtCamPivot { get; private set; }
     public CamPivot.Category CrtCamGategory { get { throw new NotImplementedException(); } }
     public string CrtCamString { get { throw new NotImplementedException(); } }
-    public bool IsCrtPivotPerson { get { throw new NotImplementedException(); } }
+    public bool IsCrtPivotPerson { get { return CrtCamPivot != null && CrtCamPivot.Flavo == CamPivot.Flavour.Person_Attached; } }
     public bool IsCrtPivotSpecial { get { throw new NotImplementedException(); } }
     public bool AutoRotateAroundTarget { get; set; }
     public float ReducedDistFactor { get; set; }
@@ -38,14 +40,23 @@ public class FollowCams : MonoBehaviour {
         mainCamera = GetComponent<Camera>();
     }
 
-    // the main camera at the current pivot
+    // the main camera at the current pivot (turning to the tracked object at the track rate, 0: at once), then MainCamMoved
     void LateUpdate()
     {
-        if (CrtCamPivot == null)
-            return;
-        transform.position = CrtCamPivot.GetPositionWithDistHeight();
-        transform.rotation = CrtCamPivot.Rotation;
-        mainCamera.fieldOfView = CrtCamPivot.FieldOfView;
+        if (CrtCamPivot != null)
+        {
+            Vector3 prevForward = transform.forward;
+            transform.position = CrtCamPivot.GetPositionWithDistHeight();
+            transform.rotation = CrtCamPivot.Rotation;
+            if (trackOther != null)
+            {
+                Vector3 look = (trackOther.position - transform.position).normalized;
+                transform.rotation = Quaternion.LookRotation(trackRate > 0 ? Vector3.Lerp(prevForward, look, trackRate * Time.deltaTime) : look);
+            }
+            mainCamera.fieldOfView = CrtCamPivot.FieldOfView;
+        }
+        foreach (Useful.EventReceivers receiver in eventReceivers[(int)Event.MainCamMoved].ToArray())
+            receiver.SendMessage(mainCamera, gameObject);
     }
 
     void FixedUpdate()
@@ -107,7 +118,8 @@ public class FollowCams : MonoBehaviour {
     }
     public void SetTrackOther (Transform target, float rate = 0.0f, bool lookOnly = false)
     {
-        throw new NotImplementedException();
+        trackOther = target;
+        trackRate = rate;
     }
     public IEnumerator SetReducedDistHeightFactor (float distFactor, float heightFactor, float duration)
     {

@@ -94,9 +94,12 @@ public abstract class PhysSystem : ExplicitInitBehaviour
         }
     }
 
+    /// <summary>
+    /// Stopped, out of the water, and resting on the ground or parked on a proxy parent.
+    /// </summary>
     public bool CanBeLeftHere
     {
-        get { throw new NotImplementedException(); }
+        get { return !InWater && Velo < 1f && (Mobility == MobilityState.Immobilized || GroundDist < 0.5f); }
     }
 
 

@@ -17,9 +17,14 @@ public class ProxyColliders : MonoBehaviour
     public CargoBay LinkedCargoBay;
 
 
+    // the real vehicle is destroyed: what is parked on it falls off
     public bool IsDisabledByDamage
     {
-        get { throw new NotImplementedException(); }
+        get
+        {
+            Damageable dmg = LinkedRigid.GetComponent<Damageable>();
+            return dmg != null && dmg.IsDestroyed;
+        }
     }
 
     public Transform FindExtraPivot(ExtraPivotType type)

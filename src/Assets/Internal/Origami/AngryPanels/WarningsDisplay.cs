@@ -40,8 +40,26 @@ public class WarningsDisplay : MonoBehaviour
         throw new NotImplementedException();
     }
 
+    public float DisplayTime = 3f;
+
+    public WarnType CrtWarning { get; private set; }
+
+    private float timeLeft;
+
     public void OnDisplayWarning(WarnType warn)
     {
-        throw new NotImplementedException();
+        CrtWarning = warn;
+        timeLeft = DisplayTime;
+        gameObject.SetActive(true);
+    }
+
+    void Update()
+    {
+        timeLeft -= Time.deltaTime;
+        if (timeLeft <= 0f)
+        {
+            CrtWarning = WarnType.None;
+            gameObject.SetActive(false);
+        }
     }
 }

@@ -1,0 +1,127 @@
+// What a vehicle prefab needs to drive: wheels (colliders and models), suspension, lights, the camera rabbit, the
+// person's exit locations, and for a tractor its trailer coupling; the platform trailer with its coupling pivot, legs,
+// support collider, wheels and bulbs. Each vehicle's origin is on the ground, under its middle.
+using UnityEngine;
+
+public enum VehicleKind
+{
+    Truck4x4,
+    Flatbed,
+    APC,
+    Truck8x8    // tows the platform trailer
+}
+
+public static partial class Scene
+{
+    public const float CouplingHeight = 1.1f;
+
+    // Equips the vehicle (a shell with Rigidbody, VehiclePhysics (SizeVehicle) and a BoxCollider or none, maybe
+    // VehicleUserInput): its wheels, from the front axle to the back one, the first steeredAxles of them steering.
+    public static void EquipVehicle(GameObject vehicle, VehicleKind kind)
+    {
+        float radius = kind == VehicleKind.Truck4x4 ? 0.4f : kind == VehicleKind.Flatbed ? 0.5f : 0.6f;
+        int steeredAxles = kind == VehicleKind.APC || kind == VehicleKind.Truck8x8 ? 2 : 1;
+        float[] axlesZ = kind == VehicleKind.Truck4x4 ? new[] { 1.45f, -1.45f } : kind == VehicleKind.Flatbed ? new[] { 2.4f, -2.2f }
+                       : kind == VehicleKind.APC ? new[] { 2.3f, 0.8f, -0.8f, -2.3f } : new[] { 3.8f, 2.4f, -2f, -3.4f };
+        VehiclePhysics physics = vehicle.GetComponent<VehiclePhysics>();
+        Vector3 size = physics.SizeVehicle;
+        float fixedAxleZ = 0f;
+        for (int i = steeredAxles; i < axlesZ.Length; i++)
+            fixedAxleZ += axlesZ[i] / (axlesZ.Length - steeredAxles);
+
+        physics.Wheels = new VehiclePhysics.WheelParams[axlesZ.Length * 2];
+        for (int i = 0; i < physics.Wheels.Length; i++)     // the left side's wheels, then the right side's
+        {
+            int axle = i % axlesZ.Length;
+            physics.Wheels[i] = VehicleWheel(vehicle, i < axlesZ.Length, size.x * 0.5f - 0.3f, axle, axlesZ[axle], radius);
+            physics.Wheels[i].Steerable = axle < steeredAxles;
+            physics.Wheels[i].Motor = true;
+        }
+        physics.FixedAxleLocalZ = fixedAxleZ;
+        physics.GroundClearance = radius + 0.1f;
+        physics.CenterOfMass = Obj("CenterOfMass", vehicle, new Vector3(0f, radius + 0.3f, 0f)).transform;
+        physics.InertiaTensor = BoxInertia(size);
+        VehicleBody(vehicle, size, physics.GroundClearance, physics.SizeOffsetZ);
+        Part<EasySuspension>(vehicle);
+
+        ObjectLights lights = Part<ObjectLights>(vehicle);
+        lights.LightSource = Obj("Headlights", vehicle, new Vector3(0f, size.y * 0.5f, size.z * 0.5f)).Add<Light>(l => l.enabled = false);
+
+        VehicleUserInput input = vehicle.GetComponent<VehicleUserInput>();
+        if (input != null)
+            input.CamRabbit = Obj("CamRabbit", vehicle, new Vector3(0f, size.y * 0.75f, size.z)).transform;
+
+        Part<PersonVehicleInteract>(vehicle).ExitLocations = new[] {
+            ExitLocation(vehicle, "ExitLeft", -1f, size), ExitLocation(vehicle, "ExitRight", 1f, size) };
+
+        if (kind == VehicleKind.Truck8x8)
+            Obj("Coupling", vehicle, new Vector3(0f, CouplingHeight, -size.z * 0.5f - 0.6f))
+                .Add<TrailerCoupling>(c => { c.Vehicle = physics; c.ToleranceSquared = 0.25f; });
+    }
+
+    // Equips the platform trailer (any object, or a shell with some of these parts): body, coupling pivot in front,
+    // legs folding up, the support collider under them, two axles at the back, two bulbs at the back.
+    public static void EquipTrailer(GameObject trailer)
+    {
+        Vector3 size = new Vector3(2.6f, 1.4f, 9f);
+        trailer.layer = Useful.VehiclesLayer;
+        Part<Rigidbody>(trailer).mass = 3000f;
+        TrailerPhysics physics = Part<TrailerPhysics>(trailer);
+        physics.SizeTrailer = size;
+        physics.InertiaTensor = BoxInertia(size);
+        physics.CenterOfMass = Obj("CenterOfMass", trailer, new Vector3(0f, 1f, -0.5f)).transform;
+        physics.PivotCoupling = Obj("PivotCoupling", trailer, new Vector3(0f, CouplingHeight, size.z * 0.5f + 1f)).transform;
+        VehicleBody(trailer, size, 1.1f, 0f);
+
+        physics.Legs = Obj("Legs", trailer, new Vector3(0f, 1.1f, 3.8f)).transform;
+        GameObject support = Obj("Support", trailer, new Vector3(0f, 0.55f, 3.8f));
+        support.layer = Useful.VehiclesLayer;
+        physics.SupportColliders = new Collider[] { support.Add<BoxCollider>(c => c.size = new Vector3(2f, 1.1f, 0.4f)) };
+
+        float[] axlesZ = { -2.6f, -3.8f };
+        physics.Wheels = new VehiclePhysics.WheelParams[4];
+        for (int i = 0; i < 4; i++)
+            physics.Wheels[i] = VehicleWheel(trailer, i < 2, 1f, i % 2, axlesZ[i % 2], 0.5f);
+        Part<EasySuspension>(trailer);
+
+        physics.BulbsParticles = Obj("Bulbs", trailer).Add<ParticleSystem>();
+        physics.Bulbs = new[] {
+            new ObjectLights.BulbLight { Color = Color.red, Location = new Vector3(-1.1f, 1.2f, -size.z * 0.5f), Size = 0.3f },
+            new ObjectLights.BulbLight { Color = Color.red, Location = new Vector3(1.1f, 1.2f, -size.z * 0.5f), Size = 0.3f } };
+    }
+
+    static T Part<T>(GameObject go) where T : Component
+    {
+        T c = go.GetComponent<T>();
+        return c != null ? c : go.AddComponent<T>();
+    }
+
+    static Vector3 BoxInertia(Vector3 size)     // per unit of mass
+    {
+        return new Vector3(size.y * size.y + size.z * size.z, size.x * size.x + size.z * size.z, size.x * size.x + size.y * size.y) / 12f;
+    }
+
+    // the body's box: above the ground clearance, on the vehicles' layer
+    static void VehicleBody(GameObject go, Vector3 size, float clearance, float offsetZ)
+    {
+        go.layer = Useful.VehiclesLayer;
+        BoxCollider body = Part<BoxCollider>(go);
+        body.size = new Vector3(size.x, size.y - clearance, size.z);
+        body.center = new Vector3(0f, clearance + body.size.y * 0.5f, offsetZ);
+    }
+
+    // a wheel collider and its model beside it; at rest (half its suspension compressed) on the ground
+    static VehiclePhysics.WheelParams VehicleWheel(GameObject go, bool left, float halfTrack, int axle, float z, float radius)
+    {
+        string name = (left ? "L" : "R") + axle;
+        Vector3 pos = new Vector3(left ? -halfTrack : halfTrack, radius + 0.1f, z);
+        return new VehiclePhysics.WheelParams {
+            Model = Obj("ModelWheel" + name, go, pos).transform, WCollider = Obj("Wheel" + name, go, pos).Add<WheelCollider>(w => w.radius = radius) };
+    }
+
+    // outside the vehicle's side (-1 left, 1 right), facing out, 1 m deep
+    static Transform ExitLocation(GameObject vehicle, string name, float side, Vector3 size)
+    {
+        return Obj(name, vehicle, new Vector3(side * (size.x * 0.5f + 0.6f), 0f, size.z * 0.25f), new Vector3(0f, side * 90f, 0f)).transform;
+    }
+}
