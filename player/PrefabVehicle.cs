@@ -60,7 +60,8 @@ public static partial class Scene
     }
 
     // Equips the platform trailer (any object, or a shell with some of these parts): body, coupling pivot in front,
-    // legs folding up, the support collider under them, two axles at the back, two bulbs at the back.
+    // legs folding up with the support collider under them (just above the ground), two axles under the middle, two bulbs
+    // at the back.
     public static void EquipTrailer(GameObject trailer)
     {
         Vector3 size = new Vector3(2.6f, 1.4f, 9f);
@@ -69,16 +70,16 @@ public static partial class Scene
         TrailerPhysics physics = Part<TrailerPhysics>(trailer);
         physics.SizeTrailer = size;
         physics.InertiaTensor = BoxInertia(size);
-        physics.CenterOfMass = Obj("CenterOfMass", trailer, new Vector3(0f, 1f, -0.5f)).transform;
-        physics.PivotCoupling = Obj("PivotCoupling", trailer, new Vector3(0f, CouplingHeight, size.z * 0.5f + 1f)).transform;
+        physics.CenterOfMass = Obj("CenterOfMass", trailer, new Vector3(0f, 1f, 0.3f)).transform;
+        physics.PivotCoupling = Obj("PivotCoupling", trailer, new Vector3(0f, CouplingHeight, size.z * 0.5f + 1.5f)).transform;
         VehicleBody(trailer, size, 1.1f, 0f);
 
         physics.Legs = Obj("Legs", trailer, new Vector3(0f, 1.1f, 3.8f)).transform;
-        GameObject support = Obj("Support", trailer, new Vector3(0f, 0.55f, 3.8f));
+        GameObject support = Obj("Support", trailer, new Vector3(0f, 0.7f, 3.8f));
         support.layer = Useful.VehiclesLayer;
-        physics.SupportColliders = new Collider[] { support.Add<BoxCollider>(c => c.size = new Vector3(2f, 1.1f, 0.4f)) };
+        physics.SupportColliders = new Collider[] { support.Add<BoxCollider>(c => c.size = new Vector3(2f, 0.8f, 0.4f)) };
 
-        float[] axlesZ = { -2.6f, -3.8f };
+        float[] axlesZ = { 1f, -1f };
         physics.Wheels = new VehiclePhysics.WheelParams[4];
         for (int i = 0; i < 4; i++)
             physics.Wheels[i] = VehicleWheel(trailer, i < 2, 1f, i % 2, axlesZ[i % 2], 0.5f);

@@ -20,8 +20,9 @@ namespace UnityEngine
 
         internal virtual bool Locked { get { return false; } }
 
-        // Moves the bodies so that the anchors meet and takes away their velocity apart at the anchors.
-        internal void Step()
+        // Impulses at the anchors (turning the bodies too) take away their velocity apart there, and a fifth of the gap
+        // between the anchors each step.
+        internal void Step(float dt)
         {
             Rigidbody a = GetComponent<Rigidbody>(), b = connectedBody;
             if (!Locked || a == null || !a.gameObject.activeInHierarchy)
@@ -32,15 +33,21 @@ namespace UnityEngine
             Vector3 pa = transform.TransformPoint(anchor);
             Vector3 pb = b != null ? b.transform.TransformPoint(connectedAnchor) : connectedAnchor;
             float wa = dynA ? (dynB ? b.mass / (a.mass + b.mass) : 1) : 0;
-            Vector3 err = pb - pa;
-            a.transform.position += err * wa;
-            Vector3 rel = (dynB ? b.GetPointVelocity(pb) : Vector3.zero) - a.GetPointVelocity(pa);
-            a.velocity += rel * wa;
+            a.transform.position += (pb - pa) * wa;
             if (dynB)
-            {
-                b.transform.position -= err * (1 - wa);
-                b.velocity -= rel * (1 - wa);
-            }
+                b.transform.position -= (pb - pa) * (1 - wa);
+            pa = pb = transform.TransformPoint(anchor);
+            for (int iteration = 0; iteration < 8; iteration++)
+                for (int i = 0; i < 3; i++)
+                {
+                    Vector3 n = new Vector3(i == 0 ? 1 : 0, i == 1 ? 1 : 0, i == 2 ? 1 : 0);
+                    float rel = Vector3.Dot((dynB ? b.GetPointVelocity(pb) : Vector3.zero) - a.GetPointVelocity(pa), n);
+                    Vector3 impulse = n * (rel / ((dynA ? a.InverseMassAt(pa, n) : 0) + (dynB ? b.InverseMassAt(pb, n) : 0)));
+                    if (dynA)
+                        a.ApplyImpulse(impulse, pa);
+                    if (dynB)
+                        b.ApplyImpulse(-impulse, pb);
+                }
         }
     }
 

@@ -118,7 +118,7 @@ namespace UnityEngine
                 b.transform.position = b.nextPos;
             }
             foreach (Joint j in joints)
-                j.Step();
+                j.Step(dt);
             foreach (Collider c in live)
                 c.RefreshBox();
             foreach (Rigidbody b in bodies)

@@ -91,6 +91,20 @@ namespace UnityEngine
             transform.rotation = rot;
         }
 
+        // 1 / the mass this body opposes to an impulse along the unit dir at point.
+        internal float InverseMassAt(Vector3 point, Vector3 dir)
+        {
+            Vector3 r = point - WorldCenterOfMass;
+            return 1f / mass + Vector3.Dot(Vector3.Cross(InverseInertia(Vector3.Cross(r, dir)), r), dir);
+        }
+
+        // At once: the impulse at point changes the velocity and the angular velocity.
+        internal void ApplyImpulse(Vector3 impulse, Vector3 point)
+        {
+            velocity += impulse / mass;
+            angularVelocity += InverseInertia(Vector3.Cross(point - WorldCenterOfMass, impulse));
+        }
+
         // A world torque (or angular impulse) divided by the inertia about the body's own axes.
         internal Vector3 InverseInertia(Vector3 torque)
         {
