@@ -162,4 +162,151 @@ public class VehicleTests
         Assert.Equal(Open.y, truck.transform.position.y, 1);           // resting on its wheels
         Assert.Empty(EngineLoop.Errors);
     }
+
+    [Fact]
+    public void TheAITruckFollowsItsRoute()
+    {
+        Scene.Build();
+        VehiclePhysics truck = Scene.Find("AITruck").GetComponent<VehiclePhysics>();
+        float straight = 0f, bend = 0f, reverse = 0f, waited = 0f;
+        for (int i = 0; i < 60 * 50; i++)
+        {
+            EngineLoop.Frame();
+            Vector3 pos = truck.transform.position;
+            float kmph = Kmph(truck);
+            if (pos.z < 462f && pos.x > -180f)
+                straight = Mathf.Max(straight, kmph);
+            else if (pos.z < 485f)
+                bend = Mathf.Max(bend, kmph);
+            reverse = Mathf.Min(reverse, kmph);
+            if (pos.z > 525f && pos.z < 535f && Mathf.Abs(kmph) < 0.1f)
+                waited += Time.deltaTime;
+        }
+        Assert.True(straight > 60f && bend > 15f && bend < 40f, straight + " " + bend);     // speeds up, slows for the bend
+        Assert.True(reverse < -20f);                                                      // backs into the yard
+        Assert.True(waited > 2.9f && waited < 3.5f, "waited " + waited);                  // waits there, then drives out
+        Assert.True((truck.transform.position - new Vector3(-100f, 12f, 610f)).magnitude < 5f && Mathf.Abs(Kmph(truck)) < 0.1f);
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    // Backs the truck slowly until its coupling is that close to the trailer's pivot.
+    static void BackUp(VehiclePhysics truck, TrailerCoupling coupling, TrailerPhysics trailer, float dist)
+    {
+        for (int i = 0; i < 3000 && (coupling.transform.position - trailer.PivotCoupling.position).magnitude > dist; i++)
+            Do("axis Throttle " + (Mathf.Abs(Kmph(truck)) < 3f ? 0.3f : 0f), "frames 1");
+        Do("axis Throttle 0", "axis Brakes 1", "frames 30", "axis Brakes 0");
+    }
+
+    static Color32 Bulb(TrailerPhysics trailer)
+    {
+        ParticleSystem.Particle[] bulbs = new ParticleSystem.Particle[2];
+        trailer.BulbsParticles.GetParticles(bulbs);
+        return bulbs[0].color;
+    }
+
+    [Fact]
+    public void CoupleTowAndLeaveThePlatformTrailer()
+    {
+        Scene.Build();
+        GameObject trailerObj = Scene.Obj("Trailer", null, Open - new Vector3(0f, 0f, 20f));
+        Scene.EquipTrailer(trailerObj);
+        trailerObj.SetActive(true);
+        TrailerPhysics trailer = trailerObj.GetComponent<TrailerPhysics>();
+        VehiclePhysics truck = Drive(VehicleKind.Truck8x8, Open);
+        TrailerCoupling coupling = truck.GetComponentInChildren<TrailerCoupling>();
+        WarningsDisplay warnings = Useful.UseGamePanel.WarnDisplay;
+
+        Assert.Equal(-1, coupling.ExecuteCoupling());
+        Assert.Equal(WarningsDisplay.WarnType.CantCoupleNoTrailer, warnings.CrtWarning);
+        truck.gameObject.SendMessage("ReceiveReverseInput");
+        BackUp(truck, coupling, trailer, 1.5f);
+        Assert.Equal(-1, coupling.ExecuteCoupling());
+        Assert.Equal(WarningsDisplay.WarnType.CantCoupleNotClose, warnings.CrtWarning);
+        BackUp(truck, coupling, trailer, 0.4f);
+        Assert.Equal(1, coupling.ExecuteCoupling());
+        Assert.Same(truck, trailer.TractorVehicle);
+        Assert.Equal(0, Bulb(trailer).a);
+
+        truck.GetComponent<ObjectLights>().LightSource.enabled = true;
+        truck.gameObject.SendMessage("ReceiveReverseInput");
+        float wheelAngle = trailer.Wheels[0].RotAngle, z = trailer.transform.position.z;
+        Do("axis Throttle 0.6", "frames 120", "axis Roll 0.2", "frames 120", "axis Roll 0");
+        Assert.True(trailer.transform.position.z > z + 10f && trailer.transform.eulerAngles.y > 5f, trailer.transform.position + " " + trailer.transform.eulerAngles + " " + truck.transform.eulerAngles);     // follows the truck
+        Assert.True((coupling.transform.position - trailer.PivotCoupling.position).magnitude < 0.3f);
+        Assert.NotEqual(wheelAngle, trailer.Wheels[0].RotAngle);
+        Assert.Equal(90f, trailer.Legs.localEulerAngles.x, 1);
+        Assert.False(trailer.SupportColliders[0].enabled);
+        Assert.Equal(255, Bulb(trailer).a);                             // its bulbs lit with the truck's lights
+
+        Assert.Equal(-1, coupling.ExecuteCoupling());                    // still moving
+        Assert.Equal(WarningsDisplay.WarnType.CantDecoupleHere, warnings.CrtWarning);
+        Do("axis Throttle 0", "axis Brakes 1", "frames 240", "axis Brakes 0");
+        Assert.Equal(0, coupling.ExecuteCoupling());
+        EngineLoop.Frames(60);
+        Assert.Null(coupling.Trailer);
+        Assert.Equal(0f, trailer.Legs.localEulerAngles.x, 1);
+        Assert.True(trailer.SupportColliders[0].enabled);
+        Assert.Equal(0, Bulb(trailer).a);
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Fact]
+    public void SpeedLimitForASteerAngle()
+    {
+        Scene.Build();
+        VehiclePhysics truck = Drive(VehicleKind.Truck4x4, Open, false);
+        float wheelBase = 2.9f, ac = truck.LimitCentrifugalAcceleration;
+        Assert.Equal(truck.MaxSpeedMS, truck.GetSpeedLimitForSteer(0f));
+        Assert.Equal(Mathf.Sqrt(ac * wheelBase * Mathf.Tan(Mathf.PI / 2 - 0.2f)), truck.GetSpeedLimitForSteer(0.2f), 3);
+        Assert.Equal(truck.GetSpeedLimitForSteer(0.2f), truck.GetSpeedLimitForSteer(-0.2f));
+        Assert.Equal(Mathf.Sqrt(ac * wheelBase), truck.GetSpeedLimitForSteer(1.5f), 3);     // past the max steer angle (45)
+    }
+
+    [Fact]
+    public void AutoBrakeDecisions()
+    {
+        Scene.Build();
+        VehiclePhysics truck = Drive(VehicleKind.Truck4x4, Open);
+        System.Action<float, float, float> move = (speed, steer, throttle) =>
+        {
+            truck.OwnRigid.velocity = truck.transform.forward * speed;
+            truck.Move(0.02f, steer, throttle, 0f);
+        };
+        move(10f, 0f, 1f);                  // below the wanted speed: no braking
+        Assert.Equal(1, truck.AutoBrakes);
+        Assert.Equal(0f, truck.BrakesInput);
+        move(30f, 1f, 1f);                  // full steer wants AutoSpeedMin: above it, then braking
+        move(30f, 1f, 1f);
+        Assert.Equal(2, truck.AutoBrakes);
+        Assert.Equal(1f, truck.BrakesInput);
+        move(1f, 1f, 1f);                   // slowed down: accelerating again
+        Assert.Equal(1, truck.AutoBrakes);
+        Assert.Equal(0f, truck.BrakesInput);
+        move(1f, 0f, 0f);                   // throttle released: half brakes
+        move(1f, 0f, 0f);
+        Assert.Equal(0.5f, truck.BrakesInput);
+        Assert.Equal(2, truck.AutoBrakes);
+        truck.ToggleAutoBrakes();           // off: none
+        move(1f, 0f, 0f);
+        Assert.Equal(0, truck.AutoBrakes);
+        Assert.Equal(0f, truck.BrakesInput);
+    }
+
+    [Fact]
+    public void CouplingTolerance()
+    {
+        Scene.Build();
+        GameObject trailerObj = Scene.Obj("Trailer", null, Open - new Vector3(0f, 0f, 20f));
+        Scene.EquipTrailer(trailerObj);
+        trailerObj.SetActive(true);
+        TrailerPhysics trailer = trailerObj.GetComponent<TrailerPhysics>();
+        TrailerCoupling coupling = Drive(VehicleKind.Truck8x8, Open, false).GetComponentInChildren<TrailerCoupling>();
+        System.Func<float, int> coupleAt = dist =>
+        {
+            trailerObj.transform.position += coupling.transform.position + Vector3.back * dist - trailer.PivotCoupling.position;
+            return coupling.ExecuteCoupling();
+        };
+        Assert.Equal(-1, coupleAt(Mathf.Sqrt(coupling.ToleranceSquared) + 0.05f));
+        Assert.Equal(1, coupleAt(Mathf.Sqrt(coupling.ToleranceSquared) - 0.05f));
+    }
 }

@@ -42,23 +42,8 @@ public class PathSegment : MonoBehaviour
 
     public Vector3 Forward { get { return transform.forward; } }
 
-    public float TotalLength
-    {
-        get
-        {
-            if (!Curved)
-                return Vector3.Distance(PointStart.Position, PointEnd.Position);
-            float length = 0f;
-            Vector3 prev = PointStart.Position;
-            for (int i = 1; i <= CurveSteps; i++)
-            {
-                Vector3 pos = GetPosition((float)i / CurveSteps);
-                length += Vector3.Distance(prev, pos);
-                prev = pos;
-            }
-            return length;
-        }
-    }
+    public float TotalLength { get { return Length(0f, 1f); } }
+
     // mean turn radius over the first and the second half (infinite when straight)
     public float TurnRadStart { get { return TurnRadius(0f, 0.5f); } }
     public float TurnRadEnd { get { return TurnRadius(0.5f, 1f); } }
@@ -66,9 +51,26 @@ public class PathSegment : MonoBehaviour
     float TurnRadius(float from, float to)
     {
         float angle = Vector3.Angle(GetApproxNormalDirection(from), GetApproxNormalDirection(to)) * Useful.ConvDegToRad;
-        return angle < Useful.Epsilon ? float.PositiveInfinity : (to - from) * TotalLength / angle;
+        return angle < Useful.Epsilon ? float.PositiveInfinity : Length(from, to) / angle;
     }
 
+    // along the segment between two relative locations
+    float Length(float from, float to)
+    {
+        Vector3 p0 = PointStart.Position, p1 = PointEnd.Position;
+        if (!Curved)
+            return (to - from) * Vector3.Distance(p0, p1);
+        Vector3 dir0 = PointStart.Forward, dir1 = PointEnd.Forward, prev = Hermite(p0, dir0, p1, dir1, from);
+        int steps = Mathf.CeilToInt(CurveSteps * (to - from));
+        float length = 0f;
+        for (int i = 1; i <= steps; i++)
+        {
+            Vector3 pos = Hermite(p0, dir0, p1, dir1, Mathf.Lerp(from, to, (float)i / steps));
+            length += Vector3.Distance(prev, pos);
+            prev = pos;
+        }
+        return length;
+    }
 
     // relative: 0..1 along the segment
     public Vector3 GetPosition(float relative)
@@ -91,10 +93,10 @@ public class PathSegment : MonoBehaviour
     {
         int steps = Curved ? CurveSteps : 1;
         float best = float.MaxValue, relative = 0f;
-        Vector3 a = PointStart.Position;
+        Vector3 a = PointStart.Position, dir0 = PointStart.Forward, p1 = PointEnd.Position, dir1 = PointEnd.Forward, p0 = a;
         for (int i = 0; i < steps; i++)
         {
-            Vector3 b = GetPosition((i + 1f) / steps), ab = b - a;
+            Vector3 b = Curved ? Hermite(p0, dir0, p1, dir1, (i + 1f) / steps) : p1, ab = b - a;
             float u = Mathf.Clamp01(Vector3.Dot(pos - a, ab) / Mathf.Max(ab.sqrMagnitude, Useful.Epsilon));
             float dist = (a + ab * u - pos).sqrMagnitude;
             if (dist < best)
