@@ -45,7 +45,11 @@ public static partial class Scene
         Part<EasySuspension>(vehicle);
 
         ObjectLights lights = Part<ObjectLights>(vehicle);
-        lights.LightSource = Obj("Headlights", vehicle, new Vector3(0f, size.y * 0.5f, size.z * 0.5f)).Add<Light>(l => l.enabled = false);
+        lights.LightSource = Obj("Headlights", vehicle, new Vector3(0f, size.y * 0.5f, size.z * 0.5f)).Add<Light>();
+        lights.BulbsParticles = Obj("Bulbs", vehicle).Add<ParticleSystem>();
+        float x = size.x * 0.5f - 0.2f, y = physics.GroundClearance + 0.3f;
+        lights.Bulbs = new[] { Bulb(Color.white, -x, y, size.z * 0.5f), Bulb(Color.white, x, y, size.z * 0.5f),
+                               Bulb(Color.red, -x, y, -size.z * 0.5f), Bulb(Color.red, x, y, -size.z * 0.5f) };
 
         VehicleUserInput input = vehicle.GetComponent<VehicleUserInput>();
         if (input != null)
@@ -86,9 +90,12 @@ public static partial class Scene
         Part<EasySuspension>(trailer);
 
         physics.BulbsParticles = Obj("Bulbs", trailer).Add<ParticleSystem>();
-        physics.Bulbs = new[] {
-            new ObjectLights.BulbLight { Color = Color.red, Location = new Vector3(-1.1f, 1.2f, -size.z * 0.5f), Size = 0.3f },
-            new ObjectLights.BulbLight { Color = Color.red, Location = new Vector3(1.1f, 1.2f, -size.z * 0.5f), Size = 0.3f } };
+        physics.Bulbs = new[] { Bulb(Color.red, -1.1f, 1.2f, -size.z * 0.5f), Bulb(Color.red, 1.1f, 1.2f, -size.z * 0.5f) };
+    }
+
+    static ObjectLights.BulbLight Bulb(Color color, float x, float y, float z)
+    {
+        return new ObjectLights.BulbLight { Color = color, Location = new Vector3(x, y, z), Size = 0.3f };
     }
 
     static T Part<T>(GameObject go) where T : Component

@@ -204,14 +204,20 @@ public class VehicleTests
         return bulbs[0].color;
     }
 
+    // The platform trailer 20 m behind the truck, as a mission leaves it.
+    static TrailerPhysics Trailer()
+    {
+        GameObject trailer = Scene.Obj("Trailer", null, Open - new Vector3(0f, 0f, 20f));
+        Scene.EquipTrailer(trailer);
+        trailer.SetActive(true);
+        return trailer.GetComponent<TrailerPhysics>();
+    }
+
     [Fact]
     public void CoupleTowAndLeaveThePlatformTrailer()
     {
         Scene.Build();
-        GameObject trailerObj = Scene.Obj("Trailer", null, Open - new Vector3(0f, 0f, 20f));
-        Scene.EquipTrailer(trailerObj);
-        trailerObj.SetActive(true);
-        TrailerPhysics trailer = trailerObj.GetComponent<TrailerPhysics>();
+        TrailerPhysics trailer = Trailer();
         VehiclePhysics truck = Drive(VehicleKind.Truck8x8, Open);
         TrailerCoupling coupling = truck.GetComponentInChildren<TrailerCoupling>();
         WarningsDisplay warnings = Useful.UseGamePanel.WarnDisplay;
@@ -225,9 +231,6 @@ public class VehicleTests
         BackUp(truck, coupling, trailer, 0.4f);
         Assert.Equal(1, coupling.ExecuteCoupling());
         Assert.Same(truck, trailer.TractorVehicle);
-        Assert.Equal(0, Bulb(trailer).a);
-
-        truck.GetComponent<ObjectLights>().LightSource.enabled = true;
         truck.gameObject.SendMessage("ReceiveReverseInput");
         float wheelAngle = trailer.Wheels[0].RotAngle, z = trailer.transform.position.z;
         Do("axis Throttle 0.6", "frames 120", "axis Roll 0.2", "frames 120", "axis Roll 0");
@@ -237,6 +240,13 @@ public class VehicleTests
         Assert.Equal(90f, trailer.Legs.localEulerAngles.x, 1);
         Assert.False(trailer.SupportColliders[0].enabled);
         Assert.Equal(255, Bulb(trailer).a);                             // its bulbs lit with the truck's lights
+        truck.gameObject.SendMessage("OnToggleLights");                 // the lights button
+        EngineLoop.Frames(10);
+        Assert.False(truck.GetComponent<ObjectLights>().LightSource.enabled);
+        Assert.Equal(0, Bulb(trailer).a);
+        truck.gameObject.SendMessage("OnToggleLights");
+        EngineLoop.Frames(10);
+        Assert.Equal(255, Bulb(trailer).a);
 
         Assert.Equal(-1, coupling.ExecuteCoupling());                    // still moving
         Assert.Equal(WarningsDisplay.WarnType.CantDecoupleHere, warnings.CrtWarning);
@@ -296,14 +306,11 @@ public class VehicleTests
     public void CouplingTolerance()
     {
         Scene.Build();
-        GameObject trailerObj = Scene.Obj("Trailer", null, Open - new Vector3(0f, 0f, 20f));
-        Scene.EquipTrailer(trailerObj);
-        trailerObj.SetActive(true);
-        TrailerPhysics trailer = trailerObj.GetComponent<TrailerPhysics>();
+        TrailerPhysics trailer = Trailer();
         TrailerCoupling coupling = Drive(VehicleKind.Truck8x8, Open, false).GetComponentInChildren<TrailerCoupling>();
         System.Func<float, int> coupleAt = dist =>
         {
-            trailerObj.transform.position += coupling.transform.position + Vector3.back * dist - trailer.PivotCoupling.position;
+            trailer.transform.position += coupling.transform.position + Vector3.back * dist - trailer.PivotCoupling.position;
             return coupling.ExecuteCoupling();
         };
         Assert.Equal(-1, coupleAt(Mathf.Sqrt(coupling.ToleranceSquared) + 0.05f));
