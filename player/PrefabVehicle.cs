@@ -15,8 +15,9 @@ public static partial class Scene
 {
     public const float CouplingHeight = 1.1f;
 
-    // Equips the vehicle (a shell with Rigidbody, VehiclePhysics (SizeVehicle) and a BoxCollider or none, maybe
-    // VehicleUserInput): its wheels, from the front axle to the back one, the first steeredAxles of them steering.
+    // Equips the vehicle (a shell with Rigidbody, VehiclePhysics (SizeVehicle), maybe a BoxCollider (made the body above
+    // the wheels), VehicleUserInput, a center of mass, an inertia tensor, a camera rabbit: those kept): its wheels, from the
+    // front axle to the back one, the first steeredAxles of them steering.
     public static void EquipVehicle(GameObject vehicle, VehicleKind kind)
     {
         float radius = kind == VehicleKind.Truck4x4 ? 0.4f : kind == VehicleKind.Flatbed ? 0.5f : 0.6f;
@@ -39,8 +40,10 @@ public static partial class Scene
         }
         physics.FixedAxleLocalZ = fixedAxleZ;
         physics.GroundClearance = radius + 0.1f;
-        physics.CenterOfMass = Obj("CenterOfMass", vehicle, new Vector3(0f, radius + 0.3f, 0f)).transform;
-        physics.InertiaTensor = BoxInertia(size);
+        if (physics.CenterOfMass == null)
+            physics.CenterOfMass = Obj("CenterOfMass", vehicle, new Vector3(0f, radius + 0.3f, 0f)).transform;
+        if (physics.InertiaTensor == Vector3.zero)
+            physics.InertiaTensor = BoxInertia(size);
         VehicleBody(vehicle, size, physics.GroundClearance, physics.SizeOffsetZ);
         Part<EasySuspension>(vehicle);
 
@@ -52,7 +55,7 @@ public static partial class Scene
                                Bulb(Color.red, -x, y, -size.z * 0.5f), Bulb(Color.red, x, y, -size.z * 0.5f) };
 
         VehicleUserInput input = vehicle.GetComponent<VehicleUserInput>();
-        if (input != null)
+        if (input != null && input.CamRabbit == null)
             input.CamRabbit = Obj("CamRabbit", vehicle, new Vector3(0f, size.y * 0.75f, size.z)).transform;
 
         Part<PersonVehicleInteract>(vehicle).ExitLocations = new[] {
@@ -63,34 +66,45 @@ public static partial class Scene
                 .Add<TrailerCoupling>(c => { c.Vehicle = physics; c.ToleranceSquared = 0.25f; });
     }
 
-    // Equips the platform trailer (any object, or a shell with some of these parts): body, coupling pivot in front,
-    // legs folding up with the support collider under them (just above the ground), two axles under the middle, two bulbs
-    // at the back.
+    // Equips the platform trailer (any object, or a shell with some parts: its mass and SizeTrailer are kept, its coupling
+    // pivot, legs and center of mass placed): the platform, the coupling pivot on a drawbar in front (at the trucks'
+    // coupling height), legs folding up with the support collider under them (just above the ground), two axles under the
+    // middle, two bulbs at the back.
     public static void EquipTrailer(GameObject trailer)
     {
-        Vector3 size = new Vector3(2.6f, 1.4f, 9f);
-        trailer.layer = Useful.VehiclesLayer;
-        Part<Rigidbody>(trailer).mass = 3000f;
+        if (trailer.GetComponent<Rigidbody>() == null)
+            trailer.Add<Rigidbody>(r => r.mass = 3000f);
         TrailerPhysics physics = Part<TrailerPhysics>(trailer);
-        physics.SizeTrailer = size;
+        if (physics.SizeTrailer == Vector3.zero)
+            physics.SizeTrailer = new Vector3(2.6f, 1.4f, 9f);
+        Vector3 size = physics.SizeTrailer;
+        float platform = size.y - 0.3f;     // its bottom
         physics.InertiaTensor = BoxInertia(size);
-        physics.CenterOfMass = Obj("CenterOfMass", trailer, new Vector3(0f, 1f, 0.3f)).transform;
-        physics.PivotCoupling = Obj("PivotCoupling", trailer, new Vector3(0f, CouplingHeight, size.z * 0.5f + 1.5f)).transform;
-        VehicleBody(trailer, size, 1.1f, 0f);
+        physics.CenterOfMass = Place(physics.CenterOfMass, trailer, "CenterOfMass", new Vector3(0f, 1f, 0.3f));
+        physics.PivotCoupling = Place(physics.PivotCoupling, trailer, "PivotCoupling", new Vector3(0f, CouplingHeight, size.z * 0.5f + 1.5f));
+        VehicleBody(trailer, size, platform, 0f);
 
-        physics.Legs = Obj("Legs", trailer, new Vector3(0f, 1.1f, 3.8f)).transform;
-        GameObject support = Obj("Support", trailer, new Vector3(0f, 0.7f, 3.8f));
+        physics.Legs = Place(physics.Legs, trailer, "Legs", new Vector3(0f, platform, size.z * 0.4f));
+        GameObject support = Obj("Support", trailer, new Vector3(0f, (platform + 0.3f) * 0.5f, size.z * 0.4f));
         support.layer = Useful.VehiclesLayer;
-        physics.SupportColliders = new Collider[] { support.Add<BoxCollider>(c => c.size = new Vector3(2f, 0.8f, 0.4f)) };
+        physics.SupportColliders = new Collider[] { support.Add<BoxCollider>(c => c.size = new Vector3(2f, platform - 0.3f, 0.4f)) };
 
-        float[] axlesZ = { 1f, -1f };
         physics.Wheels = new VehiclePhysics.WheelParams[4];
         for (int i = 0; i < 4; i++)
-            physics.Wheels[i] = VehicleWheel(trailer, i < 2, 1f, i % 2, axlesZ[i % 2], 0.5f);
+            physics.Wheels[i] = VehicleWheel(trailer, i < 2, size.x * 0.5f - 0.4f, i % 2, i % 2 == 0 ? 1f : -1f, 0.5f);
         Part<EasySuspension>(trailer);
 
-        physics.BulbsParticles = Obj("Bulbs", trailer).Add<ParticleSystem>();
-        physics.Bulbs = new[] { Bulb(Color.red, -1.1f, 1.2f, -size.z * 0.5f), Bulb(Color.red, 1.1f, 1.2f, -size.z * 0.5f) };
+        if (physics.BulbsParticles == null)
+            physics.BulbsParticles = Obj("Bulbs", trailer).Add<ParticleSystem>();
+        physics.Bulbs = new[] { Bulb(Color.red, 0.2f - size.x * 0.5f, size.y - 0.2f, -size.z * 0.5f), Bulb(Color.red, size.x * 0.5f - 0.2f, size.y - 0.2f, -size.z * 0.5f) };
+    }
+
+    static Transform Place(Transform t, GameObject parent, string name, Vector3 localPos)
+    {
+        if (t == null)
+            t = Obj(name, parent).transform;
+        t.localPosition = localPos;
+        return t;
     }
 
     static ObjectLights.BulbLight Bulb(Color color, float x, float y, float z)
