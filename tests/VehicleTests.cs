@@ -73,6 +73,15 @@ public class VehicleTests
             Assert.True(Kmph(truck) > 20f);
             Assert.Equal(-0.5f * truck.MaxSteerAngle, truck.CrtSteerAngle, 2);
             Assert.True(truck.transform.eulerAngles.y > 180f && truck.transform.eulerAngles.y < 350f);     // turned left
+
+            GameObject brakes = Scene.Obj("Brakes", Scene.Find("UI"));      // as the panel's brakes button
+            brakes.Add<UIButtonMessage>(b => { b.target = truck.gameObject; b.functionName = "ReceiveBrakesInput"; b.trigger = UIButtonMessage.Trigger.OnPressAndRelease; });
+            NGUIHost.Press(brakes, true);
+            EngineLoop.Frames(2);
+            Assert.Equal(1f, truck.BrakesInput);
+            NGUIHost.Press(brakes, false);
+            EngineLoop.Frames(2);
+            Assert.True(truck.BrakesInput < 1f);
         }
         finally
         {
