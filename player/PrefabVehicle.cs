@@ -16,8 +16,8 @@ public static partial class Scene
     public const float CouplingHeight = 1.1f;
 
     // Equips the vehicle (a shell with Rigidbody, VehiclePhysics (SizeVehicle), maybe a BoxCollider (made the body above
-    // the wheels), VehicleUserInput, a center of mass, an inertia tensor, a camera rabbit: those kept): its wheels, from the
-    // front axle to the back one, the first steeredAxles of them steering.
+    // the wheels), VehicleUserInput, a center of mass, an inertia tensor, a camera rabbit: those kept): the wheels of its
+    // kind on axles from the front one to the back one, the front one or two steering, all driven.
     public static void EquipVehicle(GameObject vehicle, VehicleKind kind)
     {
         float radius = kind == VehicleKind.Truck4x4 ? 0.4f : kind == VehicleKind.Flatbed ? 0.5f : 0.6f;
