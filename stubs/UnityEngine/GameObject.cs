@@ -141,6 +141,15 @@ namespace UnityEngine
             SendMessage(methodName, null, options);
         }
 
+        // An active root of the scene of that name (the first one), or null. (Unity's also takes paths.)
+        public static GameObject Find(string name)
+        {
+            foreach (Component c in live)
+                if (c is Transform && c.transform.parent == null && c.name == name && c.gameObject.activeInHierarchy)
+                    return c.gameObject;
+            return null;
+        }
+
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
             GameObject go = new GameObject(type.ToString());
