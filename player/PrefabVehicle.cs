@@ -1,5 +1,5 @@
 // What a vehicle prefab needs to drive: wheels (colliders and models), suspension, lights, the camera rabbit, the
-// person's exit locations, and for a tractor its trailer coupling; the platform trailer with its coupling pivot, legs,
+// driver's buttons (reverse, auto-brakes), the person's exit locations, and for a tractor its trailer coupling; the platform trailer with its coupling pivot, legs,
 // support collider, wheels and bulbs. Each vehicle's origin is on the ground, under its middle.
 using UnityEngine;
 
@@ -55,8 +55,12 @@ public static partial class Scene
                                Bulb(Color.red, -x, y, -size.z * 0.5f), Bulb(Color.red, x, y, -size.z * 0.5f) };
 
         VehicleUserInput input = vehicle.GetComponent<VehicleUserInput>();
-        if (input != null && input.CamRabbit == null)
-            input.CamRabbit = Obj("CamRabbit", vehicle, new Vector3(0f, size.y * 0.75f, size.z)).transform;
+        if (input != null)
+        {
+            if (input.CamRabbit == null)
+                input.CamRabbit = Obj("CamRabbit", vehicle, new Vector3(0f, size.y * 0.75f, size.z)).transform;
+            input.AuxiliaryCommands = new[] { DriverCommand(vehicle, "Reversers", "ReceiveReverseInput"), DriverCommand(vehicle, "AutoBrakes", "ReceiveAutoBrakesInput") };
+        }
 
         Part<PersonVehicleInteract>(vehicle).ExitLocations = new[] {
             ExitLocation(vehicle, "ExitLeft", -1f, size), ExitLocation(vehicle, "ExitRight", 1f, size) };
@@ -97,6 +101,12 @@ public static partial class Scene
         if (physics.BulbsParticles == null)
             physics.BulbsParticles = Obj("Bulbs", trailer).Add<ParticleSystem>();
         physics.Bulbs = new[] { Bulb(Color.red, 0.2f - size.x * 0.5f, size.y - 0.2f, -size.z * 0.5f), Bulb(Color.red, size.x * 0.5f - 0.2f, size.y - 0.2f, -size.z * 0.5f) };
+    }
+
+    // a button (as the vehicle module's buttons, which it links them to) sending the function to the vehicle
+    static Controllable.AuxCommand DriverCommand(GameObject vehicle, string button, string function)
+    {
+        return new Controllable.AuxCommand { AxisName = button, OnDownOnly = true, CommandReceiver = new Useful.EventReceivers { Target = vehicle, FunctionName = function } };
     }
 
     static Transform Place(Transform t, GameObject parent, string name, Vector3 localPos)
