@@ -53,7 +53,7 @@ public class VehicleTests
         Do("axis Brakes 1", "frames 180", "axis Brakes 0");
         Assert.True(Mathf.Abs(Kmph(truck)) < 0.5f);
 
-        truck.gameObject.SendMessage("ReceiveReverseInput");
+        Do("button Reversers");
         Do("axis Throttle 1", "frames 60", "axis Throttle 0");
         Assert.True(truck.Reverse && Kmph(truck) < -10f);
         Assert.Empty(EngineLoop.Errors);
@@ -233,14 +233,14 @@ public class VehicleTests
 
         Assert.Equal(-1, coupling.ExecuteCoupling());
         Assert.Equal(WarningsDisplay.WarnType.CantCoupleNoTrailer, warnings.CrtWarning);
-        truck.gameObject.SendMessage("ReceiveReverseInput");
+        Do("button Reversers");
         BackUp(truck, coupling, trailer, 1.5f);
         Assert.Equal(-1, coupling.ExecuteCoupling());
         Assert.Equal(WarningsDisplay.WarnType.CantCoupleNotClose, warnings.CrtWarning);
         BackUp(truck, coupling, trailer, 0.4f);
         Assert.Equal(1, coupling.ExecuteCoupling());
         Assert.Same(truck, trailer.TractorVehicle);
-        truck.gameObject.SendMessage("ReceiveReverseInput");
+        Do("button Reversers");
         float wheelAngle = trailer.Wheels[0].RotAngle, z = trailer.transform.position.z;
         Do("axis Throttle 0.6", "frames 120", "axis Roll 0.2", "frames 120", "axis Roll 0");
         Assert.True(trailer.transform.position.z > z + 10f && trailer.transform.eulerAngles.y > 5f, trailer.transform.position + " " + trailer.transform.eulerAngles + " " + truck.transform.eulerAngles);     // follows the truck
