@@ -21,12 +21,13 @@ public static partial class Scene
         AircraftShell(Prefab("Prefabs/Aircraft/VTOL"), AircraftKind.VTOL, 2, "VTOL", 0f, new[] { new Door("CANOPY", "Canopy") }, new Material { name = "VTOL" });
         AircraftShell(Prefab("Prefabs/Aircraft/TiltWing"), AircraftKind.TiltWing, 2, "TiltWing", 6f, new[] { Pilot, Ramp }, new Material { name = "TiltWing" });
         AircraftShell(Prefab("Prefabs/Aircraft/Gunship"), AircraftKind.Turboprop, 4, "Gunship", 0f, new[] { Pilot, Side }, new Material { name = "Gunship" });
-        VehicleShell(Prefab("Prefabs/Vehicles/Truck4x4"), new Vector3(2f, 2f, 4.5f), 2500f, 130f);
+        EquipVehicle(VehicleShell(Prefab("Prefabs/Vehicles/Truck4x4"), new Vector3(2f, 2f, 4.5f), 2500f, 130f), VehicleKind.Truck4x4);
         GameObject flatbed = VehicleShell(Prefab("Prefabs/Vehicles/Flatbed"), new Vector3(2.5f, 3f, 7f), 8000f, 100f);
+        EquipVehicle(flatbed, VehicleKind.Flatbed);
         CargoBayOf(flatbed, flatbed.GetComponent<VehiclePhysics>(), null, FlatbedFloorLocal, 5f, 2.4f);
-        VehicleShell(Prefab("Prefabs/Vehicles/APC"), new Vector3(2.8f, 2.6f, 6.5f), 14000f, 90f);
-        VehicleShell(Prefab("Prefabs/Vehicles/Truck8x8"), new Vector3(2.9f, 3.4f, 10f), 20000f, 90f);
-        TrailerShell(Prefab("Prefabs/Vehicles/PlatformTrailer"), new Vector3(2.9f, 1.6f, 12f), 6000f);
+        EquipVehicle(VehicleShell(Prefab("Prefabs/Vehicles/APC"), new Vector3(2.8f, 2.6f, 6.5f), 14000f, 90f), VehicleKind.APC);
+        EquipVehicle(VehicleShell(Prefab("Prefabs/Vehicles/Truck8x8"), new Vector3(2.9f, 3.4f, 10f), 20000f, 90f), VehicleKind.Truck8x8);
+        EquipTrailer(TrailerShell(Prefab("Prefabs/Vehicles/PlatformTrailer"), new Vector3(2.9f, 1.6f, 12f), 6000f));
         PersonShell(Prefab("Prefabs/Person"));
         CargoShell(Prefab("Prefabs/Cargo/Package"), new Vector3(1f, 1f, 0.75f));
     }
