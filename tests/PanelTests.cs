@@ -124,27 +124,241 @@ public class PanelTests
     [Fact]
     public void WithTheOnScreenControlsTheAircraftTakesOffAndLands()
     {
-        Fly(true, null, new string[0]);
+        Fly(true, null, new string[0], "StartLocs/North", "Params/Items/Runway2/On");
         AircraftPhysics a = Obj("Turboprop").GetComponent<AircraftPhysics>();
         Do("drag " + Sticks + "Throttle 0 60", "frames 1800");
         Assert.Equal(1f, a.Throttle);
         Assert.True(a.IsGrounded && a.ForwardSpeed > 60f);
-        Do("press " + Sticks + "Stick", "drag " + Sticks + "Stick 0 -60", "frames 300", "release " + Sticks + "Stick", "frames 300",
+        Do("press " + Sticks + "Stick", "drag " + Sticks + "Stick 0 -60", "frames 300", "release " + Sticks + "Stick",
            "click " + Systems + "Gear", "frames 300");
         Assert.True(!a.IsGrounded && a.Position.y - 13f > 40f);
         Assert.Equal(0, a.GearStateByAnimation);
 
-        Fly(true, null, new string[0], "StartLocs/North", "Params/Items/Runway1/Approach");
-        a = Obj("Turboprop").GetComponent<AircraftPhysics>();
-        Do("click " + Systems + "Flaps/Down", "click " + Systems + "Flaps/Down", "click " + Systems + "Flaps/Down", "click " + Systems + "Gear",
-           "drag " + Sticks + "Throttle 0 -60", "press " + Sticks + "Stick", "drag " + Sticks + "Stick 0 30");
+        Do("drag " + Sticks + "Throttle 0 -60", "click " + Systems + "Gear", "press " + Sticks + "Stick", "drag " + Sticks + "Stick 0 18");
         for (int i = 0; i < 30 && !a.IsGrounded; i++)
-            Do("frames 300");
-        Assert.True(a.IsGrounded && a.FlapsPosition == 1f && a.Throttle == 0f);
-        Do("release " + Sticks + "Stick", "press " + Systems + "Brakes", "frames 60");
-        Assert.Equal(1f, a.BrakesInput);
-        Do("release " + Systems + "Brakes", "frames 2");
+            Do("frames 60");
+        Assert.True(a.IsGrounded && a.Throttle == 0f && a.GearStateByAnimation == 1);
+        Do("release " + Sticks + "Stick", "click " + Systems + "Reverse", "press " + Systems + "Brakes");
+        for (int i = 0; i < 30 && a.Velo > 0.5f; i++)
+            Do("frames 60");
+        Assert.True(a.Reversers && a.BrakesInput == 1f && a.Velo < 0.5f);
+        Do("release " + Systems + "Brakes", "frames 1");
         Assert.Equal(0f, a.BrakesInput);
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Fact]
+    public void AircraftModuleEnginesLightsMiscButtonsFlightVectorAndCockpitButtons()
+    {
+        Fly("Aircraft/Turboprop", "StartLocs/North", "Params/Items/StandsEngOFF");
+        AircraftPhysics a = Obj("Turboprop").GetComponent<AircraftPhysics>();
+        Do("click " + Common + "/Misc/Arrow", "frames 30");
+        Assert.Equal(new[] { -160f, -70f, 20f, 110f, 200f, 290f, 380f, 470f, 560f },
+                     Array.ConvertAll(new[] { "Engine1", "Engine2", "Engine3", "Engine4", "Misc1", "Misc2", "Misc3", "Misc4", "Misc5" }, b => Obj(Misc + b).transform.localPosition.x));
+        Assert.Equal(new[] { "LIGHTS", "PILOT DOOR", "SIDE DOOR", "CARGO RAMP", "CARGO FLAT" },
+                     Array.ConvertAll(new[] { "Misc1", "Misc2", "Misc3", "Misc4", "Misc5" }, b => Text(Misc + b + "/Label")));
+        Func<string, float> light = path => Get<UISprite>(Misc + "Engine1/" + path).alpha;
+        Assert.Equal(0f, light("LightOn") + light("LightOff"));           // off
+
+        Do("click " + Misc + "Engine1");
+        float[] starting = new float[20];
+        for (int i = 0; i < starting.Length; i++)
+        {
+            Do("frames 1");
+            starting[i] = light("LightOn");
+        }
+        Assert.Contains(starting, v => v > 0f && v < 1f);                 // flickering while it starts
+        Do("frames 600");
+        Assert.Equal(a.EngineIdleRPM, a.Engines[0].RPM);
+        Assert.Equal(1f, light("LightOn"));
+        Do("click " + Misc + "Engine1", "frames 600");
+        Assert.Equal(0f, a.Engines[0].RPM);
+        Assert.Equal(0f, light("LightOn") + light("LightOff"));
+
+        Do("click " + Misc + "Misc1");                                    // lights on
+        Assert.True(a.GetComponent<ObjectLights>().LightSource.enabled && Get<UISprite>(Misc + "Misc1/Light").enabled);
+        Do("click " + Misc + "Misc2", "frames 150");                      // the pilot door closes
+        Assert.Equal(Interior.DoorState.Closed, a.GetComponent<Interior>().DoorsOperations[0].CrtDoorState);
+
+        Fly("StartLocs/North", "Params/Items/Runway1/Approach");
+        Assert.False(Get<UISprite>(Common + "/VectorIcon").enabled);      // behind the forward view
+        Do("click UI/Game/SubPanel/Camera", "frames 2");
+        Assert.True(Get<UISprite>(Common + "/VectorIcon").enabled && Get<UISprite>(Common + "/ElevationIcon").enabled);
+        Assert.InRange(Obj(Common + "/VectorIcon").transform.localPosition.y, 50f, 150f);   // ahead, below the horizon
+        Assert.False(Active(Common + "/HUDToggle") || Active(Common + "/CycleScreens"));
+
+        Do("click UI/Game/SubPanel/Camera", "frames 2");                 // the captain's seat
+        Assert.False(Active(Common + "/VectorIcon"));
+        Cockpit cockpit = Obj("Turboprop").GetComponent<Cockpit>();
+        Assert.Equal("1 / 2", Text(Common + "/CycleScreens/Label"));
+        Do("click " + Common + "/CycleScreens");
+        Assert.Equal("2 / 2", Text(Common + "/CycleScreens/Label"));
+        int hudState = cockpit.HUDCrtState;
+        Do("click " + Common + "/HUDToggle", "frames 120");
+        Assert.NotEqual(hudState, cockpit.HUDCrtState);
+        Assert.Equal(cockpit.HUDCrtState == 1, Get<UISprite>(Common + "/HUDToggle/Light").enabled);
+        Do("click UI/Game/SubPanel/Camera", "frames 2");                 // the centre seat: the screens only
+        Assert.False(Active(Common + "/HUDToggle"));
+        Assert.True(Active(Common + "/CycleScreens"));
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Fact]
+    public void MultipurposeDrawerCargoAndModesShelvesAndTheInPersonButton()
+    {
+        Mission m = Fly("Aircraft/Turboprop", "Params/Items/Packages", "Params/Items/SearchCamera");
+        const string Cargo = Common + "/MultiDrawer/Cargo/";
+        Assert.Equal("0 / 10", Text(Cargo + "Buttons/Items"));
+        Assert.Equal(new[] { "PILOT", "AUTOPILOT", "SEARCH CAMERA" }, Array.ConvertAll(new[] { "Pilot", "AutoPilot", "SearchCam" }, b => Text(Cargo + "Modes/Buttons/" + b + "/Label")));
+        Assert.True(Get<UISprite>(Cargo + "Modes/Buttons/Pilot/Light").enabled);
+        Assert.False(Get<UISprite>(Cargo + "Modes/Buttons/AutoPilot/Light").enabled);
+
+        Do("click " + Cargo + "Arrow", "frames 30");
+        Assert.True(Get<DrawerShelf>(Cargo.TrimEnd('/')).IsExtended);
+        Do("click " + Cargo + "Modes/Arrow", "frames 30");                // the other one retracts
+        Assert.True(Get<DrawerShelf>(Cargo + "Modes").IsExtended && Get<DrawerShelf>(Cargo.TrimEnd('/')).IsRetracted);
+
+        Do("click " + Cargo + "Modes/Buttons/AutoPilot", "frames 2");
+        Assert.Equal(ControlStatus.ExternalInput, m.CrtControllable.State);
+        Assert.False(Active(Cargo.TrimEnd('/')) || Active("UI/Game/Flight/Controls") || Active(Common + "/InPerson"));   // no cargo, no controls
+        Do("click " + Common + "/MultiDrawer/Modes/Buttons/Pilot", "frames 2");
+        Assert.Equal(ControlStatus.Active, m.CrtControllable.State);
+        Assert.True(Active(Cargo + "Modes/Buttons/SearchCam") && Active("UI/Game/Flight/Controls"));
+
+        Do("click " + Common + "/InPerson", "frames 2");
+        Assert.IsType<PersonUserInput>(m.CrtControllable);
+        Assert.True(Get<UICheckbox>(Modes + "Buttons/ModeTwo").isChecked);
+        Assert.Equal("PERSON ATTACHED", Text("UI/Game/SubPanel/Camera"));
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Fact]
+    public void VehicleModuleSteeringWheelLightsBrakesInPersonTrailerAndCargoButtons()
+    {
+        const string V = "UI/Game/Vehicle/Controls/";
+        Fly(true, null, new string[0], "Vehicles/Truck4x4");
+        Do("click " + Modes + "Buttons/ModeThree", "frames 2");
+        VehiclePhysics truck = Obj("Truck4x4").GetComponent<VehiclePhysics>();
+        Assert.False(Active(V + "TrailerCoupling") || Active(V + "CargoTransfer"));
+        Assert.True(Get<UISprite>(V + "AutoBrakes/Light").enabled);      // on while parked
+        Do("click " + V + "AutoBrakes", "frames 1");
+        Assert.False(Get<UISprite>(V + "AutoBrakes/Light").enabled);
+
+        Do("press " + V + "Throttle", "drag " + V + "Throttle 0 60", "frames 300");
+        Assert.True(truck.FwdAndBackSpeed > 10f);
+        Assert.False(Get<UIButton>(V + "InPerson").isEnabled);          // too fast to leave it
+        Do("press " + V + "Steer", "drag " + V + "Steer 30 0", "frames 60");
+        Assert.True(truck.CrtSteerAngle > 0f);
+        float wheel = Mathf.Lerp(-90f, 90f, Mathf.InverseLerp(-truck.MaxSteerAngle, truck.MaxSteerAngle, truck.CrtSteerAngle));
+        Assert.Equal(Mathf.Repeat(-wheel, 360f), Obj(V + "Wheel").transform.localEulerAngles.z, 2);
+        Do("release " + V + "Steer", "release " + V + "Throttle", "press " + V + "Brakes", "frames 300", "release " + V + "Brakes");
+        Assert.True(Get<UIButton>(V + "InPerson").isEnabled);
+
+        ObjectLights lights = truck.GetComponent<ObjectLights>();
+        bool on = lights.LightSource.enabled;
+        Do("click " + V + "Lights");
+        Assert.Equal(!on, lights.LightSource.enabled);
+        Assert.Equal(!on, Get<UISprite>(V + "Lights/Light").enabled);
+
+        Fly("Vehicles/Flatbed");
+        Do("click " + Modes + "Buttons/ModeThree", "frames 2");
+        Assert.Same(Obj("Flatbed"), Get<UIButtonMessage>(V + "CargoTransfer").target);
+        Assert.False(Active(V + "TrailerCoupling"));
+        Fly("Vehicles/Truck8x8");
+        Do("click " + Modes + "Buttons/ModeThree", "frames 2");
+        Assert.True(Active(V + "TrailerCoupling"));
+        Assert.False(Active(V + "CargoTransfer"));
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Fact]
+    public void AWarningShowsForAWhileThenGoesAway()
+    {
+        Fly("Vehicles/Truck8x8");
+        Obj("Turboprop").GetComponent<Damageable>().SendDamageEventMessage(Damageable.DamageType.Engine1, Damageable.DamageMsgParam.an_engine,
+                                                                          Damageable.DamageMsgParam._malfunction_);   // to the panel's receiver
+        Assert.Equal("MALFUNCTION", Text("UI/Game/Warnings/Label"));
+        Do("click " + Modes + "Buttons/ModeThree", "frames 2", "click UI/Game/Vehicle/Controls/TrailerCoupling", "frames 1");
+        Assert.True(Active("UI/Game/Warnings/Label"));
+        Assert.Equal("CAN'T COUPLE: NO TRAILER", Text("UI/Game/Warnings/Label"));
+        Do("frames 170");
+        Assert.True(Active("UI/Game/Warnings/Label"));
+        Do("frames 20");
+        Assert.False(Active("UI/Game/Warnings/Label"));
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    // the first three controllables' warnings reach PanelMainGame (its modes); these panels link them all
+    [Fact]
+    public void GunshipAndTurbopropPanelsLinkEveryControllablesWarnings()
+    {
+        foreach (Type panel in new[] { typeof(PanelGunshipGame), typeof(PanelTurbopropGame) })
+        {
+            Mission m = Fly(false, panel, new string[0], "Aircraft/VTOL", "AircraftUsage/Parked", "Vehicles/Truck8x8");
+            Assert.Equal(new[] { "Turboprop", "Person", "VTOL", "Truck8x8" }, Array.ConvertAll(m.Controllables.GetData(true), c => c.name));
+            Assert.All(new[] { 0, 2 }, i => Assert.Same(Obj("UI/Game/Warnings"), m.Controllables[i].WarningEventReceivers[0].Target));
+            Assert.False(Active("UI/Game/Warnings/Label"));
+            m.Controllables[2].PhysSystem.SendWarningEventMessage(WarningsDisplay.WarnType.OverSpeedRamp);     // as its interior does
+            Assert.Equal("TOO FAST FOR THE RAMP", Text("UI/Game/Warnings/Label"));
+            Assert.True(Active("UI/Game/Warnings/Label"));
+        }
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    // ------------------------------------ the rules ------------------------------------
+
+    [Fact]
+    public void TheSubModeShowsBesideTheGunshipsModeWhileItIsOn()
+    {
+        Fly(false, null, new[] { "Gunship" }, "Aircraft/Gunship", "AircraftUsage/Parked");
+        Func<string, bool> sub = n => Active(Modes + "Buttons/SubMode" + n);
+        Assert.Equal("Gunship", Text(Modes + "Buttons/ModeThree/Label"));
+        Assert.False(sub("One") || sub("Two") || sub("Three"));
+        Do("click " + Modes + "Buttons/ModeThree");
+        Assert.True(sub("Three") && !sub("One") && !sub("Two"));
+        Do("click " + Modes + "Buttons/ModeTwo");
+        Assert.False(sub("One") || sub("Two") || sub("Three"));
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    // the modes shelf as wide as its buttons (the pilot's, the autopilot's, the search camera's), extending by as much
+    [Fact]
+    public void ShelvesAreLaidOutForTheirButtons()
+    {
+        const string Multi = Common + "/MultiDrawer/";
+        foreach (bool searchCam in new[] { false, true })
+        {
+            Fly(searchCam ? new[] { "Aircraft/Turboprop", "Params/Items/SearchCamera" } : new string[0]);
+            float width = (searchCam ? 3 : 2) * 110f + 13f;
+            Assert.Equal(width, Obj(Multi + "Cargo/Modes/Buttons/Back").transform.localScale.x);
+            Assert.Equal(width - 10f, Obj(Multi + "Cargo/Modes/Buttons/Frame").transform.localScale.x);
+            Assert.Equal(width * 0.5f + 27f, Obj(Multi + "Cargo/Modes/Buttons").transform.localPosition.x);
+            Assert.Equal(-54f - width, Get<TweenPosition>(Multi + "Cargo/Modes").to.x);
+            Assert.Equal(-54f, Obj(Multi + "Cargo/Modes").transform.localPosition.x);     // after the cargo shelf
+            Assert.Equal(searchCam ? new[] { -110f, 0f, 110f } : new[] { -55f, 55f },
+                         Array.ConvertAll(Obj(Multi + "Cargo/Modes/Buttons").GetComponentsInChildren<ButtonGeneric>(), b => b.transform.localPosition.x));
+        }
+        Fly("Aircraft/VTOL");                                               // no cargo bay: the modes shelf first
+        Assert.False(Active(Common + "/MultiDrawer/Cargo"));
+        Assert.Equal(-54f, Obj(Common + "/MultiDrawer/Modes").transform.localPosition.x);
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    // masks of the screen's 3x3 places: sticks 000000111, systems 000001000, HUD 010010010
+    [Fact]
+    public void AControlsGroupShownHidesTheShownGroupsSharingAPlace()
+    {
+        Fly();
+        const string Groups = "UI/Game/SubPanel/Ctrls/";
+        Func<bool[]> shown = () => new[] { Active(Sticks.TrimEnd('/')), Active(Systems.TrimEnd('/')), Active(Common + "/HUD") };
+        Do("click " + Groups + "Arrow", "frames 30");
+        Assert.Equal(new[] { true, true, false }, shown());
+        Do("click " + Groups + "HUD");
+        Assert.Equal(new[] { false, true, true }, shown());                 // the bottom centre
+        Do("click " + Groups + "Systems", "click " + Groups + "Systems");
+        Assert.Equal(new[] { false, true, true }, shown());                 // none shared
+        Do("click " + Groups + "Sticks", "click " + Groups + "Sticks");     // checked still: off, then on
+        Assert.Equal(new[] { true, true, false }, shown());
         Assert.Empty(EngineLoop.Errors);
     }
 }
