@@ -167,21 +167,7 @@ public static partial class Scene
             engineLevers[i] = part("EngineLever" + (i + 1), pedestal, new Vector3(0.05f * i, 0, -0.2f));
         }
 
-        GameObject hudObj = Obj("HUD", cabin);
-        GameObject container = Obj("HUDContainer", hudObj);
-        GameObject gyro = Obj("Gyro", container);
-        HeadsUpDisplay hud = hudObj.Add<HeadsUpDisplay>(h =>
-        {
-            h.HUDContainer = container;
-            h.GyroTapeMaxMoveIntervals = 3;
-            h.GyroTapeValPerInterval = 10;
-            h.GyroTapeTextMidLineIdx = 5;
-            h.Gyro = gyro.transform;
-            h.GyroTape = Obj("GyroTape", gyro).Add<UILabel>();
-            h.SpeedLabel = Obj("Speed", container).Add<UILabel>();
-            h.AltitudeLabel = Obj("Altitude", container).Add<UILabel>();
-            h.HeadingLabel = Obj("Heading", container).Add<UILabel>();
-        });
+        HeadsUpDisplay hud = HUDOf(Obj("HUD", cabin));
         Func<Cockpit.HUDPivot, GameObject, Vector3, float, Cockpit.SlotHUD> hudSlot = (type, parent, pos, retracted) => new Cockpit.SlotHUD
         {
             TypePivot = type,

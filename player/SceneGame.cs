@@ -175,7 +175,7 @@ public static partial class Scene
     static ModuleAircraftCommonUI AircraftModule(GameObject go, GameObject game)
     {
         GameObject common = Obj("Common", go);
-        HeadsUpDisplay hud = PanelHUD(Obj("HUD", common, new Vector3(0, 60, 0)));
+        HeadsUpDisplay hud = HUDOf(Obj("HUD", common, new Vector3(0, 60, 0)));
         TweenPosition misc = Drawer(common, "Misc", new Vector3(-300, 470, 0), new Vector3(-300, 270, 0), false, game);
         Transform miscArrow = Button(misc.gameObject, "Arrow", "", go, "OnExtendRetractMisc").transform;
         miscArrow.localPosition = new Vector3(0, -60, 0);
@@ -245,7 +245,8 @@ public static partial class Scene
         });
     }
 
-    static HeadsUpDisplay PanelHUD(GameObject go)
+    // a HUD (the cockpit's, the panel's): gyro tape, speed, altitude, heading
+    public static HeadsUpDisplay HUDOf(GameObject go)
     {
         GameObject container = Obj("HUDContainer", go);
         GameObject gyro = Obj("Gyro", container);
@@ -257,9 +258,9 @@ public static partial class Scene
             h.GyroTapeTextMidLineIdx = 5;
             h.Gyro = gyro.transform;
             h.GyroTape = Obj("GyroTape", gyro).Add<UILabel>();
-            h.SpeedLabel = Obj("Speed", container, new Vector3(-200, 0, 0)).Add<UILabel>();
-            h.AltitudeLabel = Obj("Altitude", container, new Vector3(200, 0, 0)).Add<UILabel>();
-            h.HeadingLabel = Obj("Heading", container, new Vector3(0, 150, 0)).Add<UILabel>();
+            h.SpeedLabel = Obj("Speed", container).Add<UILabel>();
+            h.AltitudeLabel = Obj("Altitude", container).Add<UILabel>();
+            h.HeadingLabel = Obj("Heading", container).Add<UILabel>();
         });
     }
 

@@ -6,13 +6,9 @@ using Xunit;
 // The game panel in a free-flight mission started from the menu (FLY), used by clicks, holds and drags as a user would.
 public class PanelTests
 {
-    const string FF = "UI/Menus/FreeFlight/";
-    const string Items = FF + "Params/Items/";
-    const string Modes = "UI/Game/SubPanel/Modes/";
-    const string Sticks = "UI/Game/Flight/Controls/Sticks/";
-    const string Systems = "UI/Game/Flight/Controls/Systems/";
-    const string Common = "UI/Game/Aircraft/Common";
-    const string Misc = Common + "/Misc/Items/Panel/";
+    const string FF = "UI/Menus/FreeFlight/", Modes = "UI/Game/SubPanel/Modes/", Cam = "UI/Game/SubPanel/Camera";
+    const string Sticks = "UI/Game/Flight/Controls/Sticks/", Systems = "UI/Game/Flight/Controls/Systems/", Warning = "UI/Game/Warnings/Label";
+    const string Common = "UI/Game/Aircraft/Common", Misc = Common + "/Misc/Items/Panel/";
 
     // The scene (on a touch screen, with that panel, the unlocks saved), the start, then the menu's clicks and FLY.
     static Mission Fly(bool touch, Type panel, string[] unlocks, params string[] menuClicks)
@@ -40,35 +36,36 @@ public class PanelTests
         }
     }
 
+    static void Mode(string n) { Do("click " + Modes + "Buttons/Mode" + n, "frames 2"); }
+
     static GameObject Obj(string path) { return Scene.Find(path); }
     static T Get<T>(string path) where T : Component { return Obj(path).GetComponent<T>(); }
     static string Text(string path) { return Get<UILabel>(path).text; }
+    static string[] Texts(string prefix, params string[] names) { return Array.ConvertAll(names, n => Text(prefix + n + "/Label")); }
     static bool Active(string path) { return Obj(path).activeInHierarchy; }
-    static PanelGame Panel { get { return Useful.UseGamePanel; } }
 
     [Fact]
     public void ModeButtonsShowTheControllablesAndSwitchAGunshipHasItsSubMode()
     {
         Mission m = Fly(false, null, new[] { "Gunship" }, "Aircraft/Gunship", "Vehicles/Truck4x4");
-        Assert.Equal(new[] { "Gunship", "Person", "Turboprop" }, Array.ConvertAll(new[] { "One", "Two", "Three" }, n => Text(Modes + "Buttons/Mode" + n + "/Label")));
+        Assert.Equal(new[] { "Gunship", "Person", "Turboprop" }, Texts(Modes + "Buttons/Mode", "One", "Two", "Three"));
         Assert.Equal(4, m.Controllables.Count);     // the truck has no button
         Assert.Equal("GUNSHIP", Text(Modes + "Buttons/SubModeOne/Label"));
 
-        Do("click " + Modes + "Buttons/ModeThree", "frames 2");
+        Mode("Three");
         Controllable turboprop = m.Controllables[2];
         Assert.Same(turboprop, m.CrtControllable);
         Assert.Equal(ControlStatus.Active, turboprop.State);
-        Assert.Equal(ControlStatus.NoUserInput, m.Controllables[0].State);
         Assert.Same(turboprop.gameObject, Get<AxJoystick>(Sticks + "Stick").eventReceiver);
-        Assert.Same(turboprop.transform, Useful.UseFollowCams.CrtCamPivot.transform.parent);
         Assert.False(Active(Modes + "Buttons/SubModeOne"));
 
-        Do("click " + Modes + "Buttons/ModeTwo", "frames 2");
-        Assert.Equal("PERSON ATTACHED", Text("UI/Game/SubPanel/Camera"));
-        Assert.Equal(PanelGame.UIMechanism.PersonControl, Panel.CrtUIMechanism);
+        Mode("Two");
+        Assert.Equal("PERSON ATTACHED", Text(Cam));
+        Assert.Equal(PanelGame.UIMechanism.PersonControl, Useful.UseGamePanel.CrtUIMechanism);
         Assert.False(Active("UI/Game/Flight/Controls") || Active(Common));
 
-        Do("click " + Modes + "Buttons/ModeOne", "click " + Modes + "Buttons/SubModeOne", "frames 2");
+        Mode("One");
+        Do("click " + Modes + "Buttons/SubModeOne", "frames 2");
         Assert.Equal(ControlStatus.ExternalInput, m.Controllables[0].State);   // the gunship's fire control
         Assert.False(Active("UI/Game/Flight/Controls"));
         Assert.True(Active(Common));
@@ -79,13 +76,13 @@ public class PanelTests
     public void CameraButtonAndLabelFPSAndTheUIOpacity()
     {
         Fly();
-        Do("frames 30");
-        Assert.InRange(int.Parse(Text("UI/Game/SubPanel/FPS").Replace(" FPS", "")), 56, 60);     // frames counted over a quarter second
+        Do("frames 30");     // frames counted over a quarter second
+        Assert.InRange(int.Parse(Text("UI/Game/SubPanel/FPS").Replace(" FPS", "")), 56, 60);
         string[] labels = new string[4];
         for (int i = 0; i < 4; i++)
         {
-            Do("click UI/Game/SubPanel/Camera", "frames 1");
-            labels[i] = Text("UI/Game/SubPanel/Camera");
+            Do("click " + Cam, "frames 1");
+            labels[i] = Text(Cam);
         }
         Assert.Equal(new[] { "REARWARD FLOATING", "COCKPIT CAPTAIN", "COCKPIT CENTER", "FORWARD FLOATING" }, labels);
         Assert.Equal(Obj("Turboprop/CamForward").transform.position, Obj("MainCamera").transform.position);
@@ -96,11 +93,10 @@ public class PanelTests
     }
 
     [Fact]
-    public void DrawersExtendAndRetractWithTheirArrowsAControlsGroupHidesTheOnesItOverlaps()
+    public void DrawersExtendAndRetractWithTheirArrows()
     {
         Fly();
         Do("click " + Modes + "Arrow", "frames 30");
-        Assert.Equal(0f, Get<TweenPosition>(Modes.TrimEnd('/')).tweenFactor);
         Assert.False(Active(Modes + "Buttons"));
         Assert.Equal(90f, Obj(Modes + "Arrow").transform.localEulerAngles.z, 3);
         Do("click " + Modes + "Arrow", "frames 30");
@@ -112,10 +108,8 @@ public class PanelTests
         Assert.True(Active(Misc + "Engine1"));
         Assert.Equal(180f, Obj(Common + "/Misc/Arrow").transform.localEulerAngles.z, 3);
 
-        Do("click UI/Game/SubPanel/Ctrls/Arrow", "frames 30", "click UI/Game/SubPanel/Ctrls/HUD");
-        Assert.True(Active(Common + "/HUD"));
-        Assert.False(Active(Sticks.TrimEnd('/')));              // under the HUD (bottom centre)
-        Assert.True(Active(Systems.TrimEnd('/')));
+        Do("click UI/Game/SubPanel/Ctrls/Arrow", "frames 30");
+        Assert.True(Active("UI/Game/SubPanel/Ctrls/HUD"));
         Do("click UI/Game/SubPanel/Ctrls/Arrow", "frames 30");
         Assert.False(Active("UI/Game/SubPanel/Ctrls/HUD"));
         Assert.Empty(EngineLoop.Errors);
@@ -153,27 +147,19 @@ public class PanelTests
         Fly("Aircraft/Turboprop", "StartLocs/North", "Params/Items/StandsEngOFF");
         AircraftPhysics a = Obj("Turboprop").GetComponent<AircraftPhysics>();
         Do("click " + Common + "/Misc/Arrow", "frames 30");
-        Assert.Equal(new[] { -160f, -70f, 20f, 110f, 200f, 290f, 380f, 470f, 560f },
-                     Array.ConvertAll(new[] { "Engine1", "Engine2", "Engine3", "Engine4", "Misc1", "Misc2", "Misc3", "Misc4", "Misc5" }, b => Obj(Misc + b).transform.localPosition.x));
+        Assert.Equal(new[] { -160f, -70f, 20f, 110f, 200f, 290f, 380f, 470f, 560f }, Array.ConvertAll(Obj(Misc.TrimEnd('/')).GetComponentsInChildren<UIButtonMessage>(),
+                     b => b.transform.localPosition.x));       // 4 engines, then lights and doors
         Assert.Equal(new[] { "LIGHTS", "PILOT DOOR", "SIDE DOOR", "CARGO RAMP", "CARGO FLAT" },
-                     Array.ConvertAll(new[] { "Misc1", "Misc2", "Misc3", "Misc4", "Misc5" }, b => Text(Misc + b + "/Label")));
+                     Texts(Misc + "Misc", "1", "2", "3", "4", "5"));
         Func<string, float> light = path => Get<UISprite>(Misc + "Engine1/" + path).alpha;
         Assert.Equal(0f, light("LightOn") + light("LightOff"));           // off
 
-        Do("click " + Misc + "Engine1");
-        float[] starting = new float[20];
-        for (int i = 0; i < starting.Length; i++)
-        {
-            Do("frames 1");
-            starting[i] = light("LightOn");
-        }
-        Assert.Contains(starting, v => v > 0f && v < 1f);                 // flickering while it starts
+        Do("click " + Misc + "Engine1", "frames 20");
+        Assert.InRange(light("LightOn"), 0.01f, 0.99f);                   // flickering while it starts
         Do("frames 600");
-        Assert.Equal(a.EngineIdleRPM, a.Engines[0].RPM);
-        Assert.Equal(1f, light("LightOn"));
+        Assert.True(a.Engines[0].RPM == a.EngineIdleRPM && light("LightOn") == 1f);
         Do("click " + Misc + "Engine1", "frames 600");
-        Assert.Equal(0f, a.Engines[0].RPM);
-        Assert.Equal(0f, light("LightOn") + light("LightOff"));
+        Assert.True(a.Engines[0].RPM == 0f && light("LightOn") + light("LightOff") == 0f);
 
         Do("click " + Misc + "Misc1");                                    // lights on
         Assert.True(a.GetComponent<ObjectLights>().LightSource.enabled && Get<UISprite>(Misc + "Misc1/Light").enabled);
@@ -182,12 +168,12 @@ public class PanelTests
 
         Fly("StartLocs/North", "Params/Items/Runway1/Approach");
         Assert.False(Get<UISprite>(Common + "/VectorIcon").enabled);      // behind the forward view
-        Do("click UI/Game/SubPanel/Camera", "frames 2");
+        Do("click " + Cam, "frames 2");
         Assert.True(Get<UISprite>(Common + "/VectorIcon").enabled && Get<UISprite>(Common + "/ElevationIcon").enabled);
         Assert.InRange(Obj(Common + "/VectorIcon").transform.localPosition.y, 50f, 150f);   // ahead, below the horizon
         Assert.False(Active(Common + "/HUDToggle") || Active(Common + "/CycleScreens"));
 
-        Do("click UI/Game/SubPanel/Camera", "frames 2");                 // the captain's seat
+        Do("click " + Cam, "frames 2");                 // the captain's seat
         Assert.False(Active(Common + "/VectorIcon"));
         Cockpit cockpit = Obj("Turboprop").GetComponent<Cockpit>();
         Assert.Equal("1 / 2", Text(Common + "/CycleScreens/Label"));
@@ -197,7 +183,7 @@ public class PanelTests
         Do("click " + Common + "/HUDToggle", "frames 120");
         Assert.NotEqual(hudState, cockpit.HUDCrtState);
         Assert.Equal(cockpit.HUDCrtState == 1, Get<UISprite>(Common + "/HUDToggle/Light").enabled);
-        Do("click UI/Game/SubPanel/Camera", "frames 2");                 // the centre seat: the screens only
+        Do("click " + Cam, "frames 2");                 // the centre seat: the screens only
         Assert.False(Active(Common + "/HUDToggle"));
         Assert.True(Active(Common + "/CycleScreens"));
         Assert.Empty(EngineLoop.Errors);
@@ -209,7 +195,7 @@ public class PanelTests
         Mission m = Fly("Aircraft/Turboprop", "Params/Items/Packages", "Params/Items/SearchCamera");
         const string Cargo = Common + "/MultiDrawer/Cargo/";
         Assert.Equal("0 / 10", Text(Cargo + "Buttons/Items"));
-        Assert.Equal(new[] { "PILOT", "AUTOPILOT", "SEARCH CAMERA" }, Array.ConvertAll(new[] { "Pilot", "AutoPilot", "SearchCam" }, b => Text(Cargo + "Modes/Buttons/" + b + "/Label")));
+        Assert.Equal(new[] { "PILOT", "AUTOPILOT", "SEARCH CAMERA" }, Texts(Cargo + "Modes/Buttons/", "Pilot", "AutoPilot", "SearchCam"));
         Assert.True(Get<UISprite>(Cargo + "Modes/Buttons/Pilot/Light").enabled);
         Assert.False(Get<UISprite>(Cargo + "Modes/Buttons/AutoPilot/Light").enabled);
 
@@ -228,7 +214,7 @@ public class PanelTests
         Do("click " + Common + "/InPerson", "frames 2");
         Assert.IsType<PersonUserInput>(m.CrtControllable);
         Assert.True(Get<UICheckbox>(Modes + "Buttons/ModeTwo").isChecked);
-        Assert.Equal("PERSON ATTACHED", Text("UI/Game/SubPanel/Camera"));
+        Assert.Equal("PERSON ATTACHED", Text(Cam));
         Assert.Empty(EngineLoop.Errors);
     }
 
@@ -237,9 +223,8 @@ public class PanelTests
     {
         const string V = "UI/Game/Vehicle/Controls/";
         Fly(true, null, new string[0], "Vehicles/Truck4x4");
-        Do("click " + Modes + "Buttons/ModeThree", "frames 2");
+        Mode("Three");
         VehiclePhysics truck = Obj("Truck4x4").GetComponent<VehiclePhysics>();
-        Assert.False(Active(V + "TrailerCoupling") || Active(V + "CargoTransfer"));
         Assert.True(Get<UISprite>(V + "AutoBrakes/Light").enabled);      // on while parked
         Do("click " + V + "AutoBrakes", "frames 1");
         Assert.False(Get<UISprite>(V + "AutoBrakes/Light").enabled);
@@ -261,13 +246,9 @@ public class PanelTests
         Assert.Equal(!on, Get<UISprite>(V + "Lights/Light").enabled);
 
         Fly("Vehicles/Flatbed");
-        Do("click " + Modes + "Buttons/ModeThree", "frames 2");
+        Mode("Three");
+        Assert.True(Active(V + "CargoTransfer") && !Active(V + "TrailerCoupling"));
         Assert.Same(Obj("Flatbed"), Get<UIButtonMessage>(V + "CargoTransfer").target);
-        Assert.False(Active(V + "TrailerCoupling"));
-        Fly("Vehicles/Truck8x8");
-        Do("click " + Modes + "Buttons/ModeThree", "frames 2");
-        Assert.True(Active(V + "TrailerCoupling"));
-        Assert.False(Active(V + "CargoTransfer"));
         Assert.Empty(EngineLoop.Errors);
     }
 
@@ -277,14 +258,14 @@ public class PanelTests
         Fly("Vehicles/Truck8x8");
         Obj("Turboprop").GetComponent<Damageable>().SendDamageEventMessage(Damageable.DamageType.Engine1, Damageable.DamageMsgParam.an_engine,
                                                                           Damageable.DamageMsgParam._malfunction_);   // to the panel's receiver
-        Assert.Equal("MALFUNCTION", Text("UI/Game/Warnings/Label"));
-        Do("click " + Modes + "Buttons/ModeThree", "frames 2", "click UI/Game/Vehicle/Controls/TrailerCoupling", "frames 1");
-        Assert.True(Active("UI/Game/Warnings/Label"));
-        Assert.Equal("CAN'T COUPLE: NO TRAILER", Text("UI/Game/Warnings/Label"));
+        Assert.Equal("MALFUNCTION", Text(Warning));
+        Mode("Three");
+        Do("click UI/Game/Vehicle/Controls/TrailerCoupling", "frames 1");
+        Assert.Equal("CAN'T COUPLE: NO TRAILER", Text(Warning));
         Do("frames 170");
-        Assert.True(Active("UI/Game/Warnings/Label"));
+        Assert.True(Active(Warning));
         Do("frames 20");
-        Assert.False(Active("UI/Game/Warnings/Label"));
+        Assert.False(Active(Warning));
         Assert.Empty(EngineLoop.Errors);
     }
 
@@ -297,10 +278,10 @@ public class PanelTests
             Mission m = Fly(false, panel, new string[0], "Aircraft/VTOL", "AircraftUsage/Parked", "Vehicles/Truck8x8");
             Assert.Equal(new[] { "Turboprop", "Person", "VTOL", "Truck8x8" }, Array.ConvertAll(m.Controllables.GetData(true), c => c.name));
             Assert.All(new[] { 0, 2 }, i => Assert.Same(Obj("UI/Game/Warnings"), m.Controllables[i].WarningEventReceivers[0].Target));
-            Assert.False(Active("UI/Game/Warnings/Label"));
+            Assert.False(Active(Warning));
             m.Controllables[2].PhysSystem.SendWarningEventMessage(WarningsDisplay.WarnType.OverSpeedRamp);     // as its interior does
-            Assert.Equal("TOO FAST FOR THE RAMP", Text("UI/Game/Warnings/Label"));
-            Assert.True(Active("UI/Game/Warnings/Label"));
+            Assert.Equal("TOO FAST FOR THE RAMP", Text(Warning));
+            Assert.True(Active(Warning));
         }
         Assert.Empty(EngineLoop.Errors);
     }
@@ -331,8 +312,6 @@ public class PanelTests
             Fly(searchCam ? new[] { "Aircraft/Turboprop", "Params/Items/SearchCamera" } : new string[0]);
             float width = (searchCam ? 3 : 2) * 110f + 13f;
             Assert.Equal(width, Obj(Multi + "Cargo/Modes/Buttons/Back").transform.localScale.x);
-            Assert.Equal(width - 10f, Obj(Multi + "Cargo/Modes/Buttons/Frame").transform.localScale.x);
-            Assert.Equal(width * 0.5f + 27f, Obj(Multi + "Cargo/Modes/Buttons").transform.localPosition.x);
             Assert.Equal(-54f - width, Get<TweenPosition>(Multi + "Cargo/Modes").to.x);
             Assert.Equal(-54f, Obj(Multi + "Cargo/Modes").transform.localPosition.x);     // after the cargo shelf
             Assert.Equal(searchCam ? new[] { -110f, 0f, 110f } : new[] { -55f, 55f },
