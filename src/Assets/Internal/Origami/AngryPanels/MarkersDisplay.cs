@@ -37,9 +37,12 @@ public class MarkersDisplay : MonoBehaviour
         return NewMarker(point.transform).UniqueId;
     }
 
+    // (gone already when all were removed as the mission ended)
     public void RemoveMarker(int uniqueId)
     {
         Marker marker = markers.Find(m => m.UniqueId == uniqueId);
+        if (marker == null)
+            return;
         Destroy(marker.Icon.gameObject);
         markers.Remove(marker);
         if (markers.Count == 0)
