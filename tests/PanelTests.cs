@@ -171,6 +171,14 @@ public class PanelTests
         Do("click " + Cam, "frames 2");
         Assert.True(Get<UISprite>(Common + "/VectorIcon").enabled && Get<UISprite>(Common + "/ElevationIcon").enabled);
         Assert.InRange(Obj(Common + "/VectorIcon").transform.localPosition.y, 50f, 150f);   // ahead, below the horizon
+        AimPoint aim = Obj("Turboprop").GetComponent<AimController>().AimPoint;             // the search camera's, marked in its mode
+        aim.transform.position = Obj("Turboprop").transform.TransformPoint(0f, 0f, 1000f);
+        aim.AddMarker(Useful.UseGamePanel.MarkDisplay);
+        Do("frames 1");
+        Assert.True(Active("UI/Game/Markers/AimPoint"));
+        Assert.InRange(Obj("UI/Game/Markers/AimPoint").transform.localPosition.y, 50f, 150f);
+        aim.RemMarker(Useful.UseGamePanel.MarkDisplay);
+        Assert.False(Active("UI/Game/Markers"));
         Assert.False(Active(Common + "/HUDToggle") || Active(Common + "/CycleScreens"));
 
         Do("click " + Cam, "frames 2");                 // the captain's seat
