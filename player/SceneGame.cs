@@ -28,7 +28,7 @@ public static partial class Scene
         Button(subPanel, "Menu", "MENU", ui, "OnPause").transform.localPosition = new Vector3(600, 340, 0);
 
         ModuleAircraftCtrlsUI flight = FlightModule(Obj("Flight", game));
-        ModuleAircraftCommonUI aircraft = AircraftModule(Obj("Aircraft", game), game);
+        ModuleAircraftCommonUI aircraft = AircraftModule(Obj("Aircraft", game));
         ModuleVehicleUI vehicle = VehicleModule(Obj("Vehicle", game));
         ModulePersonUI person = Obj("Person", game).Add<ModulePersonUI>(m => m.UIContainers = new[] { Obj("Controls", m.gameObject) });
         Func<string, GameObject> flightBlock = path => flight.UIContainers[0].transform.Find(path).gameObject;
@@ -172,17 +172,16 @@ public static partial class Scene
     // flight-vector and elevation icons, the in-person, HUD and screens buttons, the autopilot message, the multipurpose
     // drawer (the cargo shelf with the airdrop sub-module's buttons, the modes shelf with the pilot, autopilot and search
     // camera buttons).
-    static ModuleAircraftCommonUI AircraftModule(GameObject go, GameObject game)
+    static ModuleAircraftCommonUI AircraftModule(GameObject go)
     {
         GameObject common = Obj("Common", go);
         HeadsUpDisplay hud = HUDOf(Obj("HUD", common, new Vector3(0, 60, 0)));
-        TweenPosition misc = Drawer(common, "Misc", new Vector3(-300, 470, 0), new Vector3(-300, 270, 0), false, game);
+        TweenPosition misc = Drawer(common, "Misc", new Vector3(-300, 470, 0), new Vector3(-300, 270, 0), false, null);   // kept active when in: the keys reach the engines through their buttons
         Transform miscArrow = Button(misc.gameObject, "Arrow", "", go, "OnExtendRetractMisc").transform;
         miscArrow.localPosition = new Vector3(0, -60, 0);
         GameObject items = Obj("Items", misc.gameObject);
         GameObject miscPanel = Obj("Panel", items);
         miscPanel.Add<UIPanel>();
-        items.SetActive(false);
         GameObject hidden = Obj("HiddenButtons", common);
         hidden.SetActive(false);
 

@@ -105,7 +105,7 @@ public class PanelTests
         Assert.Equal(270f, Obj(Modes + "Arrow").transform.localEulerAngles.z, 3);
 
         Do("click " + Common + "/Misc/Arrow", "frames 30");
-        Assert.True(Active(Misc + "Engine1"));
+        Assert.Equal(1f, Get<TweenPosition>(Common + "/Misc").tweenFactor);
         Assert.Equal(180f, Obj(Common + "/Misc/Arrow").transform.localEulerAngles.z, 3);
 
         Do("click UI/Game/SubPanel/Ctrls/Arrow", "frames 30");
