@@ -71,5 +71,6 @@ public static partial class Scene
         MissionsManager missionsMng = BuildMissions(new Vector3(-300f, 14.6f, 300f));     // the menu aircraft at North's first stand
         BuildMenus(missionsMng);
         BuildPrefabs();
+        BuildDamageAndWater();
     }
 }

@@ -243,7 +243,7 @@ public class Floatable:ExplicitInitBehaviour
                 float f = velY < 0?1:1-floater.Attenuation;
 
                 Vector3 atPos = Vector3.Lerp(mostUpperOther, downMost, f);
-                ownRigid.AddForceAtPosition(new Vector3(0, Useful.Gravity * underwaterVolume, 0), atPos, ForceMode.Force);
+                ownRigid.AddForceAtPosition(new Vector3(0, Useful.Gravity * Useful.WaterDensity * underwaterVolume, 0), atPos, ForceMode.Force);
 
                 if (TryApplyDamage(floater, adddamage, vSpeed, hSpeed) && downMostLocalY>dstOutOfWater)
                 {

@@ -186,9 +186,12 @@ public class MissionsManager : MonoBehaviour
         throw new NotImplementedException();
     }
 
+    // the mission ends (e.g. its aircraft destroyed): the end and its cause shown on the game panel
     public void OnMissionOver(bool success, string cause, bool skipped, bool quit)
     {
-        throw new NotImplementedException();
+        PanelGame panel = Useful.UseGamePanel;
+        panel.FinishLabel.text = cause;
+        panel.EnableDisableGameUI(success ? PanelGame.UIMode.EndSuccess : PanelGame.UIMode.EndFailure);
     }
 
     // each frame, from the active mission

@@ -76,6 +76,7 @@ public static class Useful
 #region Constants, layers
 
     public const float Gravity = 9.81f;
+    public const float WaterDensity = 1000f;    // kg/m3: the bodies' masses are in kg
     public const float Epsilon = 0.0001f;
     public const float ConvKmHToMS = 1f / 3.6f;
     public const float KmHToMpS = ConvKmHToMS;
@@ -382,7 +383,7 @@ public static class Useful
 
     public static float GetSoundSourceVolumeSelf(AudioSource source)
     {
-        throw new NotImplementedException();
+        return source.volume;
     }
 
     public const string ClickButtonSFX = "ClickButton";     // CommonSFXManager's clip

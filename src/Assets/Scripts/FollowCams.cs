@@ -109,9 +109,17 @@ public class FollowCams : MonoBehaviour {
     {
         throw new NotImplementedException();
     }
+    // the distance and height factors brought to these over duration
     public IEnumerator SetReducedDistHeightFactor (float distFactor, float heightFactor, float duration)
     {
-        throw new NotImplementedException();
+        float startDist = ReducedDistFactor, startHeight = ReducedHeightFactor;
+        for (float t = 0f; t < duration; t += Time.deltaTime) {
+            ReducedDistFactor = Mathf.Lerp(startDist, distFactor, t / duration);
+            ReducedHeightFactor = Mathf.Lerp(startHeight, heightFactor, t / duration);
+            yield return null;
+        }
+        ReducedDistFactor = distFactor;
+        ReducedHeightFactor = heightFactor;
     }
     public void ResetOutsideFOVParam ()
     {

@@ -44,9 +44,10 @@ public abstract class ModuleGameUI : MonoBehaviour
         return gamePanel.CrtUIMechanism == mechanism;
     }
 
-    // Damage events of the linked aircraft (receiver "_Reserved_PanelGame_")
+    // Damage events of the linked aircraft (receiver "_Reserved_PanelGame_"): their warning shown
     protected void OnViewDamageEffect(Damageable.DamageData dmgData)
     {
-        throw new NotImplementedException();
+        if (dmgData.WarnType != WarningsDisplay.WarnType.None)
+            gamePanel.WarnDisplay.OnDisplayWarning(dmgData.WarnType);
     }
 }
