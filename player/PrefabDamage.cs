@@ -23,6 +23,9 @@ public static partial class Scene
         BoxCollider body = aircraft.GetComponent<BoxCollider>();
         Vector3 c = body.center, s = body.size;
         UnityEngine.Object.DestroyImmediate(body);
+        float top = c.y + s.y * 0.5f, belly = Mathf.Min(c.y - s.y * 0.5f, phys.Engines[0].Trans.localPosition.y - 0.8f);
+        c.y = (top + belly) * 0.5f;     // the fuselage reaching down below the wing and its engines
+        s.y = top - belly;
         Transform wing = aircraft.transform.Find("Wing");
         float span = phys.WingSpan, chord = phys.WingArea / span, wingZ = phys.Engines[0].Trans.localPosition.z;
         float backZ = c.z - s.z * 0.3f, tipX = span * 0.4f;
@@ -107,12 +110,12 @@ public static partial class Scene
         {
             Vector3 pos = wheel.transform.localPosition;
             DT type = pos.z > 0f ? DT.NoseGear : pos.x < 0f ? DT.LeftGear : DT.RightGear;
-            float bottom = pos.y - wheel.radius + 0.05f, top = pos.y + 0.3f;
-            Vector3 center = new Vector3(pos.x, (bottom + top) * 0.5f, pos.z);
+            float legBottom = pos.y - wheel.radius + 0.05f, legTop = pos.y + 0.3f;
+            Vector3 center = new Vector3(pos.x, (legBottom + legTop) * 0.5f, pos.z);
             var gearWreck = wreck(type, 10f, DM.the_landing_gear, 3.5f, 200f);
             gearWreck.ExplosionPosLocal = center;
-            add(gearWreck, new[] { box(type.ToString(), center, new Vector3(0.6f, top - bottom, 0.8f)) },
-                new[] { part(type.ToString(), parts, center, new Vector3(0.4f, top - bottom, 0.4f), 0f) });
+            add(gearWreck, new[] { box(type.ToString(), center, new Vector3(0.6f, legTop - legBottom, 0.8f)) },
+                new[] { part(type.ToString(), parts, center, new Vector3(0.4f, legTop - legBottom, 0.4f), 0f) });
         }
 
         // the tail, and the back fuselage that takes the tail with it
@@ -145,7 +148,7 @@ public static partial class Scene
         // keeps a box of its size
         Vector3 frontPos = new Vector3(c.x, c.y, (c.z + s.z * 0.5f + backZ) * 0.5f), frontSize = new Vector3(s.x, s.y, c.z + s.z * 0.5f - backZ);
         Transform fuselage = part("Fuselage", parts, frontPos, frontSize, 60f);
-        var full = wreck(DT.Full, 100f, DM.the_fuselage, 6f, 45f);
+        var full = wreck(DT.Full, 100f, DM.the_fuselage, 6f, 70f);
         full.ImpactColliders = new[] { box("Fuselage", frontPos, frontSize) };
         allColliders.Add(full.ImpactColliders[0]);
         full.CollidersDisable = allColliders.ToArray();

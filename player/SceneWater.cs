@@ -11,6 +11,10 @@ public static partial class Scene
     static void BuildDamageAndWater()
     {
         GameObject world = Find("World");
+        GameObject sea = Obj("Sea", world);     // TEMP until issue 4's sea
+        sea.layer = Useful.WaterLayer;
+        sea.Add<BoxCollider>(c => { c.isTrigger = true; c.size = new Vector3(100000f, 1f, 100000f); c.center = Vector3.down * 0.5f; });
+        world.GetComponent<WorldContainer>().Sea = sea.transform;
         foreach (Airport airport in world.GetComponent<WorldContainer>().Airports)
             foreach (Runway runway in airport.Runways)
             {

@@ -7,6 +7,7 @@ using System;
 public class WorldContainer : MonoBehaviour
 {
     public Airport[] Airports;
+    public Transform Sea;           // its surface, a flat sea
 
 
     public Vector3 Origin
@@ -32,7 +33,7 @@ public class WorldContainer : MonoBehaviour
 
     public float GetWaterY(Vector3 worldPos)
     {
-        throw new NotImplementedException();
+        return Sea.position.y;
     }
 
     public void AddSignalLight(Vector3 containerPos, float size, Color color, Color backColor)
