@@ -135,8 +135,7 @@ public static partial class Scene
         backWreck.CollidersDisable = new[] { backColl, tailColl };
 
         // the doors, ejected (Interior.DoorOperation.RemoveEject) but never broken by a hit while the aircraft is whole
-        Interior interior = aircraft.GetComponent<Interior>();   // TEMP until issue 4's shells
-        Interior.DoorOperation[] doors = interior != null ? interior.DoorsOperations : new Interior.DoorOperation[0];
+        Interior.DoorOperation[] doors = aircraft.GetComponent<Interior>().DoorsOperations;
         for (int i = 0; i < doors.Length; i++)
         {
             var doorWreck = wreck(DT.Door1 + i, 5f, DM.the_fuselage, 1000f, 0f);
