@@ -78,7 +78,7 @@ public static partial class Scene
     {
         return new MissionsManager.VehiclePrepPrms {
             PrefabName = name, Length = length, CargoSpace = cargoSpace, CargoMinLongitude = cargoMin, CargoMaxLongitude = cargoMax,
-            Liveries = liveries, PivotPersonLocal = new Vector3(-3f, PersonPhysics.HumanRadius - pivotAboveGnd, length * 0.25f), PivotCargoLocal = cargoLocal,
+            Liveries = liveries, PivotPersonLocal = new Vector3(-3f, PersonPhysics.HumanRadius - pivotAboveGnd, -length * 0.25f), PivotCargoLocal = cargoLocal,
             SetInMotionParams = setInMotion, PivotAboveGnd = pivotAboveGnd, OtherDoorOpenInitially = otherDoor,
             CockpitScreensPresets = CockpitScreensPresets() };
     }

@@ -1,48 +1,100 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 using DT = Damageable.DamageType;
 using DM = Damageable.DamageMsgParam;
 
-public class DamageLog : MonoBehaviour
-{
-    public static System.Collections.Generic.List<string> Lines = new System.Collections.Generic.List<string>();
-    void OnApplyDamageEffect(Damageable.DamageData d) { Lines.Add($"t={Time.time:F2} {d.DamageType} {d.PartMsgParam} {d.EnvMsgParam} hp={d.HPRemaining} warn={d.WarnType}"); }
-}
-
+// Damage and crashes, floating aircraft and vehicles: free flight started from the menu, the aircraft flown with the
+// host's actions (or put where the job starts), then what the damage did to the parts, the mission, the cockpit, the panel.
 public class DamageTests
 {
-    readonly ITestOutputHelper log;
-    public DamageTests(ITestOutputHelper log) { this.log = log; }
+    const string FF = "UI/Menus/FreeFlight/";
 
-    public static AircraftPhysics Spawn(Vector3 pos, float heading, Action<AircraftPhysics> prepare = null, bool floats = false)
+    static void Do(params string[] actions)
+    {
+        foreach (string action in actions)
+            Host.Do(action, TextWriter.Null);
+    }
+
+    // The prefabs equipped as Prefabs.cs is to equip them (see PrefabDamage.cs).
+    static void EquipPrefabs()
+    {
+        Func<string, GameObject> prefab = name => (GameObject)Resources.Load("Prefabs/" + name);
+        if (prefab("Aircraft/Turboprop").transform.Find("Colliders") != null)
+            return;
+        foreach (string name in new[] { "Turboprop", "VTOL", "TiltWing", "Gunship" })
+            Scene.EquipAircraftDamage(prefab("Aircraft/" + name));
+        Scene.EquipAircraftFloaters(prefab("Aircraft/Turboprop"), new AircraftFloatable.FloodDoor { IdxDoor = 1, SinkRate = Scene.SinkRateSideDoor },
+                                    new AircraftFloatable.FloodDoor { IdxDoor = 2, SinkRate = Scene.SinkRateRamp });
+        Scene.EquipAircraftFloaters(prefab("Aircraft/TiltWing"), new AircraftFloatable.FloodDoor { IdxDoor = 1, SinkRate = Scene.SinkRateRamp });
+    }
+
+    // FLY from the free-flight menu after these clicks; the panel's aircraft module gets the damage events, as it does
+    // when it links the aircraft.
+    static AircraftPhysics Fly(params string[] clicks)
     {
         Scene.Build();
-        GameObject menuMissions = Scene.Find("Missions");
-        if (menuMissions != null) menuMissions.SetActive(false);
-        GameObject field = Scene.Obj("TestField");
-        Useful.UseCrtMission = field.Add<Mission>(c => c.enabled = false);
-        field.SetActive(true);
-        GameObject prefab = (GameObject)Resources.Load("Prefabs/Aircraft/Turboprop");
-        Scene.EquipAircraftDamage(prefab);
-        if (floats) Scene.EquipAircraftFloaters(prefab, new AircraftFloatable.FloodDoor { IdxDoor = 1, SinkRate = Scene.SinkRateSideDoor });
-        GameObject go = UnityEngine.Object.Instantiate(prefab);
-        go.name = "Aircraft";
-        go.transform.position = pos;
-        go.transform.rotation = Quaternion.Euler(0, heading, 0);
-        Scene.Roots.Add(go);
-        ExplicitInitBehaviour[] inits = go.GetComponents<ExplicitInitBehaviour>();
-        Array.Sort(inits, ExplicitInitBehaviour.ComparisonFunc);
-        foreach (ExplicitInitBehaviour init in inits) init.ExplicitInit();
-        AircraftPhysics aircraft = go.GetComponent<AircraftPhysics>();
-        if (prepare != null) prepare(aircraft);
-        go.GetComponent<AircraftUserInput>().State = ControlStatus.Active;
+        EquipPrefabs();
+        Do("frames 2", "click UI/Menus/Tabs/FreeFlight");
+        foreach (string click in clicks)
+            Do("click " + FF + click);
+        Do("click " + FF + "Fly", "frames 2");
+        AircraftPhysics aircraft = GameObject.Find("Turboprop").GetComponent<AircraftPhysics>();
+        Useful.FindAndSetReceiver(aircraft.GetComponent<Damageable>().DamageEventReceivers, "_Reserved_PanelGame_", Scene.Find("UI/Game/Flight"), "OnViewDamageEffect");
         return aircraft;
     }
 
-    static void Do(params string[] actions) { foreach (string a in actions) Host.Do(a, TextWriter.Null); }
+    // FLY, then the aircraft put at pos heading east, in flight at speedKmph with its gear up (or down).
+    static AircraftPhysics FlyAt(Vector3 pos, float speedKmph, bool gearDown = false)
+    {
+        AircraftPhysics aircraft = Fly();
+        aircraft.transform.position = pos;
+        aircraft.GetComponent<AircraftUserInput>().ReceiveThrottleInput(new Vector2(0, aircraft.SetInFlight(speedKmph, -1)));
+        if (gearDown)
+            Do("button Gear", "frames 300");
+        return aircraft;
+    }
+
+    static Damageable.WreckDetails Wreck(AircraftPhysics aircraft, DT type)
+    {
+        return Array.Find(aircraft.GetComponent<Damageable>().WreckTypes, w => w.DamageType == type);
+    }
+
+    static Transform[] Wrecks()
+    {
+        return Useful.UseDamagedPartsMng.WrecksParent.Cast<Transform>().ToArray();
+    }
+
+    [Fact]
+    public void FlownIntoTheGroundItTearsApartTheMissionEndsTheCameraTracksTheWreck()
+    {
+        AircraftPhysics a = Fly();
+        Damageable damageable = a.GetComponent<Damageable>();
+        Do("axis Throttle 1", "frames 150", "axis Throttle 0", "frames 1500", "axis Pitch -1", "frames 300", "axis Pitch 0", "frames 300");
+        Assert.True(a.Position.y > 30f && damageable.DamageCanTake == 100f);
+        Do("axis Pitch 1");
+        for (int i = 0; i < 1200 && !damageable.IsFullyDestroyed; i++)
+            Do("frames 1");
+        Vector3 crash = a.Position;
+        Do("axis Pitch 0", "frames 60");
+
+        Assert.True(damageable.IsDestroyed && a.IsBodyDestroyed);
+        Assert.True(Scene.Find("UI/Game/End").activeInHierarchy);
+        Assert.Equal("CAUSE: Aircraft destroyed", Scene.Find("UI/Game/End/Finish").GetComponent<UILabel>().text);
+        Transform[] wrecks = Wrecks(), fuselage = Array.FindAll(wrecks, w => w == damageable.WreckPartCamTrack);
+        Assert.True(wrecks.Length > 15 && fuselage.Length == 1);
+        Assert.All(wrecks, w => Assert.True(w.GetComponent<Rigidbody>() != null && w.gameObject.layer == Useful.WrecksLayer));
+        Assert.True((fuselage[0].position - crash).magnitude > 10f);
+        Transform cam = Scene.Find("MainCamera").transform;
+        Assert.True(Vector3.Angle(cam.forward, fuselage[0].position - cam.position) < 1f);
+
+        Do("frames 2160");          // 36 s: the small parts' time is up (15 s and up to 20 s more), not the fuselage's
+        Assert.All(Array.FindAll(wrecks, w => w.name.EndsWith("Tip") || w.name == "Propeller"), w => Assert.False(w.gameObject.activeSelf));
+        Assert.True(fuselage[0].gameObject.activeSelf);
+        Assert.Empty(EngineLoop.Errors);
+    }
 
     // ---- the rules the jobs rest on
 
@@ -68,7 +120,7 @@ public class DamageTests
     }
 
     // A floater's box (its scale) gives the volume under water: upright, the depth times its footprint, never more
-    // than its volume; sinking takes away that share of it; a disabled floater is empty. Sink adds to the hull's floaters.
+    // than its volume; sinking takes away that share of it; a disabled floater is empty.
     [Fact]
     public void FloaterVolumesAndSinking()
     {
