@@ -337,19 +337,32 @@ public static class Useful
 
 #region Steering input
 
+    public const float MaxTiltSteer = 0.5f;         // sideways tilt (in g) steering fully
+    public static Vector3 TiltCalibration;          // the device's acceleration when held at rest
+
+    // steer -1..1 from a joystick's x (-1..1) or a sideways tilt; squared when steering smoothly
     public static float GetSteerOutput(float input, bool fromTilt = false)
     {
-        throw new NotImplementedException();
+        float steer = Mathf.Clamp(fromTilt ? input / MaxTiltSteer : input, -1f, 1f);
+        return SteerSmooth ? steer * Mathf.Abs(steer) : steer;
     }
 
+    // degrees the on-screen steering wheel (or a circular joystick) turns to steer fully
     public static float GetMaxSteeringWheelAngle()
     {
-        throw new NotImplementedException();
+        return 90f;
     }
 
-    public static Vector3 GetCalibratedTilt(ref bool flag)
+    // the device's tilt from its rest; with calibrate set, the current tilt becomes the rest (and calibrate is cleared)
+    public static Vector3 GetCalibratedTilt(ref bool calibrate)
     {
-        throw new NotImplementedException();
+        if (calibrate)
+        {
+            TiltCalibration = Input.acceleration;
+            IsTiltCalibrated = true;
+            calibrate = false;
+        }
+        return Input.acceleration - TiltCalibration;
     }
 
 #endregion
