@@ -95,7 +95,7 @@ public static partial class Scene
             Transform engine = phys.Engines[i].Trans;
             Vector3 pos = aircraft.transform.InverseTransformPoint(engine.position);
             Collider nacelle = box("Engine" + (i + 1), pos, new Vector3(1.2f, 1.2f, 3f));
-            var engineWreck = wreck(DT.Engine1 + i, 15f, DM.an_engine, 5f, 30f);
+            var engineWreck = wreck(DT.Engine1 + i, 15f, DM.an_engine, 5f, 0f);     // any way
             engineWreck.ExplosionPosLocal = pos;
             engineWreck.PartsShow = new[] { Obj("Smoke", engine.gameObject).transform };
             engineWreck.PartsShow[0].gameObject.SetActive(false);
@@ -235,7 +235,8 @@ public static partial class Scene
             a.Floaters = floaters;
             a.MaxHSpeed = 25f;
             a.DepthStopEngine = body.size.y + bottom;
-            a.ThrusterLocalPos = new Vector3(0f, bottom, backZ);
+            a.ThrusterLocalPos = new Vector3(0f, bottom, -0.5f);  // its push turns it as much as a rudder so close to the middle would
+            a.ViscousEffect = 1f;
             a.WaterDevices = new[]
             {
                 new Floatable.WaterDevice { DeviceType = Floatable.WaterDeviceType.Rudder, Trans = rudder },

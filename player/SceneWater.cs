@@ -6,7 +6,7 @@ using UnityEngine;
 public static partial class Scene
 {
     public static readonly Vector3 SlipwayTop = new Vector3(2500f, 12f, 320f);     // world: the shore, the slipway going east
-    public const float SlipwayStep = 0.25f, SlipwayStepLength = 1.5f, SlipwayBottom = -4f;
+    public const float SlipwayStep = 0.1f, SlipwayStepLength = 2f, SlipwayBottom = -3f;   // a 5% slope
 
     static void BuildDamageAndWater()
     {
@@ -32,7 +32,7 @@ public static partial class Scene
             float top = -(i + 1) * SlipwayStep, bottom = SlipwayBottom - SlipwayTop.y;
             GameObject step = Obj("Step" + i, slipway, new Vector3((i + 0.5f) * SlipwayStepLength, (top + bottom) * 0.5f, 0f));
             step.layer = Useful.TerrainsLayer;
-            step.Add<BoxCollider>(c => c.size = new Vector3(SlipwayStepLength, top - bottom, 20f));
+            step.Add<BoxCollider>(c => c.size = new Vector3(SlipwayStepLength, top - bottom, 80f));
         }
 
         GameObject hitCollider = Prefab("Prefabs/Wrecks/WreckHitCollider");
