@@ -6,7 +6,7 @@ using UnityEngine;
 public static partial class Scene
 {
     public static readonly Vector3 SlipwayTop = new Vector3(2500f, 12f, 320f);     // world: the shore, the slipway going east
-    public const float SlipwayStep = 0.1f, SlipwayStepLength = 2f, SlipwayBottom = -3f;   // a 5% slope
+    public const float SlipwayStep = 0.25f, SlipwayStepLength = 5f, SlipwayBottom = -3f;   // a 5% slope
 
     static void BuildDamageAndWater()
     {

@@ -4,14 +4,11 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 using DT = Damageable.DamageType;
-using DM = Damageable.DamageMsgParam;
 
 // Damage and crashes, floating aircraft and vehicles: free flight started from the menu, the aircraft flown with the
 // host's actions (or put where the job starts), then what the damage did to the parts, the mission, the cockpit, the panel.
 public class DamageTests
 {
-    const string FF = "UI/Menus/FreeFlight/";
-
     static void Do(params string[] actions)
     {
         foreach (string action in actions)
@@ -34,16 +31,13 @@ public class DamageTests
         Scene.EquipAmphibious(prefab("Vehicles/APC"));
     }
 
-    // FLY from the free-flight menu after these clicks; the panel's aircraft module gets the damage events, as it does
+    // FLY from the free-flight menu (on the runway); the panel's aircraft module gets the damage events, as it does
     // when it links the aircraft.
-    static AircraftPhysics Fly(params string[] clicks)
+    static AircraftPhysics Fly()
     {
         Scene.Build();
         EquipPrefabs();
-        Do("frames 2", "click UI/Menus/Tabs/FreeFlight");
-        foreach (string click in clicks)
-            Do("click " + FF + click);
-        Do("click " + FF + "Fly", "frames 2");
+        Do("frames 2", "click UI/Menus/Tabs/FreeFlight", "click UI/Menus/FreeFlight/Fly", "frames 2");
         AircraftPhysics aircraft = GameObject.Find("Turboprop").GetComponent<AircraftPhysics>();
         Useful.FindAndSetReceiver(aircraft.GetComponent<Damageable>().DamageEventReceivers, "_Reserved_PanelGame_", Scene.Find("UI/Game/Flight"), "OnViewDamageEffect");
         return aircraft;
@@ -112,8 +106,7 @@ public class DamageTests
         Vector3 crash = a.Position;
         Do("axis Pitch 0", "frames 60");
 
-        Assert.True(damageable.IsDestroyed && a.IsBodyDestroyed);
-        Assert.True(MissionOver());
+        Assert.True(damageable.IsDestroyed && a.IsBodyDestroyed && MissionOver());
         Transform[] wrecks = Wrecks(), fuselage = Array.FindAll(wrecks, w => w == damageable.WreckPartCamTrack);
         Assert.True(wrecks.Length > 15 && fuselage.Length == 1);
         Assert.All(wrecks, w => Assert.True(w.GetComponent<Rigidbody>() != null && w.gameObject.layer == Useful.WrecksLayer));
@@ -258,7 +251,7 @@ public class DamageTests
         Assert.False(apc.InWater);
         Assert.True(anim.IsPlaying(Scene.EnterWaterClipName) && anim[Scene.EnterWaterClipName].speed < 0f);
         Do("frames 300");
-        Assert.True(anim[Scene.EnterWaterClipName].time == 0f, apc.Position + " " + apc.InWater + " " + apc.Heading + " " + anim[Scene.EnterWaterClipName].speed);
+        Assert.Equal(0f, anim[Scene.EnterWaterClipName].time);
         Assert.Equal(VehiclePhysics.EngineState.ON, apc.CrtEngineState);
         Assert.Empty(EngineLoop.Errors);
     }
@@ -284,15 +277,10 @@ public class DamageTests
         Collider own = new GameObject("Own").AddComponent<BoxCollider>(), other = new GameObject("Other").AddComponent<BoxCollider>();
         var wing = new Damageable.WreckDetails { ImpactColliders = new[] { own }, ImpactMinSpeed = 4, ImpactSafeVector = Vector3.forward, ImpactUnsafeSpeed = 40 };
         Func<Vector3, Collider, int> score = (velo, coll) => wing.Check(velo.magnitude, velo, coll);
-        Assert.Equal(0, score(new Vector3(0, -10, 30), other));
-        Assert.Equal(2, score(new Vector3(0, -3, 30), own));        // grazing along the safe vector
-        Assert.Equal(12, score(new Vector3(0, -5, 30), own));       // across it
-        Assert.Equal(12, score(new Vector3(0, 0, 45), own));        // too fast for any way
-        Assert.Equal(2, score(new Vector3(0, -3.5f, 0), own));      // slow
-
+        Assert.Equal(new[] { 0, 2, 12, 12, 2 }, new[] { score(new Vector3(0, -10, 30), other), score(new Vector3(0, -3, 30), own),
+            score(new Vector3(0, -5, 30), own), score(new Vector3(0, 0, 45), own), score(new Vector3(0, -3.5f, 0), own) });   // grazing, across, too fast, slow
         var any = new Damageable.WreckDetails { ImpactColliders = new Collider[0], ImpactMinSpeed = 10 };
-        Assert.Equal(1, any.Check(5, Vector3.forward * 5, other));
-        Assert.Equal(11, any.Check(12, Vector3.forward * 12, other));
+        Assert.Equal(new[] { 1, 11 }, new[] { any.Check(5, Vector3.forward * 5, other), any.Check(12, Vector3.forward * 12, other) });
         any.Damage = -1;
         Assert.Equal(0, any.Check(12, Vector3.forward * 12, other));
     }
@@ -325,14 +313,14 @@ public class DamageTests
         Assert.All(new[] { DT.Engine1, DT.Engine2, DT.Engine3, DT.Engine4 }, t => Assert.True(Wreck(a, t).IsAppliedAlready));
         damageable.ApplyDamageCategory(DT.AllWheels);                  // not a category
         Assert.False(Broken(a, DT.Door1) || Broken(a, DT.Tail));
-        Assert.True(Damageable.DamageData.IsAffectingSecondary(DT.LeftWing, DT.LeftWingTip) && Damageable.DamageData.IsAffectingSecondary(DT.Back, DT.Tail));
-        Assert.False(Damageable.DamageData.IsAffectingSecondary(DT.Tail, DT.Back) || Damageable.DamageData.IsAffectingSecondary(DT.LeftWing, DT.RightWingTip));
-        Assert.True(Damageable.DamageData.IsAffectingSecondary(DT.Full, DT.Door3));
+        Func<DT, DT, bool> affects = Damageable.DamageData.IsAffectingSecondary;
+        Assert.True(affects(DT.LeftWing, DT.LeftWingTip) && affects(DT.Back, DT.Tail) && affects(DT.Full, DT.Door3));
+        Assert.False(affects(DT.Tail, DT.Back) || affects(DT.LeftWing, DT.RightWingTip));
         Assert.Empty(EngineLoop.Errors);
     }
 
     // A floater's box (its scale) gives the volume under water: upright, the depth times its footprint, never more
-    // than its volume; sinking takes away that share of it; a disabled floater is empty.
+    // than its volume; sinking takes away that share of it (none once out of the water); a disabled floater is empty.
     [Fact]
     public void FloaterVolumesAndSinking()
     {
@@ -340,16 +328,15 @@ public class DamageTests
         box.transform.localScale = new Vector3(2, 1, 4);
         var floater = new Floatable.Floater { Trans = box.transform, SinkRate = 0.5f };
         floater.Init();
-        float diagonal = Mathf.Sqrt(2 * 2 + 4 * 4);
-        Assert.Equal(4f, floater.GetUnderwaterVolume(0.5f * diagonal), 3);     // half a metre deep
-        Assert.Equal(8f, floater.GetUnderwaterVolume(3f * diagonal), 3);
+        Func<float, float> volume = depth => floater.GetUnderwaterVolume(depth * Mathf.Sqrt(2 * 2 + 4 * 4));   // upright: depth x diagonal
+        Assert.Equal(new[] { 4f, 8f }, new[] { volume(0.5f), volume(3f) });
         floater.RefreshSinking(1f);
-        Assert.Equal(2f, floater.GetUnderwaterVolume(0.5f * diagonal), 3);
+        Assert.Equal(2f, volume(0.5f), 3);
         floater.RefreshSinking(1f);
-        Assert.Equal(0f, floater.GetUnderwaterVolume(0.5f * diagonal), 3);
-        floater.RefreshSinking(-1f);                                           // out of the water: afloat again
-        Assert.Equal(4f, floater.GetUnderwaterVolume(0.5f * diagonal), 3);
+        Assert.Equal(0f, volume(0.5f));
+        floater.RefreshSinking(-1f);
+        Assert.Equal(4f, volume(0.5f), 3);
         floater.Disabled = true;
-        Assert.True(floater.GetUnderwaterVolume(0.5f * diagonal) <= 0f);
+        Assert.True(volume(0.5f) <= 0f);
     }
 }
