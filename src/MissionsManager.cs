@@ -211,9 +211,12 @@ public class MissionsManager : MonoBehaviour
             NumCheckpointsReached++;
     }
 
+    // the mission ends (e.g. its aircraft destroyed): the end and its cause shown on the game panel
     public void OnMissionOver(bool success, string cause, bool skipped, bool quit)
     {
-        throw new NotImplementedException();
+        PanelGame panel = Useful.UseGamePanel;
+        panel.FinishLabel.text = cause;
+        panel.EnableDisableGameUI(success ? PanelGame.UIMode.EndSuccess : PanelGame.UIMode.EndFailure);
     }
 
     // each frame, from the active missions (the menu's too): the mission's time runs while it is played, not paused
