@@ -71,6 +71,7 @@ public static partial class Scene
     {
         Camera mainCamera = BuildCameraAndManagers();
         BuildWorld(mainCamera);
+        BuildIsland();
         BuildRoads();
         MissionsManager missionsMng = BuildMissions(new Vector3(-300f, 13.4f, 420f));     // the menu aircraft behind North's stands
         BuildMenus(missionsMng);

@@ -83,7 +83,8 @@ public static partial class Scene
         FF.TimeOfDayItem[] timesOfDay = {
             Preset(presets, "Morning", ff, "MORNING", "", false, 1, "0.0000", "Season_0"),
             Preset(presets, "Windy", ff, "WINDY AFTERNOON", "", false, 2, "0.0000", "Season_1"),
-            Preset(presets, "Storm", ff, "NIGHT STORM", "NightStorm", true, 3, "0.5000", "Season_2") };
+            Preset(presets, "Storm", ff, "NIGHT STORM", "NightStorm", true, 3, "0.5000", "Season_2"),
+            Preset(presets, "Night", ff, "CLEAR NIGHT", "", false, 4, "0.0000", "Season_2") };
         UISprite windVectors = Obj("WindVectors", presets, new Vector3(200f, -40f, 0f)).Add<UISprite>();
 
         GameObject systems = Obj("Systems", ff);

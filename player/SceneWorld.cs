@@ -20,11 +20,13 @@ public static partial class Scene
             t.TimeOfDayPresets = new[] {
                 TimeOfDay(1, 0.8f, new Vector3(20f, 100f, 0f)),     // morning
                 TimeOfDay(2, 1f, new Vector3(45f, 230f, 0f)),       // afternoon
-                TimeOfDay(3, 0.1f, new Vector3(-30f, 0f, 0f)) };    // night
+                TimeOfDay(3, 0.1f, new Vector3(-30f, 0f, 0f)),      // night
+                TimeOfDay(4, 0.15f, new Vector3(-20f, 90f, 0f)) };  // clear night
             t.WeatherPresets = new[] {
                 Weather(1, 0.0004f, 0f, new Vector3(0f, 0f, 2f)),       // calm, from the north
                 Weather(2, 0.0008f, 0f, new Vector3(6f, 0f, 6f)),       // windy, from the north-east
                 Weather(3, 0.002f, 0.5f, new Vector3(-7f, 0f, -4f)),    // storm
+                Weather(4, 0.0002f, 0f, new Vector3(0f, 0f, 1f)),       // clear night
                 Weather(100, 0f, 0f, Vector3.forward) };                // MissionsManager.FreeFlightWeatherPresetId
         });
         managers.Add<CommonSFXManager>(s =>

@@ -1211,7 +1211,7 @@ public class Mission : MonoBehaviour, IDamageReceiver
             {
                 // "Season_N" => 'N'
                 string val = param.PValue;
-                int enumValue = Useful.TryParseInt( val.Substring(6) );
+                int enumValue = Useful.TryParseInt( val.Substring(7) );
                 Season = (TimeWeatherManager.Season)enumValue;
             }
             if (param.PType == FFParamType.PresetWindStrength)

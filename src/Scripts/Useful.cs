@@ -398,7 +398,7 @@ public static class Useful
 
     public static float GetSoundSourceVolumeSelf(AudioSource source)
     {
-        throw new NotImplementedException();
+        return source.volume;
     }
 
     public const string ClickButtonSFX = "ClickButton";     // CommonSFXManager's clip

@@ -34,8 +34,15 @@ public class PathPoint : MonoBehaviour
         return segments;
     }
 
+    public static float GizmosPointScale = 1f;     // the editor's spheres (PathsManager.GizmosScale)
+
     public static void RefreshGizmosScale(float pointScale, float tubeScale)
     {
-        throw new NotImplementedException();
+        GizmosPointScale = pointScale;
+    }
+
+    void OnDrawGizmos()
+    {
+        Gizmos.DrawSphere(Position, GizmosPointScale);
     }
 }

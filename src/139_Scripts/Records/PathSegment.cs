@@ -144,8 +144,16 @@ public class PathSegment : MonoBehaviour
         return kmph * Useful.ConvKmHToMS;
     }
 
+    public static float GizmosTubeScale = 1f;      // the editor's dotted tube (PathsManager.GizmosScale)
+
     public static void RefreshGizmosScale(float pointScale, float tubeScale)
     {
-        throw new NotImplementedException();
+        GizmosTubeScale = tubeScale;
+    }
+
+    void OnDrawGizmos()
+    {
+        for (int i = 1; i < CurveSteps; i++)
+            Gizmos.DrawSphere(GetPosition((float)i / CurveSteps), GizmosTubeScale);
     }
 }

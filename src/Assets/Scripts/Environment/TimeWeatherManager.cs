@@ -56,9 +56,15 @@ public class TimeWeatherManager : MonoBehaviour
     public Light Sun;
     public float LowLightingBelow = 0.35f;      // perceived light under which lights are needed
     public float WeatherChangeTime = 20f;       // seconds for a weather not applied immediately
+    public ThunderSound[] ThunderSounds;        // by DistFactor, growing
+    public float LightningPeriod = 10f;         // mean seconds between strikes at frequency 1
+    public float LightningMinRange = 1000f;
+    public float LightningMaxRange = 8000f;
+    public float LightningDistStep = 2000f;     // meters a step of distance (ThunderSound.DistFactor)
 
     private Vector3 windForce;
     private float weatherChangeLeft;
+    private float nextStrikeLeft;
 
 
     public TimeOfDayPreset CrtTimeOfDay { get; private set; }
@@ -108,10 +114,31 @@ public class TimeWeatherManager : MonoBehaviour
 
     void Update()
     {
+        if (CrtWeather != null && CrtWeather.Lightning > 0f)
+            UpdateLightning();
         if (weatherChangeLeft <= 0f)
             return;
         ChangeWeather(Mathf.Min(1f, Time.deltaTime / weatherChangeLeft));
         weatherChangeLeft -= Time.deltaTime;
+    }
+
+    // a strike now and then, its thunder heard from its distance and side
+    void UpdateLightning()
+    {
+        nextStrikeLeft -= Time.deltaTime;
+        if (nextStrikeLeft > 0f)
+            return;
+        nextStrikeLeft = UnityEngine.Random.Range(0.5f, 1.5f) * LightningPeriod / CrtWeather.Lightning;
+        float range = UnityEngine.Random.Range(LightningMinRange, LightningMaxRange);
+        int distFactor = Mathf.FloorToInt(range / LightningDistStep);
+        ThunderSound sound = ThunderSounds[0];
+        foreach (ThunderSound ts in ThunderSounds)
+        {
+            if (ts.DistFactor <= distFactor)
+                sound = ts;
+        }
+        Thunder thunder = new GameObject("Thunder").AddComponent<Thunder>();
+        thunder.InitThunder(sound, distFactor, UnityEngine.Random.Range(-2, 3), range);
     }
 
     void ChangeWeather(float share)

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Collections.Generic;
 
 /// <summary>
 /// Root of the world (floating origin): container position = world position - Origin.
@@ -11,6 +12,23 @@ public class WorldContainer : MonoBehaviour
     public Transform Sea;           // its surface, a flat sea
     public bool TerrainBump;        // the terrain materials' quality
     public int TerrainNumSplats = 2;
+
+    // a billboard light: where (in the container), its size and colors (the halo's behind)
+    [Serializable]
+    public struct SignalLight
+    {
+        public Vector3 ContainerPos;
+        public float Size;
+        public Color Color;
+        public Color BackColor;
+    }
+
+    private readonly List<SignalLight> signalLights = new List<SignalLight>();    // the lights the world shows
+
+    public int NumSignalLights
+    {
+        get { return signalLights.Count; }
+    }
 
 
     public Vector3 Origin
@@ -41,12 +59,20 @@ public class WorldContainer : MonoBehaviour
 
     public void AddSignalLight(Vector3 containerPos, float size, Color color, Color backColor)
     {
-        throw new NotImplementedException();
+        signalLights.Add(new SignalLight { ContainerPos = containerPos, Size = size, Color = color, BackColor = backColor });
     }
 
-    // the terrain of the mission's season
+    // the terrain of the mission's season; at low light the airports' and the structures' lights
     public void InitItemsOnMissionStart(TimeWeatherManager.Season season)
     {
         Islands.SetMaterialsQuality(TerrainBump, TerrainNumSplats, (int)season);
+        signalLights.Clear();
+        if (Useful.UseTimeWeatherMng.LowLighting)
+        {
+            foreach (Airport airport in Airports)
+                airport.RefreshLights(this);
+        }
+        foreach (Structure structure in GetComponentsInChildren<Structure>())
+            structure.ExplicitInit();
     }
 }
