@@ -62,6 +62,12 @@ public class CommonSFXManager : MonoBehaviour
         Useful.UseSFXManager = this;
     }
 
+    // after the frame's TrySetInsideAttenuation calls
+    private void LateUpdate()
+    {
+        RefreshInsideAttenuation();
+    }
+
 #endregion
 
 #region Other methods
