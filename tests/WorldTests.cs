@@ -200,10 +200,10 @@ public class WorldTests
     public void SoundEffectsPlayFromTheirParametersAndTheInsideAttenuationMoves()
     {
         Scene.Build();
-        EngineLoop.Frames(1);
-        CommonSFXManager sfx = Useful.UseSFXManager;
         GameObject owner = Scene.Obj("Owner");
         owner.SetActive(true);
+        EngineLoop.Frames(1);
+        CommonSFXManager sfx = Useful.UseSFXManager;
         sfx.PlaySoundEffect("ClickButton; 0.3; 1.5; 0.5", owner, Vector3.up);
         AudioSource src = owner.transform.Find("OneShotSFX").GetComponent<AudioSource>();
         Assert.Equal(new[] { 0.3f, 1.5f }, new[] { src.volume, src.pitch });
