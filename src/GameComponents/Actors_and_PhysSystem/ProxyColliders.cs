@@ -3,6 +3,7 @@ using System;
 
 /// <summary>
 /// Kinematic copy of a vehicle's floor and walls (ProxyCollidersLayer) on which persons and vehicles stand.
+/// It moves with the real vehicle's body (LinkedRigid), which gives the velocity of what stands on it.
 /// </summary>
 public class ProxyColliders : MonoBehaviour
 {
@@ -11,10 +12,20 @@ public class ProxyColliders : MonoBehaviour
         CargoBay
     }
 
+    // a proxy part copying a real part (e.g. a door's floor): disabled with it
+    [Serializable]
+    public class ProxyLink
+    {
+        public Transform Real;
+        public GameObject Proxy;
+    }
+
     public const string FuncNameOnOutOfProxyParent = "OnOutOfProxyParent";
 
     public Rigidbody LinkedRigid;       // the real vehicle's body
     public CargoBay LinkedCargoBay;
+    public Transform[] ExtraPivots;     // by ExtraPivotType
+    public ProxyLink[] Links;
 
 
     // the real vehicle is destroyed: what is parked on it falls off
@@ -29,11 +40,16 @@ public class ProxyColliders : MonoBehaviour
 
     public Transform FindExtraPivot(ExtraPivotType type)
     {
-        throw new NotImplementedException();
+        int idx = (int)type;
+        return idx < ExtraPivots.Length ? ExtraPivots[idx] : null;
     }
 
     public void FindProxyLink(Transform part, bool disable)
     {
-        throw new NotImplementedException();
+        foreach (ProxyLink link in Links)
+        {
+            if (link.Real == part)
+                link.Proxy.SetActive(!disable);
+        }
     }
 }
