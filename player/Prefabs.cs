@@ -17,17 +17,24 @@ public static partial class Scene
 
     static void BuildPrefabs()
     {
-        SearchCamera(TurbopropShell(Prefab("Prefabs/Aircraft/Turboprop")));
+        GameObject turboprop = TurbopropShell(Prefab("Prefabs/Aircraft/Turboprop"));
+        SearchCamera(turboprop);
+        CargoDoors(turboprop);
+        CargoProxy(turboprop);
         AircraftShell(Prefab("Prefabs/Aircraft/VTOL"), AircraftKind.VTOL, 2, "VTOL", 0f, new[] { new Door("CANOPY", "Canopy") }, new Material { name = "VTOL" });
-        AircraftShell(Prefab("Prefabs/Aircraft/TiltWing"), AircraftKind.TiltWing, 2, "TiltWing", 6f, new[] { Pilot, Ramp }, new Material { name = "TiltWing" });
+        CargoProxy(AircraftShell(Prefab("Prefabs/Aircraft/TiltWing"), AircraftKind.TiltWing, 2, "TiltWing", 6f, new[] { Pilot, Ramp }, new Material { name = "TiltWing" }));
         GameObject gunship = AircraftShell(Prefab("Prefabs/Aircraft/Gunship"), AircraftKind.Turboprop, 4, "Gunship", 0f, new[] { Pilot, Side }, new Material { name = "Gunship" });
         gunship.Add<GunshipFireCtrl>();
         SearchCamera(gunship);
-        EquipVehicle(VehicleShell(Prefab("Prefabs/Vehicles/Truck4x4"), new Vector3(2f, 2f, 4.5f), 2500f, 130f), VehicleKind.Truck4x4);
+        GameObject truck4x4 = VehicleShell(Prefab("Prefabs/Vehicles/Truck4x4"), new Vector3(2f, 2f, 4.5f), 2500f, 130f);
+        EquipVehicle(truck4x4, VehicleKind.Truck4x4);
+        VehicleParachute(truck4x4);
         GameObject flatbed = VehicleShell(Prefab("Prefabs/Vehicles/Flatbed"), new Vector3(2.5f, 3f, 7f), 8000f, 100f);
         EquipVehicle(flatbed, VehicleKind.Flatbed);
         CargoBayOf(flatbed, flatbed.GetComponent<VehiclePhysics>(), null, FlatbedFloorLocal, 5f, 2.4f);
-        EquipVehicle(VehicleShell(Prefab("Prefabs/Vehicles/APC"), new Vector3(2.8f, 2.6f, 6.5f), 14000f, 90f), VehicleKind.APC);
+        GameObject apc = VehicleShell(Prefab("Prefabs/Vehicles/APC"), new Vector3(2.8f, 2.6f, 6.5f), 14000f, 90f);
+        EquipVehicle(apc, VehicleKind.APC);
+        VehicleParachute(apc);
         EquipVehicle(VehicleShell(Prefab("Prefabs/Vehicles/Truck8x8"), new Vector3(2.9f, 3.4f, 10f), 20000f, 90f), VehicleKind.Truck8x8);
         EquipTrailer(TrailerShell(Prefab("Prefabs/Vehicles/PlatformTrailer"), new Vector3(2.9f, 1.6f, 12f), 6000f));
         PersonShell(Prefab("Prefabs/Person"));
@@ -37,7 +44,7 @@ public static partial class Scene
     // liveries: grey (default), desert
     static GameObject TurbopropShell(GameObject go)
     {
-        return AircraftShell(go, AircraftKind.Turboprop, 4, "Turboprop", 12f, new[] { Pilot, Side, Ramp, new Door("CARGO FLAT", "CargoFlat") },
+        return AircraftShell(go, AircraftKind.Turboprop, 4, "Turboprop", 12f, new[] { Pilot, Side, Ramp, Flat, Hook, CockpitDoor },
                              new Material { name = "Grey" }, new Material { name = "Desert", color = new Color(0.8f, 0.7f, 0.5f, 1f) });
     }
 
@@ -168,7 +175,7 @@ public static partial class Scene
     // A package: carried in a cargo bay as its child, a body of its own only when it leaves (CargoItem).
     static GameObject CargoShell(GameObject go, Vector3 size)
     {
-        go.Add<CargoItem>(c => { c.HalfLength = size.z * 0.5f; c.HalfWidth = size.x * 0.5f; });
+        go.Add<CargoItemParachute>(c => { c.HalfLength = size.z * 0.5f; c.HalfWidth = size.x * 0.5f; c.CanBeAirdropped = true; c.Parachute = ParachuteOf(go, 3f); });
         go.Add<BoxCollider>(c => { c.size = size; c.center = new Vector3(0f, size.y * 0.5f, 0f); });
         MatIllum(go, 0, new Material { name = "Package" });
         return go;

@@ -221,7 +221,7 @@ namespace UnityEngine
                     Collider b = live[j];
                     Rigidbody rb = b.body;
                     bool dynB = rb != null && rb.Dynamic;
-                    if ((dynB && j < i) || ra == rb || !Solid(b) || ignored.Contains((a, b)))
+                    if ((dynB && j < i) || ra == rb || !Solid(b) || ignored.Contains((a, b)) || CarriedBy(rb, ra))
                         continue;
                     Vector3 aMin = a.min + ra.stepShift, aMax = a.max + ra.stepShift;
                     Vector3 bMin = b.min + (rb != null ? rb.stepShift : Vector3.zero), bMax = b.max + (rb != null ? rb.stepShift : Vector3.zero);
@@ -283,6 +283,14 @@ namespace UnityEngine
                 relativeVelocity = relativeVelocity
             };
             (self.body != null ? self.body.gameObject : self.gameObject).SendMessage(message, collision, SendMessageOptions.DontRequireReceiver);
+        }
+
+        // a kinematic body inside a dynamic one moves with it (a vehicle's proxy colliders): its boxes stand for parts
+        // the body's hollow shape holds, which plain boxes can't show
+        static bool CarriedBy(Rigidbody kinematic, Rigidbody body)
+        {
+            return kinematic != null && kinematic.isKinematic && kinematic.transform.parent != null
+                && kinematic.transform.parent.GetComponentInParent<Rigidbody>() == body;
         }
 
         static bool Solid(Collider c)
