@@ -92,7 +92,8 @@ public class MissionStartTests
         Assert.NotNull(Scene.Find("PlatformTrailer"));
 
         Interior.DoorOperation[] doors = turboprop.GetComponent<Interior>().DoorsOperations;
-        Assert.Equal(new[] { Interior.DoorState.Opening, Interior.DoorState.Closed, Interior.DoorState.Opening, Interior.DoorState.Closed },
+        Assert.Equal(new[] { Interior.DoorState.Opening, Interior.DoorState.Closed, Interior.DoorState.Opening, Interior.DoorState.Closed,
+                             Interior.DoorState.Closed, Interior.DoorState.Closed },
                      Array.ConvertAll(doors, d => d.CrtDoorState));
         EngineLoop.Frames(30);
         Assert.Equal(Interior.DoorState.Open, doors[0].CrtDoorState);

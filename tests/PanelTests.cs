@@ -147,7 +147,7 @@ public class PanelTests
         Fly("Aircraft/Turboprop", "StartLocs/North", "Params/Items/StandsEngOFF");
         AircraftPhysics a = Obj("Turboprop").GetComponent<AircraftPhysics>();
         Do("click " + Common + "/Misc/Arrow", "frames 30");
-        Assert.Equal(new[] { -160f, -70f, 20f, 110f, 200f, 290f, 380f, 470f, 560f }, Array.ConvertAll(Obj(Misc.TrimEnd('/')).GetComponentsInChildren<UIButtonMessage>(),
+        Assert.Equal(new[] { -160f, -70f, 20f, 110f, 200f, 290f, 380f, 470f, 560f, 650f }, Array.ConvertAll(Obj(Misc.TrimEnd('/')).GetComponentsInChildren<UIButtonMessage>(),
                      b => b.transform.localPosition.x));       // 4 engines, then lights and doors
         Assert.Equal(new[] { "LIGHTS", "PILOT DOOR", "SIDE DOOR", "CARGO RAMP", "CARGO FLAT" },
                      Texts(Misc + "Misc", "1", "2", "3", "4", "5"));
@@ -194,7 +194,7 @@ public class PanelTests
     {
         Mission m = Fly("Aircraft/Turboprop", "Params/Items/Packages", "Params/Items/SearchCamera");
         const string Cargo = Common + "/MultiDrawer/Cargo/";
-        Assert.Equal("0 / 10", Text(Cargo + "Buttons/Items"));
+        Assert.Equal("10 / 10", Text(Cargo + "Buttons/Items"));
         Assert.Equal(new[] { "PILOT", "AUTOPILOT", "SEARCH CAMERA" }, Texts(Cargo + "Modes/Buttons/", "Pilot", "AutoPilot", "SearchCam"));
         Assert.True(Get<UISprite>(Cargo + "Modes/Buttons/Pilot/Light").enabled);
         Assert.False(Get<UISprite>(Cargo + "Modes/Buttons/AutoPilot/Light").enabled);
