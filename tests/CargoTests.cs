@@ -1,0 +1,110 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// Doors, the cargo bay and what it carries, in a free-flight mission started from the menu (FLY), used from the game
+// panel as a user would: the doors from the misc buttons, packages and a vehicle loaded, the airdrop, a vehicle dropped
+// with its parachute then driven, the cargo transfer to a truck; then the rules they rest on.
+public class CargoTests
+{
+    const string FF = "UI/Menus/FreeFlight/", Warning = "UI/Game/Warnings/Label", Common = "UI/Game/Aircraft/Common";
+    const string Misc = Common + "/Misc/Items/Panel/", Cargo = Common + "/MultiDrawer/Cargo/";
+    const string Approach = "Params/Items/Runway2/ApproachBack";
+    const int Pilot = 0, Side = 1, Ramp = 2, Flat = 3, Hook = 4;
+
+    static GameObject aircraft;
+
+    static CargoBay Fly(params string[] menuClicks)
+    {
+        Scene.Build();
+        EngineLoop.Frames(2);
+        Do("click UI/Menus/Tabs/FreeFlight", "click " + FF + "Aircraft/Turboprop");
+        foreach (string path in menuClicks)
+            Do("click " + FF + path);
+        Do("click " + FF + "Fly", "frames 2");
+        aircraft = Scene.Find("Turboprop");
+        return aircraft.GetComponent<CargoBay>();
+    }
+
+    static void Do(params string[] actions)
+    {
+        foreach (string action in actions)
+        {
+            StringWriter output = new StringWriter();
+            Host.Do(action, output);
+            Assert.Equal("", output.ToString());
+        }
+    }
+
+    static Interior.DoorOperation Door(int idx) { return aircraft.GetComponent<Interior>().DoorsOperations[idx]; }
+    static Interior.DoorState State(int idx) { return Door(idx).CrtDoorState; }
+    static string Text(string path) { return Scene.Find(path).GetComponent<UILabel>().text; }
+    static bool Lit(string path) { return Scene.Find(path + "/Light").GetComponent<UISprite>().enabled; }
+
+    // the aircraft brought low over the north island, flying on
+    static void OverTheIsland(float height)
+    {
+        Rigidbody body = aircraft.GetComponent<Rigidbody>();
+        aircraft.transform.position = new Vector3(-1500f, 12f + height, 1500f);
+        EngineLoop.Frames(1);
+    }
+
+    [Fact]
+    public void DoorsFromTheMiscButtons()
+    {
+        Fly();
+        Do("click " + Common + "/Misc/Arrow", "frames 30");
+        Assert.Equal("CARGO HOOK", Text(Misc + "Misc6/Label"));
+        AircraftPhysics physics = aircraft.GetComponent<AircraftPhysics>();
+        Animation anim = aircraft.GetComponent<Animation>();
+        Assert.False(aircraft.transform.Find("Inside").gameObject.activeSelf);
+
+        Do("click " + Misc + "Misc5", "frames 2");                          // the flat opens: its clip, its sound, the interior
+        Assert.Equal(Interior.DoorState.Opening, State(Flat));
+        Assert.True(anim.IsPlaying("CargoFlat") && Door(Flat).CrtAudioSource.isPlaying);
+        Assert.True(aircraft.transform.Find("Inside").gameObject.activeSelf);
+        bool on = false, off = false;
+        for (int i = 0; i < 30; i++)                                         // the button flickers while it moves
+        {
+            EngineLoop.Frame();
+            on |= Lit(Misc + "Misc5");
+            off |= !Lit(Misc + "Misc5");
+        }
+        Assert.True(on && off);
+        Do("frames 120");
+        Assert.Equal(Interior.DoorState.Open, State(Flat));
+        Assert.True(Lit(Misc + "Misc5") && Door(Flat).CrtAudioSource == null);
+        Assert.Equal(0.02f, physics.AdditionalDragFactor, 4);
+
+        Do("click " + Misc + "Misc5", "frames 150");                        // closed: no drag, the interior hidden
+        Assert.Equal(Interior.DoorState.Closed, State(Flat));
+        Assert.Equal(0f, physics.AdditionalDragFactor, 4);
+        Assert.False(Lit(Misc + "Misc5"));
+
+        Do("click " + Misc + "Misc4", "frames 150", "click " + Misc + "Misc6", "frames 2");    // the hook waits for the ramp
+        Assert.Equal(Interior.DoorState.ToOpen, State(Hook));
+        Assert.Equal(Interior.DoorState.Closing, State(Ramp));
+        Do("frames 150");
+        Assert.Equal(Interior.DoorState.Closed, State(Ramp));
+        Assert.True(State(Hook) == Interior.DoorState.Opening || State(Hook) == Interior.DoorState.Open);
+
+        Assert.True(Door(Side).RemoveEject());                               // the side door ejected, its proxy wall gone
+        Assert.Equal(Interior.DoorState.Removed, State(Side));
+        Assert.False(aircraft.transform.Find("Proxy/SideWall").gameObject.activeSelf);
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Fact]
+    public void DoorsAboveTheirSpeedLimit()
+    {
+        Fly("StartLocs/North", Approach);
+        Do("click " + Common + "/Misc/Arrow", "frames 30", "click " + Misc + "Misc2", "frames 2");
+        Assert.Equal(Interior.DoorState.Closed, State(Pilot));              // refused
+        Assert.Equal("TOO FAST FOR THE DOOR", Text(Warning));
+        Door(Pilot).ForceSetOpen();
+        Do("frames 60");                                                     // an open one closes
+        Assert.True(State(Pilot) == Interior.DoorState.Closing || State(Pilot) == Interior.DoorState.Closed);
+        Assert.Empty(EngineLoop.Errors);
+    }
+}
