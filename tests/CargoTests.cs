@@ -107,4 +107,77 @@ public class CargoTests
         Assert.True(State(Pilot) == Interior.DoorState.Closing || State(Pilot) == Interior.DoorState.Closed);
         Assert.Empty(EngineLoop.Errors);
     }
+
+    [Fact]
+    public void PackagesAndAVehicleLoadedAtMissionStart()
+    {
+        CargoBay bay = Fly("Params/Items/Packages", "StartLocs/North", Approach);
+        Assert.Equal(10, bay.Items.Count);
+        Transform pivot = aircraft.transform.Find("Proxy/CargoPivot");
+        Assert.True(bay.Pivot == pivot && bay.Items.TrueForAll(item => item.transform.parent == pivot && item.InsideCargoBay == bay));
+
+        bay = Fly("Vehicles/Truck4x4", "VehicleUsage/Inside", "StartLocs/North", Approach);
+        VehiclePhysics truck = Scene.Find("Truck4x4").GetComponent<VehiclePhysics>();
+        Do("frames 2");
+        Assert.Equal(PhysSystem.MobilityState.Immobilized, truck.Mobility);
+        Assert.Same(bay, truck.InsideCargoBay);
+        Assert.Same(truck.GetComponent<CargoItem>(), bay.Items[0]);
+        Vector3 inBay = aircraft.transform.InverseTransformPoint(truck.transform.position);
+        Do("frames 120");                                                   // kept in the bay in flight
+        Assert.True((aircraft.transform.TransformPoint(inBay) - truck.transform.position).magnitude < 0.05f);
+        Assert.True(aircraft.GetComponent<AircraftPhysics>().Velo > 30f);
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Fact]
+    public void AirdropPackages()
+    {
+        CargoBay bay = Fly("Params/Items/Packages", "StartLocs/North", Approach);
+        Do("click " + Cargo + "Arrow", "frames 30");
+        Assert.Equal("10 / 10", Text(Cargo + "Buttons/Items"));
+        Do("click " + Cargo + "Buttons/Prepare", "frames 10");              // the flat opens, the light flashes
+        Assert.Equal(Interior.DoorState.Opening, State(Flat));
+        float light = Scene.Find(Cargo + "Buttons/Prepare/Light").GetComponent<UISprite>().alpha;
+        Assert.InRange(light, 0.01f, 0.99f);
+        Do("click " + Cargo + "Buttons/Drop", "frames 1");                  // not yet open
+        Assert.Equal("CAN'T AIRDROP: FLAT CLOSED", Text(Warning));
+        Do("frames 150");
+        Assert.Equal(1f, Scene.Find(Cargo + "Buttons/Prepare/Light").GetComponent<UISprite>().alpha);
+
+        Do("drag " + Cargo + "Buttons/Items -80 0");                         // 4 of them
+        Assert.Equal("6 / 10", Text(Cargo + "Buttons/Items"));
+        OverTheIsland(80f);
+        Do("click " + Cargo + "Buttons/Drop");
+        CargoItem[] dropping = bay.Items.FindAll(item => item.InDropOut).ToArray();
+        Assert.Equal(6, dropping.Length);
+        Do("frames 60");
+        Assert.Equal(8, bay.Items.Count);                                   // one after another, from the back
+        Do("frames 300");
+        Assert.Equal(4, bay.Items.Count);
+        Assert.Equal("4 / 4", Text(Cargo + "Buttons/Items"));
+        Parachute parachute = dropping[0].GetComponent<Parachute>();
+        Assert.Equal(Parachute.ParachuteState.Deployed, parachute.CrtState);
+        Assert.InRange(dropping[0].GetComponent<Rigidbody>().velocity.y, -5.5f, -4f);
+        Do("frames 1500");                                                   // landed, deflated
+        Assert.Equal(Parachute.ParachuteState.Packed, parachute.CrtState);
+        Assert.InRange(dropping[0].transform.position.y, 11f, 13f);
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Fact]
+    public void AirdropRefusals()
+    {
+        CargoBay bay = Fly("Params/Items/Packages");                         // on the runway
+        Do("click " + Cargo + "Arrow", "frames 30", "click " + Cargo + "Buttons/Prepare", "frames 150", "click " + Cargo + "Buttons/Drop");
+        Assert.Equal("CAN'T AIRDROP ON THE GROUND", Text(Warning));
+
+        bay = Fly("Params/Items/Packages", "StartLocs/North", Approach);
+        Do("click " + Cargo + "Arrow", "frames 30", "click " + Cargo + "Buttons/Prepare", "frames 150");
+        bay.Items[bay.Items.Count - 1].CanBeAirdropped = false;             // blocked at the back
+        bay.Items[bay.Items.Count - 2].CanBeAirdropped = false;
+        Do("click " + Cargo + "Buttons/Drop");
+        Assert.Equal("CAN'T AIRDROP: OBSTRUCTED", Text(Warning));
+        Assert.Equal(10, bay.Items.Count);
+        Assert.Empty(EngineLoop.Errors);
+    }
 }
