@@ -17,7 +17,7 @@ public static partial class Scene
         foreach (Interior.DoorOperation op in ops)
         {
             op.SoundPitch = 1f;
-            op.SpeedLimit = op.AnimClipName == Pilot.Clip ? 150f : op.AnimClipName == Side.Clip ? 200f : op.AnimClipName == CockpitDoor.Clip ? 0f : 300f;
+            op.SpeedLimit = op.AnimClipName == Pilot.Clip ? 150f : op.AnimClipName == Side.Clip ? 200f : op.AnimClipName == Flat.Clip ? 450f : op.AnimClipName == CockpitDoor.Clip ? 0f : 300f;
             op.Removable = op.AnimClipName == Side.Clip ? 2 : 0;
             string twin = op.AnimClipName == Ramp.Clip ? Hook.Clip : op.AnimClipName == Hook.Clip ? Ramp.Clip : null;
             op.IdxTwinOperation = System.Array.FindIndex(ops, o => o.AnimClipName == twin);
