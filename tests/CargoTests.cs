@@ -180,4 +180,28 @@ public class CargoTests
         Assert.Equal(10, bay.Items.Count);
         Assert.Empty(EngineLoop.Errors);
     }
+
+    [Fact]
+    public void AVehicleDroppedWithItsParachuteThenDriven()
+    {
+        CargoBay bay = Fly("Vehicles/Truck4x4", "VehicleUsage/Inside", "Params/Items/Parachute4x4", "StartLocs/North", Approach);
+        VehiclePhysics truck = Scene.Find("Truck4x4").GetComponent<VehiclePhysics>();
+        Do("click " + Cargo + "Arrow", "frames 30", "click " + Cargo + "Buttons/Prepare", "frames 150");
+        Do("drag " + Cargo + "Buttons/Items 40 0");                         // loaded after the panel counted: 1 chosen
+        Assert.Equal("1 / 1", Text(Cargo + "Buttons/Items"));
+        OverTheIsland(60f);
+        Do("click " + Cargo + "Buttons/Drop", "frames 120");
+        Assert.Empty(bay.Items);
+        Assert.Equal(PhysSystem.MobilityState.Immobile, truck.Mobility);
+        Assert.NotEqual(Parachute.ParachuteState.Packed, truck.GetComponent<Parachute>().CrtState);
+        Assert.InRange(truck.OwnRigid.velocity.y, -6f, -4f);
+
+        Do("click UI/Game/SubPanel/Modes/Buttons/ModeThree", "frames 900");  // landed, then driven
+        Assert.Equal(Parachute.ParachuteState.Packed, truck.GetComponent<Parachute>().CrtState);
+        Assert.InRange(truck.Position.y, 11.5f, 12.5f);
+        Do("axis Throttle 1", "frames 120", "axis Throttle 0");
+        Assert.Equal(PhysSystem.MobilityState.Mobile, truck.Mobility);
+        Assert.True(truck.ForwardSpeed > 5f);
+        Assert.Empty(EngineLoop.Errors);
+    }
 }
