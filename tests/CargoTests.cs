@@ -204,4 +204,66 @@ public class CargoTests
         Assert.True(truck.ForwardSpeed > 5f);
         Assert.Empty(EngineLoop.Errors);
     }
+
+    // the flatbed, driven (mode three), brought with its back to the aircraft's, its bay behind the aircraft's flat
+    // (sideways by lateral metres)
+    static CargoBay Behind(float lateral, float farther = 0f)
+    {
+        Do("click UI/Game/SubPanel/Modes/Buttons/ModeThree", "frames 2");
+        GameObject flatbed = Scene.Find("Flatbed");
+        CargoBay bay = flatbed.GetComponent<CargoBay>(), aircraftBay = aircraft.GetComponent<CargoBay>();
+        Transform pivot = aircraftBay.Pivot;
+        flatbed.transform.rotation = Quaternion.Euler(0f, pivot.eulerAngles.y + 180f, 0f);
+        Vector3 target = pivot.position - pivot.forward * (aircraftBay.DistBack + aircraftBay.LengthFlat + bay.DistBack + bay.LengthFlat + farther)
+                         + pivot.right * lateral;
+        Vector3 move = target - bay.Pivot.position;
+        flatbed.transform.position += new Vector3(move.x, 0f, move.z);
+        flatbed.GetComponent<Rigidbody>().velocity = Vector3.zero;
+        Do("frames 10");
+        return bay;
+    }
+
+    static void Transfer(string warning)
+    {
+        Do("click UI/Game/Vehicle/Controls/CargoTransfer", "frames 1");
+        Assert.Equal(warning, Text(Warning));
+    }
+
+    [Fact]
+    public void CargoTransferToATruckBehind()
+    {
+        CargoBay bay = Fly("Params/Items/Packages", "Vehicles/Flatbed", "VehicleUsage/Parked");
+        Do("click " + Common + "/Misc/Arrow", "frames 30", "click " + Misc + "Misc5", "frames 150");
+        CargoBay truckBay = Behind(2f);
+        Transfer("CARGO BAYS NOT ALIGNED");
+        Behind(0f);
+        Do("click UI/Game/Vehicle/Controls/CargoTransfer", "frames 2");
+        Assert.Empty(bay.Items);
+        Assert.Equal(Interior.DoorState.JammedOpen, State(Flat));
+        Do("frames 400");                                                    // moved across, one bay's length
+        Assert.Equal(10, truckBay.Items.Count);
+        Assert.True(truckBay.Items.TrueForAll(item => item.transform.parent == truckBay.Pivot && !item.InTransfer));
+        Assert.Equal(Interior.DoorState.Open, State(Flat));
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Fact]
+    public void CargoTransferRefusals()
+    {
+        Fly("Params/Items/Packages", "Vehicles/Flatbed", "VehicleUsage/Parked", "Params/Items/TruckPackages");
+        Do("click " + Common + "/Misc/Arrow", "frames 30", "click " + Misc + "Misc5", "frames 150");
+        Behind(0f, 30f);
+        Transfer("NO OTHER CARGO BAY");
+        Behind(0f);
+        Transfer("NO SPACE FOR THE CARGO");
+
+        Fly("Vehicles/Flatbed", "VehicleUsage/Parked");
+        Behind(0f);
+        Transfer("NOTHING TO TRANSFER");
+
+        Fly("Params/Items/Packages", "Vehicles/Flatbed", "VehicleUsage/Parked");
+        Behind(0f);
+        Transfer("OPEN THE CARGO FLAT");
+        Assert.Empty(EngineLoop.Errors);
+    }
 }
