@@ -266,4 +266,95 @@ public class CargoTests
         Transfer("OPEN THE CARGO FLAT");
         Assert.Empty(EngineLoop.Errors);
     }
+
+    // rules
+
+    [Fact]
+    public void DoorStateMachine()
+    {
+        Fly();
+        Interior.DoorOperation flat = Door(Flat), ramp = Door(Ramp), hook = Door(Hook), side = Door(Side);
+        Assert.True(flat.Toggle());
+        Assert.Equal(Interior.DoorState.Opening, flat.CrtDoorState);
+        Assert.True(flat.Toggle());                                          // turned back halfway
+        Assert.Equal(Interior.DoorState.Closing, flat.CrtDoorState);
+        Do("frames 150");
+        Assert.Equal(Interior.DoorState.Closed, flat.CrtDoorState);
+
+        ramp.ForceSetOpen();
+        Do("frames 60");
+        Assert.True(hook.Toggle());                                          // waits for its twin
+        Assert.Equal(Interior.DoorState.ToOpen, hook.CrtDoorState);
+        Assert.True(hook.Toggle());                                          // given up while waiting
+        Assert.Equal(Interior.DoorState.Closed, hook.CrtDoorState);
+
+        flat.CrtDoorState = Interior.DoorState.JammedOpen;                   // jammed: no operation
+        Assert.False(flat.Toggle());
+        side.ForceSetOpen();
+        Do("frames 60");
+        Assert.False(side.RemoveEject());                                    // ejected only while closed
+        Assert.False(Door(Pilot).RemoveEject());                             // not removable
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    // packages placed in the bay at (longitude, latitude), the rearmost last
+    static CargoItem[] Load(CargoBay bay, params float[] lonLat)
+    {
+        foreach (CargoItem item in bay.Items.ToArray())
+            bay.RemoveCargoItem(item);
+        CargoItem[] items = new CargoItem[lonLat.Length / 2];
+        for (int i = 0; i < items.Length; i++)
+        {
+            items[i] = UnityEngine.Object.Instantiate((GameObject)Resources.Load("Prefabs/Cargo/Package")).GetComponent<CargoItem>();
+            bay.AddCargoItem(items[i], lonLat[2 * i], lonLat[2 * i + 1]);
+        }
+        bay.RefreshNumItemsCanDrop(int.MaxValue);
+        return items;
+    }
+
+    [Fact]
+    public void DropOrderByRowsAndColumns()
+    {
+        CargoBay bay = Fly("StartLocs/North", Approach);
+        Door(Flat).CrtDoorState = Interior.DoorState.Open;
+        // rear left blocked: the right column drops, the left one and the middle wait
+        CargoItem[] items = Load(bay, -4f, -1f, -4f, 1f, -1f, -1f, -1f, 1f, 2f, 0f);
+        items[0].CanBeAirdropped = false;
+        Assert.True(bay.BeginCargoDrop());
+        Assert.Equal(new[] { false, true, false, true, false }, Array.ConvertAll(items, item => item.InDropOut));
+        Do("frames 10");                                                     // one after another
+        Assert.True(items[1].CrtLongitude < -4f && items[3].CrtLongitude == -1f);
+
+        // the middle row waits for both columns to be clear; then it goes alone
+        items = Load(bay, -4f, -1f, -2f, 0f);
+        items[0].CanBeAirdropped = false;
+        Assert.False(bay.BeginCargoDrop());
+        Assert.Equal("CAN'T AIRDROP: OBSTRUCTED", Text(Warning));
+        Assert.False(bay.CanItemBeDroppedNow(items[1]));
+        items[0].CanBeAirdropped = true;
+        Assert.True(bay.CanItemBeDroppedNow(items[1]));
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Fact]
+    public void AlignmentOfTwoBays()
+    {
+        Scene.Build();
+        Func<Vector3, float, CargoBay> bayAt = (pos, heading) =>
+        {
+            GameObject go = Scene.Obj("Bay", null, pos, new Vector3(0f, heading, 0f));
+            Transform pivot = Scene.Obj("Pivot", go).transform;
+            CargoBay bay = go.Add<CargoBay>(b => { b.Pivot = pivot; b.DistBack = 3f; b.LengthFlat = 2f; });
+            go.SetActive(true);
+            return bay;
+        };
+        CargoBay a = bayAt(Vector3.zero, 0f);                                // ramp to ramp: 10 m apart, back to back
+        Assert.True(a.CheckAlignedWith(bayAt(new Vector3(0f, 0f, -10f), 180f)));
+        Assert.True(a.CheckAlignedWith(bayAt(new Vector3(0.9f, 0f, -10.1f), 180f)));
+        Assert.False(a.CheckAlignedWith(bayAt(new Vector3(1.2f, 0f, -10f), 180f)));    // sideways
+        Assert.False(a.CheckAlignedWith(bayAt(new Vector3(0f, 0f, -11f), 180f)));      // a gap
+        Assert.False(a.CheckAlignedWith(bayAt(new Vector3(0f, 0f, -9f), 180f)));       // overlapping
+        Assert.False(a.CheckAlignedWith(bayAt(new Vector3(0f, 0f, -10f), 0f)));        // same way
+        Assert.False(a.CheckAlignedWith(bayAt(new Vector3(0f, 0f, 10f), 0f)));         // in front
+    }
 }
