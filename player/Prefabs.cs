@@ -37,7 +37,8 @@ public static partial class Scene
         VehicleParachute(apc);
         EquipVehicle(VehicleShell(Prefab("Prefabs/Vehicles/Truck8x8"), new Vector3(2.9f, 3.4f, 10f), 20000f, 90f), VehicleKind.Truck8x8);
         EquipTrailer(TrailerShell(Prefab("Prefabs/Vehicles/PlatformTrailer"), new Vector3(2.9f, 1.6f, 12f), 6000f));
-        PersonShell(Prefab("Prefabs/Person"));
+        GameObject person = PersonShell(Prefab("Prefabs/Person"));
+        person.GetComponent<PersonUserInput>().Parachute = ParachuteOf(person, 3f);
         CargoShell(Prefab("Prefabs/Cargo/Package"), new Vector3(1f, 1f, 0.75f));
     }
 

@@ -347,4 +347,26 @@ public class CargoTests
         Assert.False(a.CheckAlignedWith(bayAt(new Vector3(0f, 0f, -9f), 180f)));       // overlapping
         Assert.False(a.CheckAlignedWith(bayAt(new Vector3(0f, 0f, -10f), 0f)));        // same way
     }
+
+    [Fact]
+    public void ParachuteSteeredThenLanded()
+    {
+        Scene.Build();
+        GameObject person = UnityEngine.Object.Instantiate((GameObject)Resources.Load("Prefabs/Person"));
+        person.transform.position = new Vector3(-400f, 112f, 800f);
+        Rigidbody body = person.GetComponent<Rigidbody>();
+        Parachute parachute = person.GetComponent<Parachute>();
+        body.velocity = new Vector3(0f, -30f, 0f);
+        parachute.Deploy();
+        Assert.Equal(Parachute.ParachuteState.Opening, parachute.CrtState);
+        for (int i = 0; i < 150; i++)
+            Assert.False(parachute.UpdateState(0.02f, 1f, 0f, 0.5f));
+        Assert.Equal(Parachute.ParachuteState.Deployed, parachute.CrtState);
+        Assert.Equal(-5f, body.velocity.y, 1);
+        Assert.True(Vector3.Dot(body.velocity, person.transform.forward) > 3f);     // gliding ahead, turning
+        Assert.InRange(person.transform.eulerAngles.y, 80f, 100f);
+        person.transform.position = new Vector3(-400f, 12.2f, 800f);
+        Assert.True(parachute.UpdateState(0.02f, 0f, 0f, 0f));                      // landed
+        Assert.Equal(Parachute.ParachuteState.Packed, parachute.CrtState);
+    }
 }
