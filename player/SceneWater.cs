@@ -32,7 +32,7 @@ public static partial class Scene
             float top = -(i + 1) * SlipwayStep, bottom = SlipwayBottom - SlipwayTop.y;
             GameObject step = Obj("Step" + i, slipway, new Vector3((i + 0.5f) * SlipwayStepLength, (top + bottom) * 0.5f, 0f));
             step.layer = Useful.TerrainsLayer;
-            step.Add<BoxCollider>(c => c.size = new Vector3(SlipwayStepLength, top - bottom, 80f));
+            step.Add<BoxCollider>(c => c.size = new Vector3(SlipwayStepLength, top - bottom, 200f));
         }
 
         GameObject hitCollider = Prefab("Prefabs/Wrecks/WreckHitCollider");
