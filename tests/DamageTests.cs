@@ -140,6 +140,7 @@ public class DamageTests
         Do("axis Pitch 0", "frames 120");
         Assert.True(Broken(a, DT.NoseGear) && !Broken(a, DT.LeftGear) && !a.Wheels[0].enabled && a.Wheels[1].enabled);
         Assert.Contains(Wrecks(), w => w.name == "NoseGear");
+        Assert.Contains(a.gameObject.GetComponents<AudioSource>(), s => s.clip.name == "Scrape" && s.isPlaying && s.volume > 0.1f);    // on its nose
         Assert.False(a.IsBodyDestroyed || MissionOver());
 
         a = FlyAt(new Vector3(-900f, 15f, 0f), 250f);                   // 3 m above the ground, rolling right
