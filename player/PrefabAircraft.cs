@@ -112,7 +112,9 @@ public static partial class Scene
                 CommandReceiver = new Useful.EventReceivers { Target = aircraft, FunctionName = engine ? "ReceiveEngine" + (i + 1) + "Input" : AuxCommands[i - numEngines, 1] }
             };
         }
-        Get<AircraftUserInput>(aircraft).AuxiliaryCommands = aux;
+        AircraftUserInput userInput = Get<AircraftUserInput>(aircraft);
+        userInput.AuxiliaryCommands = aux;
+        userInput.WarningReceivers = new[] { new Useful.EventReceivers { Name = "_Reserved_PanelGame_" } };   // linked by the game panel
 
         AircraftSounds sounds = Get<AircraftSounds>(aircraft);
         sounds.EngineClip = AudioClip.Create(kind == AircraftKind.VTOL ? "Jet" : "Turboprop", 88200, 1, 44100, false);
@@ -165,21 +167,7 @@ public static partial class Scene
             engineLevers[i] = part("EngineLever" + (i + 1), pedestal, new Vector3(0.05f * i, 0, -0.2f));
         }
 
-        GameObject hudObj = Obj("HUD", cabin);
-        GameObject container = Obj("HUDContainer", hudObj);
-        GameObject gyro = Obj("Gyro", container);
-        HeadsUpDisplay hud = hudObj.Add<HeadsUpDisplay>(h =>
-        {
-            h.HUDContainer = container;
-            h.GyroTapeMaxMoveIntervals = 3;
-            h.GyroTapeValPerInterval = 10;
-            h.GyroTapeTextMidLineIdx = 5;
-            h.Gyro = gyro.transform;
-            h.GyroTape = Obj("GyroTape", gyro).Add<UILabel>();
-            h.SpeedLabel = Obj("Speed", container).Add<UILabel>();
-            h.AltitudeLabel = Obj("Altitude", container).Add<UILabel>();
-            h.HeadingLabel = Obj("Heading", container).Add<UILabel>();
-        });
+        HeadsUpDisplay hud = HUDOf(Obj("HUD", cabin));
         Func<Cockpit.HUDPivot, GameObject, Vector3, float, Cockpit.SlotHUD> hudSlot = (type, parent, pos, retracted) => new Cockpit.SlotHUD
         {
             TypePivot = type,

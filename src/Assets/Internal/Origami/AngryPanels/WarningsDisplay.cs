@@ -30,41 +30,45 @@ public class WarningsDisplay : MonoBehaviour
     }
 
 
+    public UILabel Label;               // shows the warning's text
+    public string[] Texts;              // by WarnType
+    public float DisplayTime = 3f;      // seconds a warning shows
+
+    public WarnType CrtWarning { get; private set; }
+
+    private float timeLeft;
+
+
     public void OneTimeInit()
     {
-        gameObject.SetActive(false);    // shown when it has a warning to show
+        Label.gameObject.SetActive(false);  // shown when it has a warning to show
     }
 
     // the source's warnings come here (receivers may be null: none); clear: the one shown goes
     public void LinkToWarningsSource(Useful.EventReceivers[] receivers, bool clear)
     {
         if (clear)
-            gameObject.SetActive(false);
+            timeLeft = 0f;
         if (receivers != null)
             foreach (Useful.EventReceivers receiver in receivers)
                 receiver.SetObjectAndFunc(gameObject, "OnDisplayWarning");
     }
 
-    public float DisplayTime = 3f;
-
-    public WarnType CrtWarning { get; private set; }
-
-    private float timeLeft;
-
     public void OnDisplayWarning(WarnType warn)
     {
         CrtWarning = warn;
+        Label.text = Texts[(int)warn];
+        Label.gameObject.SetActive(true);
         timeLeft = DisplayTime;
-        gameObject.SetActive(true);
     }
 
     void Update()
     {
         timeLeft -= Time.deltaTime;
-        if (timeLeft <= 0f)
+        if (timeLeft <= 0f && CrtWarning != WarnType.None)
         {
             CrtWarning = WarnType.None;
-            gameObject.SetActive(false);
+            Label.gameObject.SetActive(false);
         }
     }
 }
