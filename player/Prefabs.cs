@@ -86,6 +86,7 @@ public static partial class Scene
     static void SearchCamera(GameObject go)
     {
         go.Add<AimController>(a => a.AimPoint = Obj("AimPoint", go).Add<AimPoint>());
+        SearchCameraPivots(go);
     }
 
     // the cargo floors from the pivots (the aircraft's: the bottom of its body): VehiclePrepPrms.PivotCargoLocal

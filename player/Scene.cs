@@ -74,6 +74,7 @@ public static partial class Scene
         BuildRoads();
         MissionsManager missionsMng = BuildMissions(new Vector3(-300f, 13.4f, 420f));     // the menu aircraft behind North's stands
         BuildMenus(missionsMng);
+        BuildCameras(mainCamera);
         BuildPrefabs();
     }
 }

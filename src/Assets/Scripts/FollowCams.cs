@@ -13,6 +13,8 @@ public class FollowCams : MonoBehaviour {
 
     public GameObject[] HUDItemsUI;     // HUD roots, shown as CamPivot.CanShowHUD allows
     public Camera NearCamera;           // renders the near layer (cockpit, interior)
+    public Vector2[] ClipPlanes;        // near and far clip planes by SetClipPlanes' mode (0: close views, 1: normal)
+    public float AutoRotateSpeed = 10f; // degrees per second around the target
 
     // Internal
     readonly List<Useful.EventReceivers>[] eventReceivers = { new List<Useful.EventReceivers>() };  // per Event
@@ -24,6 +26,9 @@ public class FollowCams : MonoBehaviour {
     Transform trackOther;               // looked at instead of the pivot's direction
     float trackRate;
     float outsideFOV;                   // > 0: replaces the pivots' field of view
+    FarRenderCam farRenderCam;
+    Vector3 floatingPos;                // where a floating pivot's camera is (it follows with its elasticity)
+    float orbitYaw, orbitPitch;         // around the target: the panning area's drags, the auto rotation
 
     // Accessor
     public CamPivot CrtCamPivot { get; private set; }
@@ -32,24 +37,43 @@ public class FollowCams : MonoBehaviour {
     public bool IsCrtPivotPerson { get { return CrtCamPivot != null && CrtCamPivot.Flavo == CamPivot.Flavour.Person_Attached; } }
     public bool IsCrtPivotSpecial { get { return CrtCamGategory >= CamPivot.Category.Special; } }
     public bool AutoRotateAroundTarget { get; set; }
-    public float ReducedDistFactor { get; set; }
-    public float ReducedHeightFactor { get; set; }
+    public float ReducedDistFactor { get; set; } = 1f;      // the floating camera's follow rate (slow down)
+    public float ReducedHeightFactor { get; set; } = 1f;    // the floating pivot's height
 
     // Setup
     void Awake()
     {
         Useful.UseFollowCams = this;
         mainCamera = GetComponent<Camera>();
+        farRenderCam = GetComponentInChildren<FarRenderCam>();
     }
 
-    // the main camera at the current pivot (turning to the tracked object at the track rate, 0: at once), then MainCamMoved
+    // the main camera at the current pivot: a floating one levelled around its body (orbited by the drags), its
+    // height reduced, followed with its elasticity (Params[1] of two, the part of the gap kept each 1/60 s) slowed
+    // down by ReducedDistFactor; the others ride with the body. Turning to the tracked object at the track rate
+    // (0: at once), then OnMainCamPosCalculated to the far render camera and MainCamMoved to the receivers.
     void LateUpdate()
     {
         if (CrtCamPivot != null)
         {
             Vector3 prevForward = transform.forward;
-            transform.position = CrtCamPivot.GetPositionWithDistHeight();
-            transform.rotation = CrtCamPivot.Rotation;
+            Vector3 pos = CrtCamPivot.GetPositionWithDistHeight();
+            Quaternion rot = CrtCamPivot.Rotation;
+            if (CrtCamPivot.IsFloating)
+            {
+                if (AutoRotateAroundTarget)
+                    orbitYaw += AutoRotateSpeed * Time.deltaTime;
+                Transform body = crtViews.transform;
+                Quaternion level = Quaternion.Euler(orbitPitch, body.eulerAngles.y + orbitYaw, 0f) * Quaternion.Inverse(body.rotation);
+                Vector3 offset = level * (pos - body.position);
+                offset.y *= ReducedHeightFactor;
+                float elasticity = CrtCamPivot.Params.Length == 2 ? CrtCamPivot.PrmElasticity : 0f;
+                floatingPos = Vector3.Lerp(floatingPos, body.position + offset, (1f - Mathf.Pow(elasticity, Time.deltaTime * 60f)) * ReducedDistFactor);
+                pos = floatingPos;
+                rot = level * rot;
+            }
+            transform.position = pos;
+            transform.rotation = rot;
             if (trackOther != null)
             {
                 Vector3 look = (trackOther.position - transform.position).normalized;
@@ -57,8 +81,23 @@ public class FollowCams : MonoBehaviour {
             }
             mainCamera.fieldOfView = outsideFOV > 0f ? outsideFOV : CrtCamPivot.FieldOfView;
         }
+        if (farRenderCam != null)
+            farRenderCam.gameObject.SendMessage("OnMainCamPosCalculated", mainCamera);
         foreach (Useful.EventReceivers receiver in eventReceivers[(int)Event.MainCamMoved].ToArray())
             receiver.SendMessage(mainCamera, gameObject);
+    }
+
+    // the panning area's drags turn a floating view around its target (released: back)
+    void OnPaning (AxSimpleDrag.DragData dragData)
+    {
+        if (CrtCamPivot == null || ! CrtCamPivot.IsFloating)
+            return;
+        if (dragData.Flag == AxSimpleDrag.DragFlag.Normal) {
+            orbitYaw += dragData.DeltaX * 180f;
+            orbitPitch = Mathf.Clamp(orbitPitch - dragData.DeltaY * 90f, -80f, 80f);
+        } else if (dragData.Flag == AxSimpleDrag.DragFlag.EndedReset) {
+            orbitYaw = orbitPitch = 0f;
+        }
     }
 
     void FixedUpdate()
@@ -119,6 +158,8 @@ public class FollowCams : MonoBehaviour {
             pivot = crtViews.Pivots[0];
         crtViews.PrepareSwitchToNewCamPivot(pivot, CrtCamPivot, this);
         CrtCamPivot = pivot;
+        floatingPos = crtViews.transform.position + Quaternion.Euler(0f, crtViews.transform.eulerAngles.y, 0f) * Quaternion.Inverse(crtViews.transform.rotation) * (pivot.GetPositionWithDistHeight() - crtViews.transform.position);
+        orbitYaw = orbitPitch = 0f;
     }
     // the views' next pivot (previous: the one before) after the current one, out of the special categories
     public CamPivot.Flavour SelectNextCamPivot (bool previous)
@@ -137,9 +178,17 @@ public class FollowCams : MonoBehaviour {
         trackOther = target;
         trackRate = rate;
     }
+    // the factors go from where they are to these over the duration
     public IEnumerator SetReducedDistHeightFactor (float distFactor, float heightFactor, float duration)
     {
-        throw new NotImplementedException();
+        float startDist = ReducedDistFactor, startHeight = ReducedHeightFactor;
+        for (float time = 0f; time < duration; time += Time.deltaTime) {
+            ReducedDistFactor = Mathf.Lerp(startDist, distFactor, time / duration);
+            ReducedHeightFactor = Mathf.Lerp(startHeight, heightFactor, time / duration);
+            yield return null;
+        }
+        ReducedDistFactor = distFactor;
+        ReducedHeightFactor = heightFactor;
     }
     public void ResetOutsideFOVParam ()
     {
@@ -151,7 +200,8 @@ public class FollowCams : MonoBehaviour {
     }
     public void SetClipPlanes (int mode)
     {
-        throw new NotImplementedException();
+        mainCamera.nearClipPlane = ClipPlanes[mode].x;
+        mainCamera.farClipPlane = ClipPlanes[mode].y;
     }
     public void EnableDisableNearCamera (bool enable)
     {

@@ -2,14 +2,30 @@ using UnityEngine;
 using System;
 
 /// <summary>
-/// Controls of the search camera (AimController).
+/// Controls of the search camera (AimController): its Search mode started on link (aim point marker on the panel's
+/// markers, the panning area's drags to it, its zoom lever), the outside field of view released when it is left.
 /// </summary>
 public class ModuleAimCtrlsUI : ModuleGameUI
 {
+    public AxJoystick ZoomJoystick;     // sends ReceiveZoomCamInput (y: zoom level 0..1)
+
     public AimController AimCtrl { get; private set; }
 
     public override void LinkTo(MonoBehaviour mechanism, bool missionOver = false)
     {
-        throw new NotImplementedException();
+        if (AimCtrl != null)
+            gamePanel.Cams.ResetOutsideFOVParam();
+        AimCtrl = mechanism as AimController;
+        foreach (GameObject go in UIContainers)
+            go.SetActive(AimCtrl != null);
+        ZoomJoystick.eventReceiver = AimCtrl != null ? AimCtrl.gameObject : null;
+        if (AimCtrl != null)
+        {
+            AimCtrl.ExplicitInit();
+            AimCtrl.SetCurrentAimMode(CamPivot.Category.Search, gamePanel.MarkDisplay);
+            gamePanel.SetCurrentUIMechanism(PanelGame.UIMechanism.AircraftSearchCam, true);
+            ZoomJoystick.CalculateAndSetThumbPos(0f, AimCtrl.NextZoomLevel, false);
+            gamePanel.ResetCamViewsAfterSpecialCameraSet(AimCtrl.gameObject);
+        }
     }
 }

@@ -34,6 +34,8 @@ public class ModuleAircraftCtrlsUI : ModuleGameUI
             ResetThrottleThumbPos();
             SetCurrentUIMechanism(PanelGame.UIMechanism.AircraftPilot);
         }
+        else if (mechanism is AircraftAIInput)
+            SetCurrentUIMechanism(PanelGame.UIMechanism.AircraftAutoPilot);
     }
 
     // the lever at the aircraft's throttle (idle without one)

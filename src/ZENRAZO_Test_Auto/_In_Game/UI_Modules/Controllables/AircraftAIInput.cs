@@ -2,30 +2,116 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 
-// AI pilot and autopilot of an aircraft
+// AI pilot and autopilot of an aircraft: it flies while Active (an aircraft without pilot's input) or while its pilot's
+// input is on ExternalInput (the autopilot and search camera modes, a route given by the mission). Along its Route's
+// paths (their points in turn, Forward route points), then holding the heading and altitude it had when it started:
+// full throttle on the ground, the nose up at the control speed, banked turns within FlightCentrifugalGLimit.
 public class AircraftAIInput : MonoBehaviour
 {
-    public float Aggressivity;
-    public float FlightCentrifugalGLimit;
+    public float Aggressivity;              // 0..1: the share of the bank limit used
+    public float FlightCentrifugalGLimit;   // g of the turns (0: 1 g)
     [Space(5)]
     public List<ChasePoint.RoutePoint> Route;
+    public float CruiseThrottle = 0.8f;
+    public float ClimbHeight = 150f;        // m above the start, when it starts on the ground
+    public float ReachedDist = 150f;        // m: a path point reached
 
     public int MissionObjectUniqueId { get; set; }
     public bool CanAutoReturn { get; set; }
     public bool ExclusiveWhenActive { get; set; }   // the user input is off while the AI is active
 
+    private AircraftPhysics aircraft;
+    private AircraftUserInput userInput;
+    private bool active;
+    private bool flying;                    // the hold values taken
+    private float holdHeading, holdAltitude;
+    private int routeIdx;
+    private PathPoint crtPoint;
+
     public bool Active
     {
-        set { throw new NotImplementedException(); }
+        set { active = value; }
     }
 
+    // the pilot may take the controls back: the aircraft is airborne
     public bool CanOverrideNow
     {
-        get { throw new NotImplementedException(); }
+        get { return !aircraft.IsGrounded && aircraft.Velocity.magnitude > aircraft.ControlSpeed; }
     }
 
     public bool AutoPilotModeInUse
     {
-        get { throw new NotImplementedException(); }
+        get { return IsFlying && ! ExclusiveWhenActive; }
+    }
+
+    bool IsFlying
+    {
+        get { return active || userInput != null && userInput.State == ControlStatus.ExternalInput; }
+    }
+
+    void Awake()
+    {
+        aircraft = GetComponent<AircraftPhysics>();
+        userInput = GetComponent<AircraftUserInput>();
+    }
+
+    void FixedUpdate()
+    {
+        if (! IsFlying)
+        {
+            if (userInput != null && userInput.State == ControlStatus.Active)
+                ExclusiveWhenActive = false;    // the pilot took over: the AI's route is left
+            flying = false;
+            return;
+        }
+        if (! flying)
+        {
+            flying = true;
+            holdHeading = transform.eulerAngles.y;
+            holdAltitude = transform.position.y + (aircraft.IsGrounded ? ClimbHeight : 0f);
+        }
+
+        // target: the route's next point, else the hold values
+        Vector3 pos = transform.position;
+        float tgtHeading = holdHeading, tgtAltitude = holdAltitude;
+        PathPoint point = NextPoint(pos);
+        if (point != null)
+        {
+            Vector3 toPoint = point.Position - pos;
+            tgtHeading = Mathf.Atan2(toPoint.x, toPoint.z) * Mathf.Rad2Deg;
+            tgtAltitude = Mathf.Max(point.Position.y, holdAltitude);
+            holdHeading = tgtHeading;
+        }
+        float headingErr = Mathf.DeltaAngle(transform.eulerAngles.y, tgtHeading);
+
+        if (aircraft.IsGrounded)
+        {
+            float pitchUp = aircraft.Velocity.magnitude > aircraft.ControlSpeed ? -0.6f : 0f;
+            aircraft.ReceiveInputs(pitchUp, 0f, Mathf.Clamp(headingErr / 20f, -1f, 1f), 1f, 0f);
+            return;
+        }
+        float bankLimit = Mathf.Atan(FlightCentrifugalGLimit > 0f ? FlightCentrifugalGLimit : 1f) * Mathf.Rad2Deg * Mathf.Lerp(0.5f, 1f, Aggressivity);
+        float tgtBank = Mathf.Clamp(headingErr * 1.5f, -bankLimit, bankLimit);
+        float roll = Mathf.Clamp((tgtBank + aircraft.RollAngle * Mathf.Rad2Deg) / 30f, -1f, 1f);
+        float tgtVSpeed = Mathf.Clamp((tgtAltitude - pos.y) * 0.2f, -10f, 10f);
+        float pitch = Mathf.Clamp((aircraft.Velocity.y - tgtVSpeed) * 0.1f, -1f, 1f);
+        aircraft.ReceiveInputs(pitch, roll, 0f, tgtAltitude > pos.y + 20f ? 1f : CruiseThrottle, 0f);
+    }
+
+    // the route's point to fly to (the paths of its Forward points in turn), null at its end
+    PathPoint NextPoint(Vector3 pos)
+    {
+        while (crtPoint == null && routeIdx < Route.Count)
+        {
+            ChasePoint.RoutePoint rp = Route[routeIdx++];
+            if (rp.Kind == ChasePoint.RoutePoint.RpCategory.Forward)
+                crtPoint = Useful.UsePathsManager.GetPathById(rp.PathId).FirstPoint;
+        }
+        if (crtPoint != null && (crtPoint.Position - pos).magnitude < ReachedDist)
+        {
+            crtPoint = crtPoint.SegmentsOut.Length > 0 ? crtPoint.SegmentsOut[0].PointEnd : null;
+            return NextPoint(pos);
+        }
+        return crtPoint;
     }
 }

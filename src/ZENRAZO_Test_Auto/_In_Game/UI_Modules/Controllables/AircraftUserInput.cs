@@ -20,6 +20,9 @@ public class AircraftUserInput : Controllable
         get { return state; }
         set
         {
+            AircraftAIInput ai = GetComponent<AircraftAIInput>();
+            if (value == ControlStatus.Active && state == ControlStatus.ExternalInput && ai != null && ai.ExclusiveWhenActive && !ai.CanOverrideNow)
+                return;     // the AI flies until it can be overridden (after take-off)
             if (value == ControlStatus.Active && state != ControlStatus.Active)
                 throttleReceived = aircraft.Throttle;
             state = value;
