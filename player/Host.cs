@@ -25,7 +25,7 @@ public static class Host
         switch (w[0])
         {
             case "frames": EngineLoop.Frames(int.Parse(w[1])); break;
-            case "axis": Input.SetAxis(w[1], Num(w[2])); break;
+            case "axis": Input.SetAxis(string.Join(" ", w, 1, w.Length - 2), Num(w[w.Length - 1])); break;     // a name may have spaces
             case "button": Input.PressButton(w[1]); EngineLoop.Frame(); break;
             case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1])); EngineLoop.Frame(); break;
             case "click": Done(output, line, Widget(w[1], output) is GameObject c && NGUIHost.Click(c)); break;
