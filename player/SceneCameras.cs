@@ -14,6 +14,7 @@ public static partial class Scene
         farPlane.Add<MeshRenderer>(r => r.sharedMaterial = new Material { name = "FarView" });
         farPlane.Add<FarRenderCam>(f => { f.CullingMask = Useful.MaskEnviro; f.EnableWhenBelowDist = 10000f; f.FarObjectsToEnable = new GameObject[0]; });
 
+        BuildAIRoutesMission();
         PanelGame panel = Find("UI/Game").GetComponent<PanelGame>();
         GameObject aim = Obj("Aim", panel.gameObject);
         GameObject controls = Obj("Controls", aim);
@@ -22,6 +23,47 @@ public static partial class Scene
             m.UIContainers = new[] { controls };
             m.ZoomJoystick = Joystick(controls, "Zoom", new Vector3(480, -200, 0), "ReceiveZoomCamInput", new Vector2(0, 0), new Vector2(0, 1), false);
         }));
+    }
+
+    public const int AirRoutePathId = 9001;
+    public const string AIRoutesMission = "AIRoutes";
+
+    // A mission with route points: the user's turboprop on North's runway taking off along the air route (the AI flies
+    // it until it is airborne), an AI gunship in flight along the same route.
+    static void BuildAIRoutesMission()
+    {
+        Path air = RoadPath(Obj("AirRoute", Find("World")), AirRoutePathId, new Vector3(1500f, 300f, 0f), Vector3.right,
+                            new Vector3(4000f, 300f, 1500f), Vector3.forward, new Vector3(4000f, 300f, 4000f), Vector3.forward);
+        Find("Paths").GetComponent<PathsManager>().Paths.Add(air);
+        string route = AirRoutePathId + " Forward";
+        Mission.MsObj user = MissionObj(0, "UserAircraft", 0, new Mission.MsParam(Mission.MsTypeParam.UserControlled, "0"),
+                                        new Mission.MsParam(Mission.MsTypeParam.RoutePoints, route));
+        user.EncodeLocation(new Vector3(-1169f, 13.4f, 0f), new Vector3(0f, 90f, 0f));
+        Mission.MsObj gunship = MissionObj(1, "AIGunship", 3, new Mission.MsParam(Mission.MsTypeParam.SetInFlight, "250; 0.8"),
+                                           new Mission.MsParam(Mission.MsTypeParam.RoutePoints, route));
+        gunship.EncodeLocation(new Vector3(-500f, 300f, 300f), new Vector3(0f, 90f, 0f));
+        MissionsManager mm = Find("MissionsManager").GetComponent<MissionsManager>();
+        mm.Missions = Append(mm.Missions, Obj(AIRoutesMission, Find("Missions")).Add<Mission>(m =>
+        {
+            m.MissionCode = AIRoutesMission;
+            m.MissionTitle = "AI ROUTES";
+            m.LockStatus = LockState.Unlocked;
+            m.TimeOfDayPreset = m.WeatherPreset = 1;
+            m.MissionObjects = new System.Collections.Generic.List<Mission.MsObj> { user, gunship };
+        }));
+    }
+
+    // a mission started as FLY starts the free flight (the host's "mission CODE", until the missions menu)
+    public static void StartMission(string code)
+    {
+        UIManager ui = Useful.UseUIManager;
+        Mission mission = ui.MissionsMng.FindMission(code, true);
+        ui.MissionsMng.StartMission(mission);
+        ui.MainMenu.SetActive(false);
+        ui.GamePanel.SetActive(true);
+        ui.GamePanel.LinkToMission(mission);
+        ui.GamePanel.EnableDisableGameplay(false, true);
+        ui.GamePanel.EnableDisableGameplay(true);
     }
 
     // the search camera under the body, looking down ahead, turning 170 degrees each side, magnifying 10 times

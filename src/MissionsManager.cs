@@ -211,9 +211,17 @@ public class MissionsManager : MonoBehaviour
             NumCheckpointsReached++;
     }
 
+    // the controllables stop; the game panel shows the end (issue 9's part of it: the failure after a crash)
     public void OnMissionOver(bool success, string cause, bool skipped, bool quit)
     {
-        throw new NotImplementedException();
+        Mission mission = Useful.UseCrtMission;
+        foreach (Controllable ctrl in mission.Controllables)
+            ctrl.DisableOnMissionEnded();
+        if (quit)
+            return;
+        PanelGame panel = Useful.UseGamePanel;
+        panel.FinishLabel.text = (success ? "MISSION COMPLETE\n" : "MISSION FAILED\n") + cause;
+        panel.EnableDisableGameUI(success ? PanelGame.UIMode.EndSuccess : PanelGame.UIMode.EndFailure);
     }
 
     // each frame, from the active missions (the menu's too): the mission's time runs while it is played, not paused

@@ -15,16 +15,27 @@ public class AircraftAIInput : MonoBehaviour
     public float CruiseThrottle = 0.8f;
     public float ClimbHeight = 150f;        // m above the start, when it starts on the ground
     public float ReachedDist = 150f;        // m: a path point reached
+    public float OverrideHeight = 30f;      // m above the ground it started from: taken off
 
     public int MissionObjectUniqueId { get; set; }
     public bool CanAutoReturn { get; set; }
-    public bool ExclusiveWhenActive { get; set; }   // the user input is off while the AI is active
+    // the user input is off while the AI is active (its panel says so until the pilot can take over)
+    public bool ExclusiveWhenActive
+    {
+        get { return exclusiveWhenActive; }
+        set
+        {
+            exclusiveWhenActive = value;
+            if (value)
+                GetComponent<AircraftUserInput>().StateUI = ControlStatusUI.ExclusiveAI;
+        }
+    }
 
     private AircraftPhysics aircraft;
     private AircraftUserInput userInput;
-    private bool active;
+    private bool active, exclusiveWhenActive;
     private bool flying;                    // the hold values taken
-    private float holdHeading, holdAltitude;
+    private float holdHeading, holdAltitude, groundHeight = float.MinValue;
     private int routeIdx;
     private PathPoint crtPoint;
 
@@ -33,10 +44,10 @@ public class AircraftAIInput : MonoBehaviour
         set { active = value; }
     }
 
-    // the pilot may take the controls back: the aircraft is airborne
+    // the pilot may take the controls back: the aircraft has taken off (or started in flight)
     public bool CanOverrideNow
     {
-        get { return !aircraft.IsGrounded && aircraft.Velocity.magnitude > aircraft.ControlSpeed; }
+        get { return flying && !aircraft.IsGrounded && transform.position.y > groundHeight + OverrideHeight; }
     }
 
     public bool AutoPilotModeInUse
@@ -68,7 +79,10 @@ public class AircraftAIInput : MonoBehaviour
         {
             flying = true;
             holdHeading = transform.eulerAngles.y;
-            holdAltitude = transform.position.y + (aircraft.IsGrounded ? ClimbHeight : 0f);
+            bool onGround = aircraft.Velocity.magnitude < aircraft.ControlSpeed;   // not set in flight
+            holdAltitude = transform.position.y + (onGround ? ClimbHeight : 0f);
+            if (onGround)
+                groundHeight = transform.position.y;
         }
 
         // target: the route's next point, else the hold values
