@@ -40,6 +40,7 @@ public static partial class Scene
                                         new Mission.MsParam(Mission.MsTypeParam.RoutePoints, route));
         user.EncodeLocation(new Vector3(-1169f, 13.4f, 0f), new Vector3(0f, 90f, 0f));
         Mission.MsObj gunship = MissionObj(1, "AIGunship", 3, new Mission.MsParam(Mission.MsTypeParam.SetInFlight, "250; 0.8"),
+                                           new Mission.MsParam(Mission.MsTypeParam.AIParams, "1; 2"),
                                            new Mission.MsParam(Mission.MsTypeParam.RoutePoints, route));
         gunship.EncodeLocation(new Vector3(-500f, 300f, 300f), new Vector3(0f, 90f, 0f));
         MissionsManager mm = Find("MissionsManager").GetComponent<MissionsManager>();

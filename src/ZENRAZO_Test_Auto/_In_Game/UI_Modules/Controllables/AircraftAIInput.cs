@@ -112,7 +112,7 @@ public class AircraftAIInput : MonoBehaviour
         aircraft.ReceiveInputs(pitch, roll, 0f, tgtAltitude > pos.y + 20f ? 1f : CruiseThrottle, 0f);
     }
 
-    // the route's point to fly to (the paths of its Forward points in turn), null at its end
+    // the route's point to fly to (the paths of its Forward points in turn, a point reached or passed), null at its end
     PathPoint NextPoint(Vector3 pos)
     {
         while (crtPoint == null && routeIdx < Route.Count)
@@ -121,7 +121,7 @@ public class AircraftAIInput : MonoBehaviour
             if (rp.Kind == ChasePoint.RoutePoint.RpCategory.Forward)
                 crtPoint = Useful.UsePathsManager.GetPathById(rp.PathId).FirstPoint;
         }
-        if (crtPoint != null && (crtPoint.Position - pos).magnitude < ReachedDist)
+        if (crtPoint != null && ((crtPoint.Position - pos).magnitude < ReachedDist || Vector3.Dot(crtPoint.Position - pos, transform.forward) < 0f))
         {
             crtPoint = crtPoint.SegmentsOut.Length > 0 ? crtPoint.SegmentsOut[0].PointEnd : null;
             return NextPoint(pos);
