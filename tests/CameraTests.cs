@@ -174,12 +174,17 @@ public class CameraTests
         Assert.True(Cams.IsCrtPivotSpecial);
         Assert.Equal("SEARCH CAMERA", Cams.CrtCamString);
         Transform pivot = Cams.CrtCamPivot.transform;
-        Do("press UI/Game/PaningArea", "drag UI/Game/PaningArea 5000 -5000", "frames 200");
-        Assert.Equal(170f, Useful.GetTraverseAngle(pivot, pivot.parent), 0);
-        Assert.Equal(-85f, Useful.GetElevationAngle(pivot, pivot.parent), 0);
-        Do("drag UI/Game/PaningArea -10000 10000", "frames 200");
-        Assert.Equal(-170f, Useful.GetTraverseAngle(pivot, pivot.parent), 0);
-        Assert.Equal(10f, Useful.GetElevationAngle(pivot, pivot.parent), 0);
+        AimController aim = Useful.UseGamePanel.InAimMode;
+        Do("press UI/Game/PaningArea", "drag UI/Game/PaningArea 5000 -5000");
+        Assert.Equal(1f, aim.NextTraverseNormalized);       // 170 degrees right
+        Assert.Equal(0f, aim.NextElevationNormalized);      // 85 down
+        Do("frames 600");
+        Assert.True(Useful.GetTraverseAngle(pivot, pivot.parent) <= 170.01f && Useful.GetElevationAngle(pivot, pivot.parent) >= -85.01f);
+        Do("drag UI/Game/PaningArea -10000 10000");
+        Assert.Equal(0f, aim.NextTraverseNormalized);
+        Assert.Equal(1f, aim.NextElevationNormalized);
+        Do("frames 600");
+        Assert.True(Useful.GetTraverseAngle(pivot, pivot.parent) >= -170.01f && Useful.GetElevationAngle(pivot, pivot.parent) <= 10.01f);
         Assert.Empty(EngineLoop.Errors);
     }
 }

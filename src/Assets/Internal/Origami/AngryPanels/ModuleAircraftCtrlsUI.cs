@@ -35,7 +35,10 @@ public class ModuleAircraftCtrlsUI : ModuleGameUI
             SetCurrentUIMechanism(PanelGame.UIMechanism.AircraftPilot);
         }
         else if (mechanism is AircraftAIInput)
+        {
+            ((AircraftAIInput)mechanism).Active = true;     // the autopilot flies
             SetCurrentUIMechanism(PanelGame.UIMechanism.AircraftAutoPilot);
+        }
     }
 
     // the lever at the aircraft's throttle (idle without one)

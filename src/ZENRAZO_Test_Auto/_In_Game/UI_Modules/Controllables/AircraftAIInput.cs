@@ -2,8 +2,9 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 
-// AI pilot and autopilot of an aircraft: it flies while Active (an aircraft without pilot's input) or while its pilot's
-// input is on ExternalInput (the autopilot and search camera modes, a route given by the mission). Along its Route's
+// AI pilot and autopilot of an aircraft: it flies while Active (an AI aircraft; the autopilot mode, until the pilot's
+// input is active again) or, ExclusiveWhenActive, while its pilot's input is on ExternalInput (a route given by the
+// mission, until the pilot takes over after take-off). Along its Route's
 // paths (their points in turn, Forward route points), then holding the heading and altitude it had when it started:
 // full throttle on the ground, the nose up at the control speed, banked turns within FlightCentrifugalGLimit.
 public class AircraftAIInput : MonoBehaviour
@@ -52,12 +53,12 @@ public class AircraftAIInput : MonoBehaviour
 
     public bool AutoPilotModeInUse
     {
-        get { return IsFlying && ! ExclusiveWhenActive; }
+        get { return active && userInput != null && userInput.State == ControlStatus.ExternalInput; }
     }
 
     bool IsFlying
     {
-        get { return active || userInput != null && userInput.State == ControlStatus.ExternalInput; }
+        get { return active || ExclusiveWhenActive && userInput.State == ControlStatus.ExternalInput; }
     }
 
     void Awake()
@@ -68,10 +69,10 @@ public class AircraftAIInput : MonoBehaviour
 
     void FixedUpdate()
     {
+        if (userInput != null && userInput.State == ControlStatus.Active)
+            active = exclusiveWhenActive = false;   // the pilot took over
         if (! IsFlying)
         {
-            if (userInput != null && userInput.State == ControlStatus.Active)
-                ExclusiveWhenActive = false;    // the pilot took over: the AI's route is left
             flying = false;
             return;
         }
