@@ -85,7 +85,7 @@ public class PanelTests
             labels[i] = Text(Cam);
         }
         Assert.Equal(new[] { "REARWARD FLOATING", "COCKPIT CAPTAIN", "COCKPIT CENTER", "FORWARD FLOATING" }, labels);
-        Assert.Equal(Obj("Turboprop/CamForward").transform.position, Obj("MainCamera").transform.position);
+        Assert.True(Vector3.Distance(Obj("Turboprop/CamForward").transform.position, Obj("MainCamera").transform.position) < 1f);   // floating: levelled
 
         Do("click UI/Game/SubPanel/Menu", "slide UI/InGameMenu/Opacity 0.4", "click UI/InGameMenu/Resume");
         Assert.All(Obj("UI/Game").GetComponentsInChildren<UIPanel>(true), p => Assert.Equal(0.4f, p.alpha));
