@@ -4,9 +4,9 @@ using System.Collections.Generic;
 
 // AI pilot and autopilot of an aircraft: it flies while Active (an AI aircraft; the autopilot mode, until the pilot's
 // input is active again) or, ExclusiveWhenActive, while its pilot's input is on ExternalInput (a route given by the
-// mission, until the pilot takes over after take-off). Along its Route's
-// paths (their points in turn, Forward route points), then holding the heading and altitude it had when it started:
-// full throttle on the ground, the nose up at the control speed, banked turns within FlightCentrifugalGLimit.
+// mission, until the pilot takes over after take-off). Along its Route's paths (their points in turn, Forward route
+// points), then holding the heading and altitude it had when it started: full throttle on the ground, the nose up at
+// the control speed, banked turns within FlightCentrifugalGLimit.
 public class AircraftAIInput : MonoBehaviour
 {
     public float Aggressivity;              // 0..1: the share of the bank limit used
