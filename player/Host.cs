@@ -25,7 +25,7 @@ public static class Host
         switch (w[0])
         {
             case "frames": EngineLoop.Frames(int.Parse(w[1])); break;
-            case "axis": Input.SetAxis(w[1], Num(w[2])); break;
+            case "axis": Input.SetAxis(string.Join(" ", w, 1, w.Length - 2), Num(w[w.Length - 1])); break;     // a name may have spaces
             case "button": Input.PressButton(w[1]); EngineLoop.Frame(); break;
             case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1])); EngineLoop.Frame(); break;
             case "click": Done(output, line, Widget(w[1], output) is GameObject c && NGUIHost.Click(c)); break;
@@ -33,6 +33,7 @@ public static class Host
             case "press": Done(output, line, Widget(w[1], output) is GameObject h && NGUIHost.Hold(h)); break;
             case "release": Done(output, line, Widget(w[1], output) is GameObject r && NGUIHost.Release(r)); break;
             case "slide": Done(output, line, Widget(w[1], output) is GameObject s && NGUIHost.Slide(s, Num(w[2]))); break;
+            case "mission": Scene.StartMission(w[1]); break;
             case "dump": Dump(w[1], w.Length > 2 ? w[2] : null, output); break;
             case "tree": Tree(w.Length > 1 ? Widget(w[1], output) : null, w.Length > 1, output); break;
             default: output.WriteLine("unknown action: " + line); break;

@@ -211,11 +211,16 @@ public class MissionsManager : MonoBehaviour
             NumCheckpointsReached++;
     }
 
-    // the mission ends (e.g. its aircraft destroyed): the end and its cause shown on the game panel
+    // the controllables stop; the game panel shows the end (issue 9's part of it: the failure after a crash)
     public void OnMissionOver(bool success, string cause, bool skipped, bool quit)
     {
+        Mission mission = Useful.UseCrtMission;
+        foreach (Controllable ctrl in mission.Controllables)
+            ctrl.DisableOnMissionEnded();
+        if (quit)
+            return;
         PanelGame panel = Useful.UseGamePanel;
-        panel.FinishLabel.text = cause;
+        panel.FinishLabel.text = (success ? "MISSION COMPLETE\n" : "MISSION FAILED\n") + cause;
         panel.EnableDisableGameUI(success ? PanelGame.UIMode.EndSuccess : PanelGame.UIMode.EndFailure);
     }
 
