@@ -70,6 +70,7 @@ public static partial class Scene
         BuildWorld(mainCamera);
         MissionsManager missionsMng = BuildMissions(new Vector3(-300f, 13.4f, 420f));     // the menu aircraft behind North's stands
         BuildMenus(missionsMng);
+        BuildMissionRoutes(missionsMng);
         BuildPrefabs();
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 
@@ -85,6 +86,7 @@ public class MissionsManager : MonoBehaviour
     public string InPersonUnlockId;
     public int FreeFlightWeatherPresetId;
     public string NameTempMissionObject = "MissionTemp";
+    public int SkipMissionFee;                          // encoded as UnlockAcquisition.Cost
 
     [Space(8f)]
     public GameObject PrefabRouteFinishNormal;
@@ -97,6 +99,7 @@ public class MissionsManager : MonoBehaviour
     public float Param02Mission { get; set; }           // Follow: ratio of time spent following
     public float TimerMission { get; private set; }     // seconds played (not paused) of the mission in progress
     public int NumCheckpointsReached { get; private set; }
+    public bool IsMissionOver { get; private set; }
 
     private float timeStatusUpdated;
 
@@ -104,6 +107,7 @@ public class MissionsManager : MonoBehaviour
     public const int CostKey = 0x5A3C;                     // UnlockAcquisition.Cost = wings ^ CostKey
     public static readonly string PrefWings = "Wings";
     public static readonly string PrefUnlock = "Unlock_";  // + unlock id: the saved UnlockState
+    public static readonly string PrefMission = "Mission_"; // + mission code: its saved status (Mission.EncodeMissionStatus)
 
 
     void Awake()
@@ -112,12 +116,19 @@ public class MissionsManager : MonoBehaviour
         Useful.UseCrtMission = null;    // none in progress yet
     }
 
-    // the saved unlocks are known to the missions from the start
+    // the saved unlocks and missions' status are known to the missions from the start
     public void OneTimeInit()
     {
         foreach (UnlockAcquisition unlock in Unlocks)
             if (CheckSavedUnlockStatus(unlock.UnlockId) == ActionUnlock.Unlocked)
                 unlock.LockStatus = LockState.Unlocked;
+
+        foreach (Mission mission in Missions)
+        {
+            int status = PlayerPrefs.GetInt(PrefMission + mission.MissionCode, -1);
+            if (status >= 0)
+                mission.DecodeMissionStatus((byte)status);
+        }
     }
 
 
@@ -182,7 +193,7 @@ public class MissionsManager : MonoBehaviour
 
     public int GetSkipMissionFeeW()
     {
-        throw new NotImplementedException();
+        return DecodeExternalW(SkipMissionFee);
     }
 
 
@@ -194,6 +205,8 @@ public class MissionsManager : MonoBehaviour
         TimerMission = 0f;
         timeStatusUpdated = Time.time;
         NumCheckpointsReached = 0;
+        Param01Mission = Param02Mission = 0f;
+        IsMissionOver = false;
         mission.PrepareBeforeMission();
     }
 
@@ -204,24 +217,93 @@ public class MissionsManager : MonoBehaviour
         Useful.UseCrtMission = null;
     }
 
-    // the route moved on (at the start, from none)
+    // the route moved on (at the start, from none): success when none is left to reach (free flight goes on)
     public void OnCheckpoint(Checkpoint prevCheckpoint, ArrayR<Checkpoint> crtCheckpoints, bool nextInRoute, bool reached)
     {
-        if (prevCheckpoint != null && reached)
+        if (prevCheckpoint == null || !reached)
+            return;
+
+        if (!prevCheckpoint.IsSilent)
             NumCheckpointsReached++;
+        if (crtCheckpoints.Count == 0 && Useful.UseCrtMission.TypeOfMission != Mission.TypeGameplay.FreeFlight)
+            OnMissionOver(true, "ALL CHECKPOINTS REACHED", false, false);
     }
 
+    // The mission ends, once: the controllables' input off; a success (or a paid skip) claims the rewards, the end shown
+    // on the game panel (not when the player quits).
     public void OnMissionOver(bool success, string cause, bool skipped, bool quit)
     {
-        throw new NotImplementedException();
+        Mission mission = Useful.UseCrtMission;
+        if (mission == null || IsMissionOver)
+            return;
+
+        IsMissionOver = true;
+        foreach (Controllable ctrl in mission.Controllables)
+            ctrl.DisableOnMissionEnded();
+        if (quit)
+            return;
+
+        string text = (success ? "MISSION COMPLETE\n" : "MISSION FAILED\n") + cause;
+        if (success)
+        {
+            if (!skipped)
+                mission.CheckRewardsWon(TimerMission, NumCheckpointsReached);
+            text += string.Format("\nTIME {0}\n+{1} WINGS", Useful.TimeString(TimerMission), ClaimRewards(mission, skipped));
+        }
+
+        PanelGame panel = Useful.UseGamePanel;
+        panel.FinishLabel.text = text;
+        panel.EnableDisableGameUI(success ? PanelGame.UIMode.EndSuccess : PanelGame.UIMode.EndFailure);
+    }
+
+    // The rewards won claimed (all their unlocks when skipped, no wings): wings added, unlocks bought with them; the
+    // mission completed, the next ones opened, saved. Returns the wings won.
+    int ClaimRewards(Mission mission, bool skipped)
+    {
+        int wingsWon = 0;
+        List<string> ids = new List<string>();
+        foreach (Mission.Reward reward in mission.Rewards)
+        {
+            int numWings;
+            string[] rewardIds = reward.ClaimRewardAndUnlocks(out numWings, skipped);
+            if (rewardIds != null)
+            {
+                wingsWon += numWings;
+                ids.AddRange(rewardIds);
+            }
+        }
+        PlayerPrefs.SetInt(PrefWings, PlayerPrefs.GetInt(PrefWings, 0) + wingsWon);
+        foreach (string id in ids)
+            if (FindUnlock(id) != null)
+                CheckSavedUnlockStatus(id, true);
+
+        mission.LockStatus = LockState.LAST;    // completed: saved with its rewards' status
+        SaveMissionStatus(mission);
+        LinkedList<Mission> nextMissions = new LinkedList<Mission>();
+        mission.GetNextMissions(nextMissions, this);
+        foreach (Mission next in nextMissions)
+        {
+            if (next.LockStatus == LockState.Locked)
+            {
+                next.LockStatus = LockState.Unlocked;
+                SaveMissionStatus(next);
+            }
+        }
+        PlayerPrefs.Save();
+        return wingsWon;
+    }
+
+    void SaveMissionStatus(Mission mission)
+    {
+        PlayerPrefs.SetInt(PrefMission + mission.MissionCode, mission.EncodeMissionStatus());
     }
 
     // each frame, from the active missions (the menu's too): the mission's time runs while it is played, not paused
     public void UpdateMissionStatus()
     {
         Mission mission = Useful.UseCrtMission;
-        if (mission == null)
-            return;     // in the menu: no mission in progress
+        if (mission == null || IsMissionOver)
+            return;     // in the menu: no mission in progress; or it is over
         float dt = Time.time - timeStatusUpdated;
         timeStatusUpdated = Time.time;
         if (mission.CrtControllable != null && mission.CrtControllable.State != ControlStatus.Paused)
