@@ -37,15 +37,15 @@ public static partial class Scene
 
         // three flags in any order; landing is possible from the start, on runway 27, stopped
         pack = Prefab("Missions/FLAGS-1");
-        Flag(pack, 1, new Vector3(-2500f, 12f, 2500f));
-        Flag(pack, 2, new Vector3(2500f, 12f, 2500f));
-        Flag(pack, 3, new Vector3(0f, 12f, -3000f));
+        Flag(pack, 1, new Vector3(-2000f, 12f, 1500f));
+        Flag(pack, 2, new Vector3(2000f, 12f, 1500f));
+        Flag(pack, 3, new Vector3(0f, 12f, -1500f));
         Landing(pack, 4, new Vector3(-155f, 12.8f, 0f), 270f, 2090f, null, l => l.StopToCollect = true);
         Mission flags = MissionWithObjects(missions, "FLAGS-1", "FLAG RUN", "Pass the three flags, in any order, then land on runway 27 and stop.",
-            LockState.Locked, 2, Flying(0, "Turboprop", new Vector3(-6000f, 212f, 2500f), 90f, "250"));
+            LockState.Locked, 1, Flying(0, "Turboprop", new Vector3(-5000f, 112f, 1500f), 90f, "250"));
         flags.Rewards = new[] {
             Reward("Pass the flags", C.Complete_Mission, "", "10"),
-            Reward("Complete in 4:00", C.Complete_In, "240", "10"),
+            Reward("Complete in 8:00", C.Complete_In, "480", "10"),
             Reward("All flags, then land", C.Reach_All_Checkpoints, "", "0; NightStorm") };
 
         // engines out: glide down to South bay's runway 18 and stop; the landing distance judged

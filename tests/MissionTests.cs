@@ -89,7 +89,7 @@ public class MissionTests
         Do("frames 2", "click UI/Menus/Tabs/Missions", "click " + Menu + "List/FLAGS-1");
         Assert.True(Scene.Find(Menu + "List/FLAGS-1/Lock").activeSelf);
         Assert.Equal("FLAG RUN", Text(Menu + "Title"));
-        Assert.Equal("Pass the flags: +10\nComplete in 4:00: +10\nAll flags, then land: UNLOCK NightStorm", Text(Menu + "Rewards"));
+        Assert.Equal("Pass the flags: +10\nComplete in 8:00: +10\nAll flags, then land: UNLOCK NightStorm", Text(Menu + "Rewards"));
         StringWriter refused = new StringWriter();
         Host.Do("click " + Menu + "Start", refused);
         Assert.StartsWith("refused", refused.ToString());
@@ -280,5 +280,167 @@ public class MissionTests
             File.Delete(Scene.PrefsFile);
             Scene.PrefsFile = null;
         }
+    }
+}
+
+public class MissionRulesTests
+{
+    // the free-flight mission started from the menu, the turboprop at rest on runway 09
+    static AircraftPhysics FreeFlightOnTheRunway()
+    {
+        Scene.Build();
+        foreach (string action in new[] { "frames 2", "click UI/Menus/Tabs/FreeFlight", "click UI/Menus/FreeFlight/Fly", "frames 120" })
+            Host.Do(action, TextWriter.Null);
+        return Scene.Find("Turboprop").GetComponent<AircraftPhysics>();
+    }
+
+    static Checkpoint.Collected Collect(Checkpoint cp, PhysSystem ps, int mask = 1 << Useful.AircraftLayer)
+    {
+        cp.SetNextState(true);
+        return cp.CheckCollected(new[] { ps }, mask);
+    }
+
+    static Checkpoint Zone(Checkpoint.CheckType type, Vector3 pos, float heading)
+    {
+        GameObject go = new GameObject("Zone");
+        go.transform.position = pos;
+        go.transform.rotation = Quaternion.Euler(0f, heading, 0f);
+        Checkpoint cp = go.AddComponent<Checkpoint>();
+        cp.TypeCheckpoint = type;
+        cp.Size = 30f;
+        cp.Model = new GameObject("Model");
+        return cp;
+    }
+
+    [Fact]
+    public void CollectionByPlaceLayerKindSpeedAndGround()
+    {
+        AircraftPhysics a = FreeFlightOnTheRunway();
+        Vector3 p = a.Position;
+        Assert.True(a.IsGrounded && a.Velo < 0.1f);
+        const Checkpoint.Collected S = Checkpoint.Collected.Success, N = Checkpoint.Collected.TBD;
+
+        Assert.Equal(S, Collect(Zone(Checkpoint.CheckType.Ring, p + new Vector3(4f, 15f, 20f), 90f), a));        // within its plane's slab
+        Assert.Equal(N, Collect(Zone(Checkpoint.CheckType.Ring, p + new Vector3(6f, 0f, 0f), 90f), a));          // beyond it
+        Assert.Equal(N, Collect(Zone(Checkpoint.CheckType.Ring, p + new Vector3(0f, 25f, 25f), 90f), a));        // outside the ring
+        Assert.Equal(N, Collect(Zone(Checkpoint.CheckType.Ring, p, 90f), a, 1 << Useful.VehiclesLayer));        // not a layer asked
+        Assert.Equal(S, Collect(Zone(Checkpoint.CheckType.Flag, p + new Vector3(20f, -55f, 0f), 0f), a));       // below the top
+        Assert.Equal(N, Collect(Zone(Checkpoint.CheckType.Flag, p + new Vector3(20f, -65f, 0f), 0f), a));
+        Mission ff = Useful.UseCrtMission;
+        Assert.Equal(S, Collect(CheckpointFree.Create(50, p + new Vector3(0f, 10f, 12f), Quaternion.identity, null, ff, 16f, null), a));
+        Assert.Equal(N, Collect(CheckpointFree.Create(51, p + new Vector3(0f, 10f, 13f), Quaternion.identity, null, ff, 16f, null), a));
+
+        CheckpointLanding strip = CheckpointLanding.Create(52, p, Quaternion.Euler(0f, 90f, 0f), null, ff, 4f, null);
+        strip.SetLength(100f);
+        strip.SetWidth(30f);
+        strip.StopToCollect = true;
+        Assert.Equal(S, Collect(strip, a));
+        a.OwnRigid.velocity = a.Forward * 10f;
+        Assert.Equal(N, Collect(strip, a));                                 // not stopped
+        strip.StopToCollect = false;
+        strip.MaxSpeedToCollect = 12f;
+        Assert.Equal(S, Collect(strip, a));
+        strip.MaxSpeedToCollect = 8f;
+        Assert.Equal(N, Collect(strip, a));                                 // too fast
+        strip.MaxSpeedToCollect = 0f;
+        strip.GroundOnly = true;
+        Assert.False(strip.IsUsableBy(PhysTypeSystem.Aircraft));
+        Assert.True(strip.IsUsableBy(PhysTypeSystem.Vehicle));
+        Assert.Equal(N, Collect(strip, a));                                 // ground vehicles only
+        strip.GroundOnly = false;
+        a.SetInFlight(100f, -1f);
+        Assert.Equal(N, Collect(strip, a));                                 // not on the ground
+
+        Checkpoint trigger = Zone(Checkpoint.CheckType.Trigger, p, 0f), silent = Zone(Checkpoint.CheckType.Ring, p, 0f), ring = Zone(Checkpoint.CheckType.Ring, p, 0f);
+        silent.IsSilent = true;
+        Assert.Equal(S, Collect(trigger, a));
+        foreach (Checkpoint cp in new[] { trigger, silent, ring })
+            cp.ChangeVisibility(true);
+        Assert.False(trigger.Model.activeSelf || silent.Model.activeSelf);  // never shown
+        Assert.True(ring.Model.activeSelf);
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Fact]
+    public void FreeFlightChainingAfterInsertAndRemove()
+    {
+        AircraftPhysics a = FreeFlightOnTheRunway();
+        Mission ff = Useful.UseCrtMission;
+        ArrayR<Checkpoint> all = ff.AllCheckpoints;
+        Vector3 p = a.Position;
+        ff.AddCheckpointInFreeFlightMission(0, p + Vector3.up * 500f);
+        ff.AddCheckpointInFreeFlightMission(1, p + Vector3.up * 600f);
+        ff.AddCheckpointInFreeFlightMission(1, p);                           // inserted between, where the aircraft is
+        Checkpoint first = all[0], inserted = all[1], last = all[2];
+        Assert.Same(first, inserted.Previous);
+        Assert.Same(inserted, last.Previous);
+        Assert.Equal(new[] { 1, 3, 2 }, new[] { first.Id, inserted.Id, last.Id });
+        ff.SetLandingInFreeFlightMission(Useful.UseWorldContainer.Airports[0].Runways[0], true);
+        Assert.Same(last, all[3].Previous);
+        Assert.Equal(4, ff.NumCheckpoints);
+
+        ff.RemoveCheckpointInFreeFlightMission(2);
+        Assert.Same(inserted, all[2].Previous);                             // the landing follows the inserted one
+        ff.RemoveCheckpointInFreeFlightMission(-1);                         // the landing
+        Assert.Equal(2, all.Count);
+        ff.RemoveCheckpointInFreeFlightMission(-1);                         // the last is no landing: kept
+        Assert.Equal(2, all.Count);
+
+        Host.Do("frames 2", TextWriter.Null);
+        Assert.Same(first, ff.FirstCrtCheckpoint);
+        Assert.Equal(Checkpoint.Collected.TBD, first.IsCollected);          // 500 m above
+        ff.AddCheckpointInFreeFlightMission(0, p);                          // a new first one, where the aircraft is
+        Host.Do("frames 2", TextWriter.Null);
+        Assert.Equal(Checkpoint.Collected.Success, all[0].IsCollected);
+        Assert.Same(first, ff.FirstCrtCheckpoint);                          // then the old first one
+        Assert.True(ff.RemoveAllCollectedCheckpointInFreeFlightMission());
+        Assert.False(ff.RemoveAllCollectedCheckpointInFreeFlightMission());
+        Assert.Equal(2, all.Count);
+        Assert.Null(first.Previous);
+        Assert.Same(first, inserted.Previous);
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Fact]
+    public void RewardsByTimeCheckpointsReachedAndFollowShare()
+    {
+        Scene.Build();
+        PlayerPrefs.SetInt(MissionsManager.PrefMission + "FOLLOW-1", (int)LockState.Unlocked);
+        foreach (string action in new[] { "frames 2", "click UI/Menus/Tabs/Missions", "click UI/Menus/Missions/List/FOLLOW-1", "click UI/Menus/Missions/Start" })
+            Host.Do(action, TextWriter.Null);
+        Mission follow = Useful.UseCrtMission;
+        Func<C, string, Mission.Reward> reward = (c, prm) => new Mission.Reward { Conditions = c, CondParams = prm, RewardParams = "1" };
+        Func<float, int, float, bool[]> won = (time, reached, share) =>
+        {
+            follow.Rewards = new[] { reward(C.Complete_In, "60"), reward(C.Reach_All_Checkpoints, ""), reward(C.Reach_All_Checkpoints, "2"),
+                                     reward(C.Complete_In | C.Reach_All_Checkpoints, "60"), reward(C.Special1, "80") };
+            Useful.UseMissionsMng.Param02Mission = share;
+            follow.CheckRewardsWon(time, reached);
+            return Array.ConvertAll(follow.Rewards, r => r.IsWon);
+        };
+        Assert.Equal(new[] { true, true, true, true, true }, won(60.9f, 3, 0.8f));
+        Assert.Equal(new[] { false, false, true, false, false }, won(61f, 2, 0.79f));
+        Assert.Equal(new[] { true, false, true, false, true }, won(10f, 2, 1f));
+        Assert.Equal(new[] { false, false, false, false, true }, won(70f, 1, 0.9f));
+    }
+
+    [Fact]
+    public void ASkippedMissionIsSavedCompletedWithoutRewardsAndOpensTheNextOnes()
+    {
+        Scene.Build();
+        PlayerPrefs.SetInt(MissionsManager.PrefWings, 25);                 // as if earned
+        foreach (string action in new[] { "frames 2", "click UI/Menus/Tabs/Missions", "click UI/Menus/Missions/Start", "frames 1",
+                                          "click UI/Game/SubPanel/Menu", "click UI/InGameMenu/Skip" })
+            Host.Do(action, TextWriter.Null);
+        Assert.Equal("MISSION COMPLETE\nMISSION SKIPPED\nTIME 0:00\n+0 WINGS", Scene.Find("UI/Game/End/Finish").GetComponent<UILabel>().text);
+        Assert.Equal(5, PlayerPrefs.GetInt(MissionsManager.PrefWings));
+        Assert.Equal((int)LockState.LAST, PlayerPrefs.GetInt(MissionsManager.PrefMission + "ROUTE-1"));
+        Assert.Equal((int)LockState.Unlocked, PlayerPrefs.GetInt(MissionsManager.PrefMission + "FOLLOW-1"));
+
+        Mission route = Useful.UseCrtMission;
+        route.DecodeMissionStatus(route.EncodeMissionStatus());
+        Assert.Equal(LockState.CanGoNext, route.LockStatus);
+        Assert.All(route.Rewards, r => Assert.False(r.IsWon));
+        Assert.Empty(EngineLoop.Errors);
     }
 }
