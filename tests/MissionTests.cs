@@ -206,27 +206,22 @@ public class MissionTests
     [Fact]
     public void TheHSIShowsTheLandingApproachTheFlightVectorPicksTheCheckpointAhead()
     {
-        Func<AircraftPhysics, Transform> hsiPath = ac =>
-        {
-            ac.GetComponent<Cockpit>().PrepareForInsideView(true);
-            ac.GetComponent<Cockpit>().SwitchHUDAndScreens(Cockpit.HUDPivot.Captain);
-            Do("frames 2");
-            return ac.GetComponentInChildren<ScreenHSI>().PathContainer;
-        };
-        AircraftPhysics a = Start("EMERGENCY-1", "EMERGENCY-1");     // the landing first
-        Transform path = hsiPath(a);
+        const string Cam = "click UI/Game/SubPanel/Camera", Markers = "UI/Game/Markers/Checkpoint1";
+        AircraftPhysics a = Start("ROUTE-1");
+        Do(Cam, "frames 10");                                           // a view showing the flight vector
+        Assert.True(Scene.Find(Markers).activeSelf && !Scene.Find(Markers + "/Arrow").activeSelf);      // its arrow hidden
+        Assert.True((Scene.Find("UI/Game/Aircraft/Common/VectorIcon").transform.localPosition - Scene.Find(Markers).transform.localPosition).magnitude < 2f);
+        Do(Cam, "frames 2");                                            // the captain's seat
+        Assert.False(a.GetComponentInChildren<ScreenHSI>().PathContainer.gameObject.activeSelf);          // a ring is next
+
+        a = Start("EMERGENCY-1", "EMERGENCY-1");                        // the landing first
+        Do(Cam, Cam, "frames 2");
+        Transform path = a.GetComponentInChildren<ScreenHSI>().PathContainer;
         Assert.True(path.gameObject.activeSelf);
         Assert.Equal(0f, path.Find("PathDeviation").localPosition.x, 1);    // on the runway's line
         Place(a, a.Position + new Vector3(300f, 0f, 0f), 180f);
         Do("frames 1");
         Assert.InRange(path.Find("PathDeviation").localPosition.x, 1f, 59f);
-
-        a = Start("ROUTE-1");
-        float dist = a.LastCheckedDist, toRing = Cp(1).transform.position.x - a.Position.x;
-        Assert.Same(Cp(1), Crt.DirectionOverCheckpoint(a.Position, a.VeloNorm, ref dist));
-        Assert.InRange(dist, toRing - 1f, toRing + 1f);
-        Assert.Null(Crt.DirectionOverCheckpoint(a.Position, Quaternion.Euler(0, 20, 0) * a.VeloNorm, ref dist));
-        Assert.False(hsiPath(a).gameObject.activeSelf);                    // a ring is next
         Assert.Empty(EngineLoop.Errors);
     }
 
