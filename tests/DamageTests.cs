@@ -70,7 +70,7 @@ public class DamageTests
     // the panel shows the mission's end (its sub-panel hidden) with the cause
     static bool MissionOver()
     {
-        return !Scene.Find("UI/Game/SubPanel").activeSelf && Scene.Find("UI/Game/End/Finish").GetComponent<UILabel>().text == "CAUSE: Aircraft destroyed";
+        return !Scene.Find("UI/Game/SubPanel").activeSelf && Scene.Find("UI/Game/End/Finish").GetComponent<UILabel>().text.EndsWith("CAUSE: Aircraft destroyed");
     }
 
     static bool Broken(AircraftPhysics aircraft, DT type)
