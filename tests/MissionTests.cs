@@ -143,8 +143,9 @@ public class MissionTests
     public void DestroyedAircraftFailsTheMissionWithoutReward()
     {
         AircraftPhysics a = Start("ROUTE-1");
+        Place(a, new Vector3(-2400f, 312f, 500f), 90f);                 // over the island
         Do("axis Pitch 1");
-        FramesUntil(() => Mng.IsMissionOver, 6000);
+        FramesUntil(() => Mng.IsMissionOver);
         Assert.True(a.GetComponent<Damageable>().IsDestroyed);
         Assert.Equal("MISSION FAILED\nCAUSE: Aircraft destroyed", Text("UI/Game/End/Finish"));
         Assert.All(Crt.Rewards, r => Assert.False(r.IsWon));
