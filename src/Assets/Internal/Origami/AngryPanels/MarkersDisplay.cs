@@ -57,9 +57,15 @@ public class MarkersDisplay : MonoBehaviour
         gameObject.SetActive(false);    // no marker to show
     }
 
+    // The icon (when it can show: active) placed for worldPos; true if shown.
+    public bool RefreshExternalIndicator(Transform icon, Vector3 worldPos, Vector3 rightAxis, float fadeOut)
+    {
+        return icon.gameObject.activeInHierarchy && PlaceIcon(icon, worldPos, rightAxis, fadeOut);
+    }
+
     // The icon at the screen point of worldPos seen by the main camera (pixels from the screen's centre), moved there by
     // fadeOut (1: at once, less: smoothly), its x axis along rightAxis as seen; true if the point is on the screen.
-    public bool RefreshExternalIndicator(Transform icon, Vector3 worldPos, Vector3 rightAxis, float fadeOut)
+    private bool PlaceIcon(Transform icon, Vector3 worldPos, Vector3 rightAxis, float fadeOut)
     {
         Camera cam = Camera.main;
         Vector3 screenPos = cam.WorldToScreenPoint(worldPos);
@@ -98,7 +104,7 @@ public class MarkersDisplay : MonoBehaviour
         foreach (Marker marker in markers)
         {
             Transform target = marker.Target;
-            bool shown = target != null && target.gameObject.activeInHierarchy && RefreshExternalIndicator(marker.Icon, target.position, camRight, 1f);
+            bool shown = target != null && target.gameObject.activeInHierarchy && PlaceIcon(marker.Icon, target.position, camRight, 1f);
             marker.Icon.gameObject.SetActive(shown);
         }
     }
