@@ -21,8 +21,9 @@ public static partial class Scene
         SearchCamera(turboprop);
         CargoDoors(turboprop);
         CargoProxy(turboprop);
-        AircraftShell(Prefab("Prefabs/Aircraft/VTOL"), AircraftKind.VTOL, 2, "VTOL", 0f, new[] { new Door("CANOPY", "Canopy") }, new Material { name = "VTOL" });
-        CargoProxy(AircraftShell(Prefab("Prefabs/Aircraft/TiltWing"), AircraftKind.TiltWing, 2, "TiltWing", 6f, new[] { Pilot, Ramp }, new Material { name = "TiltWing" }));
+        GameObject vtol = AircraftShell(Prefab("Prefabs/Aircraft/VTOL"), AircraftKind.VTOL, 2, "VTOL", 0f, new[] { new Door("CANOPY", "Canopy") }, new Material { name = "VTOL" });
+        GameObject tiltWing = AircraftShell(Prefab("Prefabs/Aircraft/TiltWing"), AircraftKind.TiltWing, 2, "TiltWing", 6f, new[] { Pilot, Ramp }, new Material { name = "TiltWing" });
+        CargoProxy(tiltWing);
         GameObject gunship = AircraftShell(Prefab("Prefabs/Aircraft/Gunship"), AircraftKind.Turboprop, 4, "Gunship", 0f, new[] { Pilot, Side }, new Material { name = "Gunship" });
         gunship.Add<GunshipFireCtrl>();
         SearchCamera(gunship);
@@ -35,11 +36,21 @@ public static partial class Scene
         GameObject apc = VehicleShell(Prefab("Prefabs/Vehicles/APC"), new Vector3(2.8f, 2.6f, 6.5f), 14000f, 90f);
         EquipVehicle(apc, VehicleKind.APC);
         VehicleParachute(apc);
-        EquipVehicle(VehicleShell(Prefab("Prefabs/Vehicles/Truck8x8"), new Vector3(2.9f, 3.4f, 10f), 20000f, 90f), VehicleKind.Truck8x8);
+        GameObject truck8x8 = VehicleShell(Prefab("Prefabs/Vehicles/Truck8x8"), new Vector3(2.9f, 3.4f, 10f), 20000f, 90f);
+        EquipVehicle(truck8x8, VehicleKind.Truck8x8);
         EquipTrailer(TrailerShell(Prefab("Prefabs/Vehicles/PlatformTrailer"), new Vector3(2.9f, 1.6f, 12f), 6000f));
         GameObject person = PersonShell(Prefab("Prefabs/Person"));
         person.GetComponent<PersonUserInput>().Parachute = ParachuteOf(person, 3f);
         CargoShell(Prefab("Prefabs/Cargo/Package"), new Vector3(1f, 1f, 0.75f));
+
+        foreach (GameObject aircraft in new[] { turboprop, vtol, tiltWing, gunship })
+            EquipAircraftDamage(aircraft);
+        EquipAircraftFloaters(turboprop, new AircraftFloatable.FloodDoor { IdxDoor = 1, SinkRate = SinkRateSideDoor },
+                              new AircraftFloatable.FloodDoor { IdxDoor = 2, SinkRate = SinkRateRamp });
+        EquipAircraftFloaters(tiltWing, new AircraftFloatable.FloodDoor { IdxDoor = 1, SinkRate = SinkRateRamp });
+        foreach (GameObject vehicle in new[] { truck4x4, flatbed, truck8x8 })
+            EquipVehicleFloaters(vehicle, 0.1f, 1f);
+        EquipAmphibious(apc);
     }
 
     // liveries: grey (default), desert

@@ -15,28 +15,11 @@ public class DamageTests
             Host.Do(action, TextWriter.Null);
     }
 
-    // The prefabs equipped as Prefabs.cs is to equip them (see PrefabDamage.cs).
-    static void EquipPrefabs()
-    {
-        Func<string, GameObject> prefab = name => (GameObject)Resources.Load("Prefabs/" + name);
-        if (prefab("Aircraft/Turboprop").transform.Find("Colliders") != null)
-            return;
-        foreach (string name in new[] { "Turboprop", "VTOL", "TiltWing", "Gunship" })
-            Scene.EquipAircraftDamage(prefab("Aircraft/" + name));
-        Scene.EquipAircraftFloaters(prefab("Aircraft/Turboprop"), new AircraftFloatable.FloodDoor { IdxDoor = 1, SinkRate = Scene.SinkRateSideDoor },
-                                    new AircraftFloatable.FloodDoor { IdxDoor = 2, SinkRate = Scene.SinkRateRamp });
-        Scene.EquipAircraftFloaters(prefab("Aircraft/TiltWing"), new AircraftFloatable.FloodDoor { IdxDoor = 1, SinkRate = Scene.SinkRateRamp });
-        foreach (string name in new[] { "Truck4x4", "Flatbed", "Truck8x8" })
-            Scene.EquipVehicleFloaters(prefab("Vehicles/" + name), 0.1f, 1f);
-        Scene.EquipAmphibious(prefab("Vehicles/APC"));
-    }
-
     // FLY from the free-flight menu (on the runway); the panel's aircraft module gets the damage events, as it does
     // when it links the aircraft.
     static AircraftPhysics Fly()
     {
         Scene.Build();
-        EquipPrefabs();
         Do("frames 2", "click UI/Menus/Tabs/FreeFlight", "click UI/Menus/FreeFlight/Fly", "frames 2");
         AircraftPhysics aircraft = GameObject.Find("Turboprop").GetComponent<AircraftPhysics>();
         Useful.FindAndSetReceiver(aircraft.GetComponent<Damageable>().DamageEventReceivers, "_Reserved_PanelGame_", Scene.Find("UI/Game/Flight"), "OnViewDamageEffect");
@@ -58,7 +41,6 @@ public class DamageTests
     static VehiclePhysics DriveToTheWater(string kind, float dist)
     {
         Scene.Build();
-        EquipPrefabs();
         GameObject vehicle = UnityEngine.Object.Instantiate((GameObject)Resources.Load("Prefabs/Vehicles/" + kind));
         vehicle.transform.position = Scene.SlipwayTop + new Vector3(Scene.SlipwayTop.y / Scene.SlipwayStep * Scene.SlipwayStepLength - dist, -Scene.SlipwayTop.y, 0f);
         vehicle.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
