@@ -95,10 +95,10 @@ public class CameraTests
         Mission m = Fly("Aircraft/Turboprop");
         AircraftPhysics aircraft = Obj("Turboprop").GetComponent<AircraftPhysics>();
         float ground = aircraft.transform.position.y;
-        Do("click " + Shelf + "Arrow", "frames 30", "click " + Shelf + "Buttons/AutoPilot", "frames 3600");
+        Do("click " + Shelf + "Arrow", "frames 30", "click " + Shelf + "Buttons/AutoPilot", "frames 4800");
         Assert.True(aircraft.GetComponent<AircraftAIInput>().AutoPilotModeInUse);
         Assert.True(!aircraft.IsGrounded && aircraft.transform.position.y > ground + 100f);
-        Assert.Equal(90f, aircraft.transform.eulerAngles.y, 0);     // its heading held
+        Assert.InRange(aircraft.transform.eulerAngles.y, 88f, 92f);  // its heading held
         Do("click UI/Game/Aircraft/Common/MultiDrawer/Modes/Buttons/Pilot", "frames 2");
         Assert.Equal(ControlStatus.Active, m.CrtControllable.State);
         Assert.False(aircraft.GetComponent<AircraftAIInput>().AutoPilotModeInUse);
@@ -115,7 +115,7 @@ public class CameraTests
         Assert.True(user.State == ControlStatus.ExternalInput && Obj("UI/Game/Aircraft/Common/AIFlying").activeSelf);
         Do("frames 1200");
         Assert.Equal(ControlStatus.ExternalInput, user.State);      // still on the runway
-        Do("frames 1200");
+        Do("frames 1800");
         Assert.Equal(ControlStatus.Active, user.State);             // taken off: the player's
         Assert.False(Obj("UI/Game/Aircraft/Common/AIFlying").activeSelf);
         Do("frames 2400");

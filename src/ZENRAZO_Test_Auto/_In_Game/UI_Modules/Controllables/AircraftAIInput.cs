@@ -106,10 +106,13 @@ public class AircraftAIInput : MonoBehaviour
             return;
         }
         float bankLimit = Mathf.Atan(FlightCentrifugalGLimit > 0f ? FlightCentrifugalGLimit : 1f) * Mathf.Rad2Deg * Mathf.Lerp(0.5f, 1f, Aggressivity);
-        float tgtBank = Mathf.Clamp(headingErr * 1.5f, -bankLimit, bankLimit);
+        bool nearGround = pos.y < groundHeight + OverrideHeight;     // wings level, nose up 6° at most: clear of the ground
+        float tgtBank = nearGround ? 0f : Mathf.Clamp(headingErr * 1.5f, -bankLimit, bankLimit);
         float roll = Mathf.Clamp((tgtBank + aircraft.RollAngle * Mathf.Rad2Deg) / 30f, -1f, 1f);
         float tgtVSpeed = Mathf.Clamp((tgtAltitude - pos.y) * 0.2f, -10f, 10f);
         float pitch = Mathf.Clamp((aircraft.Velocity.y - tgtVSpeed) * 0.1f, -1f, 1f);
+        if (nearGround)
+            pitch = Mathf.Max(pitch, Mathf.Clamp((-aircraft.PitchAngle * Mathf.Rad2Deg - 6f) * 0.2f, -1f, 1f));
         aircraft.ReceiveInputs(pitch, roll, 0f, tgtAltitude > pos.y + 20f ? 1f : CruiseThrottle, 0f);
     }
 
