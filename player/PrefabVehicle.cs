@@ -64,6 +64,7 @@ public static partial class Scene
 
         Part<PersonVehicleInteract>(vehicle).ExitLocations = new[] {
             ExitLocation(vehicle, "ExitLeft", -1f, size), ExitLocation(vehicle, "ExitRight", 1f, size) };
+        VehiclePersonItem(vehicle, size);
 
         if (kind == VehicleKind.Truck8x8)
             Obj("Coupling", vehicle, new Vector3(0f, CouplingHeight, -size.z * 0.5f - 0.6f))

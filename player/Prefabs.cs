@@ -79,6 +79,7 @@ public static partial class Scene
             Pivot(go, "CamCockpit", CamPivot.Flavour.Cockpit_Captain, CamPivot.Category.Interior, new Vector3(-0.6f, 2.1f, 6.8f), Vector3.zero, 60f),
             Pivot(go, "CamCockpitCenter", CamPivot.Flavour.Cockpit_Center, CamPivot.Category.Interior, new Vector3(0f, 2.2f, 6.3f), new Vector3(10f, 0f, 0f), 70f) };
         views.Interior = interior;
+        AircraftPersonItems(go, kind);
         return go;
     }
 
@@ -161,6 +162,7 @@ public static partial class Scene
         PersonPhysics physics = go.Add<PersonPhysics>();
         go.Add<PersonUserInput>();
         go.Add<CapsuleCollider>(c => { c.radius = PersonPhysics.HumanRadius; c.height = PersonPhysics.HumanDimens.y; c.center = new Vector3(0f, PersonPhysics.HumanDimens.y * 0.5f - PersonPhysics.HumanRadius, 0f); });
+        EquipPerson(go);
         CamPivots(go, physics, Pivot(go, "CamPerson", CamPivot.Flavour.Person_Attached, CamPivot.Category.Attached, new Vector3(0f, 1.7f, -3f), new Vector3(10f, 0f, 0f), 60f));
         return go;
     }
@@ -171,6 +173,7 @@ public static partial class Scene
         go.Add<CargoItem>(c => { c.HalfLength = size.z * 0.5f; c.HalfWidth = size.x * 0.5f; });
         go.Add<BoxCollider>(c => { c.size = size; c.center = new Vector3(0f, size.y * 0.5f, 0f); });
         MatIllum(go, 0, new Material { name = "Package" });
+        CargoPersonItem(go, size);
         return go;
     }
 

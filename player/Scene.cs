@@ -75,5 +75,7 @@ public static partial class Scene
         MissionsManager missionsMng = BuildMissions(new Vector3(-300f, 13.4f, 420f));     // the menu aircraft behind North's stands
         BuildMenus(missionsMng);
         BuildPrefabs();
+        PersonLayers();
+        VTOLDemoObj();
     }
 }

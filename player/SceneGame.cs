@@ -30,7 +30,7 @@ public static partial class Scene
         ModuleAircraftCtrlsUI flight = FlightModule(Obj("Flight", game));
         ModuleAircraftCommonUI aircraft = AircraftModule(Obj("Aircraft", game), game);
         ModuleVehicleUI vehicle = VehicleModule(Obj("Vehicle", game));
-        ModulePersonUI person = Obj("Person", game).Add<ModulePersonUI>(m => m.UIContainers = new[] { Obj("Controls", m.gameObject) });
+        ModulePersonUI person = Obj("Person", game).Add<ModulePersonUI>(m => { m.UIContainers = new[] { Obj("Controls", m.gameObject) }; PersonModule(m); });
         Func<string, GameObject> flightBlock = path => flight.UIContainers[0].transform.Find(path).gameObject;
         Func<string, GameObject> aircraftBlock = path => aircraft.UIContainers[0].transform.Find(path).gameObject;
 

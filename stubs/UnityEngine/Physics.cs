@@ -40,6 +40,7 @@ namespace UnityEngine
         internal static List<Joint> joints = new List<Joint>();
         static List<Collider> live = new List<Collider>();
         static HashSet<(Collider, Collider)> ignored = new HashSet<(Collider, Collider)>();
+        static HashSet<(int, int)> ignoredLayers = new HashSet<(int, int)>();     // the project's layer collision matrix
         static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity,
@@ -83,6 +84,17 @@ namespace UnityEngine
         {
             ignored.Add((collider1, collider2));
             ignored.Add((collider2, collider1));
+        }
+
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            if (ignore)
+            {
+                ignoredLayers.Add((layer1, layer2));
+                ignoredLayers.Add((layer2, layer1));
+            }
+            else
+                ignoredLayers.RemoveWhere(p => p == (layer1, layer2) || p == (layer2, layer1));
         }
 
         internal static void Reset()
@@ -221,7 +233,7 @@ namespace UnityEngine
                     Collider b = live[j];
                     Rigidbody rb = b.body;
                     bool dynB = rb != null && rb.Dynamic;
-                    if ((dynB && j < i) || ra == rb || !Solid(b) || ignored.Contains((a, b)))
+                    if ((dynB && j < i) || ra == rb || !Solid(b) || ignored.Contains((a, b)) || ignoredLayers.Contains((a.gameObject.layer, b.gameObject.layer)))
                         continue;
                     Vector3 aMin = a.min + ra.stepShift, aMax = a.max + ra.stepShift;
                     Vector3 bMin = b.min + (rb != null ? rb.stepShift : Vector3.zero), bMax = b.max + (rb != null ? rb.stepShift : Vector3.zero);

@@ -149,9 +149,10 @@ public class FollowCams : MonoBehaviour {
     {
         outsideFOV = fov;
     }
+    // mode 0: seated inside (near plane close), 1: normal
     public void SetClipPlanes (int mode)
     {
-        throw new NotImplementedException();
+        mainCamera.nearClipPlane = mode == 0 ? 0.05f : 0.3f;
     }
     public void EnableDisableNearCamera (bool enable)
     {
