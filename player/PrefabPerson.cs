@@ -8,9 +8,12 @@ using Item = PersonInteraction.InteractiveItem;
 
 public static partial class Scene
 {
-    // persons walk through the aircraft and vehicles' bodies, on their floors (the proxy colliders)
+    // persons walk through the aircraft and vehicles' bodies, on their floors (the proxy colliders: a kinematic copy,
+    // which the ground doesn't stop)
     static void PersonLayers()
     {
+        Physics.IgnoreLayerCollision(Useful.ProxyCollidersLayer, Useful.TerrainsLayer);
+        Physics.IgnoreLayerCollision(Useful.ProxyCollidersLayer, Useful.StructuresLayer);
         Physics.IgnoreLayerCollision(Useful.PersonsLayer, Useful.AircraftLayer);
         Physics.IgnoreLayerCollision(Useful.PersonsLayer, Useful.VehiclesLayer);
     }
@@ -46,6 +49,8 @@ public static partial class Scene
         m.InteractLines = Obj("Lines", interact).Add<UISprite>().gameObject;
     }
 
+    const float StepsDown = 1.9f, StepRise = 0.075f;     // from the floor to just above the ground
+
     static Item ItemOf(string prms, PersonInteraction.TypeItem type, Transform container, params Vector4[] spheres)
     {
         return new Item { Params = prms, ItemType = type, Container = container, Spheres = spheres };
@@ -80,6 +85,9 @@ public static partial class Scene
             if (doors[i].AnimClipName == "CargoRamp")
             {
                 door.localPosition = new Vector3(0f, floor.y, -half.z + 0.5f);
+                for (int k = 1; k <= Mathf.RoundToInt(StepsDown / StepRise); k++)     // the ramp lowered: steps a person walks up
+                    Obj("Step" + k, proxy, new Vector3(0f, -k * StepRise, body.center.z - half.z - k * 0.15f))
+                        .Set(s => s.layer = Useful.ProxyCollidersLayer).Add<BoxCollider>(c => { c.size = new Vector3(2f, StepsDown - k * StepRise, 0.15f); c.center = Vector3.down * c.size.y * 0.5f; });
                 bool flat = i + 1 < doors.Length && doors[i + 1].AnimClipName == "CargoFlat";
                 items.Add(ItemOf(flat ? "CARGO_RAMP:" + i + ":" + (i + 1) : "CARGO_RAMP:" + i, PersonInteraction.TypeItem.CargoRamp, door, new Vector4(0f, 1f, 0f, 1f)));
             }
