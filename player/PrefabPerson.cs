@@ -49,6 +49,7 @@ public static partial class Scene
         m.InteractLines = Obj("Lines", interact).Add<UISprite>().gameObject;
     }
 
+    public const float EyeHeight = 1.8f;     // a person's camera above what it stands on
     const float StepsDown = 1.9f, StepRise = 0.075f;     // from the floor to just above the ground
 
     static Item ItemOf(string prms, PersonInteraction.TypeItem type, Transform container, params Vector4[] spheres)
@@ -69,15 +70,16 @@ public static partial class Scene
         proxy.Add<BoxCollider>(c => { c.size = new Vector3(body.size.x, 0.2f, body.size.z); c.center = Vector3.down * 0.1f; });
         go.Add<ProxyColliders>(p => p.LinkedRigid = go.GetComponent<Rigidbody>());
 
-        float front = body.center.z + half.z;
-        Transform cockpit = Obj("CockpitArea", go, new Vector3(0f, body.center.y, front - 1.5f)).transform;
-        Transform captain = Obj("CaptainSeat", go, new Vector3(-0.6f, floor.y + 1f, front - 2f)).transform;
-        Transform copilot = Obj("CopilotSeat", go, new Vector3(0.6f, floor.y + 1f, front - 2f)).transform;
+        // the items' spheres at a person's eyes (EyeHeight above the floor), the doors' reaching down to the ground's
+        float front = body.center.z + half.z, seatsZ = front - 1.5f, eye = EyeHeight - 1f;
+        Transform cockpit = Obj("CockpitArea", go, new Vector3(0f, body.center.y, front - 2f)).transform;
+        Transform captain = Obj("CaptainSeat", go, new Vector3(-0.6f, floor.y + 1f, seatsZ)).transform;
+        Transform copilot = Obj("CopilotSeat", go, new Vector3(0.6f, floor.y + 1f, seatsZ)).transform;
         Interior interior = go.GetComponent<Interior>();
         var items = new List<Item> {
-            ItemOf("CAPTAIN_SEAT:0", PersonInteraction.TypeItem.CaptainSeat, captain, new Vector4(0f, 0f, 0f, 0.4f)),
-            ItemOf("COPILOT_SEAT:1", PersonInteraction.TypeItem.CopilotSeat, copilot, new Vector4(0f, 0f, 0f, 0.4f)),
-            ItemOf("FLIGHT_PANEL", PersonInteraction.TypeItem.FlightPanel, captain, new Vector4(0.6f, 0.3f, 1.2f, 0.3f)) };
+            ItemOf("CAPTAIN_SEAT:0", PersonInteraction.TypeItem.CaptainSeat, captain, new Vector4(0f, eye, 0f, 0.45f)),
+            ItemOf("COPILOT_SEAT:1", PersonInteraction.TypeItem.CopilotSeat, copilot, new Vector4(0f, eye, 0f, 0.45f)),
+            ItemOf("FLIGHT_PANEL", PersonInteraction.TypeItem.FlightPanel, captain, new Vector4(0.6f, eye, 1.2f, 0.4f)) };
         Interior.DoorOperation[] doors = interior.DoorsOperations;
         for (int i = 0; i < doors.Length; i++)
         {
@@ -89,14 +91,14 @@ public static partial class Scene
                     Obj("Step" + k, proxy, new Vector3(0f, -k * StepRise, body.center.z - half.z - k * 0.15f))
                         .Set(s => s.layer = Useful.ProxyCollidersLayer).Add<BoxCollider>(c => { c.size = new Vector3(2f, StepsDown - k * StepRise, 0.15f); c.center = Vector3.down * c.size.y * 0.5f; });
                 bool flat = i + 1 < doors.Length && doors[i + 1].AnimClipName == "CargoFlat";
-                items.Add(ItemOf(flat ? "CARGO_RAMP:" + i + ":" + (i + 1) : "CARGO_RAMP:" + i, PersonInteraction.TypeItem.CargoRamp, door, new Vector4(0f, 1f, 0f, 1f)));
+                items.Add(ItemOf(flat ? "CARGO_RAMP:" + i + ":" + (i + 1) : "CARGO_RAMP:" + i, PersonInteraction.TypeItem.CargoRamp, door, new Vector4(0f, 0.9f, 0f, 1f)));
             }
             else if (doors[i].AnimClipName != "CargoFlat")
             {
-                door.localPosition = new Vector3(-half.x, floor.y + 1f, i == 0 ? front - 2f : 0f);
+                door.localPosition = new Vector3(-half.x, floor.y + 0.9f, i == 0 ? front - 3.5f : 0f);
                 if (doors[i].AnimClipName == "SideDoor")
                     doors[i].Removable = 2;
-                items.Add(ItemOf(doors[i].TextLabel.Replace(' ', '_') + ":" + i, PersonInteraction.TypeItem.Door, door, new Vector4(0f, 0f, 0f, 0.5f)));
+                items.Add(ItemOf(doors[i].TextLabel.Replace(' ', '_') + ":" + i, PersonInteraction.TypeItem.Door, door, new Vector4(0f, 0f, 0f, 1f)));
             }
         }
         for (int i = 0; i < physics.Engines.Length; i++)
@@ -112,7 +114,7 @@ public static partial class Scene
             p.Interior = interior;
             p.InteriorArea = new PersonInteraction.Area { CenterTrans = Obj("InteriorArea", go, body.center).transform, Extents = half };
             p.Cockpit = go.GetComponent<Cockpit>();
-            p.CockpitArea = new PersonInteraction.Area { CenterTrans = cockpit, Extents = new Vector3(half.x, half.y, 1.5f) };
+            p.CockpitArea = new PersonInteraction.Area { CenterTrans = cockpit, Extents = new Vector3(half.x, half.y, 2f) };
         });
     }
 
@@ -127,7 +129,7 @@ public static partial class Scene
     static void CargoPersonItem(GameObject go, Vector3 size)
     {
         go.Add<PersonCargoInteract>(p => p.Items = new[] {
-            ItemOf("PACKAGE", PersonInteraction.TypeItem.Cargo, go.transform, new Vector4(0f, size.y * 0.5f, 0f, size.x * 0.7f)) });
+            ItemOf("PACKAGE", PersonInteraction.TypeItem.Cargo, go.transform, new Vector4(0f, size.y, 0f, 1f)) });
     }
 
     // The VTOL demo on North field, by the runway 09's start: its wings tilt, its blades extend and pitch.

@@ -163,7 +163,7 @@ public static partial class Scene
         go.Add<PersonUserInput>();
         go.Add<CapsuleCollider>(c => { c.radius = PersonPhysics.HumanRadius; c.height = PersonPhysics.HumanDimens.y; c.center = new Vector3(0f, PersonPhysics.HumanDimens.y * 0.5f - PersonPhysics.HumanRadius, 0f); });
         EquipPerson(go);
-        CamPivots(go, physics, Pivot(go, "CamPerson", CamPivot.Flavour.Person_Attached, CamPivot.Category.Attached, new Vector3(0f, 1.7f, -3f), new Vector3(10f, 0f, 0f), 60f));
+        CamPivots(go, physics, Pivot(go, "CamPerson", CamPivot.Flavour.Person_Attached, CamPivot.Category.Attached, new Vector3(0f, EyeHeight - PersonPhysics.HumanRadius, -1f), Vector3.zero, 60f));
         return go;
     }
 

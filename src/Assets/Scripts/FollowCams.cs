@@ -59,6 +59,7 @@ public class FollowCams : MonoBehaviour {
         }
         foreach (Useful.EventReceivers receiver in eventReceivers[(int)Event.MainCamMoved].ToArray())
             receiver.SendMessage(mainCamera, gameObject);
+        Useful.UseSFXManager.RefreshInsideAttenuation();     // the attenuation the receivers asked for
     }
 
     void FixedUpdate()
