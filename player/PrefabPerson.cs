@@ -24,7 +24,7 @@ public static partial class Scene
         GameObject canopy = Obj("Canopy", para, new Vector3(0f, 5f, 0f));
         canopy.SetActive(false);
         person.GetComponent<PersonUserInput>().Parachute = para.Add<Parachute>(p => p.Canopy = canopy);
-        person.GetComponent<PersonPhysics>().CheckMask = Useful.MaskEnviro | 1 << Useful.AircraftLayer | 1 << Useful.VehiclesLayer;
+        person.GetComponent<PersonPhysics>().CheckMask = 1 << Useful.StructuresLayer | 1 << Useful.AircraftLayer | 1 << Useful.VehiclesLayer;     // what blocks an exit
     }
 
     static void PersonModule(ModulePersonUI m)
@@ -50,7 +50,7 @@ public static partial class Scene
     }
 
     public const float EyeHeight = 1.8f;     // a person's camera above what it stands on
-    const float StepsDown = 1.9f, StepRise = 0.075f;     // from the floor to just above the ground
+    const float StepsDown = 1.9f, StepRise = 0.1f;     // from the floor to just above the ground
 
     static Item ItemOf(string prms, PersonInteraction.TypeItem type, Transform container, params Vector4[] spheres)
     {
@@ -67,7 +67,9 @@ public static partial class Scene
         Vector3 half = body.size * 0.5f, floor = body.center - Vector3.up * half.y;
         GameObject proxy = Obj("ProxyFloor", go, floor);
         proxy.layer = Useful.ProxyCollidersLayer;
-        proxy.Add<BoxCollider>(c => { c.size = new Vector3(body.size.x, 0.2f, body.size.z); c.center = Vector3.down * 0.1f; });
+        for (int z = 0; z < body.size.z; z++)       // in 1 m pieces: a box tilted with the aircraft keeps close to its bounds
+            Obj("Floor" + z, proxy, new Vector3(0f, 0f, body.center.z - half.z + z + 0.5f)).Set(f => f.layer = Useful.ProxyCollidersLayer)
+                .Add<BoxCollider>(c => { c.size = new Vector3(body.size.x, 0.5f, 1f); c.center = Vector3.down * 0.25f; });
         go.Add<ProxyColliders>(p => p.LinkedRigid = go.GetComponent<Rigidbody>());
 
         // the items' spheres at a person's eyes (EyeHeight above the floor), the doors' reaching down to the ground's
@@ -88,8 +90,8 @@ public static partial class Scene
             {
                 door.localPosition = new Vector3(0f, floor.y, -half.z + 0.5f);
                 for (int k = 1; k <= Mathf.RoundToInt(StepsDown / StepRise); k++)     // the ramp lowered: steps a person walks up
-                    Obj("Step" + k, proxy, new Vector3(0f, -k * StepRise, body.center.z - half.z - k * 0.15f))
-                        .Set(s => s.layer = Useful.ProxyCollidersLayer).Add<BoxCollider>(c => { c.size = new Vector3(2f, StepsDown - k * StepRise, 0.15f); c.center = Vector3.down * c.size.y * 0.5f; });
+                    Obj("Step" + k, proxy, new Vector3(0f, -k * StepRise, body.center.z - half.z - k * 0.2f))
+                        .Set(s => s.layer = Useful.ProxyCollidersLayer).Add<BoxCollider>(c => { c.size = new Vector3(2f, StepsDown - k * StepRise, 0.2f); c.center = Vector3.down * c.size.y * 0.5f; });
                 bool flat = i + 1 < doors.Length && doors[i + 1].AnimClipName == "CargoFlat";
                 items.Add(ItemOf(flat ? "CARGO_RAMP:" + i + ":" + (i + 1) : "CARGO_RAMP:" + i, PersonInteraction.TypeItem.CargoRamp, door, new Vector4(0f, 0.9f, 0f, 1f)));
             }

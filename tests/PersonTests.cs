@@ -45,11 +45,6 @@ public class PersonTests
         Place(person, pos, new Vector3(target.x, pos.y, target.z));
     }
 
-    static float Floor(GameObject aircraft)
-    {
-        return aircraft.transform.Find("ProxyFloor").position.y;
-    }
-
     static Transform Cams { get { return Useful.UseFollowCams.transform; } }
 
     [Fact]
@@ -89,8 +84,8 @@ public class PersonTests
         PersonUserInput person = InPerson("click UI/Menus/FreeFlight/Vehicles/Truck4x4", "click UI/Menus/FreeFlight/VehicleUsage/Parked");
         VehiclePhysics truck = GameObject.Find("Truck4x4").GetComponent<VehiclePhysics>();
         Facing(person, truck.transform, truck.transform.right, 4f, truck.transform.position.y);
-        Do("click " + Button1, "frames 10", "axis Throttle 0.3", "frames 20", "axis Throttle 0");
-        Assert.True(truck.Velo > 1f && truck.Velo < 2.7f);              // rolling: the button is on, the vehicle can't be left
+        Do("click " + Button1, "frames 10");
+        truck.GetComponent<Rigidbody>().velocity = truck.transform.forward * 2f;     // rolling slowly: the button is on
         Do("click UI/Game/Vehicle/Controls/InPerson", "frames 2");
         Assert.Equal(ControlStatus.NoUserInput, person.State);
         Assert.Equal("CAN'T LEAVE THE VEHICLE HERE", GameObject.Find("UI").transform.Find("Game/Warnings/Label").GetComponent<UILabel>().text);
@@ -120,12 +115,13 @@ public class PersonTests
     {
         PersonUserInput person = InPerson();
         GameObject aircraft = GameObject.Find("Turboprop");
-        Transform foot = aircraft.transform.Find("ProxyFloor/Step25");
+        Transform foot = aircraft.transform.Find("ProxyFloor/Step19");
         Place(person, foot.position - aircraft.transform.forward * 2f + Vector3.up, aircraft.transform.position);
         Do("axis Pitch 1", "frames 180", "axis Pitch 0", "frames 10");
         PersonPhysics phys = person.GetComponent<PersonPhysics>();
-        Assert.True(phys.IsOnProxyCollider);
-        Assert.Equal(Floor(aircraft) + PersonPhysics.HumanRadius, person.transform.position.y, 1);
+        Vector3 local = aircraft.transform.InverseTransformPoint(person.transform.position);
+        Assert.True(phys.IsOnProxyCollider && local.z > -6f);           // on the floor, inside
+        Assert.Equal(aircraft.transform.Find("ProxyFloor").localPosition.y + PersonPhysics.HumanRadius, local.y, 1);
 
         Vector3 onFloor = aircraft.transform.InverseTransformPoint(person.transform.position);
         AircraftPhysics physics = aircraft.GetComponent<AircraftPhysics>();

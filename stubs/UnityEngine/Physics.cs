@@ -250,6 +250,14 @@ namespace UnityEngine
                     }
                     if (depth <= 0)
                         continue;
+                    // an upright capsule's rounded bottom rides up over an edge up to its radius high
+                    CapsuleCollider capsule = a as CapsuleCollider;
+                    float stepUp = bMax.y - aMin.y;
+                    if (capsule != null && capsule.direction == 1 && stepUp > 0f && stepUp <= capsule.radius)
+                    {
+                        depth = stepUp;
+                        axis = 1;
+                    }
                     // n points from b to a; a is moved along n, b against it, by their shares.
                     Vector3 n = Axis(axis, Get(aMin + aMax, axis) < Get(bMin + bMax, axis) ? -1 : 1);
                     float wa = dynB ? rb.mass / (ra.mass + rb.mass) : 1;

@@ -45,7 +45,7 @@ public class Parachute : MonoBehaviour
         }
         Transform trans = body.transform;
         Vector3 tgtVelo = (trans.forward * Mathf.Max(0f, move) + trans.right * strafe * 0.5f) * GlideSpeed - Vector3.up * DescentSpeed;
-        body.AddForce((tgtVelo - body.velocity) * Mathf.Clamp01(ratio * 3f * dt), ForceMode.VelocityChange);
+        body.AddForce((tgtVelo - body.velocity) * Mathf.Clamp01(ratio * 20f * dt), ForceMode.VelocityChange);
         body.angularVelocity = Vector3.zero;
         if (turn != 0f)
             body.MoveRotation(Quaternion.Euler(0f, trans.eulerAngles.y + turn * TurnSpeed * dt, 0f));
