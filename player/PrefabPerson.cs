@@ -100,7 +100,7 @@ public static partial class Scene
                 door.localPosition = new Vector3(-half.x, floor.y + 0.9f, i == 0 ? front - 3.5f : 0f);
                 if (doors[i].AnimClipName == "SideDoor")
                     doors[i].Removable = 2;
-                items.Add(ItemOf(doors[i].TextLabel.Replace(' ', '_') + ":" + i, PersonInteraction.TypeItem.Door, door, new Vector4(0f, 0f, 0f, 1f)));
+                items.Add(ItemOf(doors[i].TextLabel.Replace(' ', '_') + ":" + i, PersonInteraction.TypeItem.Door, door, new Vector4(0f, 0f, 0f, 1f), new Vector4(0f, -1f, 0f, 1f)));
             }
         }
         for (int i = 0; i < physics.Engines.Length; i++)

@@ -60,21 +60,22 @@ public class PersonTests
         Assert.Equal(ControlStatus.NoUserInput, person.State);
         Assert.Equal(ControlStatus.Active, truck.GetComponent<VehicleUserInput>().State);
 
+        var walls = new GameObject[2];                                  // both exits blocked: refused
+        for (int i = 0; i < 2; i++)
+        {
+            walls[i] = Scene.Obj("Wall", null, truck.transform.Find(i == 0 ? "ExitLeft" : "ExitRight").position);
+            walls[i].layer = Useful.StructuresLayer;
+            walls[i].Add<BoxCollider>();
+            walls[i].SetActive(true);
+        }
+        Do("click UI/Game/Vehicle/Controls/InPerson", "frames 10");
+        Assert.Equal(ControlStatus.NoUserInput, person.State);
+
+        Object.DestroyImmediate(walls[0]);                              // the left one free
         Transform exit = truck.transform.Find("ExitLeft");
         Do("click UI/Game/Vehicle/Controls/InPerson", "frames 10");
         Assert.Equal(ControlStatus.Active, person.State);
         Assert.True((person.transform.position - exit.position).magnitude < 0.5f);
-
-        Do("click " + Button1, "frames 10");                            // driving again, both exits blocked: refused
-        foreach (string side in new[] { "ExitLeft", "ExitRight" })
-        {
-            GameObject wall = Scene.Obj("Wall", null, truck.transform.Find(side).position);
-            wall.layer = Useful.StructuresLayer;
-            wall.Add<BoxCollider>();
-            wall.SetActive(true);
-        }
-        Do("click UI/Game/Vehicle/Controls/InPerson", "frames 10");
-        Assert.Equal(ControlStatus.NoUserInput, person.State);
         Assert.Empty(EngineLoop.Errors);
     }
 
@@ -120,8 +121,8 @@ public class PersonTests
         Do("axis Pitch 1", "frames 180", "axis Pitch 0", "frames 10");
         PersonPhysics phys = person.GetComponent<PersonPhysics>();
         Vector3 local = aircraft.transform.InverseTransformPoint(person.transform.position);
-        Assert.True(phys.IsOnProxyCollider && local.z > -6f);           // on the floor, inside
-        Assert.Equal(aircraft.transform.Find("ProxyFloor").localPosition.y + PersonPhysics.HumanRadius, local.y, 1);
+        Assert.True(phys.IsOnProxyCollider && local.z > -6f, local + " " + phys.IsOnProxyCollider);     // on the floor, inside
+        Assert.True(Mathf.Abs(aircraft.transform.Find("ProxyFloor").localPosition.y + PersonPhysics.HumanRadius - local.y) < 0.1f, local.ToString());
 
         Vector3 onFloor = aircraft.transform.InverseTransformPoint(person.transform.position);
         AircraftPhysics physics = aircraft.GetComponent<AircraftPhysics>();

@@ -251,8 +251,8 @@ namespace UnityEngine
                     if (depth <= 0)
                         continue;
                     // an upright capsule's rounded bottom rides up over an edge up to its radius high
-                    CapsuleCollider capsule = a as CapsuleCollider;
-                    float stepUp = bMax.y - aMin.y;
+                    CapsuleCollider capsule = (a as CapsuleCollider) ?? (b as CapsuleCollider);
+                    float stepUp = capsule == a ? bMax.y - aMin.y : aMax.y - bMin.y;
                     if (capsule != null && capsule.direction == 1 && stepUp > 0f && stepUp <= capsule.radius)
                     {
                         depth = stepUp;
