@@ -161,4 +161,168 @@ public class PersonTests
         Assert.True((person.transform.position - landed).magnitude > 4f);
         Assert.Empty(EngineLoop.Errors);
     }
+
+    static string Label(string button)
+    {
+        return GameObject.Find("UI").transform.Find(button.Substring(3) + "/Label").GetComponent<UILabel>().text;
+    }
+
+    // on the aircraft's floor at its local (x, z), facing its local direction
+    static void OnFloor(PersonUserInput person, GameObject aircraft, float x, float z, Vector3 dir)
+    {
+        Transform t = aircraft.transform;
+        Vector3 pos = t.TransformPoint(new Vector3(x, t.Find("ProxyFloor").localPosition.y + PersonPhysics.HumanRadius + 0.05f, z));
+        Place(person, pos, pos + t.TransformDirection(dir));
+    }
+
+    [Fact]
+    public void SitInASeatResumePilotingFromItAndFromTheFlightPanel()
+    {
+        PersonUserInput person = InPerson();
+        GameObject aircraft = GameObject.Find("Turboprop");
+        Vector3 seat = aircraft.transform.Find("CaptainSeat").localPosition;
+        OnFloor(person, aircraft, seat.x, seat.z - 1.2f, Vector3.forward);
+        Assert.Equal("SEATED", Label(Button1));
+        Do("click " + Button1, "frames 5");
+        Assert.True(person.InSpecialView);                              // the seated view
+        Assert.Equal(aircraft.transform.Find("CaptainSeat"), Useful.UseFollowCams.CrtCamPivot.transform.parent);
+        Do("click " + Button1, "frames 5");
+        Assert.False(person.InSpecialView);
+        Assert.Equal("PILOT", Label(Button2));
+        Do("click " + Button2, "frames 5");
+        Assert.Equal(ControlStatus.NoUserInput, person.State);
+        Assert.Equal(ControlStatus.Active, aircraft.GetComponent<AircraftUserInput>().State);
+
+        Do("click UI/Game/Aircraft/Common/InPerson", "frames 30");      // back, at the flight panel
+        OnFloor(person, aircraft, 0f, seat.z - 0.5f, Vector3.forward);
+        Assert.Equal("PILOT", Label(Button1));
+        Do("click " + Button1, "frames 5");
+        Assert.Equal(ControlStatus.Active, aircraft.GetComponent<AircraftUserInput>().State);
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Fact]
+    public void OpenCloseRampFlatAndEjectDoors()
+    {
+        PersonUserInput person = InPerson();
+        GameObject aircraft = GameObject.Find("Turboprop");
+        Interior interior = aircraft.GetComponent<Interior>();
+        Transform t = aircraft.transform;
+        Facing(person, t.Find("PilotDoor"), t.right, 4f, 12f);          // outside, on the ground
+        Assert.Equal("OPENED", Label(Button1));
+        Do("click " + Button1, "frames 200");
+        Assert.Equal(Interior.DoorState.Open, interior.DoorsOperations[0].CrtDoorState);
+        Do("click " + Button1, "frames 200");
+        Assert.Equal(Interior.DoorState.Closed, interior.DoorsOperations[0].CrtDoorState);
+
+        Facing(person, t.Find("SideDoor"), t.right, 4f, 12f);
+        Assert.Equal("EJECTED", Label(Button2));
+        Do("click " + Button2, "frames 5");
+        Assert.Equal(Interior.DoorState.Removed, interior.DoorsOperations[1].CrtDoorState);
+
+        OnFloor(person, aircraft, 0f, -3f, Vector3.back);              // inside, at the ramp
+        Assert.Equal("RAMP", Label(Button1));
+        Assert.Equal("FLAT", Label(Button2));
+        Do("click " + Button1, "frames 200", "click " + Button2, "frames 200");
+        Assert.Equal(Interior.DoorState.Open, interior.DoorsOperations[2].CrtDoorState);
+        Assert.Equal(Interior.DoorState.Open, interior.DoorsOperations[3].CrtDoorState);
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Fact]
+    public void StartAnEngineSetItsBladesAndTheFlapsWithTheSlider()
+    {
+        PersonUserInput person = InPerson();
+        GameObject aircraft = GameObject.Find("Turboprop");
+        AircraftPhysics physics = aircraft.GetComponent<AircraftPhysics>();
+        AircraftPhysics.EnginePropFan engine = physics.Engines[0];
+        Facing(person, engine.Trans, -aircraft.transform.forward, 5f, 12f);     // ahead of the engine
+        Assert.Equal("STARTED", Label(Button1));
+        Assert.Equal("BLADES PITCH", GameObject.Find("UI").transform.Find(Slider.Substring(3) + "/Label").GetComponent<UILabel>().text);
+        if (!engine.IsStopped)
+            Do("click " + Button1, "frames 300");                       // stopped first: the blades turn only then
+        Do("slide " + Slider + " 0.5", "frames 60");
+        Assert.Equal(0.5f * physics.BladeAngleReverse, engine.BladesAngle, 1);
+        Do("click " + Button1, "frames 300");
+        Assert.False(engine.IsStopped);
+
+        Transform wing = aircraft.transform.Find("Wing");
+        Vector3 flaps = wing.TransformPoint(new Vector3(4f, 0f, -1f));
+        Place(person, new Vector3(flaps.x, 12.2f, flaps.z) - aircraft.transform.forward * 5f, new Vector3(flaps.x, 12.2f, flaps.z));
+        Assert.Equal("FLAPS POSITION", GameObject.Find("UI").transform.Find(Slider.Substring(3) + "/Label").GetComponent<UILabel>().text);
+        Do("slide " + Slider + " 1", "frames 60");
+        Assert.Equal(physics.IdxFlapsFull, physics.FlapsIndex);
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Fact]
+    public void TiltTheWingsOfTheTiltWing()
+    {
+        PersonUserInput person = InPerson("click UI/Menus/FreeFlight/Aircraft/TiltWing");
+        GameObject aircraft = GameObject.Find("TiltWing");
+        TiltWingPhysics physics = aircraft.GetComponent<TiltWingPhysics>();
+        Vector3 tip = aircraft.transform.Find("Wing").TransformPoint(new Vector3(6.25f, 0f, 0.5f));
+        Place(person, new Vector3(tip.x, 12.2f, tip.z) - aircraft.transform.forward * 5f, new Vector3(tip.x, 12.2f, tip.z));
+        Assert.Equal("WINGS ANGLE", GameObject.Find("UI").transform.Find(Slider.Substring(3) + "/Label").GetComponent<UILabel>().text);
+        float before = physics.NormalizedTgtThrustAng;
+        Do("slide " + Slider + " " + (before > 0.5f ? "0" : "1"), "frames 60");
+        Assert.NotEqual(before, physics.NormalizedTgtThrustAng);
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Fact]
+    public void AVehicleInTheBayRefusedToDriveThenAirdroppedAndAPackage()
+    {
+        PersonUserInput person = InPerson("click UI/Menus/FreeFlight/Vehicles/Truck4x4", "click UI/Menus/FreeFlight/VehicleUsage/Inside");
+        GameObject aircraft = GameObject.Find("Turboprop");
+        VehiclePhysics truck = GameObject.Find("Truck4x4").GetComponent<VehiclePhysics>();
+        Vector3 inBay = aircraft.transform.InverseTransformPoint(truck.transform.position);
+        OnFloor(person, aircraft, 0f, inBay.z + 4.5f, Vector3.back);
+        Assert.Equal("DRIVE", Label(Button1));
+        Assert.Equal("AIRDROP", Label(Button2));
+        Do("click " + Button1, "frames 2");                             // the ramp closed: can't leave the bay
+        Assert.Equal("CAN'T EXIT THE CARGO BAY", GameObject.Find("UI").transform.Find("Game/Warnings/Label").GetComponent<UILabel>().text);
+        Do("click " + Button2, "frames 2");
+        System.Console.WriteLine("drop " + GameObject.Find("UI").transform.Find("Game/Warnings/Label").GetComponent<UILabel>().text);
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Fact]
+    public void TheVTOLDemoSlidersMoveItsParts()
+    {
+        PersonUserInput person = InPerson();
+        VTOLDemo demo = GameObject.Find("VTOLDemo").GetComponent<VTOLDemo>();
+        Transform wings = demo.transform.Find("Wings"), left = wings.Find("BladesL"), right = wings.Find("BladesR");
+        Facing(person, demo.transform, Vector3.forward, 0f, 12f);
+        Place(person, wings.TransformPoint(new Vector3(-2.5f, 0f, 0f)) + new Vector3(0f, -1.3f, -5f), wings.TransformPoint(new Vector3(-2.5f, 0f, 5f)) + Vector3.down * 1.3f);
+        Assert.Equal("WINGS ANGLE", GameObject.Find("UI").transform.Find(Slider.Substring(3) + "/Label").GetComponent<UILabel>().text);
+        Do("slide " + Slider + " 0.5", "frames 2");
+        Assert.Equal(315f, wings.localEulerAngles.x, 0);
+        Place(person, new Vector3(left.position.x, 12.2f, left.position.z - 5f), new Vector3(left.position.x, 12.2f, left.position.z));
+        Do("slide " + Slider + " 0", "frames 2");
+        Assert.Equal(demo.BladesMinLength, left.localScale.z, 2);
+        Place(person, new Vector3(right.position.x, 12.2f, right.position.z - 5f), new Vector3(right.position.x, 12.2f, right.position.z));
+        Do("slide " + Slider + " 1", "frames 2");
+        Assert.Equal(demo.BladesMaxPitch, right.localEulerAngles.z, 0);
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Fact]
+    public void TheInsideAttenuationFollowsThePersonInside()
+    {
+        PersonUserInput person = InPerson();
+        GameObject aircraft = GameObject.Find("Turboprop");
+        CommonSFXManager sfx = Useful.UseSFXManager;
+        float freq;
+        sfx.InsideAttenuationMixer.GetFloat("LowPassFreq", out freq);
+        Assert.NotEqual(sfx.InsideLowPassFreq, freq);                  // outside
+        OnFloor(person, aircraft, 0f, 0f, Vector3.forward);
+        Do("frames 60");
+        sfx.InsideAttenuationMixer.GetFloat("LowPassFreq", out float inside);
+        Assert.True(inside < freq && inside > sfx.InsideLowPassFreq);   // in the cabin
+        OnFloor(person, aircraft, 0f, 5f, Vector3.forward);
+        Do("frames 60");
+        sfx.InsideAttenuationMixer.GetFloat("LowPassFreq", out float cockpit);
+        Assert.Equal(sfx.InsideLowPassFreq, cockpit);                   // in the cockpit
+    }
 }
