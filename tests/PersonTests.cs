@@ -13,7 +13,7 @@ public class PersonTests
         StringWriter output = new StringWriter();
         foreach (string line in lines)
             Host.Do(line, output);
-        Assert.Equal("", output.ToString());
+        Assert.True(output.ToString() == "", output.ToString() + (EngineLoop.Errors.Count > 0 ? EngineLoop.Errors[0].GetBaseException().StackTrace : ""));
     }
 
     // free flight started (the menu's clicks given first), then the person switched to from the aircraft
@@ -293,7 +293,6 @@ public class PersonTests
         PersonUserInput person = InPerson();
         VTOLDemo demo = GameObject.Find("VTOLDemo").GetComponent<VTOLDemo>();
         Transform wings = demo.transform.Find("Wings"), left = wings.Find("BladesL"), right = wings.Find("BladesR");
-        Facing(person, demo.transform, Vector3.forward, 0f, 12f);
         Place(person, wings.TransformPoint(new Vector3(-2.5f, 0f, 0f)) + new Vector3(0f, -1.3f, -5f), wings.TransformPoint(new Vector3(-2.5f, 0f, 5f)) + Vector3.down * 1.3f);
         Assert.Equal("WINGS ANGLE", GameObject.Find("UI").transform.Find(Slider.Substring(3) + "/Label").GetComponent<UILabel>().text);
         Do("slide " + Slider + " 0.5", "frames 2");

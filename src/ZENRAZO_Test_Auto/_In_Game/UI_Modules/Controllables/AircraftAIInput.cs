@@ -14,9 +14,11 @@ public class AircraftAIInput : MonoBehaviour
     public bool CanAutoReturn { get; set; }
     public bool ExclusiveWhenActive { get; set; }   // the user input is off while the AI is active
 
+    private bool active;
+
     public bool Active
     {
-        set { throw new NotImplementedException(); }
+        set { active = value; }
     }
 
     public bool CanOverrideNow
@@ -24,8 +26,9 @@ public class AircraftAIInput : MonoBehaviour
         get { throw new NotImplementedException(); }
     }
 
+    // the AI flies this aircraft
     public bool AutoPilotModeInUse
     {
-        get { throw new NotImplementedException(); }
+        get { return active; }
     }
 }
