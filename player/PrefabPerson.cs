@@ -141,7 +141,7 @@ public static partial class Scene
         go.Add<BoxCollider>(c => { c.size = new Vector3(2f, 2f, 8f); c.center = Vector3.up; });
         GameObject wings = Obj("Wings", go, new Vector3(0f, 1.5f, 0f));
         Transform[] blades = { Obj("BladesL", wings, new Vector3(-4f, 0.5f, 0f)).transform, Obj("BladesR", wings, new Vector3(4f, 0.5f, 0f)).transform };
-        go.Add<VTOLDemo>(d => { d.Wings = new[] { wings.transform }; d.Blades = blades; });
+        go.Add<VTOLDemo>(d => { d.Wings = new[] { wings.transform }; d.Blades = new[] { Obj("Blades", blades[0].gameObject).transform, Obj("Blades", blades[1].gameObject).transform }; });
         go.Add<PersonVTOLInteract>(p => p.Items = new[] {
             ItemOf("WINGS", PersonInteraction.TypeItem.Wings, wings.transform, new Vector4(-2.5f, 0f, 0f, 0.6f), new Vector4(2.5f, 0f, 0f, 0.6f)),
             ItemOf("BLADES_LENGTH", PersonInteraction.TypeItem.BladesLen, blades[0], new Vector4(0f, 0f, 0f, 0.6f)),

@@ -299,10 +299,10 @@ public class PersonTests
         Assert.Equal(315f, wings.localEulerAngles.x, 0);
         Place(person, new Vector3(left.position.x, 12.2f, left.position.z - 5f), new Vector3(left.position.x, 12.2f, left.position.z));
         Do("slide " + Slider + " 0", "frames 2");
-        Assert.Equal(demo.BladesMinLength, left.localScale.z, 2);
+        Assert.Equal(demo.BladesMinLength, left.Find("Blades").localScale.z, 2);
         Place(person, new Vector3(right.position.x, 12.2f, right.position.z - 5f), new Vector3(right.position.x, 12.2f, right.position.z));
         Do("slide " + Slider + " 1", "frames 2");
-        Assert.Equal(demo.BladesMaxPitch, right.localEulerAngles.z, 0);
+        Assert.Equal(demo.BladesMaxPitch, right.Find("Blades").localEulerAngles.z, 0);
         Assert.Empty(EngineLoop.Errors);
     }
 
@@ -312,16 +312,18 @@ public class PersonTests
         PersonUserInput person = InPerson();
         GameObject aircraft = GameObject.Find("Turboprop");
         CommonSFXManager sfx = Useful.UseSFXManager;
-        float freq;
-        sfx.InsideAttenuationMixer.GetFloat("LowPassFreq", out freq);
-        Assert.NotEqual(sfx.InsideLowPassFreq, freq);                  // outside
         OnFloor(person, aircraft, 0f, 0f, Vector3.forward);
         Do("frames 60");
         sfx.InsideAttenuationMixer.GetFloat("LowPassFreq", out float inside);
-        Assert.True(inside < freq && inside > sfx.InsideLowPassFreq);   // in the cabin
+        Assert.True(inside < 22000f && inside > sfx.InsideLowPassFreq); // in the cabin: between outside's and the cockpit's
         OnFloor(person, aircraft, 0f, 5f, Vector3.forward);
         Do("frames 60");
         sfx.InsideAttenuationMixer.GetFloat("LowPassFreq", out float cockpit);
         Assert.Equal(sfx.InsideLowPassFreq, cockpit);                   // in the cockpit
+        Place(person, aircraft.transform.position + aircraft.transform.right * 8f, aircraft.transform.position);
+        Do("frames 60");
+        sfx.InsideAttenuationMixer.GetFloat("LowPassFreq", out float outside);
+        Assert.Equal(22000f, outside);                                  // out again
+        Assert.Empty(EngineLoop.Errors);
     }
 }
