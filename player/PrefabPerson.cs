@@ -93,7 +93,7 @@ public static partial class Scene
                     Obj("Step" + k, proxy, new Vector3(0f, -k * StepRise, body.center.z - half.z - k * 0.2f))
                         .Set(s => s.layer = Useful.ProxyCollidersLayer).Add<BoxCollider>(c => { c.size = new Vector3(2f, StepsDown - k * StepRise, 0.2f); c.center = Vector3.down * c.size.y * 0.5f; });
                 bool flat = i + 1 < doors.Length && doors[i + 1].AnimClipName == "CargoFlat";
-                items.Add(ItemOf(flat ? "CARGO_RAMP:" + i + ":" + (i + 1) : "CARGO_RAMP:" + i, PersonInteraction.TypeItem.CargoRamp, door, new Vector4(0f, 0.9f, 0f, 1f)));
+                items.Add(ItemOf(flat ? "CARGO_RAMP:" + i + ":" + (i + 1) : "CARGO_RAMP:" + i, PersonInteraction.TypeItem.CargoRamp, door, new Vector4(0f, 1f, 0f, 1.2f)));
             }
             else if (doors[i].AnimClipName != "CargoFlat")
             {
