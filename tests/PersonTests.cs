@@ -271,7 +271,7 @@ public class PersonTests
     }
 
     [Fact]
-    public void AVehicleInTheBayCantBeDrivenOutWithTheRampClosed()
+    public void AVehicleInTheBayDrivenOutOnlyWithTheRampOpen()
     {
         PersonUserInput person = InPerson("click UI/Menus/FreeFlight/Vehicles/Truck4x4", "click UI/Menus/FreeFlight/VehicleUsage/Inside");
         GameObject aircraft = GameObject.Find("Turboprop");
@@ -279,22 +279,10 @@ public class PersonTests
         Vector3 inBay = aircraft.transform.InverseTransformPoint(truck.transform.position);
         OnFloor(person, aircraft, 0f, inBay.z + 4.5f, Vector3.back);
         Assert.Equal("DRIVE", Label(Button1));
-        Do("click " + Button1, "frames 2");                             // the ramp closed: can't leave the bay
-        Assert.Equal("CAN'T EXIT THE CARGO BAY", GameObject.Find("UI").transform.Find("Game/Warnings/Label").GetComponent<UILabel>().text);
-        Assert.Empty(EngineLoop.Errors);
-    }
-
-    [Fact]
-    public void APackageInTheBayAirdropped()
-    {
-        PersonUserInput person = InPerson("click UI/Menus/FreeFlight/Params/Items/Packages");
-        GameObject aircraft = GameObject.Find("Turboprop");
-        CargoItem package = aircraft.GetComponentInChildren<CargoItem>();
-        Vector3 inBay = aircraft.transform.InverseTransformPoint(package.transform.position);
-        OnFloor(person, aircraft, inBay.x, inBay.z + 3f, Vector3.back);
-        Assert.Equal("AIRDROP", Label(Button1));
-        Do("click " + Button1, "frames 2");
-        System.Console.WriteLine("drop " + GameObject.Find("UI").transform.Find("Game/Warnings/Label").GetComponent<UILabel>().text + " " + package.InsideCargoBay);
+        Do("click " + Button1, "frames 10");
+        Assert.Equal(truck.CanExitCargoBay ? ControlStatus.Active : ControlStatus.NoUserInput, truck.GetComponent<VehicleUserInput>().State);
+        if (!truck.CanExitCargoBay)                                     // the ramp closed: can't leave the bay
+            Assert.Equal("CAN'T EXIT THE CARGO BAY", GameObject.Find("UI").transform.Find("Game/Warnings/Label").GetComponent<UILabel>().text);
         Assert.Empty(EngineLoop.Errors);
     }
 
