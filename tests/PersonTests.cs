@@ -13,7 +13,7 @@ public class PersonTests
         StringWriter output = new StringWriter();
         foreach (string line in lines)
             Host.Do(line, output);
-        Assert.True(output.ToString() == "", output.ToString() + (EngineLoop.Errors.Count > 0 ? EngineLoop.Errors[0].GetBaseException().StackTrace : ""));
+        Assert.Equal("", output.ToString());
     }
 
     // free flight started (the menu's clicks given first), then the person switched to from the aircraft
@@ -44,8 +44,6 @@ public class PersonTests
         pos.y = height + PersonPhysics.HumanRadius;
         Place(person, pos, new Vector3(target.x, pos.y, target.z));
     }
-
-    static Transform Cams { get { return Useful.UseFollowCams.transform; } }
 
     [Fact]
     public void SwitchToThePersonFromTheAircraftAndAVehicle()
@@ -89,7 +87,7 @@ public class PersonTests
         truck.GetComponent<Rigidbody>().velocity = truck.transform.forward * 2f;     // rolling slowly: the button is on
         Do("click UI/Game/Vehicle/Controls/InPerson", "frames 2");
         Assert.Equal(ControlStatus.NoUserInput, person.State);
-        Assert.Equal("CAN'T LEAVE THE VEHICLE HERE", GameObject.Find("UI").transform.Find("Game/Warnings/Label").GetComponent<UILabel>().text);
+        Assert.Equal("CAN'T LEAVE THE VEHICLE HERE", Label("UI/Game/Warnings"));
     }
 
     [Fact]
@@ -162,9 +160,9 @@ public class PersonTests
         Assert.Empty(EngineLoop.Errors);
     }
 
-    static string Label(string button)
+    static string Label(string widget)     // its label's text
     {
-        return GameObject.Find("UI").transform.Find(button.Substring(3) + "/Label").GetComponent<UILabel>().text;
+        return GameObject.Find("UI").transform.Find(widget.Substring(3) + "/Label").GetComponent<UILabel>().text;
     }
 
     // on the aircraft's floor at its local (x, z), facing its local direction
@@ -238,7 +236,7 @@ public class PersonTests
         AircraftPhysics.EnginePropFan engine = physics.Engines[0];
         Facing(person, engine.Trans, -aircraft.transform.forward, 5f, 12f);     // ahead of the engine
         Assert.Equal("STARTED", Label(Button1));
-        Assert.Equal("BLADES PITCH", GameObject.Find("UI").transform.Find(Slider.Substring(3) + "/Label").GetComponent<UILabel>().text);
+        Assert.Equal("BLADES PITCH", Label(Slider));
         if (!engine.IsStopped)
             Do("click " + Button1, "frames 300");                       // stopped first: the blades turn only then
         Do("slide " + Slider + " 0.5", "frames 60");
@@ -249,7 +247,7 @@ public class PersonTests
         Transform wing = aircraft.transform.Find("Wing");
         Vector3 flaps = wing.TransformPoint(new Vector3(4f, 0f, -1f));
         Place(person, new Vector3(flaps.x, 12.2f, flaps.z) - aircraft.transform.forward * 5f, new Vector3(flaps.x, 12.2f, flaps.z));
-        Assert.Equal("FLAPS POSITION", GameObject.Find("UI").transform.Find(Slider.Substring(3) + "/Label").GetComponent<UILabel>().text);
+        Assert.Equal("FLAPS POSITION", Label(Slider));
         Do("slide " + Slider + " 1", "frames 60");
         Assert.Equal(physics.IdxFlapsFull, physics.FlapsIndex);
         Assert.Empty(EngineLoop.Errors);
@@ -263,7 +261,7 @@ public class PersonTests
         TiltWingPhysics physics = aircraft.GetComponent<TiltWingPhysics>();
         Vector3 tip = aircraft.transform.Find("Wing").TransformPoint(new Vector3(6.25f, 0f, 0.5f));
         Place(person, new Vector3(tip.x, 12.2f, tip.z) - aircraft.transform.forward * 5f, new Vector3(tip.x, 12.2f, tip.z));
-        Assert.Equal("WINGS ANGLE", GameObject.Find("UI").transform.Find(Slider.Substring(3) + "/Label").GetComponent<UILabel>().text);
+        Assert.Equal("WINGS ANGLE", Label(Slider));
         float before = physics.NormalizedTgtThrustAng;
         Do("slide " + Slider + " " + (before > 0.5f ? "0" : "1"), "frames 60");
         Assert.NotEqual(before, physics.NormalizedTgtThrustAng);
@@ -282,7 +280,7 @@ public class PersonTests
         Do("click " + Button1, "frames 10");
         Assert.Equal(truck.CanExitCargoBay ? ControlStatus.Active : ControlStatus.NoUserInput, truck.GetComponent<VehicleUserInput>().State);
         if (!truck.CanExitCargoBay)                                     // the ramp closed: can't leave the bay
-            Assert.Equal("CAN'T EXIT THE CARGO BAY", GameObject.Find("UI").transform.Find("Game/Warnings/Label").GetComponent<UILabel>().text);
+            Assert.Equal("CAN'T EXIT THE CARGO BAY", Label("UI/Game/Warnings"));
         Assert.Empty(EngineLoop.Errors);
     }
 
@@ -293,7 +291,7 @@ public class PersonTests
         VTOLDemo demo = GameObject.Find("VTOLDemo").GetComponent<VTOLDemo>();
         Transform wings = demo.transform.Find("Wings"), left = wings.Find("BladesL"), right = wings.Find("BladesR");
         Place(person, wings.TransformPoint(new Vector3(-2.5f, 0f, 0f)) + new Vector3(0f, -1.3f, -5f), wings.TransformPoint(new Vector3(-2.5f, 0f, 5f)) + Vector3.down * 1.3f);
-        Assert.Equal("WINGS ANGLE", GameObject.Find("UI").transform.Find(Slider.Substring(3) + "/Label").GetComponent<UILabel>().text);
+        Assert.Equal("WINGS ANGLE", Label(Slider));
         Do("slide " + Slider + " 0.5", "frames 2");
         Assert.Equal(315f, wings.localEulerAngles.x, 0);
         Place(person, new Vector3(left.position.x, 12.2f, left.position.z - 5f), new Vector3(left.position.x, 12.2f, left.position.z));
@@ -324,5 +322,31 @@ public class PersonTests
         sfx.InsideAttenuationMixer.GetFloat("LowPassFreq", out float outside);
         Assert.Equal(22000f, outside);                                  // out again
         Assert.Empty(EngineLoop.Errors);
+    }
+
+    // areas: a turned box; an item's params, category and area; its spheres hit by a ray from the right area, ahead, near
+    [Fact]
+    public void AreasAndItemsSelectedByRay()
+    {
+        Scene.Build();
+        Transform box = Scene.Obj("Box", null, Vector3.zero, new Vector3(0f, 90f, 0f)).transform;
+        var area = new PersonInteraction.Area { CenterTrans = box, Extents = new Vector3(1f, 1f, 3f) };
+        Assert.True(area.CheckInside(new Vector3(2.5f, 0f, 0f)));       // its z along the world's x
+        Assert.False(area.CheckInside(new Vector3(0f, 0f, 2.5f)));
+        Assert.False(new PersonInteraction.Area().CheckInside(Vector3.zero));
+
+        var item = new PersonInteraction.InteractiveItem { Params = "CARGO_RAMP:2:3", ItemType = PersonInteraction.TypeItem.CargoRamp,
+                                                           Container = box, Spheres = new[] { new Vector4(0f, 0f, 2f, 0.5f) } };
+        item.Init();
+        Assert.Equal("CARGO RAMP", item.Params);
+        Assert.Equal(new[] { 2, 3 }, item.Values);
+        Assert.Equal(PersonInteraction.CategoryItem.Door, item.ItemCateg);
+        Vector3 from = new Vector3(-3f, 0f, 0f);
+        PersonInteraction.TypeArea inside = PersonInteraction.TypeArea.Inside | PersonInteraction.TypeArea.OutOfCockpit;
+        Assert.Equal(5f, item.CheckRay(from, Vector3.right, inside, 100f), 3);
+        Assert.Equal(-1f, item.CheckRay(from, Vector3.right, PersonInteraction.TypeArea.Inside | PersonInteraction.TypeArea.InCockpit, 100f));
+        Assert.Equal(-1f, item.CheckRay(from, Vector3.left, inside, 100f));                     // behind
+        Assert.Equal(-1f, item.CheckRay(from + Vector3.up * 0.6f, Vector3.right, inside, 100f)); // beside
+        Assert.Equal(-1f, item.CheckRay(from, Vector3.right, inside, 4f));                      // beyond the reach
     }
 }
