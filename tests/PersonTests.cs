@@ -345,7 +345,7 @@ public class PersonTests
         PersonInteraction.TypeArea inside = PersonInteraction.TypeArea.Inside | PersonInteraction.TypeArea.OutOfCockpit;
         Assert.Equal(5f, item.CheckRay(from, Vector3.right, inside, 100f), 3);
         Assert.Equal(-1f, item.CheckRay(from, Vector3.right, PersonInteraction.TypeArea.Inside | PersonInteraction.TypeArea.InCockpit, 100f));
-        Assert.Equal(-1f, item.CheckRay(from, Vector3.left, inside, 100f));                     // behind
+        Assert.Equal(-1f, item.CheckRay(from, -Vector3.right, inside, 100f));                     // behind
         Assert.Equal(-1f, item.CheckRay(from + Vector3.up * 0.6f, Vector3.right, inside, 100f)); // beside
         Assert.Equal(-1f, item.CheckRay(from, Vector3.right, inside, 4f));                      // beyond the reach
     }
