@@ -79,5 +79,7 @@ public static partial class Scene
         BuildMissionRoutes(missionsMng);
         BuildPrefabs();
         BuildDamageAndWater();
+        PersonLayers();
+        VTOLDemoObj();
     }
 }
