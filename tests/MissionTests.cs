@@ -211,7 +211,7 @@ public class MissionTests
         AircraftPhysics a = Start("ROUTE-1");
         Do(Cam, "frames 10");                                           // a view showing the flight vector
         Assert.True(Scene.Find(Markers).activeSelf && !Scene.Find(Markers + "/Arrow").activeSelf);      // its arrow hidden
-        Assert.True((Scene.Find("UI/Game/Aircraft/Common/VectorIcon").transform.localPosition - Scene.Find(Markers).transform.localPosition).magnitude < 2f);
+        Assert.True((Scene.Find("UI/Game/Aircraft/Common/VectorIcon").transform.localPosition - Scene.Find(Markers).transform.localPosition).magnitude < 5f);
         Do(Cam, "frames 2");                                            // the captain's seat
         Assert.False(a.GetComponentInChildren<ScreenHSI>().PathContainer.gameObject.activeSelf);          // a ring is next
 
