@@ -25,11 +25,12 @@ public static partial class Scene
         }));
     }
 
-    public const int AirRoutePathId = 9001;
+    public const int AirRoutePathId = 9001, OrbitPathId = 9005;
+    public static readonly Vector3 OrbitCenter = new Vector3(0f, 500f, -4000f);
     public const string AIRoutesMission = "AIRoutes";
 
     // A mission with route points: the user's turboprop on North's runway taking off along the air route (the AI flies
-    // it until it is airborne), an AI gunship in flight along the same route.
+    // it until it is airborne), an AI gunship in flight along the same route, an AI turboprop flying an orbit (generated).
     static void BuildAIRoutesMission()
     {
         Path air = RoadPath(Obj("AirRoute", Find("World")), AirRoutePathId, new Vector3(1500f, 300f, 0f), Vector3.right,
@@ -43,6 +44,12 @@ public static partial class Scene
                                            new Mission.MsParam(Mission.MsTypeParam.AIParams, "1; 2"),
                                            new Mission.MsParam(Mission.MsTypeParam.RoutePoints, route));
         gunship.EncodeLocation(new Vector3(-500f, 300f, 300f), new Vector3(0f, 90f, 0f));
+        Find("Paths").GetComponent<PathsManager>().GenerateOrbitPathEx(OrbitPathId, OrbitCenter + new Vector3(2500f, 0f, 0f), Vector3.forward,
+                                                                      OrbitCenter, 1500f, 2000f, 0f, 300f);
+        Mission.MsObj orbiter = MissionObj(2, "AIOrbit", 0, new Mission.MsParam(Mission.MsTypeParam.SetInFlight, "250; 0.8"),
+                                           new Mission.MsParam(Mission.MsTypeParam.AIParams, "1; 2"),
+                                           new Mission.MsParam(Mission.MsTypeParam.RoutePoints, OrbitPathId + " Forward"));
+        orbiter.EncodeLocation(OrbitCenter + new Vector3(2500f, 0f, -500f), Vector3.zero);
         MissionsManager mm = Find("MissionsManager").GetComponent<MissionsManager>();
         mm.Missions = Append(mm.Missions, Obj(AIRoutesMission, Find("Missions")).Add<Mission>(m =>
         {
@@ -50,7 +57,7 @@ public static partial class Scene
             m.MissionTitle = "AI ROUTES";
             m.LockStatus = LockState.Unlocked;
             m.TimeOfDayPreset = m.WeatherPreset = 1;
-            m.MissionObjects = new System.Collections.Generic.List<Mission.MsObj> { user, gunship };
+            m.MissionObjects = new System.Collections.Generic.List<Mission.MsObj> { user, gunship, orbiter };
         }));
     }
 

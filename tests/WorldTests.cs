@@ -197,6 +197,25 @@ public class WorldTests
     }
 
     [Fact]
+    public void AnAIAircraftFliesAnOrbit()
+    {
+        Scene.Build();
+        Do("frames 2", "mission " + Scene.AIRoutesMission, "frames 2");
+        Transform ai = Scene.Find("World/MissionTemp/AIOrbit").transform;
+        Func<float> angle = () => Mathf.Atan2(ai.position.x - Scene.OrbitCenter.x, ai.position.z - Scene.OrbitCenter.z) * Mathf.Rad2Deg;
+        float turned = 0f, prev = angle();
+        for (int i = 0; i < 20; i++)
+        {
+            Do("frames 300");
+            Assert.InRange(HDist(ai.position, Scene.OrbitCenter), 900f, 3100f);     // around the center, on its generated path
+            turned += Mathf.DeltaAngle(prev, angle());
+            prev = angle();
+        }
+        Assert.True(turned < -200f);
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Fact]
     public void SoundEffectsPlayFromTheirParametersAndTheInsideAttenuationMoves()
     {
         Scene.Build();

@@ -116,8 +116,9 @@ public class AircraftAIInput : MonoBehaviour
         aircraft.ReceiveInputs(pitch, roll, 0f, tgtAltitude > pos.y + 20f ? 1f : CruiseThrottle, 0f);
     }
 
-    // the route's point to fly to (the paths of its Forward points in turn, a point reached or passed), null at its end
-    PathPoint NextPoint(Vector3 pos)
+    // the route's point to fly to (the paths of its Forward points in turn, a point reached or passed; on a closed path
+    // once round at most), null at its end
+    PathPoint NextPoint(Vector3 pos, HashSet<PathPoint> passed = null)
     {
         while (crtPoint == null && routeIdx < Route.Count)
         {
@@ -125,10 +126,12 @@ public class AircraftAIInput : MonoBehaviour
             if (rp.Kind == ChasePoint.RoutePoint.RpCategory.Forward)
                 crtPoint = Useful.UsePathsManager.GetPathById(rp.PathId).FirstPoint;
         }
-        if (crtPoint != null && ((crtPoint.Position - pos).magnitude < ReachedDist || Vector3.Dot(crtPoint.Position - pos, transform.forward) < 0f))
+        if (crtPoint != null && (passed == null || !passed.Contains(crtPoint)) && ((crtPoint.Position - pos).magnitude < ReachedDist || Vector3.Dot(crtPoint.Position - pos, transform.forward) < 0f))
         {
+            passed = passed ?? new HashSet<PathPoint>();
+            passed.Add(crtPoint);
             crtPoint = crtPoint.SegmentsOut.Length > 0 ? crtPoint.SegmentsOut[0].PointEnd : null;
-            return NextPoint(pos);
+            return NextPoint(pos, passed);
         }
         return crtPoint;
     }
