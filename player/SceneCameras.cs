@@ -35,7 +35,8 @@ public static partial class Scene
     {
         Path air = RoadPath(Obj("AirRoute", Find("World")), AirRoutePathId, new Vector3(1500f, 300f, 0f), Vector3.right,
                             new Vector3(4000f, 300f, 1500f), Vector3.forward, new Vector3(4000f, 300f, 4000f), Vector3.forward);
-        Find("Paths").GetComponent<PathsManager>().Paths.Add(air);
+        PathsManager paths = Find("Paths").GetComponent<PathsManager>();
+        paths.Paths.Add(air);
         string route = AirRoutePathId + " Forward";
         Mission.MsObj user = MissionObj(0, "UserAircraft", 0, new Mission.MsParam(Mission.MsTypeParam.UserControlled, "0"),
                                         new Mission.MsParam(Mission.MsTypeParam.RoutePoints, route));
@@ -44,8 +45,7 @@ public static partial class Scene
                                            new Mission.MsParam(Mission.MsTypeParam.AIParams, "1; 2"),
                                            new Mission.MsParam(Mission.MsTypeParam.RoutePoints, route));
         gunship.EncodeLocation(new Vector3(-500f, 300f, 300f), new Vector3(0f, 90f, 0f));
-        Find("Paths").GetComponent<PathsManager>().GenerateOrbitPathEx(OrbitPathId, OrbitCenter + new Vector3(2500f, 0f, 0f), Vector3.forward,
-                                                                      OrbitCenter, 1500f, 2000f, 0f, 300f);
+        paths.GenerateOrbitPathEx(OrbitPathId, OrbitCenter + new Vector3(2500f, 0f, 0f), Vector3.forward, OrbitCenter, 1500f, 2000f, 0f, 300f);
         Mission.MsObj orbiter = MissionObj(2, "AIOrbit", 0, new Mission.MsParam(Mission.MsTypeParam.SetInFlight, "250; 0.8"),
                                            new Mission.MsParam(Mission.MsTypeParam.AIParams, "1; 2"),
                                            new Mission.MsParam(Mission.MsTypeParam.RoutePoints, OrbitPathId + " Forward"));
