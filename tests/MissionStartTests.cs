@@ -143,10 +143,10 @@ public class MissionStartTests
     }
 
     [Fact]
-    public void PauseAndResumeKeepTheControlState()
+    public void PauseStopsTheGameAndResumeGoesOn()
     {
         Open();
-        Click(FF + "Fly");
+        Click(FF + "StartLocs/North", Items + "Runway1/Approach", FF + "Fly");     // in flight
         Controllable pilot = FreeFlight.CrtControllable;
         EngineLoop.Frames(60);
         float played = Useful.UseMissionsMng.TimerMission;
@@ -155,14 +155,17 @@ public class MissionStartTests
         Click("UI/Game/SubPanel/Menu");
         Assert.True(Scene.Find("UI/InGameMenu").activeSelf);
         Assert.Equal(ControlStatus.Paused, pilot.State);
+        Vector3 pos = pilot.transform.position;
         EngineLoop.Frames(60);
         Assert.Equal(played, Useful.UseMissionsMng.TimerMission);     // time stands while paused
+        Assert.Equal(pos, pilot.transform.position);                  // and so does the aircraft
 
         Click("UI/InGameMenu/Resume");
         Assert.False(Scene.Find("UI/InGameMenu").activeSelf);
         Assert.Equal(ControlStatus.Active, pilot.State);
         EngineLoop.Frames(60);
         Assert.True(Useful.UseMissionsMng.TimerMission > played + 0.9f);
+        Assert.True((pilot.transform.position - pos).magnitude > 50f);     // flies on at 250 km/h
         Assert.Empty(EngineLoop.Errors);
     }
 

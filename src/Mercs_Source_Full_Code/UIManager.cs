@@ -176,6 +176,7 @@ public class UIManager : MonoBehaviour
         SkipButton.SetActive(!freeFlight && !MissionsMng.IsMissionOver);
         SkipLabel.text = string.Format("SKIP FOR {0} WINGS", MissionsMng.GetSkipMissionFeeW());
         InGameMenu.SetActive(true);
+        Time.timeScale = 0f;
         Useful.PlayClickButtonSound();
     }
 
@@ -192,6 +193,7 @@ public class UIManager : MonoBehaviour
         PlayerPrefs.SetInt(MissionsManager.PrefWings, wings - fee);
         MissionsMng.OnMissionOver(true, "MISSION SKIPPED", true, false);
         InGameMenu.SetActive(false);
+        Time.timeScale = 1f;
         Useful.PlayClickButtonSound();
     }
 
@@ -242,6 +244,7 @@ public class UIManager : MonoBehaviour
     void OnResume()
     {
         InGameMenu.SetActive(false);
+        Time.timeScale = 1f;
         GamePanel.EnableDisableGameplay(true);
         Useful.PlayClickButtonSound();
     }
@@ -256,6 +259,7 @@ public class UIManager : MonoBehaviour
     void OnLeave()
     {
         InGameMenu.SetActive(false);
+        Time.timeScale = 1f;
         MissionsMng.StopMission();
         GamePanel.LinkToMission(null);
         GamePanel.LinkToMission(MissionsMng.FindMission(Mission.UniqueIdMenuMission, true));

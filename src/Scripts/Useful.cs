@@ -158,9 +158,9 @@ public static class Useful
         get { return Mathf.Abs(Mathf.Repeat(Time.time * FlickerRate * 2f, 2f) - 1f); }
     }
 
-    public static float RealDT          // the frame's time (no time scale is used)
+    public static float RealDT          // the frame's time, unscaled (it goes on while paused)
     {
-        get { return Time.deltaTime; }
+        get { return Time.unscaledDeltaTime; }
     }
 
 #endregion

@@ -60,7 +60,7 @@ public abstract class UITweener : MonoBehaviour
 
     void Update()
     {
-        factor += sign * Time.deltaTime / duration;
+        factor += sign * Time.unscaledDeltaTime / duration;     // NGUI's tweens run in real time
         if (style == Style.Loop)
         {
             if (factor > 1f)

@@ -25,7 +25,7 @@ namespace UnityEngine
         {
             frameCount++;
             Starts();
-            clock += FrameTime;
+            clock += FrameTime * Time.timeScale;
             Time.deltaTime = Time.fixedDeltaTime;
             while (fixedClock + Time.fixedDeltaTime <= clock + 1e-6)
             {
@@ -35,14 +35,15 @@ namespace UnityEngine
                 Physics.Step(Time.fixedDeltaTime);
             }
             Time.time = (float)clock;
-            Time.deltaTime = FrameTime;
+            Time.deltaTime = FrameTime * Time.timeScale;
+            Time.unscaledDeltaTime = FrameTime;
             Starts();
             Each("Update");
             foreach (MonoBehaviour b in Behaviours())
                 foreach (Coroutine c in b.coroutines.ToArray())
                     if (c.frame != frameCount && !c.Run())
                         b.coroutines.Remove(c);
-            Animation.Advance(FrameTime);
+            Animation.Advance(Time.deltaTime);
             AudioSource.Advance(FrameTime);
             Each("LateUpdate");
             Each("OnRenderObject");
@@ -64,6 +65,7 @@ namespace UnityEngine
             Time.time = 0;
             Time.deltaTime = FrameTime;
             Time.fixedDeltaTime = 0.02f;
+            Time.timeScale = 1f;
             Input.Reset();
             PlayerPrefs.Reset();
             Resources.Reset();

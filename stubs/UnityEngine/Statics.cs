@@ -9,10 +9,12 @@ namespace UnityEngine
 {
     public static class Time
     {
-        // In FixedUpdate: the fixed step and its time.
+        // In FixedUpdate: the fixed step and its time. Both scaled by timeScale (0: paused, no fixed step).
         public static float deltaTime { get; internal set; } = 1f / 60f;
         public static float time { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float timeScale { get; set; } = 1f;
+        public static float unscaledDeltaTime { get; internal set; } = 1f / 60f;
     }
 
     public static class Input
