@@ -9,13 +9,15 @@ using Item = PersonInteraction.InteractiveItem;
 public static partial class Scene
 {
     // persons walk through the aircraft and vehicles' bodies, on their floors (the proxy colliders: a kinematic copy,
-    // which the ground doesn't stop)
+    // which the ground doesn't stop); an idle person is kinematic on layer 2 (PersonPhysics.MaintainPos)
     static void PersonLayers()
     {
         Physics.IgnoreLayerCollision(Useful.ProxyCollidersLayer, Useful.TerrainsLayer);
         Physics.IgnoreLayerCollision(Useful.ProxyCollidersLayer, Useful.StructuresLayer);
         Physics.IgnoreLayerCollision(Useful.PersonsLayer, Useful.AircraftLayer);
         Physics.IgnoreLayerCollision(Useful.PersonsLayer, Useful.VehiclesLayer);
+        Physics.IgnoreLayerCollision(2, Useful.AircraftLayer);
+        Physics.IgnoreLayerCollision(2, Useful.VehiclesLayer);
     }
 
     static void EquipPerson(GameObject person)

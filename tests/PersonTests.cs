@@ -181,7 +181,9 @@ public class PersonTests
         Vector3 seat = aircraft.transform.Find("CaptainSeat").localPosition;
         OnFloor(person, aircraft, seat.x, seat.z - 1.2f, Vector3.forward);
         Assert.Equal("SEATED", Label(Button1));
-        Do("click " + Button1, "frames 5");
+        Vector3 parked = aircraft.transform.position;
+        Do("click " + Button1, "frames 600");
+        Assert.True((aircraft.transform.position - parked).magnitude < 0.1f);     // not pushed by the idle person
         Assert.True(person.InSpecialView);                              // the seated view
         Assert.Equal(aircraft.transform.Find("CaptainSeat"), Useful.UseFollowCams.CrtCamPivot.transform.parent);
         Do("click " + Button1, "frames 5");
