@@ -1,10 +1,12 @@
 // The cargo parts of the prefabs: the doors' operations (speed limits, drag, sound, twins, removable), the proxy
 // colliders of an aircraft's bay (its floor, on which vehicles and persons stand, and the bay's pivot), the parachutes
-// of the packages and of the vehicles dropped with one.
+// of the packages and of the vehicles dropped with one, the packages' layer.
 using UnityEngine;
 
 public static partial class Scene
 {
+    const int CargoLayer = 16;
+
     static readonly Door Flat = new Door("CARGO FLAT", "CargoFlat"), Hook = new Door("CARGO HOOK", "CargoHook"), CockpitDoor = new Door("COCKPIT DOOR", "CockpitDoor");
 
     // the doors by their clips: speed limit (km/h), the twin's clip (opening one closes the other first), removable
@@ -50,6 +52,14 @@ public static partial class Scene
             p.Links = side == null ? new ProxyColliders.ProxyLink[0] : new[] { new ProxyColliders.ProxyLink { Real = side.Door, Proxy = sideWall } };
         });
         bay.Pivot = null;
+    }
+
+    // the packages, kinematic while carried across from a bay to another (CargoItem.StartTransfer), don't push the
+    // aircraft and vehicles that carry them
+    static void CargoLayers()
+    {
+        Physics.IgnoreLayerCollision(CargoLayer, Useful.AircraftLayer);
+        Physics.IgnoreLayerCollision(CargoLayer, Useful.VehiclesLayer);
     }
 
     // a parachute, its canopy above the body, hidden until deployed

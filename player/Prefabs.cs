@@ -190,6 +190,7 @@ public static partial class Scene
     // A package: carried in a cargo bay as its child, a body of its own only when it leaves (CargoItem).
     static GameObject CargoShell(GameObject go, Vector3 size)
     {
+        go.layer = CargoLayer;
         go.Add<CargoItemParachute>(c => { c.HalfLength = size.z * 0.5f; c.HalfWidth = size.x * 0.5f; c.CanBeAirdropped = true; c.Parachute = ParachuteOf(go, 3f); });
         go.Add<BoxCollider>(c => { c.size = size; c.center = new Vector3(0f, size.y * 0.5f, 0f); });
         MatIllum(go, 0, new Material { name = "Package" });

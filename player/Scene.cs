@@ -80,6 +80,7 @@ public static partial class Scene
         BuildPrefabs();
         BuildDamageAndWater();
         PersonLayers();
+        CargoLayers();
         VTOLDemoObj();
     }
 }

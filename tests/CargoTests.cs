@@ -230,11 +230,15 @@ public class CargoTests
         CargoBay truckBay = Behind(2f);
         Transfer("CARGO BAYS NOT ALIGNED");
         Behind(0f);
+        Transform truck = truckBay.transform;
+        Vector3 aircraftAt = aircraft.transform.position, truckAt = truck.position;
         Do("click UI/Game/Vehicle/Controls/CargoTransfer", "frames 2");
         Assert.Empty(bay.Items);
         Assert.Equal(Interior.DoorState.JammedOpen, State(Flat));
         Do("frames 400");                                                    // moved across, one bay's length
         Assert.Equal(10, truckBay.Items.Count);
+        Assert.True((aircraft.transform.position - aircraftAt).magnitude < 0.2f && (truck.position - truckAt).magnitude < 0.2f);   // neither pushed
+        Assert.True(truckBay.Items.TrueForAll(item => item.transform.parent == truckBay.Pivot));
         Assert.Equal(Interior.DoorState.Open, State(Flat));
         Assert.Empty(EngineLoop.Errors);
     }
