@@ -179,9 +179,9 @@ public class CargoTests
     {
         CargoBay bay = Fly("Vehicles/Truck4x4", "VehicleUsage/Inside", "Params/Items/Parachute4x4", "StartLocs/North", Approach);
         VehiclePhysics truck = Scene.Find("Truck4x4").GetComponent<VehiclePhysics>();
-        Do("click " + Cargo + "Arrow", "frames 30", "click " + Cargo + "Buttons/Prepare", "frames 150");
-        Do("drag " + Cargo + "Buttons/Items 40 0");                         // loaded after the panel counted: 1 chosen
-        Assert.Equal("1 / 1", Text(Cargo + "Buttons/Items"));
+        Do("click " + Cargo + "Arrow", "frames 30");
+        Assert.Equal("1 / 1", Text(Cargo + "Buttons/Items"));              // loaded after the panel counted
+        Do("click " + Cargo + "Buttons/Prepare", "frames 150");
         OverTheIsland(60f);
         Do("click " + Cargo + "Buttons/Drop", "frames 120");
         Assert.Empty(bay.Items);

@@ -172,6 +172,7 @@ public class CargoBay : ExplicitInitBehaviour {
     Vector3 delta = veh - Pivot.position;
     SetCargoItemInside(item, Vector3.Dot(Pivot.forward, delta),
                        Vector3.Dot(Pivot.right, delta), false);
+    RefreshNumItemsCanDrop(int.MaxValue);  // May join after the items were counted.
   }
 
   public void RemoveCargoItem(CargoItem item) {

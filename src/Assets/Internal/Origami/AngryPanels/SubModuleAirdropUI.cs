@@ -45,6 +45,7 @@ public sealed class SubModuleAirdropUI : SubModuleUI
 	public override void UpdateUI()
 	{
 		if (moduleAircraft == null) return;
+		RefreshNumItemsLabel(moduleAircraft.AircraftCargoBay, onlyIfNumTotalItemsChanged: true);  // an item joined or left
 
 		// flash effect while door is opening
 		if (airdropPrep != Interior.DoorState.Closed)
