@@ -179,9 +179,9 @@ public class CargoTests
     {
         CargoBay bay = Fly("Vehicles/Truck4x4", "VehicleUsage/Inside", "Params/Items/Parachute4x4", "StartLocs/North", Approach);
         VehiclePhysics truck = Scene.Find("Truck4x4").GetComponent<VehiclePhysics>();
-        Do("click " + Cargo + "Arrow", "frames 30", "click " + Cargo + "Buttons/Prepare", "frames 150");
-        Do("drag " + Cargo + "Buttons/Items 40 0");                         // loaded after the panel counted: 1 chosen
-        Assert.Equal("1 / 1", Text(Cargo + "Buttons/Items"));
+        Do("click " + Cargo + "Arrow", "frames 30");
+        Assert.Equal("1 / 1", Text(Cargo + "Buttons/Items"));              // loaded after the panel counted
+        Do("click " + Cargo + "Buttons/Prepare", "frames 150");
         OverTheIsland(60f);
         Do("click " + Cargo + "Buttons/Drop", "frames 120");
         Assert.Empty(bay.Items);
@@ -230,11 +230,15 @@ public class CargoTests
         CargoBay truckBay = Behind(2f);
         Transfer("CARGO BAYS NOT ALIGNED");
         Behind(0f);
+        Transform truck = truckBay.transform;
+        Vector3 aircraftAt = aircraft.transform.position, truckAt = truck.position;
         Do("click UI/Game/Vehicle/Controls/CargoTransfer", "frames 2");
         Assert.Empty(bay.Items);
         Assert.Equal(Interior.DoorState.JammedOpen, State(Flat));
         Do("frames 400");                                                    // moved across, one bay's length
         Assert.Equal(10, truckBay.Items.Count);
+        Assert.True((aircraft.transform.position - aircraftAt).magnitude < 0.2f && (truck.position - truckAt).magnitude < 0.2f);   // neither pushed
+        Assert.True(truckBay.Items.TrueForAll(item => item.transform.parent == truckBay.Pivot));
         Assert.Equal(Interior.DoorState.Open, State(Flat));
         Assert.Empty(EngineLoop.Errors);
     }
