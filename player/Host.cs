@@ -33,7 +33,6 @@ public static class Host
             case "press": Done(output, line, Widget(w[1], output) is GameObject h && NGUIHost.Hold(h)); break;
             case "release": Done(output, line, Widget(w[1], output) is GameObject r && NGUIHost.Release(r)); break;
             case "slide": Done(output, line, Widget(w[1], output) is GameObject s && NGUIHost.Slide(s, Num(w[2]))); break;
-            case "mission": Scene.StartMission(w[1]); break;
             case "dump": Dump(w[1], w.Length > 2 ? w[2] : null, output); break;
             case "tree": Tree(w.Length > 1 ? Widget(w[1], output) : null, w.Length > 1, output); break;
             default: output.WriteLine("unknown action: " + line); break;

@@ -30,7 +30,8 @@ public static partial class Scene
     public const string AIRoutesMission = "AIRoutes";
 
     // A mission with route points: the user's turboprop on North's runway taking off along the air route (the AI flies
-    // it until it is airborne), an AI gunship in flight along the same route, an AI turboprop flying an orbit (generated).
+    // it until it is airborne), an AI gunship in flight along the same route, an AI turboprop flying an orbit (generated),
+    // the AI truck on North's roads.
     static void BuildAIRoutesMission()
     {
         Path air = RoadPath(Obj("AirRoute", Find("World")), AirRoutePathId, new Vector3(1500f, 300f, 0f), Vector3.right,
@@ -55,23 +56,11 @@ public static partial class Scene
         {
             m.MissionCode = AIRoutesMission;
             m.MissionTitle = "AI ROUTES";
+            m.MissionBriefing = "Take off along the air route: the AI flies until you are airborne. AI aircraft fly their routes, a truck drives North's roads.";
             m.LockStatus = LockState.Unlocked;
             m.TimeOfDayPreset = m.WeatherPreset = 1;
-            m.MissionObjects = new System.Collections.Generic.List<Mission.MsObj> { user, gunship, orbiter };
+            m.MissionObjects = new System.Collections.Generic.List<Mission.MsObj> { user, gunship, orbiter, AITruck(3, mm) };
         }));
-    }
-
-    // a mission started as FLY starts the free flight (the host's "mission CODE", until the missions menu)
-    public static void StartMission(string code)
-    {
-        UIManager ui = Useful.UseUIManager;
-        Mission mission = ui.MissionsMng.FindMission(code, true);
-        ui.MissionsMng.StartMission(mission);
-        ui.MainMenu.SetActive(false);
-        ui.GamePanel.SetActive(true);
-        ui.GamePanel.LinkToMission(mission);
-        ui.GamePanel.EnableDisableGameplay(false, true);
-        ui.GamePanel.EnableDisableGameplay(true);
     }
 
     // the search camera under the body, looking down ahead, turning 170 degrees each side, magnifying 10 times

@@ -75,7 +75,7 @@ public static partial class Scene
             Reward("Follow 80% of the time", C.Special1, "80", "20; APC") };
 
         mm.Missions = Append(Append(Append(Append(mm.Missions, route), flags), emergency), follow);
-        BuildMissionMenu(route, flags, emergency, follow);
+        BuildMissionMenu(route, flags, emergency, follow, mm.FindMission(AIRoutesMission, true));
     }
 
     static Mission MissionWithObjects(GameObject missions, string code, string title, string briefing, LockState lockState, int timeWeather,

@@ -1,5 +1,5 @@
 // The north island's roads in the paths' manager: a road (a straight, a bend, a straight), a yard to back into, and a
-// way out; the AI truck driving them by its route: along the road, backing into the yard, a wait, then out.
+// way out; the AI truck (a prefab) driving them in the AI routes mission: along the road, backing into the yard, a wait, then out.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -25,9 +25,14 @@ public static partial class Scene
             m.PathSegmentPrefab = Obj("PathSegmentPrefab", paths).Add<PathSegment>().gameObject;
             m.Paths = new List<Path> { road, yard, exit };
         });
+    }
 
+    // The AI truck, a 4x4 driven by its VehicleAIInput, as a mission object at the road's start; its route as the game's data
+    // write it, CRLF-ended lines (Mission.PrepAIRoute parses it).
+    static Mission.MsObj AITruck(int id, MissionsManager mm)
+    {
         Vector3 size = new Vector3(2f, 2f, 4.5f);
-        GameObject truck = Obj("AITruck", null, new Vector3(-95f, y, 460f), new Vector3(0f, -90f, 0f));
+        GameObject truck = Prefab("Prefabs/Vehicles/AITruck");
         truck.Add<Rigidbody>(r => r.mass = 2500f);
         truck.Add<VehiclePhysics>(p => { p.SizeVehicle = size; p.MaxSpeed = 130f; });
         EquipVehicle(truck, VehicleKind.Truck4x4);
@@ -37,8 +42,12 @@ public static partial class Scene
             ai.PathPivotReverse = Obj("PathPivotReverse", truck, new Vector3(0f, 0f, -size.z * 0.5f)).transform;
             ai.SpeedDecel = new[] { new Vector2(0f, -6f), new Vector2(50f, -5f), new Vector2(130f, -4f) };
             ai.TurnRadSpeedDist = new[] { new Vector3(0f, 10f, 6f), new Vector3(10f, 20f, 0f), new Vector3(30f, 35f, 0f), new Vector3(100f, 70f, 0f) };
-            ai.Route = Route(RoadPathId + " Forward", YardPathId + " Reverse", "0 Wait 3", ExitPathId + " Forward");
         });
+        mm.Prefabs = Append(mm.Prefabs, PrefabData("AITruck", "Prefabs/Vehicles/", MissionsManager.PrefabType.Vehicle));
+        Mission.MsObj mo = MissionObj(id, "AITruck", mm.Prefabs.Length - 1, new Mission.MsParam(Mission.MsTypeParam.RoutePoints,
+            RoadPathId + " Forward\r\n" + YardPathId + " Reverse\r\n0 Wait 3\r\n" + ExitPathId + " Forward"));
+        mo.EncodeLocation(new Vector3(-95f, 12f, 460f), new Vector3(0f, -90f, 0f));
+        return mo;
     }
 
     // through each position heading its direction, in segments of 20 m at most
@@ -49,19 +58,5 @@ public static partial class Scene
         for (int i = 2; i < posDirs.Length; i += 2)
             point = path.AddPoint(posDirs[i], posDirs[i + 1], point, 20f);
         return path;
-    }
-
-    // route points as a mission gives them: path id, kind, values
-    static List<ChasePoint.RoutePoint> Route(params string[] lines)
-    {
-        List<ChasePoint.RoutePoint> route = new List<ChasePoint.RoutePoint>();
-        foreach (string line in lines)
-        {
-            string[] values = line.Split(' ');
-            ChasePoint.RoutePoint rp = new ChasePoint.RoutePoint { PathId = int.Parse(values[0]), Kind = ChasePoint.RoutePoint.IdentifyLocationKind(values[1]) };
-            rp.SetValueStrings(values, 2);
-            route.Add(rp);
-        }
-        return route;
     }
 }

@@ -108,8 +108,7 @@ public class CameraTests
     [Fact]
     public void AnAIAircraftFliesItsRouteAndThePlayerGetsControlAfterTakeOff()
     {
-        Scene.Build();
-        Do("frames 2", "mission " + Scene.AIRoutesMission, "frames 2");
+        MissionTests.Start(Scene.AIRoutesMission);
         AircraftUserInput user = Obj("UserAircraft").GetComponent<AircraftUserInput>();
         Transform gunship = Obj("World/MissionTemp/AIGunship").transform;
         Assert.True(user.State == ControlStatus.ExternalInput && Obj("UI/Game/Aircraft/Common/AIFlying").activeSelf);

@@ -35,7 +35,7 @@ public class MissionTests
         foreach (string opened in open)
             PlayerPrefs.SetInt(MissionsManager.PrefMission + opened, (int)LockState.Unlocked);
         Do("frames 2", "click UI/Menus/Tabs/Missions", "click " + Menu + "List/" + code, "click " + Menu + "Start", "frames 1");
-        return Scene.Find("Turboprop").GetComponent<AircraftPhysics>();
+        return Scene.Find("Turboprop")?.GetComponent<AircraftPhysics>();
     }
 
     // The aircraft on its way at the speed of level flight (a test's direct flight setup).

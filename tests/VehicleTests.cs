@@ -175,8 +175,8 @@ public class VehicleTests
     [Fact]
     public void TheAITruckFollowsItsRoute()
     {
-        Scene.Build();
-        VehiclePhysics truck = Scene.Find("AITruck").GetComponent<VehiclePhysics>();
+        MissionTests.Start(Scene.AIRoutesMission);
+        VehiclePhysics truck = Scene.Find("World/MissionTemp/AITruck").GetComponent<VehiclePhysics>();
         float straight = 0f, bend = 0f, reverse = 0f, waited = 0f;
         for (int i = 0; i < 60 * 50; i++)
         {

@@ -199,8 +199,7 @@ public class WorldTests
     [Fact]
     public void AnAIAircraftFliesAnOrbit()
     {
-        Scene.Build();
-        Do("frames 2", "mission " + Scene.AIRoutesMission, "frames 2");
+        MissionTests.Start(Scene.AIRoutesMission);
         Transform ai = Scene.Find("World/MissionTemp/AIOrbit").transform;
         Func<float> angle = () => Mathf.Atan2(ai.position.x - Scene.OrbitCenter.x, ai.position.z - Scene.OrbitCenter.z) * Mathf.Rad2Deg;
         float turned = 0f, prev = angle();
