@@ -31,7 +31,7 @@ public static partial class Scene
         Mission route = MissionWithObjects(missions, "ROUTE-1", "NORTH CIRCUIT", "Fly the three rings in order, then land on runway 09.",
             LockState.Unlocked, 1, Flying(0, "Turboprop", new Vector3(-6000f, 162f, 0f), 90f, "250"));
         route.Rewards = new[] {
-            Reward("Complete the route", C.Complete_Mission, "", "15; FLAGS-1; EMERGENCY-1"),
+            Reward("Complete the route", C.Complete_Mission, "", "15; FLAGS-1; EMERGENCY-1; InPerson"),
             Reward("Complete in 2:30", C.Complete_In, "150", "10"),
             Reward("Reach all checkpoints", C.Reach_All_Checkpoints, "", "20; FOLLOW-1") };
 
@@ -44,7 +44,7 @@ public static partial class Scene
         Mission flags = MissionWithObjects(missions, "FLAGS-1", "FLAG RUN", "Pass the three flags, in any order, then land on runway 27 and stop.",
             LockState.Locked, 1, Flying(0, "Turboprop", new Vector3(-5000f, 112f, 1500f), 90f, "250"));
         flags.Rewards = new[] {
-            Reward("Pass the flags", C.Complete_Mission, "", "10"),
+            Reward("Land on runway 27", C.Complete_Mission, "", "10"),
             Reward("Complete in 8:00", C.Complete_In, "480", "10"),
             Reward("All flags, then land", C.Reach_All_Checkpoints, "", "0; NightStorm") };
 

@@ -217,7 +217,8 @@ public class MissionsManager : MonoBehaviour
         Useful.UseCrtMission = null;
     }
 
-    // the route moved on (at the start, from none): success when none is left to reach (free flight goes on)
+    // the route moved on (at the start, from none): success when none is left to reach (free flight goes on), telling how
+    // many were reached
     public void OnCheckpoint(Checkpoint prevCheckpoint, ArrayR<Checkpoint> crtCheckpoints, bool nextInRoute, bool reached)
     {
         if (prevCheckpoint == null || !reached)
@@ -225,8 +226,10 @@ public class MissionsManager : MonoBehaviour
 
         if (!prevCheckpoint.IsSilent)
             NumCheckpointsReached++;
-        if (crtCheckpoints.Count == 0 && Useful.UseCrtMission.TypeOfMission != Mission.TypeGameplay.FreeFlight)
-            OnMissionOver(true, "ALL CHECKPOINTS REACHED", false, false);
+        Mission mission = Useful.UseCrtMission;
+        if (crtCheckpoints.Count == 0 && mission.TypeOfMission != Mission.TypeGameplay.FreeFlight)
+            OnMissionOver(true, NumCheckpointsReached < mission.NumCheckpoints
+                ? string.Format("{0} OF {1} CHECKPOINTS REACHED", NumCheckpointsReached, mission.NumCheckpoints) : "ALL CHECKPOINTS REACHED", false, false);
     }
 
     // The mission ends, once: the controllables' input off; a success (or a paid skip) claims the rewards, the end shown

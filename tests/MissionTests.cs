@@ -80,7 +80,7 @@ public class MissionTests
     }
 
     [Fact]
-    public void RouteInOrderThenLandingWinsRewardsWingsTheNextMissionsAndAnAffordableUnlock()
+    public void RouteInOrderThenLandingWinsRewardsWingsTheNextMissionsInPersonAndAnAffordableVehicle()
     {
         Scene.Build();
         Do("frames 2", "click UI/Menus/Tabs/Missions", "click " + Menu + "List/FLAGS-1");
@@ -102,24 +102,24 @@ public class MissionTests
         Assert.False(Scene.Find("UI/Game/SubPanel").activeSelf);
         Assert.Equal("MISSION COMPLETE\nALL CHECKPOINTS REACHED\nTIME " + Useful.TimeString(Mng.TimerMission) + "\n+45 WINGS", Text("UI/Game/End/Finish"));
         Assert.All(Crt.Rewards, r => Assert.True(r.IsClaimed));
-        Assert.Equal(45, Wings);
+        Assert.Equal(45 - 10, Wings);                                   // In Person bought
 
         Do("click UI/Game/End/Continue", "click " + Menu + "List/ROUTE-1");
         Assert.False(Scene.Find(Menu + "List/FLAGS-1/Lock").activeSelf || Scene.Find(Menu + "List/FOLLOW-1/Lock").activeSelf);
         Assert.True(Scene.Find(Menu + "List/ROUTE-1/Done").activeSelf);
         Assert.Equal("Complete the route: DONE\nComplete in 2:30: DONE\nReach all checkpoints: DONE", Text(Menu + "Rewards"));
-        Do("click UI/Menus/Tabs/FreeFlight", "click UI/Menus/FreeFlight/Aircraft/Gunship", "click UI/Message/Confirm", "frames 1");
-        Assert.Null(Scene.Find("UI/Menus/FreeFlight/Aircraft/Gunship/Lock"));
-        Assert.Equal(5, Wings);
+        Do("click UI/Menus/Tabs/FreeFlight", "click UI/Menus/FreeFlight/Vehicles/APC", "click UI/Message/Confirm", "frames 1");
+        Assert.Null(Scene.Find("UI/Menus/FreeFlight/Vehicles/APC/Lock"));
+        Assert.Equal(10, Wings);
         Assert.Empty(EngineLoop.Errors);
     }
 
     [Fact]
-    public void FlagsInAnyOrderThenALandingThatNeedsAStop()
+    public void FlagsInAnyOrderThenALandingThatNeedsAStopEndsWithTheCountReached()
     {
         AircraftPhysics a = Start("FLAGS-1", "FLAGS-1");
         Assert.Equal(Mission.TypeGameplay.Flags, Crt.TypeOfMission);
-        foreach (int flag in new[] { 3, 1, 2 })
+        foreach (int flag in new[] { 3, 1 })
         {
             Place(a, Cp(flag).transform.position + new Vector3(-800f, 100f, 0f), 90f);
             FramesUntil(() => Cp(flag).IsCollected != S.TBD);
@@ -133,9 +133,9 @@ public class MissionTests
         Assert.Equal(S.TBD, Cp(4).IsCollected);                          // rolling
         FlyDown(a, track, 0f, () => Mng.IsMissionOver);
         Assert.True(a.Velo <= CheckpointLanding.StopSpeed);
-        Assert.All(Crt.Rewards, r => Assert.True(r.IsClaimed));
-        Assert.Equal(LockState.Unlocked, Mng.FindUnlock("NightStorm").LockStatus);   // bought with 15 of the 20 wings won
-        Assert.Equal(5, Wings);
+        Assert.StartsWith("MISSION COMPLETE\n3 OF 4 CHECKPOINTS REACHED\n", Text("UI/Game/End/Finish"));
+        Assert.True(Crt.Rewards[0].IsClaimed && Crt.Rewards[1].IsClaimed && !Crt.Rewards[2].IsWon);   // not all flags
+        Assert.Equal(20, Wings);
         Assert.Empty(EngineLoop.Errors);
     }
 
