@@ -46,6 +46,14 @@ public static partial class Scene
 
     static MenuFreeFlight FreeFlightMenu(GameObject ff, UICheckbox tab)
     {
+        // the selected item's params: its name, a container per kind (an aircraft's and a vehicle's usage in theirs), the custom items (below)
+        GameObject prms = Obj("Params", ff);
+        UILabel crtName = Obj("Name", prms).Add<UILabel>();
+        Button(prms, "Close", "CLOSE", ff, "OnCloseConfigurableParams");
+        FF.ParamsContainer[] containers = {
+            Container(prms, "Aircraft", true), Container(prms, "Vehicle", true), Container(prms, "StartLoc", false),
+            Container(prms, "Preset", false), Container(prms, "AutoSystems", false) };
+        GameObject acUsage = Obj("Usage", containers[0].Container), vhUsage = Obj("Usage", containers[1].Container);    // a type's usage with its params
         GameObject acs = Obj("Aircraft", ff);
         FF.AircraftItem[] aircraft = {
             Controllable<FF.AircraftItem>(acs, "Turboprop", ff, "OnSelectAircraft", "TURBOPROP", "Turboprop", false, "SPEED {S600}\nRANGE {D3800}",
@@ -55,7 +63,6 @@ public static partial class Scene
                                           Prm(T.LocationDefault), Prm(T.ItemPlanePackages)),
             Controllable<FF.AircraftItem>(acs, "Gunship", ff, "OnSelectAircraft", "GUNSHIP", "Gunship", true, "SPEED {S550}\nRANGE {D3000}",
                                           Prm(T.LocationDefault), Prm(T.ItemSearchCamera)) };
-        GameObject acUsage = Obj("AircraftUsage", ff);
         UIButtonMessage acStart = Button(acUsage, "StartWith", "START WITH", ff, "OnAircraftUsage");
         UIButtonMessage acParked = Button(acUsage, "Parked", "PARKED", ff, "OnAircraftUsage");
         UIButtonMessage acNotUsed = Button(acUsage, "NotUsed", "NOT USED", ff, "OnAircraftUsage");
@@ -69,7 +76,6 @@ public static partial class Scene
             Controllable<FF.VehicleItem>(vhs, "Flatbed", ff, "OnSelectVehicle", "FLATBED", "Flatbed", false, "SPEED {S100}", Prm(T.LocationDefault), Prm(T.ItemTruckPackages)),
             Controllable<FF.VehicleItem>(vhs, "APC", ff, "OnSelectVehicle", "APC", "APC", true, "SPEED {S90}", Prm(T.LocationDefault), Prm(T.ItemAPCParachute)),
             Controllable<FF.VehicleItem>(vhs, "Truck8x8", ff, "OnSelectVehicle", "8X8", "Truck8x8", false, "SPEED {S90}", Prm(T.LocationDefault), Prm(T.ItemPlatformTrailer)) };
-        GameObject vhUsage = Obj("VehicleUsage", ff);
         UIButtonMessage vhInside = Button(vhUsage, "Inside", "INSIDE AIRCRAFT", ff, "OnVehicleUsage");
         UIButtonMessage vhParked = Button(vhUsage, "Parked", "PARKED", ff, "OnVehicleUsage");
         UIButtonMessage vhNotUsed = Button(vhUsage, "NotUsed", "NOT USED", ff, "OnVehicleUsage");
@@ -91,13 +97,6 @@ public static partial class Scene
         FF.ConfigurableItem[] systemItems = {
             Item<FF.ConfigurableItem>(systems, "AutoSystems", ff, "OnSelectAutoSys", "AUTO SYSTEMS", "", false, Prm(T.ItemAutoPilot), Prm(T.ItemAutoReturn)) };
 
-        // the selected item's params: its name, a container per kind, the custom items
-        GameObject prms = Obj("Params", ff);
-        UILabel crtName = Obj("Name", prms).Add<UILabel>();
-        Button(prms, "Close", "CLOSE", ff, "OnCloseConfigurableParams");
-        FF.ParamsContainer[] containers = {
-            Container(prms, "Aircraft", true), Container(prms, "Vehicle", true), Container(prms, "StartLoc", false),
-            Container(prms, "Preset", false), Container(prms, "AutoSystems", false) };
         GameObject epilepsyNote = Mark(containers[3].Container, "EpilepsyNote", false, "LIGHTNING FLASHES: EPILEPSY WARNING");
 
         GameObject items = Obj("Items", prms);

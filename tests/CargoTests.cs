@@ -112,7 +112,7 @@ public class CargoTests
         Transform pivot = aircraft.transform.Find("Proxy/CargoPivot");
         Assert.True(bay.Pivot == pivot && bay.Items.TrueForAll(item => item.transform.parent == pivot));
 
-        bay = Fly("Vehicles/Truck4x4", "VehicleUsage/Inside", "StartLocs/North", Approach);
+        bay = Fly("Vehicles/Truck4x4", "Params/Vehicle/Usage/Inside", "StartLocs/North", Approach);
         VehiclePhysics truck = Scene.Find("Truck4x4").GetComponent<VehiclePhysics>();
         Do("frames 2");
         Assert.Equal(PhysSystem.MobilityState.Immobilized, truck.Mobility);
@@ -177,7 +177,7 @@ public class CargoTests
     [Fact]
     public void AVehicleDroppedWithItsParachuteThenDriven()
     {
-        CargoBay bay = Fly("Vehicles/Truck4x4", "VehicleUsage/Inside", "Params/Items/Parachute4x4", "StartLocs/North", Approach);
+        CargoBay bay = Fly("Vehicles/Truck4x4", "Params/Vehicle/Usage/Inside", "Params/Items/Parachute4x4", "StartLocs/North", Approach);
         VehiclePhysics truck = Scene.Find("Truck4x4").GetComponent<VehiclePhysics>();
         Do("click " + Cargo + "Arrow", "frames 30", "click " + Cargo + "Buttons/Prepare", "frames 150");
         Do("drag " + Cargo + "Buttons/Items 40 0");                         // loaded after the panel counted: 1 chosen
@@ -225,7 +225,7 @@ public class CargoTests
     [Fact]
     public void CargoTransferToATruckBehind()
     {
-        CargoBay bay = Fly("Params/Items/Packages", "Vehicles/Flatbed", "VehicleUsage/Parked");
+        CargoBay bay = Fly("Params/Items/Packages", "Vehicles/Flatbed", "Params/Vehicle/Usage/Parked");
         Do("click " + Common + "/Misc/Arrow", "frames 30", "click " + Misc + "Misc5", "frames 150");
         CargoBay truckBay = Behind(2f);
         Transfer("CARGO BAYS NOT ALIGNED");
@@ -242,18 +242,18 @@ public class CargoTests
     [Fact]
     public void CargoTransferRefusals()
     {
-        Fly("Params/Items/Packages", "Vehicles/Flatbed", "VehicleUsage/Parked", "Params/Items/TruckPackages");
+        Fly("Params/Items/Packages", "Vehicles/Flatbed", "Params/Vehicle/Usage/Parked", "Params/Items/TruckPackages");
         Do("click " + Common + "/Misc/Arrow", "frames 30", "click " + Misc + "Misc5", "frames 150");
         Behind(0f, 30f);
         Transfer("NO OTHER CARGO BAY");
         Behind(0f);
         Transfer("NO SPACE FOR THE CARGO");
 
-        Fly("Vehicles/Flatbed", "VehicleUsage/Parked");
+        Fly("Vehicles/Flatbed", "Params/Vehicle/Usage/Parked");
         Behind(0f);
         Transfer("NOTHING TO TRANSFER");
 
-        Fly("Params/Items/Packages", "Vehicles/Flatbed", "VehicleUsage/Parked");
+        Fly("Params/Items/Packages", "Vehicles/Flatbed", "Params/Vehicle/Usage/Parked");
         Behind(0f);
         Transfer("OPEN THE CARGO FLAT");
         Assert.Empty(EngineLoop.Errors);

@@ -79,7 +79,7 @@ public class MissionStartTests
     public void AtTheStandsEnginesOffDoorsOpenAParkedAircraftAndTheVehiclesParked()
     {
         MenuFreeFlight menu = Open();
-        Click(FF + "Aircraft/TiltWing", FF + "AircraftUsage/Parked", FF + "StartLocs/North", Items + "StandsEngOFF",
+        Click(FF + "Aircraft/TiltWing", FF + "Params/Aircraft/Usage/Parked", FF + "StartLocs/North", Items + "StandsEngOFF",
               FF + "Vehicles/Truck4x4", FF + "Vehicles/Truck8x8", Items + "Trailer", FF + "Fly");
         Airport north = Obj("World/Islands/North").GetComponent<Airport>();
         Transform turboprop = Obj("Turboprop"), tiltWing = Obj("TiltWing");
@@ -105,8 +105,8 @@ public class MissionStartTests
     public void OnApproachInFlightWithTwoVehiclesInTheBay()
     {
         MenuFreeFlight menu = Open(apc: true);
-        Click(FF + "StartLocs/North", Items + "Runway1/Approach", FF + "Vehicles/Truck4x4", FF + "VehicleUsage/Inside", Items + "Parachute4x4",
-              FF + "Vehicles/APC", FF + "VehicleUsage/Inside", FF + "Fly");
+        Click(FF + "StartLocs/North", Items + "Runway1/Approach", FF + "Vehicles/Truck4x4", FF + "Params/Vehicle/Usage/Inside", Items + "Parachute4x4",
+              FF + "Vehicles/APC", FF + "Params/Vehicle/Usage/Inside", FF + "Fly");
         Transform aircraft = Obj("Turboprop");
         Vector3 eulers;
         AssertNear(Stored(menu.AircraftItems[0], out eulers), aircraft.position);
@@ -196,7 +196,7 @@ public class MissionStartTests
     public void TheCargoBayTakesTheVehiclesThatFitTheOthersGoToTheStands()
     {
         MenuFreeFlight menu = Open();
-        Click(FF + "Aircraft/TiltWing", FF + "Vehicles/Flatbed", FF + "VehicleUsage/Inside", FF + "Vehicles/Truck4x4", FF + "VehicleUsage/Inside");
+        Click(FF + "Aircraft/TiltWing", FF + "Vehicles/Flatbed", FF + "Params/Vehicle/Usage/Inside", FF + "Vehicles/Truck4x4", FF + "Params/Vehicle/Usage/Inside");
         menu.PrepareFreeFlightMission(FreeFlight);
         Mission.MsObj truck = FreeFlight.MissionObjects.Find(mo => mo.Description == "Truck4x4");
         Mission.MsObj flatbed = FreeFlight.MissionObjects.Find(mo => mo.Description == "Flatbed");

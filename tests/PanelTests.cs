@@ -283,7 +283,7 @@ public class PanelTests
     {
         foreach (Type panel in new[] { typeof(PanelGunshipGame), typeof(PanelTurbopropGame) })
         {
-            Mission m = Fly(false, panel, new string[0], "Aircraft/VTOL", "AircraftUsage/Parked", "Vehicles/Truck8x8");
+            Mission m = Fly(false, panel, new string[0], "Aircraft/VTOL", "Params/Aircraft/Usage/Parked", "Vehicles/Truck8x8");
             Assert.Equal(new[] { "Turboprop", "Person", "VTOL", "Truck8x8" }, Array.ConvertAll(m.Controllables.GetData(true), c => c.name));
             Assert.All(new[] { 0, 2 }, i => Assert.Same(Obj("UI/Game/Warnings"), m.Controllables[i].WarningEventReceivers[0].Target));
             Assert.False(Active(Warning));
@@ -299,7 +299,7 @@ public class PanelTests
     [Fact]
     public void TheSubModeShowsBesideTheGunshipsModeWhileItIsOn()
     {
-        Fly(false, null, new[] { "Gunship" }, "Aircraft/Gunship", "AircraftUsage/Parked");
+        Fly(false, null, new[] { "Gunship" }, "Aircraft/Gunship", "Params/Aircraft/Usage/Parked");
         Func<string, bool> sub = n => Active(Modes + "Buttons/SubMode" + n);
         Assert.Equal("Gunship", Text(Modes + "Buttons/ModeThree/Label"));
         Assert.False(sub("One") || sub("Two") || sub("Three"));

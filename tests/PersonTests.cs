@@ -48,7 +48,7 @@ public class PersonTests
     [Fact]
     public void SwitchToThePersonFromTheAircraftAndAVehicle()
     {
-        PersonUserInput person = InPerson("click UI/Menus/FreeFlight/Vehicles/Truck4x4", "click UI/Menus/FreeFlight/VehicleUsage/Parked");
+        PersonUserInput person = InPerson("click UI/Menus/FreeFlight/Vehicles/Truck4x4", "click UI/Menus/FreeFlight/Params/Vehicle/Usage/Parked");
         Assert.Equal(ControlStatus.Active, person.State);
         Assert.True(Useful.UseFollowCams.IsCrtPivotPerson);
         VehiclePhysics truck = GameObject.Find("Truck4x4").GetComponent<VehiclePhysics>();
@@ -80,7 +80,7 @@ public class PersonTests
     [Fact]
     public void RefusedWhereTheVehicleCantBeLeft()
     {
-        PersonUserInput person = InPerson("click UI/Menus/FreeFlight/Vehicles/Truck4x4", "click UI/Menus/FreeFlight/VehicleUsage/Parked");
+        PersonUserInput person = InPerson("click UI/Menus/FreeFlight/Vehicles/Truck4x4", "click UI/Menus/FreeFlight/Params/Vehicle/Usage/Parked");
         VehiclePhysics truck = GameObject.Find("Truck4x4").GetComponent<VehiclePhysics>();
         Facing(person, truck.transform, truck.transform.right, 4f, truck.transform.position.y);
         Do("click " + Button1, "frames 10");
@@ -271,7 +271,7 @@ public class PersonTests
     [Fact]
     public void AVehicleInTheBayDrivenOutOnlyWithTheRampOpen()
     {
-        PersonUserInput person = InPerson("click UI/Menus/FreeFlight/Vehicles/Truck4x4", "click UI/Menus/FreeFlight/VehicleUsage/Inside");
+        PersonUserInput person = InPerson("click UI/Menus/FreeFlight/Vehicles/Truck4x4", "click UI/Menus/FreeFlight/Params/Vehicle/Usage/Inside");
         GameObject aircraft = GameObject.Find("Turboprop");
         VehiclePhysics truck = GameObject.Find("Truck4x4").GetComponent<VehiclePhysics>();
         Vector3 inBay = aircraft.transform.InverseTransformPoint(truck.transform.position);

@@ -82,7 +82,7 @@ public class StartTests
         Assert.Equal("StartWith", Parent(menu.HighlightAircraftUsage));
         Assert.Equal("SPEED 1100 KM/H\nRANGE 1800 KM", Text(FF + "Params/Aircraft/Stats"));
 
-        Click(FF + "AircraftUsage/Parked");
+        Click(FF + "Params/Aircraft/Usage/Parked");
         Assert.Equal(T.LocationAirport, vtol.Params[0].PType);
         Assert.Equal(T.LocationInFlight, turboprop.Params[0].PType);
         Assert.Equal("Turboprop", Parent(menu.MarkerStartAircraft));
@@ -90,11 +90,11 @@ public class StartTests
         Assert.Equal("START LOC. AIRPORT", menu.AircraftParkedLabel.text);
         foreach (string airport in new[] { "NORTH FIELD", "SOUTH BAY", "START LOC. AIRPORT" })
         {
-            Click(FF + "AircraftUsage/Parked");     // each click: the next airport
+            Click(FF + "Params/Aircraft/Usage/Parked");     // each click: the next airport
             Assert.Equal(airport, menu.AircraftParkedLabel.text);
         }
 
-        Click(FF + "AircraftUsage/NotUsed");
+        Click(FF + "Params/Aircraft/Usage/NotUsed");
         Assert.False(vtol.IsUsed);
         Assert.Equal("NotUsed", Parent(menu.HighlightAircraftUsage));
         Assert.False(Active(FF + "Params"));
@@ -107,27 +107,28 @@ public class StartTests
         MenuFreeFlight menu = OpenFreeFlight();
         MenuFreeFlight.VehicleItem truck = menu.VehicleItems[0];
         Assert.Equal(new[] { "Truck4x4", "Flatbed", "APC", "Truck8x8" }, Array.ConvertAll(menu.VehicleItems, v => v.ReliablePrefabName));
+        Assert.StartsWith("refused", Do("click " + FF + "Params/Vehicle/Usage/Parked", false));    // shown with a vehicle's params only
 
         Click(FF + "Vehicles/Truck4x4");        // used, parked at the start airport
         Assert.True(truck.IsUsed);
         Assert.Equal(T.LocationAirport, truck.Params[0].PType);
         Assert.Equal("Parked", Parent(menu.HighlightVehicleUsage));
         Assert.Equal("START LOC. AIRPORT", menu.VehicleParkedLabel.text);
-        Click(FF + "VehicleUsage/Parked");
+        Click(FF + "Params/Vehicle/Usage/Parked");
         Assert.Equal("NORTH FIELD", menu.VehicleParkedLabel.text);
 
-        Click(FF + "VehicleUsage/Inside");
+        Click(FF + "Params/Vehicle/Usage/Inside");
         Assert.Equal(T.LocationTransported, truck.Params[0].PType);
         Assert.Equal("Inside", Parent(menu.HighlightVehicleUsage));
 
         Click(FF + "Aircraft/Turboprop", Items + "Packages");   // packages in the bay: the vehicle leaves it
         Assert.Equal("Package", menu.AircraftItems[0].Params[1].PValue);
         Assert.Equal(T.LocationAirport, truck.Params[0].PType);
-        Click(FF + "Vehicles/Truck4x4", FF + "VehicleUsage/Inside");     // and the vehicle inside clears the packages
+        Click(FF + "Vehicles/Truck4x4", FF + "Params/Vehicle/Usage/Inside");     // and the vehicle inside clears the packages
         Assert.Equal("", menu.AircraftItems[0].Params[1].PValue);
         Assert.False(Scene.Find(Items + "Packages/Used").activeSelf);
 
-        Click(FF + "VehicleUsage/NotUsed");
+        Click(FF + "Params/Vehicle/Usage/NotUsed");
         Assert.False(truck.IsUsed);
 
         Click(FF + "Vehicles/APC");             // locked, and not to be unlocked before 'in person'
@@ -287,7 +288,7 @@ public class StartTests
     public void AtMostTwoAircraftAreUsedAndAtLeastOne()
     {
         MenuFreeFlight menu = OpenFreeFlight();
-        Assert.StartsWith("refused", Do("click " + FF + "AircraftUsage/NotUsed", false));
+        Assert.StartsWith("refused", Do("click " + FF + "Params/Aircraft/Usage/NotUsed", false));
         Assert.False(menu.AircraftParked.isEnabled);
 
         Click(FF + "Aircraft/VTOL", FF + "Aircraft/TiltWing");     // a third one: the oldest parked is dropped
@@ -295,10 +296,10 @@ public class StartTests
         Assert.Equal(T.LocationDefault, menu.AircraftItems[0].Params[0].PType);
         Assert.Equal(T.LocationAirport, menu.AircraftItems[1].Params[0].PType);
 
-        Click(FF + "AircraftUsage/Parked");     // the starting one parked: the other one starts
+        Click(FF + "Params/Aircraft/Usage/Parked");     // the starting one parked: the other one starts
         Assert.Equal(T.LocationInFlight, menu.AircraftItems[1].Params[0].PType);
         Assert.Equal("VTOL", Parent(menu.MarkerStartAircraft));
-        Click(FF + "AircraftUsage/NotUsed");
+        Click(FF + "Params/Aircraft/Usage/NotUsed");
         Assert.False(menu.AircraftNotUsed.isEnabled);
         Assert.Empty(EngineLoop.Errors);
     }
