@@ -74,6 +74,9 @@ public class PersonTests
         Do("click UI/Game/Vehicle/Controls/InPerson", "frames 10");
         Assert.Equal(ControlStatus.Active, person.State);
         Assert.True((person.transform.position - exit.position).magnitude < 0.5f);
+        Facing(person, truck.transform, truck.transform.right, 4f, truck.transform.position.y);     // the view the person's, not on the rabbit
+        Assert.Equal(person.transform.eulerAngles.y, Useful.UseFollowCams.transform.eulerAngles.y, 1);
+        Assert.Equal("DRIVE", Label(Button1));
         Assert.Empty(EngineLoop.Errors);
     }
 

@@ -139,11 +139,14 @@ public class FollowCams : MonoBehaviour {
         reposObjects.RemoveRange(numSceneReposObjects, reposObjects.Count - numSceneReposObjects);
     }
 
-    // the pivots of views (null: none), from the pivot of that flavour, else the first of that category, else the first
+    // the pivots of views (null: none), from the pivot of that flavour, else the first of that category, else the first;
+    // another views' start with no tracked object
     public void ResetCamViews (CamViews views, CamPivot.Flavour flavour = CamPivot.Flavour.Invalid, CamPivot.Category categ = CamPivot.Category.Undefined)
     {
         if (crtViews != null)
             crtViews.UnloadCamViews(this);
+        if (views != crtViews)
+            trackOther = null;
         crtViews = views;
         CrtCamPivot = null;
         if (views != null)
