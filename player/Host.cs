@@ -26,13 +26,13 @@ public static class Host
         {
             case "frames": EngineLoop.Frames(int.Parse(w[1])); break;
             case "axis": Input.SetAxis(string.Join(" ", w, 1, w.Length - 2), Num(w[w.Length - 1])); break;     // a name may have spaces
-            case "button": Input.PressButton(w[1]); EngineLoop.Frame(); break;
-            case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1])); EngineLoop.Frame(); break;
-            case "click": Done(output, line, Widget(w[1], output) is GameObject c && NGUIHost.Click(c)); break;
-            case "drag": Done(output, line, Widget(w[1], output) is GameObject d && NGUIHost.Drag(d, new Vector2(Num(w[2]), Num(w[3])))); break;
-            case "press": Done(output, line, Widget(w[1], output) is GameObject h && NGUIHost.Hold(h)); break;
-            case "release": Done(output, line, Widget(w[1], output) is GameObject r && NGUIHost.Release(r)); break;
-            case "slide": Done(output, line, Widget(w[1], output) is GameObject s && NGUIHost.Slide(s, Num(w[2]))); break;
+            case "button": EngineLoop.Frame(() => Input.PressButton(w[1])); break;
+            case "key": EngineLoop.Frame(() => Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1]))); break;
+            case "click": Tap(output, line, w[1], c => NGUIHost.Click(c)); break;
+            case "drag": Tap(output, line, w[1], d => NGUIHost.Drag(d, new Vector2(Num(w[2]), Num(w[3])))); break;
+            case "press": Tap(output, line, w[1], h => NGUIHost.Hold(h)); break;
+            case "release": Tap(output, line, w[1], r => NGUIHost.Release(r)); break;
+            case "slide": Tap(output, line, w[1], s => NGUIHost.Slide(s, Num(w[2]))); break;
             case "mission": Scene.StartMission(w[1]); break;
             case "dump": Dump(w[1], w.Length > 2 ? w[2] : null, output); break;
             case "tree": Tree(w.Length > 1 ? Widget(w[1], output) : null, w.Length > 1, output); break;
@@ -52,8 +52,11 @@ public static class Host
         return go;
     }
 
-    static void Done(TextWriter output, string line, bool ok)
+    // a tap on the widget at path, inside a frame (after its physics steps, before Update), as Unity's input is handled
+    static void Tap(TextWriter output, string line, string path, Func<GameObject, bool> tap)
     {
+        bool ok = false;
+        EngineLoop.Frame(() => ok = Widget(path, output) is GameObject go && tap(go));
         if (!ok)
             output.WriteLine("refused: " + line);
     }

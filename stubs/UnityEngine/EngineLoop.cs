@@ -21,7 +21,7 @@ namespace UnityEngine
 
         // Fixed steps (FixedUpdate, physics), Update, coroutines, animations and sounds, LateUpdate, OnRenderObject,
         // then the destroys asked for.
-        public static void Frame()
+        public static void Frame(Action taps = null)
         {
             frameCount++;
             Starts();
@@ -37,6 +37,7 @@ namespace UnityEngine
             Time.time = (float)clock;
             Time.deltaTime = FrameTime;
             Starts();
+            taps?.Invoke();     // the host's taps, handled as Unity's input is, in Update
             Each("Update");
             foreach (MonoBehaviour b in Behaviours())
                 foreach (Coroutine c in b.coroutines.ToArray())
