@@ -61,8 +61,9 @@ public static partial class Scene
     }
 
     // An aircraft equipped to fly (EquipAircraft; prepName: its VehiclePrepPrms), with the autopilot, camera pivots (the
-    // first one for the menu's view, two in the cockpit), its doors (an Interior opening its inner objects), a cargo bay when bayLength > 0
-    // (its floor at PivotCargoLocal, its items in the dark), its materials (the first one the default livery).
+    // first one for the menu's view, near the tail, the HUD's, two in the cockpit, the airdrop's behind), its doors (an
+    // Interior opening its inner objects), a cargo bay when bayLength > 0 (its floor at PivotCargoLocal, its items in the
+    // dark), its materials (the first one the default livery).
     static GameObject AircraftShell(GameObject go, AircraftKind kind, int numEngines, string prepName, float bayLength,
                                     Door[] doors, params Material[] liveries)
     {
@@ -95,8 +96,11 @@ public static partial class Scene
         views.Pivots = new[] {
             Pivot(go, "CamForward", CamPivot.Flavour.Forward_Floating, CamPivot.Category.Floating, new Vector3(-0.45f, 0.15f, 0.75f) * size.x, new Vector3(10f, 149f, 0f), 50f),
             Pivot(go, "CamRearward", CamPivot.Flavour.Rearward_Floating, CamPivot.Category.Floating, new Vector3(0f, 0.2f, -1f) * size.x, new Vector3(10f, 0f, 0f), 60f),
+            Pivot(go, "CamTailNear", CamPivot.Flavour.Tail_Near, CamPivot.Category.Near, new Vector3(0f, size.y, -0.5f * size.z), new Vector3(10f, 0f, 0f), 60f),
+            Pivot(go, "CamHUD", CamPivot.Flavour.Front_HUD, CamPivot.Category.Attached, new Vector3(0f, 0.3f * size.y, 0.5f * size.z), Vector3.zero, 60f),
             Pivot(go, "CamCockpit", CamPivot.Flavour.Cockpit_Captain, CamPivot.Category.Interior, new Vector3(-0.6f, 2.1f, 6.8f), Vector3.zero, 60f),
-            Pivot(go, "CamCockpitCenter", CamPivot.Flavour.Cockpit_Center, CamPivot.Category.Interior, new Vector3(0f, 2.2f, 6.3f), new Vector3(10f, 0f, 0f), 70f) };
+            Pivot(go, "CamCockpitCenter", CamPivot.Flavour.Cockpit_Center, CamPivot.Category.Interior, new Vector3(0f, 2.2f, 6.3f), new Vector3(10f, 0f, 0f), 70f),
+            Pivot(go, "CamDropBehind", CamPivot.Flavour.Cargo_Drop_Behind, CamPivot.Category.CargoAirdrop, new Vector3(0f, 0.3f * size.y, -size.z), new Vector3(5f, 0f, 0f), 60f) };
         views.Interior = interior;
         AircraftPersonItems(go, kind);
         return go;
@@ -136,7 +140,7 @@ public static partial class Scene
         return go.Add<MatIllumOcc>(m => { m.Renderers = new Renderer[] { hull }; m.Liveries = liveries; m.LevelOcclusionOnChildren = levelOnChildren; });
     }
 
-    // A vehicle, its pivot on the ground: body, physics, the driver's input, camera rabbit, cargo item (carried in a bay).
+    // A vehicle, its pivot on the ground: body, physics, the driver's input, cargo item (carried in a bay).
     static GameObject VehicleShell(GameObject go, Vector3 size, float mass, float maxSpeed)
     {
         go.layer = Useful.VehiclesLayer;
@@ -148,7 +152,7 @@ public static partial class Scene
             p.MaxSpeed = maxSpeed;
             p.CenterOfMass = centerOfMass;
         });
-        go.Add<VehicleUserInput>(u => u.CamRabbit = Obj("CamRabbit", go, new Vector3(0f, 2f, -6f)).transform);
+        go.Add<VehicleUserInput>();
         go.Add<CargoItemVehicle>(c => { c.Vehicle = physics; c.HalfLength = size.z * 0.5f; c.HalfWidth = size.x * 0.5f; });
         go.Add<BoxCollider>(c => { c.size = size; c.center = new Vector3(0f, size.y * 0.5f, 0f); });
         MatIllum(go, 0, new Material { name = go.name });

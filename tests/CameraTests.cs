@@ -7,7 +7,7 @@ using Xunit;
 // button, the modes shelf, drags and the mouse wheel; then the rules they rest on.
 public class CameraTests
 {
-    const string FF = "UI/Menus/FreeFlight/", Cam = "UI/Game/SubPanel/Camera", Shelf = "UI/Game/Aircraft/Common/MultiDrawer/Cargo/Modes/";
+    const string FF = "UI/Menus/FreeFlight/", Cam = "UI/Game/SubPanel/Camera", Cargo = "UI/Game/Aircraft/Common/MultiDrawer/Cargo/", Shelf = Cargo + "Modes/";
 
     static Mission Fly(params string[] menuClicks)
     {
@@ -42,6 +42,9 @@ public class CameraTests
         Fly("Vehicles/Truck4x4");
         Assert.Equal("FORWARD FLOATING", Label());
         Assert.Equal("REARWARD FLOATING", NextCamera());
+        Assert.Equal("TAIL NEAR", NextCamera());
+        Assert.True(Cams.NearCamera.enabled);
+        Assert.Equal("FRONT HUD", NextCamera());
         Assert.Equal("COCKPIT CAPTAIN", NextCamera());
         Assert.True(Obj("Turboprop/Inside").activeSelf && Cams.NearCamera.enabled);     // cockpit and interior shown
         Assert.False(Obj("UI/Game/Aircraft/Common/HUD/HUDContainer").activeSelf);          // the panel's HUD follows the pivot
@@ -50,9 +53,12 @@ public class CameraTests
         Assert.Equal("FORWARD FLOATING", NextCamera());                                      // the search camera is skipped
         Assert.False(Obj("Turboprop/Inside").activeSelf || Cams.NearCamera.enabled);
         Assert.True(Obj("UI/Game/Aircraft/Common/HUD/HUDContainer").activeSelf);
+        Do("click " + Cargo + "Arrow", "frames 30", "click " + Cargo + "Buttons/Prepare", "frames 2");
+        Assert.Equal("CARGO DROP BEHIND", Label());
 
-        Do("click UI/Game/SubPanel/Modes/Buttons/ModeThree", "frames 2");
+        Do("click UI/Game/SubPanel/Modes/Buttons/ModeThree", "frames 60");
         Assert.Equal("REARWARD FLOATING", Label());
+        Assert.True(Vector3.Angle(Obj("Truck4x4").transform.forward, Main.transform.forward) < 20f);     // ahead over the vehicle
         Assert.Equal("REARWARD FLOATING", NextCamera());
         Do("click UI/Game/SubPanel/Modes/Buttons/ModeTwo", "frames 2");
         Assert.Equal("PERSON ATTACHED", Label());
@@ -64,7 +70,7 @@ public class CameraTests
     [Fact]
     public void TheSearchCameraPansZoomsItsAimPointAndMarkerFollowThenBackToPilot()
     {
-        Mission m = Fly("Aircraft/Turboprop", "Params/Items/SearchCamera");
+        Mission m = Fly("Aircraft/Turboprop", "Params/Items/SearchCamera", "StartLocs/North", "Params/Items/HighAbove");    // at 250 km/h
         Do("click " + Shelf + "Arrow", "frames 30", "click " + Shelf + "Buttons/SearchCam", "frames 3");
         Assert.Equal("SEARCH CAMERA", Label());
         AimController aim = Useful.UseGamePanel.InAimMode;
@@ -72,6 +78,7 @@ public class CameraTests
         Assert.True(aim.IsOn && Obj("UI/Game/Markers/AimPoint").activeSelf);
         Assert.Equal(40f, Main.fieldOfView, 1);
         Assert.Equal(-30f, Useful.GetElevationAngle(pivot, pivot.parent), 0);
+        Assert.Equal(0f, Useful.GetTraverseAngle(pivot, pivot.parent), 0);                 // ahead, not flipped back
         Assert.True(Vector3.Angle(pivot.forward, aimPoint.position - pivot.position) < 1f);  // the aim point ahead on the ground
 
         Do("press UI/Game/PaningArea", "drag UI/Game/PaningArea 200 100", "frames 30");
@@ -128,7 +135,7 @@ public class CameraTests
     public void AfterACrashTheCameraTracksTheWreckAndSlowsDown()
     {
         Mission m = Fly("Aircraft/Turboprop");
-        Do("click " + Cam, "frames 1", "click " + Cam, "frames 1");     // in the cockpit
+        Do("click " + Cam, "frames 1", "click " + Cam, "frames 1");     // near the tail
         Damageable dmg = Obj("Turboprop").GetComponent<Damageable>();
         if (dmg.WreckPartCamTrack == null)
             dmg.WreckPartCamTrack = Obj("Turboprop/Hull").transform;
