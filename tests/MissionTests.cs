@@ -184,7 +184,7 @@ public class MissionTests
         ArrayR<Checkpoint> all = Crt.AllCheckpoints;
         Assert.Equal(3, all.Count);
         Assert.Same(all[1], all[2].Previous);
-        Assert.Equal(a.Position.x + 2000f, all[1].transform.position.x, 0);  // ahead, one after the other
+        Assert.InRange(all[1].transform.position.x - a.Position.x, 1990f, 2000f);  // ahead (the taps' frames flown since), one after the other
         Assert.Equal(-1f, all[2].transform.forward.x, 3);                   // runway 27, then 09
         Do(Cps + "Landing/09", "click UI/InGameMenu/Resume");
         Checkpoint landing = all[2];
@@ -212,11 +212,11 @@ public class MissionTests
         Do(Cam, "frames 10");                                           // a view showing the flight vector
         Assert.True(Scene.Find(Markers).activeSelf && !Scene.Find(Markers + "/Arrow").activeSelf);      // its arrow hidden
         Assert.True((Scene.Find("UI/Game/Aircraft/Common/VectorIcon").transform.localPosition - Scene.Find(Markers).transform.localPosition).magnitude < 5f);
-        Do(Cam, "frames 2");                                            // the captain's seat
+        Do(Cam, Cam, Cam, "frames 2");                                  // past the tail's and the HUD's: the captain's seat
         Assert.False(a.GetComponentInChildren<ScreenHSI>().PathContainer.gameObject.activeSelf);          // a ring is next
 
         a = Start("EMERGENCY-1", "EMERGENCY-1");                        // the landing first
-        Do(Cam, Cam, "frames 2");
+        Do(Cam, Cam, Cam, Cam, "frames 2");
         Transform path = a.GetComponentInChildren<ScreenHSI>().PathContainer;
         Assert.True(path.gameObject.activeSelf);
         Assert.Equal(0f, path.Find("PathDeviation").localPosition.x, 1);    // on the runway's line

@@ -78,13 +78,13 @@ public class PanelTests
         Fly();
         Do("frames 30");     // frames counted over a quarter second
         Assert.InRange(int.Parse(Text("UI/Game/SubPanel/FPS").Replace(" FPS", "")), 56, 60);
-        string[] labels = new string[4];
-        for (int i = 0; i < 4; i++)
+        string[] labels = new string[6];
+        for (int i = 0; i < 6; i++)
         {
             Do("click " + Cam, "frames 1");
             labels[i] = Text(Cam);
         }
-        Assert.Equal(new[] { "REARWARD FLOATING", "COCKPIT CAPTAIN", "COCKPIT CENTER", "FORWARD FLOATING" }, labels);
+        Assert.Equal(new[] { "REARWARD FLOATING", "TAIL NEAR", "FRONT HUD", "COCKPIT CAPTAIN", "COCKPIT CENTER", "FORWARD FLOATING" }, labels);
         Assert.True(Vector3.Distance(Obj("Turboprop/CamForward").transform.position, Obj("MainCamera").transform.position) < 1f);   // floating: levelled
 
         Do("click UI/Game/SubPanel/Menu", "slide UI/InGameMenu/Opacity 0.4", "click UI/InGameMenu/Resume");
@@ -181,7 +181,7 @@ public class PanelTests
         Assert.False(Active("UI/Game/Markers"));
         Assert.False(Active(Common + "/HUDToggle") || Active(Common + "/CycleScreens"));
 
-        Do("click " + Cam, "frames 2");                 // the captain's seat
+        Do("click " + Cam, "click " + Cam, "click " + Cam, "frames 2");     // past the tail's and the HUD's: the captain's seat
         Assert.False(Active(Common + "/VectorIcon"));
         Cockpit cockpit = Obj("Turboprop").GetComponent<Cockpit>();
         Assert.Equal("1 / 2", Text(Common + "/CycleScreens/Label"));
