@@ -55,11 +55,13 @@ public static partial class Scene
     }
 
     // the packages, kinematic while carried across from a bay to another (CargoItem.StartTransfer), don't push the
-    // aircraft and vehicles that carry them
+    // aircraft and vehicles that carry them; nor do the vehicles an aircraft carries, driven or dropped out of its bay,
+    // touch its solid damage boxes (world boxes, wider than the hollow fuselage they stand for)
     static void CargoLayers()
     {
         Physics.IgnoreLayerCollision(CargoLayer, Useful.AircraftLayer);
         Physics.IgnoreLayerCollision(CargoLayer, Useful.VehiclesLayer);
+        Physics.IgnoreLayerCollision(Useful.VehiclesLayer, Useful.AircraftLayer);
     }
 
     // a parachute, its canopy above the body, hidden until deployed

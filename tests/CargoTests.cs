@@ -188,6 +188,8 @@ public class CargoTests
         Assert.Equal(PhysSystem.MobilityState.Immobile, truck.Mobility);
         Assert.NotEqual(Parachute.ParachuteState.Packed, truck.GetComponent<Parachute>().CrtState);
         Assert.InRange(truck.OwnRigid.velocity.y, -6f, -4f);
+        Damageable damageable = aircraft.GetComponent<Damageable>();
+        Assert.Equal(damageable.InitialHealth, damageable.DamageCanTake);   // the aircraft left whole
 
         Do("click UI/Game/SubPanel/Modes/Buttons/ModeThree", "frames 900");  // landed, then driven
         Assert.Equal(Parachute.ParachuteState.Packed, truck.GetComponent<Parachute>().CrtState);
