@@ -25,8 +25,8 @@ public static partial class Scene
         GameObject tiltWing = AircraftShell(Prefab("Prefabs/Aircraft/TiltWing"), AircraftKind.TiltWing, 2, "TiltWing", 6f, new[] { Pilot, Ramp }, new Material { name = "TiltWing" });
         CargoProxy(tiltWing);
         GameObject gunship = AircraftShell(Prefab("Prefabs/Aircraft/Gunship"), AircraftKind.Turboprop, 4, "Gunship", 0f, new[] { Pilot, Side }, new Material { name = "Gunship" });
-        gunship.Add<GunshipFireCtrl>();
         SearchCamera(gunship);
+        GunshipFireControl(gunship);
         GameObject truck4x4 = VehicleShell(Prefab("Prefabs/Vehicles/Truck4x4"), new Vector3(2f, 2f, 4.5f), 2500f, 130f);
         EquipVehicle(truck4x4, VehicleKind.Truck4x4);
         VehicleParachute(truck4x4);

@@ -1,6 +1,6 @@
 // The cameras' parts of the scene: the main camera's clip planes (close views, normal), the HUD shown by the pivots,
 // the far view's plane (FarRenderCam) when the far clip is short; the search camera's module on the game panel;
-// the aircraft's search camera pivot and its aim mode.
+// the aircraft's search camera pivot and its aim mode; the gunship's fire control.
 using UnityEngine;
 
 public static partial class Scene
@@ -83,5 +83,24 @@ public static partial class Scene
         go.GetComponent<AimController>().Modes = new[] { new AimController.Mode {
             Pivots = new[] { pivot }, MinTraverseAngle = -170f, MaxTraverseAngle = 170f, MinElevationAngle = -85f, MaxElevationAngle = 10f,
             DefaultElevationAngle = -30f, MaxMagnification = 10f, MinZoomRotFactor = 60f, MaxZoomRotFactor = 6f } };
+    }
+
+    // the gunship's fire control (after its search camera: GetComponent<AimController> finds that one) and its gun, a
+    // turret on the left side; its view from the left side, looking out left and down, turning 80 degrees about it
+    static void GunshipFireControl(GameObject go)
+    {
+        CamPivot pivot = Pivot(go, "CamGunship", CamPivot.Flavour.Gunship_Camera, CamPivot.Category.Gunship, new Vector3(-2f, 0f, 3f), new Vector3(60f, -90f, 0f), 40f);
+        go.GetComponent<CamViews>().Pivots = Append(go.GetComponent<CamViews>().Pivots, pivot);
+        go.Add<GunshipFireCtrl>(g =>
+        {
+            g.AimPoint = Obj("GunAimPoint", go).Add<AimPoint>(a => a.TypeAimPoint = AimPoint.TypeAim.Weapon01);
+            g.Modes = new[] { new AimController.Mode {
+                Pivots = new[] { pivot }, MinTraverseAngle = -170f, MaxTraverseAngle = -10f, DefaultTraverseAngle = -90f, MinElevationAngle = -85f,
+                MaxElevationAngle = 10f, DefaultElevationAngle = -60f, MaxMagnification = 10f, MinZoomRotFactor = 60f, MaxZoomRotFactor = 6f } };
+        });
+        go.Add<Turret>(t => t.Head = Obj("Gun", go, new Vector3(-2f, 0f, 2f)).transform);
+        AircraftAIInput ai = go.GetComponent<AircraftAIInput>();
+        ai.Aggressivity = 1f;
+        ai.FlightCentrifugalGLimit = 2f;
     }
 }

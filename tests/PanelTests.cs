@@ -45,6 +45,25 @@ public class PanelTests
     static bool Active(string path) { return Obj(path).activeInHierarchy; }
 
     [Fact]
+    public void GunshipModeOrbitsWithTheAimViewTheTurretFollowingThenPilotTakesItBack()
+    {
+        Mission m = Fly(false, null, new[] { "Gunship" }, "Aircraft/Gunship", "StartLocs/North", "Params/Items/Runway1/Approach");
+        Transform gunship = m.CrtControllable.transform, gun = Obj("Gunship/Gun").transform;
+        Vector3 center = gunship.position;
+        Do("click " + Modes + "Buttons/SubModeOne", "frames 1800");
+        Assert.Equal(PanelGame.UIMechanism.AircraftAimWeapons, Useful.UseGamePanel.CrtUIMechanism);
+        Assert.Equal("GUNSHIP CAMERA", Text(Cam));
+        Assert.True(Active("UI/Game/Aim/Controls") && Obj("Paths/Path_8900") != null);
+        Assert.InRange(Vector3.Angle(gun.forward, Useful.UseGamePanel.InAimMode.AimPoint.transform.position - gun.position), 0f, 2f);
+        Assert.True(gunship.eulerAngles.y < 80f && Mathf.Abs(gunship.position.y - center.y) < 20f);    // out 1500 m east, turning left round
+        Do("click " + Common + "/MultiDrawer/Modes/Buttons/Pilot", "frames 2");
+        Assert.Equal(ControlStatus.Active, m.CrtControllable.State);
+        Assert.Equal("FORWARD FLOATING", Text(Cam));
+        Assert.Null(Obj("Gunship").GetComponent<Turret>().CrtTarget);
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Fact]
     public void ModeButtonsShowTheControllablesAndSwitchAGunshipHasItsSubMode()
     {
         Mission m = Fly(false, null, new[] { "Gunship" }, "Aircraft/Gunship", "Vehicles/Truck4x4");

@@ -116,6 +116,16 @@ public class AircraftAIInput : MonoBehaviour
         aircraft.ReceiveInputs(pitch, roll, 0f, tgtAltitude > pos.y + 20f ? 1f : CruiseThrottle, 0f);
     }
 
+    // its route: that path from its first point (pathId < 0: none, the hold values)
+    public void FlyPath(int pathId)
+    {
+        Route = new List<ChasePoint.RoutePoint>();
+        if (pathId >= 0)
+            Route.Add(new ChasePoint.RoutePoint { PathId = pathId, Kind = ChasePoint.RoutePoint.RpCategory.Forward });
+        routeIdx = 0;
+        crtPoint = null;
+    }
+
     // the route's point to fly to (the paths of its Forward points in turn, a point reached or passed; on a closed path
     // once round at most), null at its end
     PathPoint NextPoint(Vector3 pos, HashSet<PathPoint> passed = null)
