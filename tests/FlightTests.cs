@@ -142,6 +142,26 @@ public class FlightTests
         Assert.Empty(EngineLoop.Errors);
     }
 
+    // the autopilot with AUTO RETURN, engaged 3 km short of North's runway 09 (its start airport, the nearest)
+    [Fact]
+    public void AutoReturnFliesOntoTheStartRunwayLandsAndBrakesToAStop()
+    {
+        AircraftPhysics a = Spawn(AircraftKind.Turboprop, 4, new Vector3(15800, 200, 100), ac =>
+        {
+            ac.transform.rotation = Quaternion.Euler(0, 90, 0);
+            ac.SetInFlight(234, -1);
+            ac.gameObject.AddComponent<AircraftAIInput>().CanAutoReturn = true;
+        });
+        a.GetComponent<AircraftUserInput>().State = ControlStatus.ExternalInput;    // the panel's AUTOPILOT
+        a.GetComponent<AircraftAIInput>().Active = true;
+        for (int i = 0; i < 40 && !(a.IsGrounded && a.Velo < 0.2f); i++)
+            Do("frames 300");
+        Assert.True(a.IsGrounded && a.Velo < 0.2f && a.Throttle == 0f);
+        Assert.InRange(a.Position.x, -1200f, 1200f);        // on the runway: 2400 m along x, 22 m each side
+        Assert.InRange(a.Position.z, -22f, 22f);
+        Assert.Empty(EngineLoop.Errors);
+    }
+
     [Fact]
     public void VTOLHoversWithVerticalNozzlesAndTransitions()
     {
