@@ -340,8 +340,9 @@ public class PanelTests
         Func<bool[]> shown = () => new[] { Active(Sticks.TrimEnd('/')), Active(Systems.TrimEnd('/')), Active(Common + "/HUD") };
         Do("click " + Groups + "Arrow", "frames 30");
         Assert.Equal(new[] { true, true, false }, shown());
-        Do("click " + Groups + "HUD");
+        Do("click " + Groups + "HUD", "frames 1");
         Assert.Equal(new[] { false, true, true }, shown());                 // the bottom centre
+        Assert.Equal(new[] { "0", "13", "90" }, Array.ConvertAll(new[] { "Speed", "Altitude", "Heading" }, n => Text(Common + "/HUD/HUDContainer/" + n)));
         Do("click " + Groups + "Systems", "click " + Groups + "Systems");
         Assert.Equal(new[] { false, true, true }, shown());                 // none shared
         Do("click " + Groups + "Sticks", "click " + Groups + "Sticks");     // checked still: off, then on

@@ -26,7 +26,8 @@ public class HeadsUpDisplay : MonoBehaviour
 
     void Awake()
     {
-        aircraft = GetComponentInParent<AircraftPhysics>();
+        if (aircraft == null)       // not linked before it first became active
+            aircraft = GetComponentInParent<AircraftPhysics>();
     }
 
     void LateUpdate()
