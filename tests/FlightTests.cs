@@ -99,6 +99,16 @@ public class FlightTests
     }
 
     [Fact]
+    public void InACrosswindTheTakeOffRollWeathervanesOnlySlowly()
+    {
+        AircraftPhysics a = Spawn(AircraftKind.Turboprop, 4, new Vector3(0, 1.2f, -2000), ac => ac.WindForce = new Vector3(2, 0, 0));
+        Do("axis Throttle 1", "frames 150", "axis Throttle 0", "frames 1200");
+        Assert.True(a.IsGrounded && a.ForwardSpeed > 50f);
+        Assert.InRange(Mathf.DeltaAngle(0f, a.Heading), -6f, -1f);          // no pedal: the nose slowly into the wind
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    [Fact]
     public void FlapsAndGearDownLandBrakeToAStopReversersSlowTheRoll()
     {
         AircraftPhysics a = Spawn(AircraftKind.Turboprop, 4, new Vector3(0, 120, -3000), ac =>

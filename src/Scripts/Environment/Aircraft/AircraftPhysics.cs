@@ -16,6 +16,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
     const float MinVectorSpeed = 10f;               // m/s
     const float CheckDistInterval = 0.5f;           // s
     const float GroundLawTime = 1f;                 // s after the wheels last touched, not to fly off a bounce
+    const float GroundYawShare = 0.05f;             // of the sideslip's turn on the wheels: the tyres hold the track
     const float MaxCheckedDist = 1600f;             // m
 
 
@@ -457,8 +458,8 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
     }
 
     // Wanted turn rates (pitch, yaw, roll about the own axes) reached as fast as the air speed (or the hovering
-    // thrust) allows: stick and pedals, wings levelled, nose into the wind, and the angle of attack that holds the
-    // height (or lets it sink slowly to land).
+    // thrust) allows: stick and pedals, wings levelled, nose into the wind (slowly on the wheels), and the angle of
+    // attack that holds the height (or lets it sink slowly to land).
     private void ApplyControls()
     {
         float speed = (ownRigid.velocity - WindForce).magnitude;
@@ -480,7 +481,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
         }
         pitchRate = Mathf.Lerp(pitchRate, RollLevelGain * (PitchInputRaw * MaxHoverTilt - PitchAngle), hover);
         float rollRate = -RollInputRaw * MaxRollRate - RollLevelGain * RollAngle;
-        float yawRate = YawInput * MaxYawRate + YawStability * beta;
+        float yawRate = YawInput * MaxYawRate + YawStability * beta * (groundLawTimer > 0f ? GroundYawShare : 1f);
 
         Vector3 angVelo = transform.InverseTransformDirection(ownRigid.angularVelocity);
         float authority = Mathf.Max(effect, hover) * (IsHealthy(Damageable.DamageType.Tail) ? 1f : 0.3f);
