@@ -102,6 +102,16 @@ public class CameraTests
         Do("click UI/Game/Aircraft/Common/MultiDrawer/Modes/Buttons/Pilot", "frames 2");
         Assert.Equal(ControlStatus.Active, m.CrtControllable.State);
         Assert.False(aircraft.GetComponent<AircraftAIInput>().AutoPilotModeInUse);
+
+        Fly("Aircraft/VTOL");                                               // a VTOL hovering: its height held
+        for (int i = 0; i < 4; i++)
+            Do("button FlapsDown", "frames 2");
+        Do("frames 320", "axis Throttle 1", "frames 90", "axis Throttle 0", "frames 300", "axis Throttle -1", "frames 30", "axis Throttle 0", "frames 120");
+        Transform vtol = Obj("VTOL").transform;
+        float height = vtol.position.y;
+        Do("click UI/Game/Aircraft/Common/MultiDrawer/Modes/Arrow", "frames 30", "click UI/Game/Aircraft/Common/MultiDrawer/Modes/Buttons/AutoPilot", "frames 1800");
+        Assert.True(height > ground + 5f && vtol.GetComponent<AircraftAIInput>().AutoPilotModeInUse);
+        Assert.InRange(vtol.position.y - height, -2f, 2f);
         Assert.Empty(EngineLoop.Errors);
     }
 

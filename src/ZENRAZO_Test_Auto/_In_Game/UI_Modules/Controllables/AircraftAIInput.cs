@@ -61,6 +61,12 @@ public class AircraftAIInput : MonoBehaviour
         get { return active || ExclusiveWhenActive && userInput.State == ControlStatus.ExternalInput; }
     }
 
+    // a VTOL in the air with its thrust turned up
+    VTOLPhysics Hovering
+    {
+        get { VTOLPhysics vtol = aircraft as VTOLPhysics; return vtol != null && vtol.NormalizedTgtThrustAng > 0f && !aircraft.IsGrounded ? vtol : null; }
+    }
+
     void Awake()
     {
         aircraft = GetComponent<AircraftPhysics>();
@@ -80,7 +86,7 @@ public class AircraftAIInput : MonoBehaviour
         {
             flying = true;
             holdHeading = transform.eulerAngles.y;
-            bool onGround = aircraft.Velocity.magnitude < aircraft.ControlSpeed;   // not set in flight
+            bool onGround = aircraft.Velocity.magnitude < aircraft.ControlSpeed && Hovering == null;   // not set in flight, nor hovering
             holdAltitude = transform.position.y + (onGround ? ClimbHeight : 0f);
             if (onGround)
                 groundHeight = transform.position.y;
@@ -113,7 +119,9 @@ public class AircraftAIInput : MonoBehaviour
         float pitch = Mathf.Clamp((aircraft.Velocity.y - tgtVSpeed) * 0.1f, -1f, 1f);
         if (nearGround)
             pitch = Mathf.Max(pitch, Mathf.Clamp((-aircraft.PitchAngle * Mathf.Rad2Deg - 6f) * 0.2f, -1f, 1f));
-        aircraft.ReceiveInputs(pitch, roll, 0f, tgtAltitude > pos.y + 20f ? 1f : CruiseThrottle, 0f);
+        VTOLPhysics hover = Hovering;     // its throttle orders the climb
+        float throttle = hover != null ? VTOLPhysics.HoverThrottle + tgtVSpeed / (2f * hover.MaxHoverClimb) : tgtAltitude > pos.y + 20f ? 1f : CruiseThrottle;
+        aircraft.ReceiveInputs(pitch, roll, 0f, throttle, 0f);
     }
 
     // the route's point to fly to (the paths of its Forward points in turn, a point reached or passed; on a closed path
