@@ -68,6 +68,12 @@ public class AircraftAIInput : MonoBehaviour
         get { return active || ExclusiveWhenActive && userInput.State == ControlStatus.ExternalInput; }
     }
 
+    // a VTOL in the air with its thrust turned up
+    VTOLPhysics Hovering
+    {
+        get { VTOLPhysics vtol = aircraft as VTOLPhysics; return vtol != null && vtol.NormalizedTgtThrustAng > 0f && !aircraft.IsGrounded ? vtol : null; }
+    }
+
     void Awake()
     {
         aircraft = GetComponent<AircraftPhysics>();
@@ -104,7 +110,7 @@ public class AircraftAIInput : MonoBehaviour
         {
             flying = true;
             holdHeading = transform.eulerAngles.y;
-            bool onGround = aircraft.Velocity.magnitude < aircraft.ControlSpeed;   // not set in flight
+            bool onGround = aircraft.Velocity.magnitude < aircraft.ControlSpeed && Hovering == null;   // not set in flight, nor hovering
             holdAltitude = transform.position.y + (onGround ? ClimbHeight : 0f);
             if (onGround)
                 groundHeight = transform.position.y;
@@ -164,11 +170,13 @@ public class AircraftAIInput : MonoBehaviour
         float pitch = Mathf.Clamp((aircraft.Velocity.y - tgtVSpeed) * (returnPath != null ? 0.3f : 0.1f), -1f, 1f);   // the return's descent: firmer
         if (nearGround)
             pitch = Mathf.Max(pitch, Mathf.Clamp((-aircraft.PitchAngle * Mathf.Rad2Deg - 6f) * 0.2f, -1f, 1f));
+        VTOLPhysics hover = Hovering;     // its throttle orders the climb
         if (landing)    // down to the path, then the landing sink of the gear down and the throttle idle
             aircraft.ReceiveInputs(Mathf.Max(pitch, 0f), roll, Mathf.Clamp(headingErr / 20f, -1f, 1f), 0f, 0f);
         else
             aircraft.ReceiveInputs(pitch, roll, 0f, returnPath != null ? CruiseThrottle + (ReturnSpeed - aircraft.Velocity.magnitude) * 0.1f
-                                                                        : tgtAltitude > pos.y + 20f ? 1f : CruiseThrottle, 0f);
+                                                    : hover != null ? VTOLPhysics.HoverThrottle + tgtVSpeed / (2f * hover.MaxHoverClimb)
+                                                    : tgtAltitude > pos.y + 20f ? 1f : CruiseThrottle, 0f);
     }
 
     // a go-to path from here onto the start airport's nearest runway threshold (FlareHeight above it), along the runway
