@@ -55,7 +55,8 @@ public class PanelTests
         Assert.Equal("GUNSHIP CAMERA", Text(Cam));
         Assert.True(Active("UI/Game/Aim/Controls") && Obj("Paths/Path_8900") != null);
         Assert.InRange(Vector3.Angle(gun.forward, Useful.UseGamePanel.InAimMode.AimPoint.transform.position - gun.position), 0f, 2f);
-        Assert.True(gunship.eulerAngles.y < 80f && Mathf.Abs(gunship.position.y - center.y) < 20f);    // out 1500 m east, turning left round
+        Vector3 off = gunship.position - center;
+        Assert.True(new Vector2(off.x, off.z).magnitude is > 1000f and < 2200f && Mathf.Abs(off.y) < 20f);    // on its orbit round the centre, at its height
         Do("click " + Common + "/MultiDrawer/Modes/Buttons/Pilot", "frames 2");
         Assert.Equal(ControlStatus.Active, m.CrtControllable.State);
         Assert.Equal("FORWARD FLOATING", Text(Cam));

@@ -10,6 +10,7 @@ public class GunshipFireCtrl : AimController
     public int OrbitPathId = 8900;          // a transit path (PathsManager.TransitPathsBaseId)
     public float OrbitRadius = 1500f;       // m
     public float OrbitSpeedKmh = 300f;
+    public float OrbitThrottle = 0.55f;     // the AI's on the orbit (slower: its turns tight enough)
 
     public override void SetCurrentAimMode(CamPivot.Category modeCategory, MarkersDisplay markersDisplay)
     {
@@ -18,12 +19,13 @@ public class GunshipFireCtrl : AimController
         Useful.UsePathsManager.DestroyAndRemovePath(null, OrbitPathId);
         if (crtMode != null)
         {
-            Vector3 center = transform.position, fwd = GetComponent<AircraftPhysics>().FlatForward;     // from OrbitRadius ahead
-            Useful.UsePathsManager.GenerateOrbitPathEx(OrbitPathId, center + fwd * OrbitRadius, fwd, center, OrbitRadius, OrbitRadius, 0f, OrbitSpeedKmh);
+            Vector3 center = transform.position, fwd = GetComponent<AircraftPhysics>().FlatForward;     // from OrbitRadius on the right, along its tangent
+            Useful.UsePathsManager.GenerateOrbitPathEx(OrbitPathId, center + new Vector3(fwd.z, 0f, -fwd.x) * OrbitRadius, fwd, center, OrbitRadius, OrbitRadius, 0f, OrbitSpeedKmh);
             ai.Active = true;
             RepositionAimPoint();       // on the ground before the aircraft moves on
             AimTurrets(AimPoint.transform);
         }
+        ai.CruiseThrottle = crtMode != null ? OrbitThrottle : 0.8f;
         ai.FlyPath(crtMode != null ? OrbitPathId : -1);
     }
 
