@@ -50,14 +50,25 @@ public class PanelTests
         Mission m = Fly(false, null, new[] { "Gunship" }, "Aircraft/Gunship", "StartLocs/North", "Params/Items/Runway1/Approach");
         Transform gunship = m.CrtControllable.transform, gun = Obj("Gunship/Gun").transform;
         Vector3 center = gunship.position;
-        Do("click " + Modes + "Buttons/SubModeOne", "frames 1800");
+        AircraftAIInput ai = gunship.GetComponent<AircraftAIInput>();
+        float throttle = ai.CruiseThrottle, radius = gunship.GetComponent<GunshipFireCtrl>().OrbitRadius;
+        Do("click " + Modes + "Buttons/SubModeOne", "frames 3600");
         Assert.Equal(PanelGame.UIMechanism.AircraftAimWeapons, Useful.UseGamePanel.CrtUIMechanism);
         Assert.Equal("GUNSHIP CAMERA", Text(Cam));
         Assert.True(Active("UI/Game/Aim/Controls") && Obj("Paths/Path_8900") != null);
         Assert.InRange(Vector3.Angle(gun.forward, Useful.UseGamePanel.InAimMode.AimPoint.transform.position - gun.position), 0f, 2f);
-        Vector3 off = gunship.position - center;
-        Assert.True(new Vector2(off.x, off.z).magnitude is > 1000f and < 2200f && Mathf.Abs(off.y) < 20f);    // on its orbit round the centre, at its height
+        for (int i = 0; i < 18; i++)    // once round: anticlockwise, the centre on the gun's side (left) at the orbit's radius and height
+        {
+            float heading = gunship.eulerAngles.y;
+            Do("frames 300");
+            Vector3 off = center - gunship.position;
+            Assert.InRange(Mathf.DeltaAngle(heading, gunship.eulerAngles.y), -40f, 0f);
+            Assert.InRange(new Vector2(off.x, off.z).magnitude, 0.7f * radius, 1.3f * radius);
+            Assert.InRange(Mathf.DeltaAngle(gunship.eulerAngles.y, Mathf.Atan2(off.x, off.z) * Mathf.Rad2Deg), -170f, -10f);
+            Assert.InRange(off.y, -20f, 20f);
+        }
         Do("click " + Common + "/MultiDrawer/Modes/Buttons/Pilot", "frames 2");
+        Assert.Equal(throttle, ai.CruiseThrottle);
         Assert.Equal(ControlStatus.Active, m.CrtControllable.State);
         Assert.Equal("FORWARD FLOATING", Text(Cam));
         Assert.Null(Obj("Gunship").GetComponent<Turret>().CrtTarget);

@@ -12,6 +12,8 @@ public class GunshipFireCtrl : AimController
     public float OrbitSpeedKmh = 300f;
     public float OrbitThrottle = 0.55f;     // the AI's on the orbit (slower: its turns tight enough)
 
+    private float aiCruiseThrottle;
+
     public override void SetCurrentAimMode(CamPivot.Category modeCategory, MarkersDisplay markersDisplay)
     {
         base.SetCurrentAimMode(modeCategory, markersDisplay);
@@ -19,18 +21,21 @@ public class GunshipFireCtrl : AimController
         Useful.UsePathsManager.DestroyAndRemovePath(null, OrbitPathId);
         if (crtMode != null)
         {
-            Vector3 center = transform.position, fwd = GetComponent<AircraftPhysics>().FlatForward;     // from OrbitRadius on the right, along its tangent
-            Useful.UsePathsManager.GenerateOrbitPathEx(OrbitPathId, center + new Vector3(fwd.z, 0f, -fwd.x) * OrbitRadius, fwd, center, OrbitRadius, OrbitRadius, 0f, OrbitSpeedKmh);
+            Vector3 center = transform.position, fwd = GetComponent<AircraftPhysics>().FlatForward;     // from OrbitRadius on the left (the gun's side), along its tangent: anticlockwise
+            Useful.UsePathsManager.GenerateOrbitPathEx(OrbitPathId, center + new Vector3(-fwd.z, 0f, fwd.x) * OrbitRadius, -fwd, center, OrbitRadius, OrbitRadius, 0f, OrbitSpeedKmh);
             ai.Active = true;
             RepositionAimPoint();       // on the ground before the aircraft moves on
             AimTurrets(AimPoint.transform);
+            aiCruiseThrottle = ai.CruiseThrottle;
+            ai.CruiseThrottle = OrbitThrottle;
         }
-        ai.CruiseThrottle = crtMode != null ? OrbitThrottle : 0.8f;
         ai.FlyPath(crtMode != null ? OrbitPathId : -1);
     }
 
     protected override void FinishCurrentAimMode()
     {
+        if (crtMode != null)
+            GetComponent<AircraftAIInput>().CruiseThrottle = aiCruiseThrottle;     // the AI's own, as before the orbit
         base.FinishCurrentAimMode();
         AimTurrets(null);
     }

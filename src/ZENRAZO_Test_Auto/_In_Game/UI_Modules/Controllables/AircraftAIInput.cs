@@ -212,8 +212,8 @@ public class AircraftAIInput : MonoBehaviour
         crtPoint = null;
     }
 
-    // the route's point to fly to (the paths of its Forward points in turn, a point reached or passed; on a closed path
-    // once round at most), null at its end
+    // the route's point to fly to (the paths of its Forward points in turn, a point reached or passed: behind along its
+    // path's way; on a closed path once round at most), null at its end
     PathPoint NextPoint(Vector3 pos, HashSet<PathPoint> passed = null)
     {
         while (crtPoint == null && routeIdx < Route.Count)
@@ -222,7 +222,7 @@ public class AircraftAIInput : MonoBehaviour
             if (rp.Kind == ChasePoint.RoutePoint.RpCategory.Forward)
                 crtPoint = Useful.UsePathsManager.GetPathById(rp.PathId).FirstPoint;
         }
-        if (crtPoint != null && (passed == null || !passed.Contains(crtPoint)) && ((crtPoint.Position - pos).magnitude < ReachedDist || Vector3.Dot(crtPoint.Position - pos, transform.forward) < 0f))
+        if (crtPoint != null && (passed == null || !passed.Contains(crtPoint)) && ((crtPoint.Position - pos).magnitude < ReachedDist || Vector3.Dot(crtPoint.Position - pos, crtPoint.Forward) < 0f))
         {
             passed = passed ?? new HashSet<PathPoint>();
             passed.Add(crtPoint);
