@@ -299,12 +299,11 @@ public abstract class PersonInteraction: ExplicitInitBehaviour
         distSelectedItem= float.MaxValue;
         foreach (InteractiveItem ci in Items) {
           float dist2= ci.CheckRay(camPos, camDir, areaType, maxWorldDist);
-          if (dist2<0f || dist2>distSelectedItem) {
+          if (dist2<0f || dist2>=distSelectedItem) {
             continue;
           }
           selectedItem= ci;
           distSelectedItem= dist2;
-          break;
         }
       }
 
