@@ -154,6 +154,18 @@ public class CargoTests
         Do("frames 1500");                                                   // landed, deflated
         Assert.Equal(Parachute.ParachuteState.Packed, parachute.CrtState);
         Assert.InRange(dropping[0].transform.position.y, 11f, 13f);
+
+        // the tilt-wing's bay has no flat door: prepared and dropped as if open, the package tilting about the bay's right
+        Fly("Aircraft/TiltWing", "Params/Items/Packages", "StartLocs/North", Approach);
+        bay = Scene.Find("TiltWing").GetComponent<CargoBay>();
+        Do("click " + Cargo + "Arrow", "frames 30", "click " + Cargo + "Buttons/Prepare", "frames 10", "click " + Cargo + "Buttons/Drop");
+        CargoItem last = bay.Items[bay.Items.Count - 1];
+        for (int i = 0; i < 60 && last.InsideCargoBay != null; i++)
+        {
+            Do("frames 1");
+            Assert.True(Vector3.Dot(last.transform.right, bay.Pivot.right) > 0.999f);   // heading north-west
+        }
+        Assert.True(last.InsideCargoBay == null && Vector3.Angle(last.transform.up, bay.Pivot.up) > 30f);
         Assert.Empty(EngineLoop.Errors);
     }
 

@@ -126,6 +126,8 @@ public class CargoBay : ExplicitInitBehaviour {
 
       if (neededDoorAct > 0) {
         Interior.DoorOperation doorOp = GetFlatDoorStatus();
+        if (doorOp == null)
+          return;
         if (neededDoorAct == 1)
           doorOp.CrtDoorState = Interior.DoorState.Open;
         else if (doorOp.CrtDoorState != Interior.DoorState.JammedOpen)

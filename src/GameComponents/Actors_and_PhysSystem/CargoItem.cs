@@ -145,7 +145,7 @@ public class CargoItem : MonoBehaviour {
         transferDir.x += distInside;
       }
       CargoBay cbay = InsideCargoBay;
-      transform.Rotate(-cbay.Pivot.right, TiltingAngDropOut * distInside / HalfLength);
+      transform.Rotate(-cbay.Pivot.right, TiltingAngDropOut * distInside / HalfLength, Space.World);
       if (transferDir.x > HalfLength) {
         transferDir.z = 0;
         cbay.RemoveCargoItem(this);

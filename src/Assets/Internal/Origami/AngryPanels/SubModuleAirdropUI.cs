@@ -56,7 +56,7 @@ public sealed class SubModuleAirdropUI : SubModuleUI
 
 			if (airdropPrep == Interior.DoorState.Opening)
 			{
-				if (airdropDoor.CrtDoorState == Interior.DoorState.Open)
+				if (airdropDoor == null || airdropDoor.CrtDoorState == Interior.DoorState.Open)
 				{
 					airdropPrep = Interior.DoorState.Open;
 					PrepLightON.alpha = 1.0f;
@@ -66,7 +66,7 @@ public sealed class SubModuleAirdropUI : SubModuleUI
 			}
 			else if (airdropPrep == Interior.DoorState.Closing)
 			{
-				if (airdropDoor.CrtDoorState == Interior.DoorState.Closed)
+				if (airdropDoor == null || airdropDoor.CrtDoorState == Interior.DoorState.Closed)
 					airdropPrep = Interior.DoorState.Closed;
 
 				PrepLightON.alpha = 0.0f;
@@ -100,16 +100,18 @@ public sealed class SubModuleAirdropUI : SubModuleUI
 		if (airdropPrep == Interior.DoorState.Closed || airdropPrep == Interior.DoorState.Closing)
 		{
 			airdropPrep = Interior.DoorState.Opening;
-			airdropDoor.OpenClose(true, false);
+			if (airdropDoor != null)
+				airdropDoor.OpenClose(true, false);
 
 			DropButton.isEnabled = true;
 			
 			moduleAircraft.ResetCamViews(CamPivot.Flavour.Cargo_Drop_Behind, CamPivot.Category.CargoAirdrop);
 		}
-		else if (airdropDoor.IsUsableNow)
+		else if (airdropDoor == null || airdropDoor.IsUsableNow)
 		{
 			airdropPrep = Interior.DoorState.Closing;
-			airdropDoor.OpenClose(false, false);
+			if (airdropDoor != null)
+				airdropDoor.OpenClose(false, false);
 
 			DropButton.isEnabled = false;
 			
