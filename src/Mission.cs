@@ -317,12 +317,12 @@ public class Mission : MonoBehaviour, IDamageReceiver
             {
                 if (TypeOfMission == TypeGameplay.Follow)
                 {
-                    int minPercent = reward.ParseIntParam(false, 0);
+                    int minPercent = reward.ParseIntParam(false, completeMissionAsCondition ? 1 : 0);
                     if (Mathf.RoundToInt(manager.Param02Mission * 100f) < minPercent) continue;
                 }
                 else if (TypeOfMission == TypeGameplay.EmergencyLanding)
                 {
-                    float maxDistance = reward.ParseFloatParam(false, 0);
+                    float maxDistance = reward.ParseFloatParam(false, completeMissionAsCondition ? 1 : 0);
                     if (manager.Param01Mission > maxDistance) continue;
                 }
                 // else - no check => the type can be used for something else
@@ -826,7 +826,7 @@ public class Mission : MonoBehaviour, IDamageReceiver
 
                 route.Add(cpr);
             } // else an empty line or post-pone order
-            else if (strValues[0] == "Postpone")
+            else if (strValues.Length > 0 && strValues[0] == "Postpone")
                 havePlaceFirstPoint = false;
 
         } // foreach (routeValues)

@@ -243,7 +243,7 @@ public class DamageTests
     public void ATruckDrivenTooDeepStopsItsEngine()
     {
         VehiclePhysics truck = DriveToTheWater("Truck4x4", 30f);
-        Do("axis Throttle 1", "frames 180");
+        Do("axis Throttle 1", "frames 240");                    // ramped up
         Assert.True(truck.InWater && truck.CrtEngineState == VehiclePhysics.EngineState.ON);
         Do("frames 300");
         Assert.True(truck.Position.y < -1f && truck.CrtEngineState == VehiclePhysics.EngineState.DEFECTIVE);

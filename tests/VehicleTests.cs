@@ -38,7 +38,9 @@ public class VehicleTests
         Scene.Build();
         VehiclePhysics truck = Drive(VehicleKind.Truck4x4, Open);
         VehiclePhysics.WheelParams front = truck.Wheels[0];
-        Do("axis Throttle 1", "frames 120");
+        Do("axis Throttle 1", "frames 30");
+        Assert.InRange(truck.ThrottleInput, 0.3f, 0.5f);                // the throttle ramps at its rate a second
+        Do("frames 150");
         Assert.True(Kmph(truck) > 40f && truck.transform.position.z > Open.z + 10f);
         Assert.Equal(VehiclePhysics.EngineState.ON, truck.CrtEngineState);
         Assert.NotEqual(0f, front.RotAngle);                            // the wheels spin
@@ -48,13 +50,13 @@ public class VehicleTests
         Assert.True(Vector3.Angle(truck.transform.right, front.Model.right) > 30f);    // the front wheels steer
         Assert.Equal(2, truck.AutoBrakes);                              // too fast for that steer: braking
 
-        Do("axis Roll 0", "axis Throttle 0", "frames 30");              // released: the auto-brakes brake
+        Do("axis Roll 0", "axis Throttle 0", "frames 90");              // released (ramped down): the auto-brakes brake
         Assert.True(truck.BrakesInput >= 0.5f);
         Do("axis Brakes 1", "frames 180", "axis Brakes 0");
         Assert.True(Mathf.Abs(Kmph(truck)) < 0.5f);
 
         Do("button Reversers");
-        Do("axis Throttle 1", "frames 60", "axis Throttle 0");
+        Do("axis Throttle 1", "frames 90", "axis Throttle 0");
         Assert.True(truck.Reverse && Kmph(truck) < -10f);
         Assert.Empty(EngineLoop.Errors);
     }
@@ -175,7 +177,10 @@ public class VehicleTests
     [Fact]
     public void TheAITruckFollowsItsRoute()
     {
-        MissionTests.Start(Scene.AIRoutesMission);
+        Scene.Build();      // its route's value ending with a blank line, as an edit can leave it
+        Mission.MsObj mo = Scene.Find("Missions/" + Scene.AIRoutesMission).GetComponent<Mission>().MissionObjects.Find(o => o.Description == "AITruck");
+        mo.Params[0] = new Mission.MsParam(Mission.MsTypeParam.RoutePoints, mo.Params[0].Value + "\r\n");
+        MissionTests.Do("frames 2", "click UI/Menus/Tabs/Missions", "click UI/Menus/Missions/List/" + Scene.AIRoutesMission, "click UI/Menus/Missions/Start", "frames 1");
         VehiclePhysics truck = Scene.Find("World/MissionTemp/AITruck").GetComponent<VehiclePhysics>();
         float straight = 0f, bend = 0f, reverse = 0f, waited = 0f;
         for (int i = 0; i < 60 * 50; i++)
@@ -301,8 +306,8 @@ public class VehicleTests
         move(1f, 1f, 1f);                   // slowed down: accelerating again
         Assert.Equal(1, truck.AutoBrakes);
         Assert.Equal(0f, truck.BrakesInput);
-        move(1f, 0f, 0f);                   // throttle released: half brakes
-        move(1f, 0f, 0f);
+        for (int i = 0; i < 10; i++)
+            move(1f, 0f, 0f);               // throttle released (ramped down): half brakes
         Assert.Equal(0.5f, truck.BrakesInput);
         Assert.Equal(2, truck.AutoBrakes);
         truck.ToggleAutoBrakes();           // off: none

@@ -178,7 +178,7 @@ public class VehiclePhysics : PhysSystem {
         highSpeedSqMS = Mathf.Pow(0.85f * MaxSpeed * Useful.ConvKmHToMS, 2);
         maxSpeedSqMS = Mathf.Pow(1.15f * MaxSpeed * Useful.ConvKmHToMS, 2);
 
-        halfNumWheels = Wheels.Length / 2;
+        halfNumWheels = (Wheels.Length + 1) / 2;
 
         AutoSpeedMin *= Useful.ConvKmHToMS;
         AutoSpeedMax *= Useful.ConvKmHToMS;
@@ -249,6 +249,7 @@ public class VehiclePhysics : PhysSystem {
     }
 
     void  OnDestroy() {
+        RemoveImmobilizedCollider();
         Useful.UseFollowCams.RemoveEventReceiver(FollowCams.Event.MainCamMoved, evReceiverCamPos);
         Useful.RemoveSoundSource(engineSoundSource);
     }
@@ -274,7 +275,7 @@ public class VehiclePhysics : PhysSystem {
     /// </summary>
     public void Move(float dt, float steerInput, float throttleInput, float brakesInput) {
         SteerInput = Mathf.Clamp(steerInput, -1, 1);
-        ThrottleInput = Mathf.MoveTowards(ThrottleInput, Mathf.Clamp(throttleInput, -1, 1), ThrottleChangeRate);
+        ThrottleInput = Mathf.MoveTowards(ThrottleInput, Mathf.Clamp(throttleInput, -1, 1), ThrottleChangeRate * dt);
         BrakesInput = Mathf.Clamp01(brakesInput);
 
         CalculateForwardSpeed(dt);
@@ -403,7 +404,7 @@ public class VehiclePhysics : PhysSystem {
             float  wheelDeltaY = 0, wheelDeltaY_sync = 0;
 
             // first half of the wheels are the real ones, we form the prototype of another half
-            for (int imax = i + halfNumWheels;  i < imax;  i++) {
+            for (int imax = Mathf.Min(i + halfNumWheels, Wheels.Length);  i < imax;  i++) {
                 WheelParams  wp = Wheels[i];
                 WheelCollider  wc = wp.WCollider;
                 Transform  wcTr = wc.transform;
