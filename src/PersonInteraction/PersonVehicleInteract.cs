@@ -67,7 +67,7 @@ public class PersonVehicleInteract : PersonCargoInteract
                 continue; 
 
             // overlap check with its vertical extents
-            if(Physics.CheckCapsule(pos + radiusPerson*Vector3.up, pos + (height - 2f*radiusPerson)*Vector3.up, radiusPerson, layerMask) == false)
+            if(Physics.CheckCapsule(pos + radiusPerson*Vector3.up, pos + (height - radiusPerson)*Vector3.up, radiusPerson, layerMask) == false)
                 return loc;
         }
 

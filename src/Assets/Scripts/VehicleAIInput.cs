@@ -193,7 +193,7 @@ public class VehicleAIInput : MonoBehaviour
 		// Y of planar target position will be the same as the transform:
 		Vector3 toTargetInLocal = posTarget - (forwardReverse > 0 ?
 			PathPivotForward.position : PathPivotReverse.position);
-		if (toTargetInLocal.sqrMagnitude > MinDistThreshold)
+		if (toTargetInLocal.sqrMagnitude > MinDistThreshold * MinDistThreshold)
 		{
 			// Calculate steering direction:
 			Vector3 toTargetPlanar = Useful.GetPlanarVector(toTargetInLocal, true);

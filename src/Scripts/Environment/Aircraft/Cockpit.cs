@@ -41,7 +41,7 @@ public class Cockpit : ExplicitInitBehaviour
                 if (value)
                     CrtState = 1;
                 else
-                    CrtState = CrtState == 1 ? -1 : -2;
+                    CrtState = CrtState == 0 ? 0 : -1;
             }
         }
 

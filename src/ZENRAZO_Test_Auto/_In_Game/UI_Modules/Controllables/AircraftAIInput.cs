@@ -200,6 +200,7 @@ public class AircraftAIInput : MonoBehaviour
         returnPath = Useful.UsePathsManager.GenerateGoToPath(PathsManager.TransitPathsBaseId + MissionObjectUniqueId, pos, transform.forward,
                                                              landingPos, landingDir, radius, 0f, 0f);
         crtPoint = returnPath.FirstPoint;
+        routeIdx = Route.Count;     // the return replaces what is left of the route
     }
 
     // its route: that path from its first point (pathId < 0: none, the hold values)
