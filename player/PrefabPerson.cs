@@ -69,7 +69,7 @@ public static partial class Scene
         int across = Mathf.CeilToInt(body.size.x * 0.5f);
         for (int z = 0; z < body.size.z; z += 2)    // in 2 m pieces: a box tilted or turned with the aircraft keeps close to its bounds
             for (int x = 0; x < across; x++)
-                Obj("Floor" + z, proxy, new Vector3(body.size.x * ((x + 0.5f) / across - 0.5f), 0f, body.center.z - half.z + z + 1f)).Set(f => f.layer = Useful.ProxyCollidersLayer)
+                Obj("Floor" + z, proxy, new Vector3(body.size.x * ((x + 0.5f) / across - 0.5f), 0f, -half.z + z + 1f)).Set(f => f.layer = Useful.ProxyCollidersLayer)
                     .Add<BoxCollider>(c => { c.size = new Vector3(body.size.x / across, 0.5f, 2f); c.center = Vector3.down * 0.25f; });
         proxy.Add<ProxyColliders>(p => p.LinkedRigid = go.GetComponent<Rigidbody>());
 
@@ -91,7 +91,7 @@ public static partial class Scene
             {
                 door.localPosition = new Vector3(0f, floor.y, -half.z + 0.5f);
                 for (int k = 1; k <= Mathf.RoundToInt(StepsDown / StepRise); k++)     // the ramp lowered: steps a person walks up
-                    Obj("Step" + k, proxy, new Vector3(0f, -k * StepRise, body.center.z - half.z - k * 0.2f))
+                    Obj("Step" + k, proxy, new Vector3(0f, -k * StepRise, -half.z - k * 0.2f))
                         .Set(s => s.layer = Useful.ProxyCollidersLayer).Add<BoxCollider>(c => { c.size = new Vector3(2f, StepsDown - k * StepRise, 0.2f); c.center = Vector3.down * c.size.y * 0.5f; });
                 bool flat = i + 1 < doors.Length && doors[i + 1].AnimClipName == "CargoFlat";
                 items.Add(ItemOf(flat ? "CARGO_RAMP:" + i + ":" + (i + 1) : "CARGO_RAMP:" + i, PersonInteraction.TypeItem.CargoRamp, door, new Vector4(0f, 1f, 0f, 1.2f)));
