@@ -182,7 +182,7 @@ public class PersonTests
         PersonUserInput person = InPerson();
         GameObject aircraft = GameObject.Find("Turboprop");
         Vector3 seat = aircraft.transform.Find("CaptainSeat").localPosition;
-        OnFloor(person, aircraft, 0.9f, seat.z, -Vector3.right);          // the copilot's seat before the captain's, listed first
+        OnFloor(person, aircraft, 0.9f, seat.z, -Vector3.right);          // the copilot's seat nearer than the captain's, listed first
         Assert.Equal("COPILOT SEAT", aircraft.GetComponent<PersonAircraftInteract>().SelectedItemTitle);
         OnFloor(person, aircraft, seat.x, seat.z - 1.2f, Vector3.forward);
         Assert.Equal("SEATED", Label(Button1));

@@ -178,8 +178,10 @@ public class AimController : ExplicitInitBehaviour {
             return;     // Off
         if (dragData.Flag == AxSimpleDrag.DragFlag.Normal) {
             float rotationFactor = Mathf.Lerp(crtMode.MinZoomRotFactor, crtMode.MaxZoomRotFactor, crtZoomLevel * crtZoomLevel);
-            nextTraverseAngle = is360 ? nextTraverseAngle + rotationFactor * dragData.DeltaX
-                                      : Mathf.Clamp(nextTraverseAngle + rotationFactor * dragData.DeltaX, crtMode.MinTraverseAngle, crtMode.MaxTraverseAngle);
+            if (! is360)
+                nextTraverseAngle = Mathf.Clamp(nextTraverseAngle + rotationFactor * dragData.DeltaX, crtMode.MinTraverseAngle, crtMode.MaxTraverseAngle);
+            else
+                nextTraverseAngle = nextTraverseAngle + rotationFactor * dragData.DeltaX;   // no visual limits
             nextElevationAngle = Mathf.Clamp(nextElevationAngle + rotationFactor * dragData.DeltaY, crtMode.MinElevationAngle, crtMode.MaxElevationAngle);
         } else if (dragData.Flag == AxSimpleDrag.DragFlag.EndedReset) {
             nextTraverseAngle = crtMode.DefaultTraverseAngle;
