@@ -112,8 +112,8 @@ public class Floatable:ExplicitInitBehaviour
             if (maxRadius < rd) maxRadius = rd;
         }
 
-        MaxVSpeed *= 0.2777778f;
-        MaxHSpeed *= 0.2777778f;
+        MaxVSpeed *= Useful.ConvKmHToMS;
+        MaxHSpeed *= Useful.ConvKmHToMS;
 
         initialized = true;
     }

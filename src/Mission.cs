@@ -370,7 +370,7 @@ public class Mission : MonoBehaviour, IDamageReceiver
 
     public void DecodeMissionStatus(byte val)
     {
-        if ((int)val <= (int)LockState.CanGoNext) LockStatus = (LockState)val;
+        if (val <= (int)LockState.CanGoNext) LockStatus = (LockState)val;
         else
         {
             LockStatus = LockState.CanGoNext;
@@ -547,7 +547,7 @@ public class Mission : MonoBehaviour, IDamageReceiver
 
 
             // some stuff needs specific call over the regular Awake() of MonoBehaviour
-            var exInits = (ExplicitInitBehaviour[])instModel.GetComponents<ExplicitInitBehaviour>();
+            var exInits = instModel.GetComponents<ExplicitInitBehaviour>();
             Array.Sort(exInits, ExplicitInitBehaviour.ComparisonFunc);
             foreach (var ex in exInits) ex.ExplicitInit();
 
@@ -723,15 +723,15 @@ public class Mission : MonoBehaviour, IDamageReceiver
                         CargoBay cb = GetComponentOfMissionObject<CargoBay>(vehicUniqueId);
                         if (cb != null)
                         {
-                            float relX = 0f, relZ = 0f;
+                            float relZ = 0f, relX = 0f;
                             if (values.Length > 1)
                             {
-                                relX = values[1];
+                                relZ = values[1];
                                 if (values.Length > 2)
-                                    relZ = values[2];
+                                    relX = values[2];
                             }
 
-                            cb.AddCargoItem(compCI, relX, relZ, -1f); // -1 => all compatible bays
+                            cb.AddCargoItem(compCI, relZ, relX, -1f); // -1 => all compatible bays
                             TryOccludeTransportedItem(vehicUniqueId, instModel);
                         }
                     }
@@ -1210,8 +1210,7 @@ public class Mission : MonoBehaviour, IDamageReceiver
             if (param.PType == FFParamType.PresetSeason)
             {
                 // "Season_N" => 'N'
-                string val = param.PValue;
-                int enumValue = Useful.TryParseInt( val.Substring(7) );
+                int enumValue = Useful.TryParseInt( param.PValue.Substring(7) );
                 Season = (TimeWeatherManager.Season)enumValue;
             }
             if (param.PType == FFParamType.PresetWindStrength)
@@ -1383,18 +1382,18 @@ public class Mission : MonoBehaviour, IDamageReceiver
         {
             string prefabName = manager.Prefabs[packagePrefabIdx].Name;
             int howMany = 10;
-            float relZ = 0.75f;
-            float relX = 1f;
-            float zStart = relX*0.5f + 2f*relX*((howMany-2)/4f);
+            float relX = 0.75f;
+            float relZ = 1f;
+            float zStart = relZ*0.5f + 2f*relZ*((howMany-2)/4f);
 
             for (int i=0; i < howMany; i++)
             {
                 MsObj msObj = new MsObj(nextUniqueId++, prefabName, packagePrefabIdx);
                 msObj.Params.Add(new MsParam(MsTypeParam.SetInTransport, string.Format("{0}; {1}; {2}",
-                                                                                       cargoVehicleObjUniqueId, zStart, relZ)));
+                                                                                       cargoVehicleObjUniqueId, zStart, relX)));
                 MissionObjects.Add(msObj);
-                zStart -= relX;
-                relZ = -relZ; // two rows
+                zStart -= relZ;
+                relX = -relX; // two rows
             }
         }
     }
@@ -1481,12 +1480,12 @@ public class Mission : MonoBehaviour, IDamageReceiver
         if (crtCheckpoints == null)
             return null;
 
-        Checkpoint sawDoppg = null;
+        Checkpoint intersected = null;
         foreach (Checkpoint cp in crtCheckpoints)
             if (cp.DirectionIntersectApprox(origin, vectorNormal, ref minDist))
-                sawDoppg = cp;
+                intersected = cp;
 
-        return sawDoppg;
+        return intersected;
     }
 
 
@@ -1602,9 +1601,7 @@ public class Mission : MonoBehaviour, IDamageReceiver
         {
             if (strValue == null) strValue = Value;
 
-            string[] strValues = strValue.Split(Useful.SeparatorChars, StringSplitOptions.RemoveEmptyEntries);
-
-            return strValues;
+            return strValue.Split(Useful.SeparatorChars, StringSplitOptions.RemoveEmptyEntries);
         }
 
 
@@ -1782,8 +1779,7 @@ public class Mission : MonoBehaviour, IDamageReceiver
         public string[] SplitParamsStrings(bool parseReward)
         {
             string strValue = parseReward ? RewardParams : CondParams;
-            string[] strValues = strValue.Split(Useful.SeparatorChars, StringSplitOptions.RemoveEmptyEntries);
-            return strValues;
+            return strValue.Split(Useful.SeparatorChars, StringSplitOptions.RemoveEmptyEntries);
         }
 
         public int ParseIntParam(bool parseReward, int idx, string[] strSplit = null)
