@@ -944,28 +944,28 @@ public class MenuFreeFlight : MenuBaseMain
 
 	int ExtractRunwayIndex(string prmValue, out bool isBackDir, out bool isApproach)
 	{
-		int prevValue;
-		if (int.TryParse(prmValue, out prevValue))
+		int runwayCode;
+		if (int.TryParse(prmValue, out runwayCode))
 		{
-			if (prevValue < 0)
+			if (runwayCode < 0)
 			{
 				isBackDir = true;
-				prevValue = -prevValue;
+				runwayCode = -runwayCode;
 			}
 			else
 			{
 				isBackDir = false;
 			}
-			if (prevValue >= 10)
+			if (runwayCode >= 10)
 			{
 				isApproach = true;
-				prevValue /= 10;
+				runwayCode /= 10;
 			}
 			else
 			{
 				isApproach = false;
 			}
-			return (prevValue - 1);
+			return (runwayCode - 1);
 		}
 		isBackDir = isApproach = false;
 		return -1;
@@ -1113,19 +1113,19 @@ public class MenuFreeFlight : MenuBaseMain
 
 			int typeIdx = -1;
 			string showName = null;
-			string testElse = null; // stats to show in place of controllable's name (planes/vehicles)
+			string stats = null; // stats to show in place of controllable's name (planes/vehicles)
 			// needed to fill the params container
 			if (item is AircraftItem)
 			{
 				typeIdx = 0;
 				showName = "AIRCRAFT";
-				testElse = Useful.ReplaceSpeedAndFarDist(((AircraftItem)item).Stats);
+				stats = Useful.ReplaceSpeedAndFarDist(((AircraftItem)item).Stats);
 			}
 			else if (item is VehicleItem)
 			{
 				typeIdx = 1;
 				showName = "VEHICLE";
-				testElse = Useful.ReplaceSpeedAndFarDist(((VehicleItem)item).Stats);
+				stats = Useful.ReplaceSpeedAndFarDist(((VehicleItem)item).Stats);
 			}
 			else if (item is StartLocItem)
 			{
@@ -1229,7 +1229,7 @@ public class MenuFreeFlight : MenuBaseMain
 			}
 			for (int i = 0; i < ParamsContainers.Length; i++)
 			{
-				ParamsContainers[i].Show(i == typeIdx, testElse);
+				ParamsContainers[i].Show(i == typeIdx, stats);
 			}
 		}
 		else
@@ -1322,9 +1322,9 @@ public class MenuFreeFlight : MenuBaseMain
 		FFParam prm = Array.Find(selectedTimeOfDay.Params, (FFParam p) => {
 			return ( p.PType == prmType );
 		});
-		float prevWS = Useful.TryParseFloat(prm.PValue);
-		prevWS = circular ? Useful.ClampAngle(prevWS + (delta * 360.0f)) : Mathf.Clamp01(prevWS + (delta * 3.0f));
-		prm.PValue = prevWS.ToString("F4");
+		float value = Useful.TryParseFloat(prm.PValue);
+		value = circular ? Useful.ClampAngle(value + (delta * 360.0f)) : Mathf.Clamp01(value + (delta * 3.0f));
+		prm.PValue = value.ToString("F4");
 		
 		CustomItem cItem = Array.Find (CustomItems, (CustomItem c) => {
 			return (c.ItemType == prmType);
@@ -1507,15 +1507,15 @@ public class MenuFreeFlight : MenuBaseMain
 			}
 			else
 			{
-				float prevWS = Useful.TryParseFloat(param.PValue);
+				float value = Useful.TryParseFloat(param.PValue);
 				if (this.ItemType == FFParamType.PresetWindDirection)
 				{
-					Highlight.transform.localEulerAngles = new Vector3(0.0f, 0.0f, -prevWS);
+					Highlight.transform.localEulerAngles = new Vector3(0.0f, 0.0f, -value);
 				}
 				else
 				{
 					UISprite windBar = Highlight.GetComponent<UISprite>();
-					windBar.fillAmount = prevWS;
+					windBar.fillAmount = value;
 				}
 			}
 		}

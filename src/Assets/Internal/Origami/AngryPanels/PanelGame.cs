@@ -283,24 +283,24 @@ public abstract class PanelGame : MenuBase
 	
 	public void EnableDisableAircraftUI(ControlStatusUI stateUI)
 	{
-		bool flag = (stateUI == ControlStatusUI.Full);
+		bool fullControls = (stateUI == ControlStatusUI.Full);
 
 		GameObject[] uiBlocks = this.UIBlocks;
 		GameObject throttleObj = uiBlocks[(int)UIBlock.Throttle];
 
-		if (flag && !throttleObj.activeSelf)
+		if (fullControls && !throttleObj.activeSelf)
 			moduleAircraftCtrls.ResetThrottleThumbPos();
 
-		throttleObj.SetActive(flag);
-		uiBlocks[(int)UIBlock.Yaw].SetActive(flag);
-		uiBlocks[(int)UIBlock.Brakes].SetActive(flag);
-		uiBlocks[(int)UIBlock.AutoBrakes].SetActive(flag);
-		uiBlocks[(int)UIBlock.Reverse].SetActive(flag);
-		uiBlocks[(int)UIBlock.LandingGear].SetActive(flag);
-		uiBlocks[(int)UIBlock.FlapsOrVTOL].SetActive(flag);
-		uiBlocks[(int)UIBlock.RollPitch].SetActive(flag);
-		uiBlocks[(int)UIBlock.AuxBrakes].SetActive(flag);
-		uiBlocks[(int)UIBlock.MultiDrawer].SetActive(flag);
+		throttleObj.SetActive(fullControls);
+		uiBlocks[(int)UIBlock.Yaw].SetActive(fullControls);
+		uiBlocks[(int)UIBlock.Brakes].SetActive(fullControls);
+		uiBlocks[(int)UIBlock.AutoBrakes].SetActive(fullControls);
+		uiBlocks[(int)UIBlock.Reverse].SetActive(fullControls);
+		uiBlocks[(int)UIBlock.LandingGear].SetActive(fullControls);
+		uiBlocks[(int)UIBlock.FlapsOrVTOL].SetActive(fullControls);
+		uiBlocks[(int)UIBlock.RollPitch].SetActive(fullControls);
+		uiBlocks[(int)UIBlock.AuxBrakes].SetActive(fullControls);
+		uiBlocks[(int)UIBlock.MultiDrawer].SetActive(fullControls);
 		
 		uiBlocks[(int)UIBlock.Info].SetActive(true);
 
@@ -486,7 +486,7 @@ public abstract class PanelGame : MenuBase
 	/// </summary>
 	public void SetCurrentUIMechanism(UIMechanism uiMechanism, bool useSpecialCamViews)
 	{
-		if ((int)uiMechanism > (int)CrtUIMechanism)
+		if (uiMechanism > CrtUIMechanism)
 			CrtUIMechanism = uiMechanism;
 
 		if (!useSpecialCamViews) // mostly for AI mode, where we don't want to switch back to normal cams
@@ -707,13 +707,13 @@ public abstract class PanelGame : MenuBase
 	// just for debug purpose...
 	private void OnTestAI()
 	{
-		AircraftUserInput aPhys = mission.GetComponentOfMissionObject<AircraftUserInput>(0);
-		if (aPhys != null)
+		AircraftUserInput userInput = mission.GetComponentOfMissionObject<AircraftUserInput>(0);
+		if (userInput != null)
 		{
-			if (aPhys.State != ControlStatus.ExternalInput)
-				aPhys.State = ControlStatus.ExternalInput;
+			if (userInput.State != ControlStatus.ExternalInput)
+				userInput.State = ControlStatus.ExternalInput;
 			else
-				aPhys.State = ControlStatus.Active;
+				userInput.State = ControlStatus.Active;
 		}
 	}
 

@@ -85,12 +85,12 @@ public class PanelMainGame : PanelGame
 			button.SetActive(false);
 
 		int i = 0;
-		int aux = mission.Controllables.Count;
+		int numControllables = mission.Controllables.Count;
 		for (; i < 3; i++)
 		{
 			ModeButton mBtn = ModeButtons[i];
 
-			if (i < aux)
+			if (i < numControllables)
 			{
 				Controllable controllable = mission.Controllables[i];
 				WarnDisplay.LinkToWarningsSource(controllable.WarningEventReceivers, false);
