@@ -534,7 +534,7 @@ public class Damageable : MonoBehaviour
         {
             DamageMsgParam envMsgParam = this.GetMsgParamFromLayer(colliderLayer);
 
-            if (maxScore > 10) // The whole impact zone, at least one point in it matches ~WholeVicinity
+            if (maxScore > WreckDetails.ScoreApplyDamage) // The whole impact zone, at least one point in it matches ~WholeVicinity
                 this.ApplyDamage(applyCandidate, envMsgParam, sumVelocity, Vector3.zero);
             else if (ownCollider is WheelCollider) // Runway may a have a small enough pebble for the wheel collider
             {

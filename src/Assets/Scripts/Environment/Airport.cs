@@ -101,8 +101,7 @@ public class Airport : MonoBehaviour
 
     public bool CheckInRange(float range)
     {
-      float myRange = (range + maxExtent) * (range + maxExtent);
-      return gridObj.LastSqDist <= myRange;
+      return gridObj.LastSqDist <= (range + maxExtent) * (range + maxExtent);
     }
 
     public int GetTotalNumLights()

@@ -19,8 +19,7 @@ public class HeightGrid : MonoBehaviour
         if(Physics.Raycast(pos - dir * 0.5f, dir, out hit, dist, layersMask))
         {
             Vector3 nr;
-            float f = hit.normal.y;
-            if (f < 0.1f)
+            if (hit.normal.y < 0.1f)
             {
                 nr = Vector3.up;
             } else

@@ -379,8 +379,7 @@ public class IslandGrid : MonoBehaviour
         // place each GridObject in one grid cell
         foreach (GridObject go in GridObjects)
         {
-            Vector3 dv = go.Init(transform);
-            int cellIndex = GetGridCellIndex(dv);
+            int cellIndex = GetGridCellIndex(go.Init(transform));
             gridCells[cellIndex].GridObjects.Add(go);
         }
 

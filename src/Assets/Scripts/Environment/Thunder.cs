@@ -9,17 +9,17 @@ public class Thunder : MonoBehaviour
 
   public void InitThunder(TimeWeatherManager.ThunderSound thunderSound, int distFactor, int sideFactor, float range)
   {
-    GameObject tmp = Useful.UseTempMissionObject;
+    GameObject tempMissionObject = Useful.UseTempMissionObject;
 
-    if(tmp != null)
+    if(tempMissionObject != null)
     {
-      transform.parent = tmp.transform;
+      transform.parent = tempMissionObject.transform;
 
-      float pitch = 1f - 0.1f * (distFactor - thunderSound.DistFactor);
-      float volume = 1f - 0.25f * (distFactor - thunderSound.DistFactor);
+      float volume = 1f - 0.1f * (distFactor - thunderSound.DistFactor);
+      float pitch = 1f - 0.25f * (distFactor - thunderSound.DistFactor);
       float bal = 0.25f * (sideFactor - thunderSound.SideFactor);
 
-      audioSource = gameObject.AddSoundEffect(thunderSound.Clip, false, thunderSound.Volume * pitch, volume, false, bal, 99);
+      audioSource = gameObject.AddSoundEffect(thunderSound.Clip, false, thunderSound.Volume * volume, pitch, false, bal, 99);
       audioSource.outputAudioMixerGroup = Useful.UseSFXManager.InsideMixerGroup;
 
       delay = Mathf.Max(0f, range * ArcadeSpeedOfSoundInv - thunderSound.BuildupTime);

@@ -136,9 +136,9 @@ public class ModuleVehicleUI : ModuleGameUI {
 			return;
 		}
 
-		int lockState = vehicle.AutoBrakes;
-		AutoBrakesLight.enabled = lockState == 0 ? false
-                                : lockState == 1 ? true
+		int autoBrakes = vehicle.AutoBrakes;
+		AutoBrakesLight.enabled = autoBrakes == 0 ? false
+                                : autoBrakes == 1 ? true
                                 : Useful.FlickerOn;
 		ReverseLight.enabled = vehicle.Reverse ? Useful.FlickerOn : false;
 
@@ -239,7 +239,7 @@ public class ModuleVehicleUI : ModuleGameUI {
 	{
 		// calculate safe position to switch person to. If we found it, proceed to do the switch
 		PersonPhysics nextPerson = gamePanel.FindControllablePhysSystem<PersonPhysics>();
-		Transform newPersonRef = vehicle.GetComponent<PersonVehicleInteract>().GetValidPersonExitLocation(0.24f, 1.3f, nextPerson.CheckMask.value);
+		Transform newPersonRef = vehicle.GetComponent<PersonVehicleInteract>().GetValidPersonExitLocation(0.24f, PersonPhysics.HumanMinHeight, nextPerson.CheckMask.value);
 		if (newPersonRef != null)
 		{
             if (vehicle.CanBeLeftHere && (coupling == null || coupling.Trailer == null || coupling.Trailer.CanBeLeftHere))

@@ -112,8 +112,8 @@ public class VehicleUserInput : Controllable {
 
                 // tilting wins when it steers harder than the touch control
                 if ((Useful.SteerInputType & Useful.MobileControlMethod.Tilt) != 0  &&  Useful.IsTiltCalibrated) {
-                    bool  tiltFlag = false;
-                    float  tiltSteer = Useful.GetSteerOutput(Useful.GetCalibratedTilt(ref tiltFlag).x, true);
+                    bool  calibrate = false;
+                    float  tiltSteer = Useful.GetSteerOutput(Useful.GetCalibratedTilt(ref calibrate).x, true);
                     if (Mathf.Abs(tiltSteer) > Mathf.Abs(steerInput))
                         steerInput = tiltSteer;
                 }
@@ -159,8 +159,7 @@ public class VehicleUserInput : Controllable {
     }
 
 	void ReceiveBrakesInput(GameObject buttonObject) {
-        var  operations = UIButtonMessage.LatestRecordedOperation;
-        var  trigger = operations.GetLastOperation(buttonObject);
+        var  trigger = UIButtonMessage.LatestRecordedOperation.GetLastOperation(buttonObject);
         if (trigger != UIButtonMessage.Trigger.Unknown) {
             brakesReceived = (trigger == UIButtonMessage.Trigger.OnPress) ? 1 : 0;
             Useful.PlayClickButtonSound();
