@@ -27,9 +27,9 @@ public class FarRenderCam : MonoBehaviour {
         // Dest
         destPlane = GetComponent<Renderer>();
         // Far Camera
-        GameObject gameObject = new GameObject("FarCamera", typeof(Camera)); // Cam is separate and mercilessly checked against a parent's Cam :)
-        gameObject.hideFlags = HideFlags.HideAndDontSave;
-        Camera cam = gameObject.GetComponent<Camera>();
+        GameObject farCamObject = new GameObject("FarCamera", typeof(Camera)); // Cam is separate and mercilessly checked against a parent's Cam :)
+        farCamObject.hideFlags = HideFlags.HideAndDontSave;
+        Camera cam = farCamObject.GetComponent<Camera>();
         cam.enabled = false;
         cam.orthographic = false;
         cam.clearFlags = ClearFlag;

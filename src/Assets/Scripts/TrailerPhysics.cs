@@ -135,7 +135,7 @@ public class TrailerPhysics : PhysSystem
 		}
 
 		avgRadius /= numWC;
-		brakingTorquePerWheel = ownRigid.mass * MaxDeceleration * avgRadius / (float) numWC;
+		brakingTorquePerWheel = ownRigid.mass * MaxDeceleration * avgRadius / numWC;
 	}
 
 	private void Start()
@@ -283,8 +283,8 @@ public class TrailerPhysics : PhysSystem
 					crtYPos = wheelTr.localPosition.y - Vector3.Dot (wheelTr.position - colPos, wheelTr.up);
 
 					float absRPM = Mathf.Abs (crtColl.rpm) * 360 / 60; // 360deg per rotation and 60s per min
-					float wheelTorque = stabRPM / crtColl.radius; // stability RPM increases with radius
-					crtAngVel = dt * forwardMul * (absRPM > wheelTorque ? absRPM : wheelTorque);
+					float wheelStabRPM = stabRPM / crtColl.radius; // stability RPM increases with radius
+					crtAngVel = dt * forwardMul * (absRPM > wheelStabRPM ? absRPM : wheelStabRPM);
 				}
 
 				float finalAngle, finalYPos;

@@ -56,22 +56,22 @@ public class VehicleAIInput : MonoBehaviour
 		// Convert array of speeds in kmph to m/s:
 		for (int i = SpeedDecel.Length - 1; i >= 0; i--)
 		{
-			Vector2 aux = SpeedDecel [i];
-			aux.x *= 0.2777778f;
-			SpeedDecel [i] = aux;
+			Vector2 speedDecelPoint = SpeedDecel [i];
+			speedDecelPoint.x *= Useful.ConvKmHToMS;
+			SpeedDecel [i] = speedDecelPoint;
 		}
 
 		// Cap turn range to consider speeds based on centripetal acceleration:
-		Vector3 aux2 = TurnRadSpeedDist [0];
-		aux2.y *= 0.2777778f;
-		float limitSpeed = aux2.y;
-		minDistAhead = aux2.z;
-		TurnRadSpeedDist [0] = aux2;
+		Vector3 nodeRadSpeedDist = TurnRadSpeedDist [0];
+		nodeRadSpeedDist.y *= Useful.ConvKmHToMS;
+		float limitSpeed = nodeRadSpeedDist.y;
+		minDistAhead = nodeRadSpeedDist.z;
+		TurnRadSpeedDist [0] = nodeRadSpeedDist;
 
 		for (int i = TurnRadSpeedDist.Length - 1; i > 0; i--) // 0 already considered, it's max speed at node
 		{
 			float radius = TurnRadSpeedDist[i].x;
-			float maxSpeed = TurnRadSpeedDist[i].y * 0.2777778f;
+			float maxSpeed = TurnRadSpeedDist[i].y * Useful.ConvKmHToMS;
 			if (maxSpeed < limitSpeed)
 				maxSpeed = Mathf.Max(limitSpeed, Mathf.Sqrt(radius * vehiclePhys.LimitCentrifugalAcceleration));
 
@@ -191,12 +191,12 @@ public class VehicleAIInput : MonoBehaviour
 		out float magnitudeSteer, out float directionAngle)
 	{
 		// Y of planar target position will be the same as the transform:
-		Vector3 toTargetInLocal = posTarget - (forwardReverse > 0 ?
+		Vector3 toTarget = posTarget - (forwardReverse > 0 ?
 			PathPivotForward.position : PathPivotReverse.position);
-		if (toTargetInLocal.sqrMagnitude > MinDistThreshold * MinDistThreshold)
+		if (toTarget.sqrMagnitude > MinDistThreshold * MinDistThreshold)
 		{
 			// Calculate steering direction:
-			Vector3 toTargetPlanar = Useful.GetPlanarVector(toTargetInLocal, true);
+			Vector3 toTargetPlanar = Useful.GetPlanarVector(toTarget, true);
 			Vector3 cross = Vector3.Cross(planarFwd, toTargetPlanar);
 			directionSteer = cross.y < 0 ? -1 : 1; // + steer right, - steer left
 			directionAngle = Mathf.Acos (Mathf.Clamp (Vector3.Dot (planarFwd,

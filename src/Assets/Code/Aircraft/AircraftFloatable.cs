@@ -26,7 +26,7 @@ public class AircraftFloatable : Floatable
         aircraft = GetComponent<AircraftPhysics>();
         interior = GetComponent<Interior>();
 
-        MinSpeedBreakLandingGear /= 3.6f;
+        MinSpeedBreakLandingGear /= Useful.ConvMSToKmH;
     }
 
     protected override void FixedUpdate()

@@ -121,9 +121,9 @@ public abstract class PersonInteraction: ExplicitInitBehaviour
         Values[p]= Useful.TryParseInt(pieces[p+1]);
       }
       for (int g=0; g<Spheres.Length; g++) {
-        Vector4 tempSp= Spheres[g];
-        tempSp.w*= tempSp.w;
-        Spheres[g]= tempSp;
+        Vector4 sphere= Spheres[g];
+        sphere.w*= sphere.w;
+        Spheres[g]= sphere;
       }
 
       UniqueId= NextUniqueId++;
@@ -140,13 +140,13 @@ public abstract class PersonInteraction: ExplicitInitBehaviour
       for (int s=0; s<Spheres.Length; s++) {
         Vector4 sphere= Spheres[s];
         Vector3 cen= new Vector3(sphere.x, sphere.y, sphere.z);
-        float dist2= Vector3.Dot(cen-pos, dir);
-        if (dist2<0 || dist2>maxDist) {
+        float dist= Vector3.Dot(cen-pos, dir);
+        if (dist<0 || dist>maxDist) {
           continue;
         }
-        Vector3 pInt= pos+ dir*dist2;
+        Vector3 pInt= pos+ dir*dist;
         if (Vector3.SqrMagnitude(pInt-cen)<sphere.w) {
-          return dist2;
+          return dist;
         }
       }
       return -1f;
@@ -298,12 +298,12 @@ public abstract class PersonInteraction: ExplicitInitBehaviour
       if (doLoop) {
         distSelectedItem= float.MaxValue;
         foreach (InteractiveItem ci in Items) {
-          float dist2= ci.CheckRay(camPos, camDir, areaType, maxWorldDist);
-          if (dist2<0f || dist2>=distSelectedItem) {
+          float dist= ci.CheckRay(camPos, camDir, areaType, maxWorldDist);
+          if (dist<0f || dist>=distSelectedItem) {
             continue;
           }
           selectedItem= ci;
-          distSelectedItem= dist2;
+          distSelectedItem= dist;
         }
       }
 

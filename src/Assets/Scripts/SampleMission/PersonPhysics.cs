@@ -23,7 +23,7 @@ public class PersonPhysics: PhysSystem
   // internal values:
   float turnSpeedRad;
   float prevTurnInput;
-  float originalDrag;
+  float dragPerSqrSpeed;
   float jumpSpeedForce;
   float jumpAirTime;
   float jumpedInAirTimer;
@@ -86,9 +86,9 @@ public class PersonPhysics: PhysSystem
     }
 
     ownRigid= GetComponent<Rigidbody>();
-    MoveFwdSpeed*= 0.2777778f;
-    MoveBackSpeed*= 0.2777778f; StrafeSpeed*= 0.2777778f; TerminalVelocity*= 0.2777778f;
-    originalDrag= Useful.Gravity/ Mathf.Pow(TerminalVelocity, 3f);
+    MoveFwdSpeed*= Useful.ConvKmHToMS;
+    MoveBackSpeed*= Useful.ConvKmHToMS; StrafeSpeed*= Useful.ConvKmHToMS; TerminalVelocity*= Useful.ConvKmHToMS;
+    dragPerSqrSpeed= Useful.Gravity/ Mathf.Pow(TerminalVelocity, 3f);
 
     jumpSpeedForce= Mathf.Sqrt(2f* Useful.Gravity* JumpHeight);
     jumpAirTime= 2f* jumpSpeedForce/ Useful.Gravity;  // time from jump until end of free fall at same height
@@ -147,8 +147,7 @@ public class PersonPhysics: PhysSystem
       addedVelocity= proxyParent.LinkedRigid.GetPointVelocity(proxyPos);
       upDir= Vector3.up;
     } else {
-      float drag= prevVelo.sqrMagnitude* originalDrag;
-      ownRigid.drag= drag;
+      ownRigid.drag= prevVelo.sqrMagnitude* dragPerSqrSpeed;
 
       forwardProp= this.transform.forward;
       rightProp= this.transform.right;
