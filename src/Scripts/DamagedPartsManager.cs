@@ -97,7 +97,7 @@ public class DamagedPartsManager:MonoBehaviour
     {
         CreateWrecksParent();
 
-        GameObject wreck = Instantiate(PrefabWreckHitCollider) as GameObject;
+        GameObject wreck = Instantiate(PrefabWreckHitCollider);
         Transform trans = wreck.transform;
 
         trans.position = position;
@@ -109,8 +109,7 @@ public class DamagedPartsManager:MonoBehaviour
     {
         if(WrecksParent==null)
         {
-            GameObject wreck = new GameObject("WRECKS_TEMP_OBJECT");
-            WrecksParent = wreck.transform;
+            WrecksParent = new GameObject("WRECKS_TEMP_OBJECT").transform;
             WrecksParent.transform.parent = transform;
             WrecksParent.transform.localPosition = Vector3.zero;
         }

@@ -32,8 +32,8 @@ public class EasySuspension:MonoBehaviour
             //(btw, this second value is really stored in local space!)
             //so a second multiplier works to obtain the fraction of effect
             
-            Vector3 centreWheelGlobal=transform.InverseTransformPoint(wheel.transform.position);
-            float deltaToGround=GetComponent<Rigidbody>().centerOfMass.y-centreWheelGlobal.y+wheel.radius;
+            Vector3 centreWheelLocal=transform.InverseTransformPoint(wheel.transform.position);
+            float deltaToGround=GetComponent<Rigidbody>().centerOfMass.y-centreWheelLocal.y+wheel.radius;
             wheel.forceAppPointDistance=deltaToGround-forceShift;
 
             //set suspensionDistance too, based on wheels,mass,gravity and target spring

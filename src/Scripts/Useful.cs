@@ -136,8 +136,8 @@ public static class Useful
     {
         get
         {
-            GameObject tmp = UseTempMissionObject;
-            return (tmp != null) ? tmp.transform : null;
+            GameObject missionObject = UseTempMissionObject;
+            return (missionObject != null) ? missionObject.transform : null;
         }
     }
 

@@ -75,10 +75,10 @@ public class Interior : ExplicitInitBehaviour
 
         public bool IsOpenOrOpening
         {
-            get { return crtDoorState == DoorState.Open || crtDoorState == DoorState.Opening || (int)crtDoorState >= 21; }
+            get { return crtDoorState == DoorState.Open || crtDoorState == DoorState.Opening || crtDoorState >= DoorState.JammedOpen; }
         }
 
-        public bool IsUsableNow { get { return ((int)crtDoorState < 20); } }
+        public bool IsUsableNow { get { return (crtDoorState < DoorState.JammedClosed); } }
 
         public bool IsInnner { get; private set; }
 
@@ -141,7 +141,7 @@ public class Interior : ExplicitInitBehaviour
             }
             else
                 bttnAttached = button;
-            EnableDisableButtonSprites(crtDoorState == DoorState.Open || (int)crtDoorState >= 21);
+            EnableDisableButtonSprites(crtDoorState == DoorState.Open || crtDoorState >= DoorState.JammedOpen);
         }
 
         // Returns null is this door operation is not paired with another one
@@ -180,12 +180,12 @@ public class Interior : ExplicitInitBehaviour
         public bool Toggle()
         {
             // If operation is Jammed, Removed, or on the way to be Removed; do nothing
-            if ((int)crtDoorState >= 20)
+            if (crtDoorState >= DoorState.JammedClosed)
                 return false;
 
             // If the other side of the door control is on the way to be removed; do nothing
             DoorOperation twin = GetTwinOperation();
-            if (twin != null && (int)twin.crtDoorState >= 20)
+            if (twin != null && twin.crtDoorState >= DoorState.JammedClosed)
                 return false;
 
             // If this Door Operation is on the way to Open but trying to stop it; stop it by forcing closing
@@ -618,8 +618,7 @@ public class Interior : ExplicitInitBehaviour
 
     public Interior.DoorOperation FindDoor(String identifier)
     {
-        var result = Array.Find(DoorsOperations, (dOp) => dOp.TextLabel.Contains(identifier));
-        return result;
+        return Array.Find(DoorsOperations, (dOp) => dOp.TextLabel.Contains(identifier));
     }
 
     public void DoorOperationToggle(int idxDoorOp, bool playSound = true)
