@@ -222,7 +222,7 @@ public class PathsManager : MonoBehaviour {
 
 		PathSegment.Param param = new PathSegment.Param(PathSegment.ParamKind.Flight, string.Empty);
 		float rateInv = 1f / radiusIn;		// Orbit rate around focal point.
-		float radRatio = 0f;				// Current radius wrt inner one.
+		float heightSign = 0f;				// Direction of the height change.
 		float heightDelta = 0f;				// Remaining altitude to change to match high formula.
 		float prevPitchVal = startDir.y / Mathf.Sqrt(startDir.x * startDir.x + startDir.z * startDir.z);
 		float pitchVal = prevPitchVal;		// Current climb/descend pitch.
@@ -242,14 +242,14 @@ public class PathsManager : MonoBehaviour {
 
 				// Get direction of height change.
 				float heightNow = prevPoint.Position.y;
-				radRatio = Mathf.Sign(heightToTgt - heightNow);
+				heightSign = Mathf.Sign(heightToTgt - heightNow);
 
 				// Target altitude must make progress towards destination, or stay the same, using climb/descend.
-				heightDelta = radRatio * (heightToTgt - heightNow);
+				heightDelta = heightSign * (heightToTgt - heightNow);
 				if (heightDelta > 0f) {
-					pitchVal = Mathf.Clamp(prevPitchVal + radRatio * 0.1f, -0.3f, 0.3f);
+					pitchVal = Mathf.Clamp(prevPitchVal + heightSign * 0.1f, -0.3f, 0.3f);
 					float ptDist = (realPos - mainPoints[i - 1].P).magnitude;
-					float ptVal = ptDist * pitchVal * radRatio;
+					float ptVal = ptDist * pitchVal * heightSign;
 					if (heightDelta <= ptVal) {
 						// Flying near the orbit end, but maybe the curve exceeds the circular path, because it's too tight.
 						if (i > closePointIdx) {
@@ -263,7 +263,7 @@ public class PathsManager : MonoBehaviour {
 						}
 						else {
 							// Compute smaller curve to reach the required height, within the remaining distance.
-							pitchVal = heightDelta / (ptDist * radRatio);
+							pitchVal = heightDelta / (ptDist * heightSign);
 						}
 						heightDelta = 0f;
 					}
@@ -276,7 +276,7 @@ public class PathsManager : MonoBehaviour {
 					// If the orbit is tight, we reach high by reversing, but we should continue flying orbit normally.
 					pitchVal = 0f;
 				}
-				realPos.y = heightToTgt - radRatio * heightDelta;
+				realPos.y = heightToTgt - heightSign * heightDelta;
 
 			}
 			else {

@@ -178,7 +178,7 @@ public class PersonAircraftInteract : PersonInteraction {
 				gamePanel.SetInteraction(this, currBladesStep / aircraft.BladeAngleReverse, new string[] { "STARTED", "OnStartEngine", "BLADES PITCH", "OnBladesAngle" });
 			}
 			else if (item.ItemCateg == CategoryItem.Flaps) {
-				gamePanel.SetInteraction(this, (float)aircraft.FlapsIndex / (float)aircraft.IdxFlapsFull, new string[] { "FLAPS POSITION", "OnFlapsPosition" });
+				gamePanel.SetInteraction(this, (float)aircraft.FlapsIndex / aircraft.IdxFlapsFull, new string[] { "FLAPS POSITION", "OnFlapsPosition" });
 			}
 			else if (item.ItemType == TypeItem.Wings) {
 				// No worries on getting PersonInteract cast, only Aircraft has the appropriate class.

@@ -48,7 +48,7 @@ public class CargoBay : ExplicitInitBehaviour {
   }
 
   public Vector3 DropOutFullVelocity {
-    get { return PhysSystem.Velocity - Pivot.forward * 8.333334f; }
+    get { return PhysSystem.Velocity - Pivot.forward * CargoItem.SpeedDropOut; }
   }
 
   public int NumItemsToDrop {
@@ -141,13 +141,13 @@ public class CargoBay : ExplicitInitBehaviour {
     item.CrtLongitude = longitude;
     item.CrtLatitude = latitude;
 
-    int i, num;
-    for (i = 0, num = Items.Count; i < num; ++i)
+    int i, count;
+    for (i = 0, count = Items.Count; i < count; ++i)
       if (longitude >= Items[i].CrtLongitude) {
         Items.Insert(i, item);
         break;
       }
-    if (i == num)
+    if (i == count)
       Items.Add(item);
 
     if (asChild) {
@@ -170,8 +170,7 @@ public class CargoBay : ExplicitInitBehaviour {
       cleanRigidParams = -1;
   }
   public void AddCargoItem(CargoItemVehicle item) {
-    Vector3 veh = item.Vehicle.GetPosOnProxy(true);
-    Vector3 delta = veh - Pivot.position;
+    Vector3 delta = item.Vehicle.GetPosOnProxy(true) - Pivot.position;
     SetCargoItemInside(item, Vector3.Dot(Pivot.forward, delta),
                        Vector3.Dot(Pivot.right, delta), false);
     RefreshNumItemsCanDrop(int.MaxValue);  // May join after the items were counted.
@@ -326,12 +325,12 @@ public class CargoBay : ExplicitInitBehaviour {
     float lateral = Vector3.Dot(Pivot.right, pivDelta);
     if (lateral < -deviationLimit || lateral > deviationLimit)
       return false;
-    float totalCook = DistBack + LengthFlat + otherCargoBay.DistBack + otherCargoBay.LengthFlat;
+    float totalLength = DistBack + LengthFlat + otherCargoBay.DistBack + otherCargoBay.LengthFlat;
     float longitudinal = Vector3.Dot(Pivot.forward, pivDelta);
-    if (longitudinal < 0 || longitudinal > totalCook + 0.2f)
+    if (longitudinal < 0 || longitudinal > totalLength + 0.2f)
       return false;
     longitudinal = Vector3.Dot(otherCargoBay.Pivot.forward, pivDelta);
-    if (longitudinal > -totalCook + 0.2f)
+    if (longitudinal > -totalLength + 0.2f)
       return false;
     return true;
   }
@@ -402,14 +401,14 @@ public class CargoBay : ExplicitInitBehaviour {
     else if (numItemsToDrop < 0)
       numItemsToDrop = Items.Count;
 
-    int num = 0;
+    int numDroppable = 0;
   	foreach (CargoItem item in Items) {
   		if (!item.CanBeAirdropped || item.InDropOut || item.InTransfer) {
         continue;
       }
-      ++num;
+      ++numDroppable;
     }
-    numItemsToDrop = Mathf.Min(numItemsToDrop, num);
+    numItemsToDrop = Mathf.Min(numItemsToDrop, numDroppable);
   }
 
   public bool BeginCargoDrop(CargoItem specificItem=null) {
@@ -485,8 +484,7 @@ public class CargoBay : ExplicitInitBehaviour {
           break;
         }
         if (!item.InDropOut) {
-          float itemRow2 = item.CrtRow;
-          if (itemRow == 0 || itemRow2 == itemRow) {
+          if (itemRow == 0 || item.CrtRow == itemRow) {
             item.StartDropOut(dropDelay);
             dropDelay += DelayBetweenDrops;
           }

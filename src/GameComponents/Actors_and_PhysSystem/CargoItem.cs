@@ -74,14 +74,14 @@ public class CargoItem : MonoBehaviour {
     this.transferDest = Useful.UseWorldContainer.ConvertToWorldCont(transferDest);
     this.transferDir = transferDir;
 
-    Rigidbody grb = GetComponent<Rigidbody>();
-    if (grb == null) {
-      grb = gameObject.AddComponent<Rigidbody>();
-      grb.interpolation = RigidbodyInterpolation.Interpolate;
-      tempRigidBody = grb;
+    Rigidbody rb = GetComponent<Rigidbody>();
+    if (rb == null) {
+      rb = gameObject.AddComponent<Rigidbody>();
+      rb.interpolation = RigidbodyInterpolation.Interpolate;
+      tempRigidBody = rb;
     }
-    grb.isKinematic = true;
-    grb.useGravity = false;
+    rb.isKinematic = true;
+    rb.useGravity = false;
   }
 
   public bool UpdateTransfer(float maxDistDelta) {

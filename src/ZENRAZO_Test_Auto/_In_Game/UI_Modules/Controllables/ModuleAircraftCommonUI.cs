@@ -160,9 +160,9 @@ public class ModuleAircraftCommonUI : ModuleGameUI {
 				for (int iMisc = 0; iMisc < MiscButtons.Length; iMisc++) {
 					Transform bttnTr = MiscButtons[iMisc].transform;
 					if (iMisc < iMiscBttnsCount) {
-						Vector3 tmp = bttnTr.localPosition;
+						Vector3 localPos = bttnTr.localPosition;
 						bttnTr.parent = MiscItemsPanel.transform;
-						bttnTr.localPosition = tmp;
+						bttnTr.localPosition = localPos;
 					}
 					else {
 						bttnTr.parent = HiddenMiscButtonsParent;
