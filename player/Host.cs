@@ -61,11 +61,11 @@ public static class Host
     }
 
     // the object's hierarchy (none when not found), else the scene's
-    static void Tree(GameObject go, bool path, TextWriter output)
+    static void Tree(GameObject go, bool pathGiven, TextWriter output)
     {
         if (go != null)
             Tree(go.transform, 0, output);
-        else if (!path)
+        else if (!pathGiven)
             foreach (GameObject root in Scene.Roots)
                 Tree(root.transform, 0, output);
     }

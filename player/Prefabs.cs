@@ -1,7 +1,7 @@
 // The prefabs registered for Resources.Load (MissionsManager.Prefabs' AssetName), with what the missions' parameters
 // reach: aircraft (doors with their clips, cargo bay, liveries), vehicles, the platform trailer, the person, the package.
 // One function per kind. Flight parts: EquipAircraft (PrefabAircraft.cs); driving parts (wheels, suspension, lights,
-// the inertia) come later.
+// the inertia): EquipVehicle and EquipTrailer (PrefabVehicle.cs).
 using UnityEngine;
 
 public static partial class Scene

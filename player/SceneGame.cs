@@ -197,8 +197,8 @@ public static partial class Scene
         for (int i = 0; i < miscButtons.Length; i++)
             miscButtons[i] = Generic(hidden, "Misc" + (i + 1), "", null, "");
 
-        GameObject vector = Obj("VectorIcon", common);
-        GameObject elevation = Obj("ElevationIcon", common);
+        GameObject vectorIcon = Obj("VectorIcon", common);
+        GameObject elevationIcon = Obj("ElevationIcon", common);
         GameObject cycle = Button(common, "CycleScreens", "", go, "OnCycleCockpitScreens").gameObject;
         GameObject hudToggle = Button(common, "HUDToggle", "HUD", null, "OnToggleHUD").gameObject;
         MultiDrawerShelves multi = MultiDrawer(Obj("MultiDrawer", common, new Vector3(600, -100, 0)), go);
@@ -230,10 +230,10 @@ public static partial class Scene
             m.EnginesLightsON = enginesOn;
             m.EnginesLightsOFF = enginesOff;
             m.HiddenMiscButtonsParent = hidden.transform;
-            m.VectorIcon = vector.transform;
-            m.VectorIconSprite = vector.Add<UISprite>();
-            m.ElevationIcon = elevation.transform;
-            m.ElevationIconSprite = elevation.Add<UISprite>();
+            m.VectorIcon = vectorIcon.transform;
+            m.VectorIconSprite = vectorIcon.Add<UISprite>();
+            m.ElevationIcon = elevationIcon.transform;
+            m.ElevationIconSprite = elevationIcon.Add<UISprite>();
             m.InPersonButton = Button(common, "InPerson", "IN PERSON", go, "OnSwitchAircraftToInPerson").gameObject;
             m.MultipurposeDrawer = multi;
             m.ToggleHUDButton = hudToggle.GetComponent<UIButtonMessage>();

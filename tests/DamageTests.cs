@@ -6,7 +6,7 @@ using Xunit;
 using DT = Damageable.DamageType;
 
 // Damage and crashes, floating aircraft and vehicles: free flight started from the menu, the aircraft flown with the
-// host's actions (or put where the job starts), then what the damage did to the parts, the mission, the cockpit, the panel.
+// host's actions (or put where the test starts), then what the damage did to the parts, the mission, the cockpit, the panel.
 public class DamageTests
 {
     static void Do(params string[] actions)
@@ -250,7 +250,7 @@ public class DamageTests
         Assert.Empty(EngineLoop.Errors);
     }
 
-    // ---- the rules the jobs rest on
+    // ---- the rules they rest on
 
     // A wreck type's score for a hit: 0 (applied, or not its collider), 1 (it lists no collider), 2 (its collider), and 10
     // more when the hit breaks it: faster than its min speed across its safe vector, or faster than its unsafe speed.

@@ -144,7 +144,7 @@ public class FlightTests
         Assert.InRange(a.Throttle, 0.1f, 0.9f);
         Do("frames 600");
         Assert.InRange(Height(a), 495f, 505f);
-        Assert.InRange(a.Velo * 3.6f, 290f, 310f);
+        Assert.InRange(a.Velo * Useful.ConvMSToKmH, 290f, 310f);
 
         Do("button Engine1", "button Engine2", "button Engine3", "button Engine4", "frames 4200");
         Assert.True(a.EnginesAllStopped);

@@ -111,7 +111,7 @@ public class MissionStartTests
         Vector3 eulers;
         AssertNear(Stored(menu.AircraftItems[0], out eulers), aircraft.position);
         AircraftPhysics physics = aircraft.GetComponent<AircraftPhysics>();
-        AssertNear(aircraft.forward * 250f / 3.6f, physics.Velocity);      // "250; 0.8"
+        AssertNear(aircraft.forward * 250f / Useful.ConvMSToKmH, physics.Velocity);      // "250; 0.8"
         Assert.Equal(0.8f, physics.Throttle, 3);
 
         Vector3 floor = Prep("Turboprop").PivotCargoLocal;

@@ -4,7 +4,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// The first commit's rules that need no scene.
+// The rules that need no scene.
 public class RulesTests
 {
     static Mission.Reward NewReward(Mission.Reward.TypeCondition cond, string condParams, string rewardParams)

@@ -167,7 +167,7 @@ public class VehicleTests
             Assert.Equal(mass, wc.sprungMass, 1);
             Assert.Equal(mass * suspension.naturalFrequency * suspension.naturalFrequency, wc.suspensionSpring.spring, 0);
             Assert.Equal(2f * suspension.dampingRatio * Mathf.Sqrt(wc.suspensionSpring.spring * mass), wc.suspensionSpring.damper, 0);
-            Assert.Equal(mass * 9.81f / (0.5f * wc.suspensionSpring.spring), wc.suspensionDistance, 3);
+            Assert.Equal(mass * Useful.Gravity / (0.5f * wc.suspensionSpring.spring), wc.suspensionDistance, 3);
             Assert.True(wc.isGrounded);
         }
         Assert.Equal(Open.y, truck.transform.position.y, 1);           // resting on its wheels
