@@ -370,7 +370,7 @@ public class Mission : MonoBehaviour, IDamageReceiver
 
     public void DecodeMissionStatus(byte val)
     {
-        if (val <= (int)LockState.CanGoNext) LockStatus = (LockState)val;
+        if ((int)val <= (int)LockState.CanGoNext) LockStatus = (LockState)val;
         else
         {
             LockStatus = LockState.CanGoNext;
